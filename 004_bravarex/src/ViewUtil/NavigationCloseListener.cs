@@ -1,0 +1,18 @@
+using Android.Views;
+using Java.Lang;
+
+namespace bravarex.ViewUtil
+{
+    public class NavigationCloseListener : Object, View.IOnClickListener
+    {
+        /// <summary>
+        /// When no callback is set, a click does nothing.
+        /// </summary>
+        public System.Action OnCloseCallback { get; set; }
+
+        public void OnClick(View v)
+        {
+            OnCloseCallback?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace bravarex.Core.Browse.ViewModels
+{
+    /// <summary>
+    /// The values stored per id by ILayoutPreferenceManager.
+    /// </summary>
+    public enum ELayoutMode
+    {
+        Grid,
+        List
+    }
+}

@@ -1,0 +1,7 @@
+namespace bravarex.Core.Browse.ViewModels
+{
+    public interface IGridViewModelParams : IEndpointViewModelParams
+    {
+        EGridStyle GridStyle { get; }
+    }
+}

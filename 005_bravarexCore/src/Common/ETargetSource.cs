@@ -1,0 +1,10 @@
+namespace bravarex.Core.Common
+{
+    public enum ETargetSource
+    {
+        Playlist,
+        Radio,
+        Podcast,
+        Mix,
+    }
+}

@@ -1,0 +1,14 @@
+namespace bravarex.Core.Configuration.DeviceConfiguration.ViewModels
+{
+    /// <summary>
+    /// Screen states for renaming a device's room.
+    /// </summary>
+    public enum EConfigurableDeviceDetailsViewModelState
+    {
+        NotSupported,
+        Form,
+        Busy,
+        Success,
+        Error
+    }
+}

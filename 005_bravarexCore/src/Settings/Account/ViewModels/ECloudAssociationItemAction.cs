@@ -1,0 +1,12 @@
+namespace bravarex.Core.Settings.Account.ViewModels
+{
+    /// <summary>
+    /// None means the association command offers no change for that product.
+    /// </summary>
+    public enum ECloudAssociationItemAction
+    {
+        None,
+        Add,
+        Remove
+    }
+}

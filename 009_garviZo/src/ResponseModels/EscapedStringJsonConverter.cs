@@ -1,0 +1,31 @@
+using System;
+using Newtonsoft.Json;
+
+namespace garviZo.ResponseModels
+{
+    /// <summary>
+    /// Escapes strings as they are read and writes them back unchanged, so serialising and then
+    /// deserialising again escapes them a second time.
+    /// </summary>
+    public class EscapedStringJsonConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// A JSON null deserialises to a null string, which Uri.EscapeDataString rejects with
+        /// ArgumentNullException.
+        /// </summary>
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            return Uri.EscapeDataString(serializer.Deserialize<string>(reader));
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            serializer.Serialize(writer, value);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace meldaTo
+{
+    /// <summary>
+    /// Discards every message; reading LogText is not supported.
+    /// </summary>
+    public class LogNullAppender : LogAppender
+    {
+        protected override void DoWrite(string aMessage)
+        {
+        }
+
+        protected override string GetLogText()
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyreTro.Os.App
+{
+    /// <summary>
+    /// Implemented by objects whose state can be reloaded on demand.
+    /// </summary>
+    public interface IRefreshable
+    {
+        void Refresh();
+    }
+}

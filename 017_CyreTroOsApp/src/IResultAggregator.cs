@@ -1,0 +1,10 @@
+namespace CyreTro.Os.App
+{
+    public interface IResultAggregator
+    {
+        /// <summary>
+        /// Receives results one string at a time.
+        /// </summary>
+        void Result(string aValue);
+    }
+}

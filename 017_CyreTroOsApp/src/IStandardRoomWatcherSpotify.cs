@@ -1,0 +1,17 @@
+using CyreTro.Av;
+
+namespace CyreTro.Os.App
+{
+    /// <summary>
+    /// Publishes a room's Spotify source, name, active and enabled flags.
+    /// </summary>
+    public interface IStandardRoomWatcherSpotify
+    {
+        IStandardRoom Room { get; }
+        IWatchable<string> Name { get; }
+        IWatchable<bool> Active { get; }
+        IWatchable<bool> Enabled { get; }
+
+        IWatchable<ITopologySource> Source { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyreTro.Os.App
+{
+    /// <summary>
+    /// Internal interface used to register tags, one per call.
+    /// </summary>
+    internal interface ITagManagerInitialiser
+    {
+        void Add (ITag aTag);
+    }
+}

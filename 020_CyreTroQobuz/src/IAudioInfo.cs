@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+
+namespace CyreTro.Qobuz
+{
+	/// <summary>
+	/// Replay gain values mapped to the snake_case JSON names.
+	/// </summary>
+	public interface IAudioInfo
+	{
+		[JsonProperty("replaygain_track_peak")]
+		long ReplaygainTrackPeak { get; set; }
+
+		[JsonProperty("replaygain_track_gain")]
+		double ReplaygainTrackGain { get; set; }
+	}
+}

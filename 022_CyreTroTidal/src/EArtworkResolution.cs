@@ -1,0 +1,12 @@
+namespace CyreTro.Tidal
+{
+    /// <summary>
+    /// Requested artwork size, passed to the ArtworkUri overloads.
+    /// </summary>
+    public enum EArtworkResolution
+    {
+        Low,
+        Medium,
+        High
+    }
+}

@@ -1,0 +1,11 @@
+namespace CyreTro.Tidal
+{
+    /// <summary>
+    /// Selects which service environment the client talks to.
+    /// </summary>
+    public enum ETidalApi
+    {
+        Production,
+        Staging
+    }
+}
