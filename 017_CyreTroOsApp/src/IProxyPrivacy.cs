@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using CyreTro.Av;
 
 namespace CyreTro.Os.App
 {

@@ -1,5 +1,4 @@
 using System;
-using CyreTro.Av;
 
 namespace CyreTro.Os.App
 {

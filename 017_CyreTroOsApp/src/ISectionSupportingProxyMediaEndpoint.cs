@@ -12,6 +12,6 @@ namespace CyreTro.Os.App
         /// Sections arrive through the callback rather than as a return value; alocale is an array,
         /// so more than one locale can be passed.
         /// </summary>
-        void FetchSections(Action<IEnumerable<ContentCollectionInfo>> callback, string[] alocale);
+        void FetchSections(Action<IEnumerable<ContentCollectionInfo>> callback, params string[] alocale);
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using CyreTro.Av;
 
 namespace CyreTro.Os.App
 {

@@ -1,4 +1,3 @@
-using CyreTro.Av;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

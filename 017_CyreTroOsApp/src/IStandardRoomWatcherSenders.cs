@@ -1,4 +1,3 @@
-using CyreTro.Av;
 
 namespace CyreTro.Os.App
 {

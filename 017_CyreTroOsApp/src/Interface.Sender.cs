@@ -1,10 +1,6 @@
 using System;
 using System.Threading.Tasks;
 
-using CyreTro.Av;
-using CyreTro.Common;
-using CyreTro.Common.Log;
-using CyreTro.Net.Core;
 
 namespace CyreTro.Os.App
 {

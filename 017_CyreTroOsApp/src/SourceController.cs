@@ -3,11 +3,6 @@ using System.Threading;
 
 namespace CyreTro.Os.App
 {
-    interface ISourceController : ITransportController, IDisposable
-    {
-        IWatchable<IWatchableSnapshot<IMediaPreset>> Snapshot { get; }
-    }
-
     class SourceController : ISourceController
     {
         // Note: Currently lazy loaded presets in PlayManager rely on each

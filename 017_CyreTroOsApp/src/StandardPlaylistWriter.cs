@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using meldaTo = CyreTro.Os.Platform.Logging;
 
 namespace CyreTro.Os.App
 {

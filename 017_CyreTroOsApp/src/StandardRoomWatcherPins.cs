@@ -5,10 +5,7 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-using CyreTro.Av;
-using CyreTro.Common;
-using CyreTro.Common.Log;
-using CyreTro.Net.Core;
+using meldaTo;
 
 namespace CyreTro.Os.App
 {

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
-using CyreTro.Av;
-using CyreTro.Common;
-using CyreTro.Common.Log;
-using CyreTro.Net.Core;
+using meldaTo;
 
 namespace CyreTro.Os.App
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using CyreTro.Av;
-using CyreTro.Common;
-using CyreTro.Common.Log;
+using meldaTo;
 
 
 namespace CyreTro.Os.App

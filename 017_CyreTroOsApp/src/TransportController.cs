@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 
-using ohPipeline;
 
 namespace CyreTro.Os.App
 {

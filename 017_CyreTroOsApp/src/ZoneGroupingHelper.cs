@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using meldaTo = CyreTro.Os.Platform.Logging;
 
 namespace CyreTro.Os.App
 {

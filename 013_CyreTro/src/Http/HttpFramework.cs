@@ -22,7 +22,7 @@ namespace CyreTro.Http
         /// <summary>
         /// Passed to the server factory on every restart as "cyretro.MaxConnections".
         /// </summary>
-        private readonly uint iMaxConnections;
+        private uint iMaxConnections;
         /// <summary>
         /// Zero means "let the server pick a port"; RestartServer replaces it with the port the
         /// server reports back in the address properties.
@@ -339,6 +339,20 @@ namespace CyreTro.Http
                     }
                     iRestarting = true;
                     iRestartServer = iRestartServer.ContinueWith(RestartServer);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Connection limit for the servers started from now on
+        /// </summary>
+        public uint MaxHttpConnections
+        {
+            set
+            {
+                lock (iLock)
+                {
+                    iMaxConnections = value;
                 }
             }
         }

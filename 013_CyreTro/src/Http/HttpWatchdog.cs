@@ -23,7 +23,7 @@ namespace CyreTro.Http
         private const string kWatchdogDocument = "watchdog.html";
 
         private readonly Func<IEnumerable<string>, string> iUriHandler;
-        private readonly Action iFailAction;
+        private Action iFailAction;
         private readonly int iPeriod;
         private readonly IEnumerable<string> iPath;
         private readonly Encoding iEncoding;
@@ -81,6 +81,17 @@ namespace CyreTro.Http
                 }
 
                 iTimer.Change(iPeriod, -1);
+            }
+        }
+
+        /// <summary>
+        /// Adds an action to run, with the one given at construction, when the watchdog fails.
+        /// </summary>
+        public void Attach(Action aFailAction)
+        {
+            lock (iLock)
+            {
+                iFailAction += aFailAction;
             }
         }
 

@@ -19,7 +19,7 @@ namespace CyreTro.Os.JalleNex.Authentication
         private readonly IUserInfoEndpoint userInfoEndpoint;
         private readonly Watchable<IAuthenticationStatus> watchableLoginStatus;
         private readonly ILog log;
-        private readonly peldevioCrashReport.Interfaces.ICrashReport crashReport;
+        private readonly linnCrashReport.Interfaces.ICrashReport crashReport;
         private readonly int maxRetries;
         private readonly IBearerTokenValidator bearerTokenValidator;
         private string bearerToken;
@@ -37,7 +37,7 @@ namespace CyreTro.Os.JalleNex.Authentication
             IUserInfoEndpoint userInfoEndpoint,
             IBearerTokenValidator bearerTokenValidator,
             ILog log,
-            peldevioCrashReport.Interfaces.ICrashReport crashReport,
+            linnCrashReport.Interfaces.ICrashReport crashReport,
             int initialRetryRenewDelayMs,
             int maxRetries
         )

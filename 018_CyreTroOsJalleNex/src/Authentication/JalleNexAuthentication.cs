@@ -20,7 +20,7 @@ namespace CyreTro.Os.JalleNex.Authentication
             IUserInfoEndpoint userInfoEndpoint,
             IBearerTokenValidator bearerTokenValidator,
             ILog log,
-            peldevioCrashReport.Interfaces.ICrashReport crashReport
+            linnCrashReport.Interfaces.ICrashReport crashReport
             )
             : this(tokenEndpoint, new AuthenticationWorker(thread, tokenEndpoint, userInfoEndpoint, bearerTokenValidator, log, crashReport, kInitialRetryRenewDelayMs, kMaxRetries))
         {

@@ -1,0 +1,63 @@
+// Stand-in of the vendor's newsfeed service (cloud.newsfeed.example and its beta host):
+// GET /applications/{app}/notifications/feed.json?locale=..&version=.. answers the app's feed from
+// data/newsfeed.json, holding the campaigns whose format version the client can read. Publish adds a campaign.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+
+namespace Servers
+{
+    public class NewsfeedServer : StandInServer
+    {
+        private static readonly Regex kFeedPath = new Regex("^/applications/([^/]+)/notifications/feed\\.json$");
+        private readonly JObject applications;
+
+        public NewsfeedServer() : base("cloud.newsfeed.example", "beta-cloud.newsfeed.example")
+        {
+            applications = (JObject)JObject.Parse(File.ReadAllText(DataFile("newsfeed.json")))["applications"];
+        }
+
+        public void Publish(string app, JObject campaign)
+        {
+            lock (applications)
+            {
+                ((JArray)applications[app]["campaigns"]).Add(campaign);
+            }
+        }
+
+        protected override Task Handle(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            var match = kFeedPath.Match(request.Url.AbsolutePath);
+            uint version;
+            if (request.HttpMethod != "GET" || !match.Success)
+            {
+                Reply(response, 404, null);
+            }
+            else if (string.IsNullOrEmpty(request.QueryString["locale"]) || !uint.TryParse(request.QueryString["version"], out version))
+            {
+                Reply(response, 400, new JObject { ["error"] = "locale and version are required" });
+            }
+            else
+            {
+                lock (applications)
+                {
+                    var feed = applications[match.Groups[1].Value] as JObject;
+                    if (feed == null)
+                    {
+                        Reply(response, 404, null);
+                    }
+                    else
+                    {
+                        var campaigns = feed["campaigns"].Where(c => (uint)c["version"] <= version);
+                        Reply(response, 200, new JObject { ["version"] = feed["version"], ["campaigns"] = new JArray(campaigns) });
+                    }
+                }
+            }
+            return Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using CyreTro.MediaEndpoint.Support;
+using CyreTro.Os.App;
+using Xunit;
+
+namespace Tests.EndpointSupport
+{
+    public class BrowseTreeTests
+    {
+        private readonly TagManager tags = new TagManager();
+
+        [Fact]
+        public void DatumIdsCarryTheirPathTypeAndKey()
+        {
+            var support = new BrowseTreeSupport("qobuz.com", tags);
+            var favourites = support.CreateContainer(null, "level1", "favourites", tags.Container.Title);
+
+            var album = support.CreateAlbum(favourites, "0060254", new Dictionary<string, string> { { "market", "GB" } });
+
+            Assert.True(support.Supports(album));
+            Assert.Equal(EDatumType.Album, support.GetDatumType(album));
+            Assert.Equal("0060254", support.GetKeyId(album));
+            Assert.Equal("favourites", support.Search(album, "level1"));
+            Assert.Equal("GB", support.Search(album, "market", true));
+            Assert.False(new BrowseTreeSupport("tidal.com", tags).Supports(album));
+        }
+
+        [Fact]
+        public void FloatingContainerKeepsOnlyItsOwnPathAndEscapedQuery()
+        {
+            var support = new BrowseTreeSupport("tidal.com", tags);
+            var artist = support.CreateArtist(null, "3346");
+
+            var search = support.CreateFloatingContainer(artist, "search", "all", new Dictionary<string, string> { { "q", "a&b c" } }, tags.Container.Title);
+
+            Assert.Equal(EDatumType.Container, support.GetDatumType(search));
+            Assert.Equal("a&b c", support.Search(search, "q", true));
+            Assert.Null(support.Search(search, support.IdKeyName(EDatumType.Artist)));
+        }
+    }
+}
