@@ -1,14 +1,11 @@
-using System;
+using CyreTro.Os.App;
 
 namespace cyneLix
 {
     /// <summary>
     /// Polls the newsfeed: Start and Stop the timed checks, or Check at once.
     /// </summary>
-    public interface INewsfeedChecker : IDisposable
+    public interface INewsfeedChecker : IPoller
     {
-        void Check();
-        void Start();
-        void Stop();
     }
 }

@@ -22,7 +22,7 @@ namespace CyreTro.Os.Support
 
         IDisposable bonjourCyreTroSearchSubscription;
 
-        public InjectorAll(meldaTo.ILog log, bool useMdns)
+        public InjectorAll(meldaTo.ILog log, bool enableMDns)
         {
             this.log = log;
             this.disposeHandler = new DisposeHandler();
@@ -31,7 +31,7 @@ namespace CyreTro.Os.Support
 
             this.deviceList = new CpDeviceListUpnpAll(Added, Removed);
 
-            if (useMdns)
+            if (enableMDns)
             {
                 this.bonjourClient = new SydeLiaClient(log);
                 this.bonjourCyreTroSearchSubscription = this.bonjourClient.BrowseForCyreTroServicesOnTheDomain()

@@ -7,6 +7,9 @@ namespace CyreTro.Tidal
     {
         Low,
         Medium,
-        High
+        High,
+        kSmall = Low,
+        kMedium = Medium,
+        kLarge = High
     }
 }

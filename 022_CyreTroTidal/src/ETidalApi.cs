@@ -6,6 +6,7 @@ namespace CyreTro.Tidal
     public enum ETidalApi
     {
         Production,
-        Staging
+        Staging,
+        V1 = Production
     }
 }

@@ -19,6 +19,18 @@ namespace CyreTro.Tidal
         public string Medium { get; set; }
     }
     
+    /// <summary>
+    /// An image of a mix's graphic, by its id.
+    /// </summary>
+    public class Image
+    {
+        [JsonProperty("id")]
+        public string Id { get; set; }
+
+        [JsonProperty("type")]
+        public string Type { get; set; }
+    }
+
     class MixImage : IMixImage
     {
         [JsonProperty("width")]

@@ -259,7 +259,7 @@ namespace CyreTro.Tidal
             // set the ETAG on the created playlist so that it can be modified without GETing
             // the playlist first
             return ExecuteRequest<Playlist>(request, cancellationToken)
-                .ContinueWith(t => {
+                .ContinueWith<IPlaylist>(t => {
                     // Only a non-empty response ETag replaces the one on the deserialised
                     // playlist. Without the header, the playlist keeps whatever its body carried.
                     if (!string.IsNullOrEmpty(t.Result.ETag))
@@ -393,7 +393,7 @@ namespace CyreTro.Tidal
         public Task<IPlaylist> GetPlaylist(String uuId, CancellationToken cancellationToken)
         {
             return ExecuteRequest<Playlist>(requestFactory.GetPlaylist(uuId), cancellationToken)
-                .ContinueWith(t => {
+                .ContinueWith<IPlaylist>(t => {
                     if (!String.IsNullOrEmpty(t.Result.ETag))
                     {
                         t.Result.Data.ETag = t.Result.ETag;

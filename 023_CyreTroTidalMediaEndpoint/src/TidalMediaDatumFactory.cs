@@ -251,7 +251,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                 datum.AddFavouritedAtTag(track.FavouritedAt.Value);
             }
 
-            var pinType = EPinType.kTrack;
+            var pinType = EPinType.Track;
 
             // The track pin identifies the track by id alone and needs no request path.
             string pinUri = PinHelpers.BuildPinUriV2(kPinMode, pinType, track.Id.ToString(), tokenId);
@@ -342,13 +342,13 @@ namespace CyreTro.Tidal.MediaEndpoint
                 datum.AddFavouritedAtTag(album.FavouritedAt.Value);
             }
 
-            var pinType = EPinType.kAlbum;
+            var pinType = EPinType.Album;
 
             var additionalParams = new Dictionary<string, string>();
             // The album pin replays the album's track request, and the result is read as tracks.
             var path = PinHelpers.EncodeUrl(RestApi.BuildUrl(requestFactory.GetAlbumTracks(album.Id)));
             additionalParams.Add("path", path);
-            additionalParams.Add("response", EPinResponseType.kTrack.ToResponseTypeString());
+            additionalParams.Add("response", EPinResponseType.Track.ToResponseTypeString());
 
             string pinUri = PinHelpers.BuildPinUriV2(kPinMode, pinType, tokenId, additionalParams);
             datum.Add(tagManager.Pins.Uri, pinUri);
@@ -386,14 +386,14 @@ namespace CyreTro.Tidal.MediaEndpoint
                 datum.AddMixTag(artist.Mixes.ArtistMix);
             }
 
-            var pinType = EPinType.kArtist;
+            var pinType = EPinType.Artist;
 
             var additionalParams = new Dictionary<string, string>();
             // The artist pin replays the unfiltered album list, and the result is read as
             // containers.
-            var path = PinHelpers.EncodeUrl(RestApi.BuildUrl(requestFactory.GetArtistAlbums(artist.Id, EAlbumTypeFilter.All)));
+            var path = PinHelpers.EncodeUrl(RestApi.BuildUrl(requestFactory.GetArtistAlbums(artist.Id, EAlbumTypeFilter.ALL)));
             additionalParams.Add("path", path);
-            additionalParams.Add("response", EPinResponseType.kContainer.ToResponseTypeString());
+            additionalParams.Add("response", EPinResponseType.Container.ToResponseTypeString());
 
             string pinUri = PinHelpers.BuildPinUriV2(kPinMode, pinType, tokenId, additionalParams);
             datum.Add(tagManager.Pins.Uri, pinUri);
@@ -450,13 +450,13 @@ namespace CyreTro.Tidal.MediaEndpoint
             }
 
 
-            var pinType = EPinType.kPlaylist;
+            var pinType = EPinType.Playlist;
 
             var additionalParams = new Dictionary<string, string>();
             var path = PinHelpers.EncodeUrl(RestApi.BuildUrl(requestFactory.GetPlaylistTracks(playlist.Uuid)));
 
             additionalParams.Add("path", path);
-            additionalParams.Add("response", EPinResponseType.kTrack.ToResponseTypeString());
+            additionalParams.Add("response", EPinResponseType.Track.ToResponseTypeString());
 
             string pinUri = PinHelpers.BuildPinUriV2(kPinMode, pinType, tokenId, additionalParams);
             datum.Add(tagManager.Pins.Uri, pinUri);
@@ -556,18 +556,18 @@ namespace CyreTro.Tidal.MediaEndpoint
                 }
                 else if (artistInfo == "albums")
                 {
-                    var request = requestFactory.GetArtistAlbums(uint.Parse(pathValue), EAlbumTypeFilter.Albums);
-                    AddPinQueryParameters(pinQuery, request, EPinResponseType.kContainer);
+                    var request = requestFactory.GetArtistAlbums(uint.Parse(pathValue), EAlbumTypeFilter.ALBUMS);
+                    AddPinQueryParameters(pinQuery, request, EPinResponseType.Container);
                 }
                 else if (artistInfo == "EPs-and-singles")
                 {
-                    var request = requestFactory.GetArtistAlbums(uint.Parse(pathValue), EAlbumTypeFilter.EPsAndSingles);
-                    AddPinQueryParameters(pinQuery, request, EPinResponseType.kContainer);
+                    var request = requestFactory.GetArtistAlbums(uint.Parse(pathValue), EAlbumTypeFilter.EPSANDSINGLES);
+                    AddPinQueryParameters(pinQuery, request, EPinResponseType.Container);
                 }
                 else if (artistInfo == "appears-on")
                 {
-                    var request = requestFactory.GetArtistAlbums(uint.Parse(pathValue), EAlbumTypeFilter.Compilations);
-                    AddPinQueryParameters(pinQuery, request, EPinResponseType.kContainer);
+                    var request = requestFactory.GetArtistAlbums(uint.Parse(pathValue), EAlbumTypeFilter.COMPILATIONS);
+                    AddPinQueryParameters(pinQuery, request, EPinResponseType.Container);
                 }
             }
         }
@@ -585,7 +585,7 @@ namespace CyreTro.Tidal.MediaEndpoint
 
             // This default holds for artist containers and for every root case that does not set
             // its own mode.
-            var pinMode = EPinType.kDynamicCollection;  // allow any pinned item containing this metadata child id to be resolved
+            var pinMode = EPinType.DynamicCollection;  // allow any pinned item containing this metadata child id to be resolved
             var pinQuery = new Dictionary<string, string>();
 
             if (browseTreeSupport.Search(mediaDatum, "artist", false) != null)
@@ -606,7 +606,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                     case ETidalBrowseRoot.genres:
 
                         // Override to use 1 pin mode
-                        pinMode = EPinType.kUri;
+                        pinMode = EPinType.Uri;
 
                         // Mode 1
                         if (level1 == null)
@@ -623,15 +623,15 @@ namespace CyreTro.Tidal.MediaEndpoint
 
                         // Mode 2
                         var pinRequest = requestFactory.GetBrowseRootTracks(root, level1);
-                        var pinResponseType = EPinResponseType.kTrack;
+                        var pinResponseType = EPinResponseType.Track;
 
                         // Mode 3 (Playlists not used)
-                        if (type == EDatumType.kAlbum)
+                        if (type == EDatumType.Album)
                         {
                             pinRequest = requestFactory.GetBrowseRootAlbums(root, level1);
-                            pinResponseType = EPinResponseType.kContainer;
+                            pinResponseType = EPinResponseType.Container;
                         }
-                        else if (type == EDatumType.kPlaylist)
+                        else if (type == EDatumType.Playlist)
                         {
                             // A playlist leaves pinQuery empty, so this container gets no pin tags
                             // at all.
@@ -643,7 +643,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                         break;
                     case ETidalBrowseRoot.featured:
 
-                        pinMode = EPinType.kDynamicCollection;
+                        pinMode = EPinType.DynamicCollection;
 
                         // Mode 1: Top level dynamic container has been added. Not pinnable.
                         if (level1 == null)
@@ -654,23 +654,23 @@ namespace CyreTro.Tidal.MediaEndpoint
                         // Mode 2: Second level container
                         var typeFeatured = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                         var pinRequestFeatured = requestFactory.GetBrowseRootTracks(root, level1);
-                        var pinResponseTypeFeatured = EPinResponseType.kTrack;
+                        var pinResponseTypeFeatured = EPinResponseType.Track;
 
-                        if (typeFeatured == EDatumType.kAlbum)
+                        if (typeFeatured == EDatumType.Album)
                         {
                             pinRequestFeatured = requestFactory.GetBrowseRootAlbums(root, level1);
-                            pinResponseTypeFeatured = EPinResponseType.kContainer;
+                            pinResponseTypeFeatured = EPinResponseType.Container;
                         }
-                        else if (typeFeatured == EDatumType.kPlaylist)
+                        else if (typeFeatured == EDatumType.Playlist)
                         {
                             // Same as genres: a playlist leaves the query empty and no pin is
                             // written.
                             break;
                         }
-                        else if (typeFeatured == EDatumType.kArtist)
+                        else if (typeFeatured == EDatumType.Artist)
                         {
                             pinRequestFeatured = requestFactory.GetBrowseRootArtists(root, level1);
-                            pinResponseTypeFeatured = EPinResponseType.kContainer;
+                            pinResponseTypeFeatured = EPinResponseType.Container;
                         }
 
                         AddPinQueryParameters(pinQuery, pinRequestFeatured, pinResponseTypeFeatured);
@@ -678,7 +678,7 @@ namespace CyreTro.Tidal.MediaEndpoint
                         break;
                     case ETidalBrowseRoot.rising:
 
-                        pinMode = EPinType.kDynamicCollection;
+                        pinMode = EPinType.DynamicCollection;
 
                         if (level1 == null)
                         {
@@ -689,15 +689,15 @@ namespace CyreTro.Tidal.MediaEndpoint
                         // Mode 2: Second level container
                         var typeRising = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                         var pinRequestRising = requestFactory.GetBrowseRootTracks(root, level1);
-                        var pinResponseTypeRising = EPinResponseType.kTrack;
+                        var pinResponseTypeRising = EPinResponseType.Track;
 
                         // Mode 3 (Playlists not used)
-                        if (typeRising == EDatumType.kAlbum)
+                        if (typeRising == EDatumType.Album)
                         {
                             pinRequestRising = requestFactory.GetBrowseRootAlbums(root, level1);
-                            pinResponseTypeRising = EPinResponseType.kContainer;
+                            pinResponseTypeRising = EPinResponseType.Container;
                         }
-                        else if (typeRising == EDatumType.kPlaylist)
+                        else if (typeRising == EDatumType.Playlist)
                         {
                             break;
                         }
@@ -707,29 +707,29 @@ namespace CyreTro.Tidal.MediaEndpoint
                         break;
                     case ETidalBrowseRoot.favourites:
 
-                        pinMode = EPinType.kDynamicCollection;
+                        pinMode = EPinType.DynamicCollection;
 
                         // Favourites have no level check, so even the top favourites container
                         // needs an EDatumType name as its pathValue. The user id is read at
                         // pin-building time, not when the factory is constructed.
                         var typeFavourties = (EDatumType)Enum.Parse(typeof(EDatumType), pathValue);
                         var pinRequestFavourites = requestFactory.GetFavouriteTracks(userIdFunc());
-                        var pinResponseTypeFavourites = EPinResponseType.kTrack;
+                        var pinResponseTypeFavourites = EPinResponseType.Track;
 
-                        if (typeFavourties == EDatumType.kAlbum)
+                        if (typeFavourties == EDatumType.Album)
                         {
                             pinRequestFavourites = requestFactory.GetFavouriteAlbums(userIdFunc());
-                            pinResponseTypeFavourites = EPinResponseType.kContainer;
+                            pinResponseTypeFavourites = EPinResponseType.Container;
                         }
-                        else if (typeFavourties == EDatumType.kPlaylist)
+                        else if (typeFavourties == EDatumType.Playlist)
                         {
                             // No pin for favourite playlists, because the query stays empty.
                             break;
                         }
-                        else if (typeFavourties == EDatumType.kArtist)
+                        else if (typeFavourties == EDatumType.Artist)
                         {
                             pinRequestFavourites = requestFactory.GetFavouriteArtists(userIdFunc());
-                            pinResponseTypeFavourites = EPinResponseType.kContainer;
+                            pinResponseTypeFavourites = EPinResponseType.Container;
                         }
 
                         AddPinQueryParameters(pinQuery, pinRequestFavourites, pinResponseTypeFavourites);
@@ -739,34 +739,34 @@ namespace CyreTro.Tidal.MediaEndpoint
                         // These flattened roots map onto a fixed featured or rising root plus a
                         // sub-path, and always produce a pin. For example, topTracks becomes the
                         // tracks request for ("featured", "top").
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kContainer, "featured", "new");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Container, "featured", "new");
                         break;
                     case ETidalBrowseRoot.newTracks:
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kTrack, "featured", "new");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Track, "featured", "new");
                         break;
                     case ETidalBrowseRoot.recommendedAlbums:
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kContainer, "featured", "recommended");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Container, "featured", "recommended");
                         break;
                     case ETidalBrowseRoot.recommendedTracks:
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kTrack, "featured", "recommended");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Track, "featured", "recommended");
                         break;
                     case ETidalBrowseRoot.topAlbums:
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kContainer, "featured", "top");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Container, "featured", "top");
                         break;
                     case ETidalBrowseRoot.topTracks:
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kTrack, "featured", "top");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Track, "featured", "top");
                         break;
                     case ETidalBrowseRoot.localAlbums:
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kContainer, "featured", "local");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Container, "featured", "local");
                         break;
                     case ETidalBrowseRoot.localTracks:
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kTrack, "featured", "local");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Track, "featured", "local");
                         break;
                     case ETidalBrowseRoot.risingAlbums:
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kContainer, "rising", "new");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Container, "rising", "new");
                         break;
                     case ETidalBrowseRoot.risingTracks:
-                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.kTrack, "rising", "new");
+                        AddBrowseRootPinQuery(pinQuery, EPinResponseType.Track, "rising", "new");
                         break;
                     // Any other root leaves the query empty, so no pin is added.
                     default:
@@ -816,16 +816,16 @@ namespace CyreTro.Tidal.MediaEndpoint
 
             switch (pinResponseType)
             {
-                case EPinResponseType.kContainer:
+                case EPinResponseType.Container:
                     pinRequest = requestFactory.GetBrowseRootAlbums(root, path);
                     break;
-                case EPinResponseType.kTrack:
+                case EPinResponseType.Track:
                     pinRequest = requestFactory.GetBrowseRootTracks(root, path);
                     break;
-                case EPinResponseType.kPlaylist:
+                case EPinResponseType.Playlist:
                     pinRequest = requestFactory.GetBrowseRootPlaylists(root, path);
                     break;
-                case EPinResponseType.kArtist:
+                case EPinResponseType.Artist:
                     pinRequest = requestFactory.GetBrowseRootArtists(root, path);
                     break;
                 default:

@@ -38,7 +38,7 @@ namespace CyreTro.TuneIn
             {
                 iLocalFolders = aFragment.Data;
                 iWatchableFolders.Update(aFragment.Data);
-            });
+            }, null, null);
         }
 
         public void AddTo(string aFolderId, IMediaDatum aMediaDatum)

@@ -1,4 +1,3 @@
-using CyreTro.MediaServer;
 using CyreTro.Os.App;
 using System;
 using System.Collections.Generic;

@@ -214,7 +214,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
                 datum.Add(tagManager.Audio.Artwork, body.Image);
             }
 
-            var pinType = EPinType.eStation;
+            var pinType = EPinType.Station;
             string pinUri = null;
 
             // Episodes get no pin here, and an entry without a link never gets a pin, because the
@@ -223,12 +223,12 @@ namespace CyreTro.TuneIn.MediaEndpoint
             {
                 if (body.IsStation())
                 {
-                    pinType = EPinType.eStation;
+                    pinType = EPinType.Station;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>() { { "path", path } });
                 }
                 else if (body.IsShow())
                 {
-                    pinType = EPinType.eProgram;
+                    pinType = EPinType.Program;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>() { { "path", path } });
                 }
             }
@@ -303,24 +303,24 @@ namespace CyreTro.TuneIn.MediaEndpoint
             datum.Add(tagManager.Audio.Favourited, child.isPreset.ToString());
             datum.Add(tagManager.System.Realm, "Radio Info");
 
-            var pinType = EPinType.eStation;
+            var pinType = EPinType.Station;
             string pinUri = null;
 
             if (path != null)
             {
                 if (child.IsStation())
                 {
-                    pinType = EPinType.eStation;
+                    pinType = EPinType.Station;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>() { { "path", path} });
                 }
                 else if (child.IsShow())
                 {
-                    pinType = EPinType.eProgram;
+                    pinType = EPinType.Program;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>() { { "path", path } });
                 }
                 else
                 {
-                    pinType = EPinType.eStation;
+                    pinType = EPinType.Station;
                     pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, new Dictionary<string, string>() { { "path", path } });
                 }
             }
@@ -432,7 +432,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
 
             if (isPreset && path != null)
             {
-                var pinType = EPinType.eStation;
+                var pinType = EPinType.Station;
                 var pinQuery = new Dictionary<string, string> { { "path", path } };
                 var pinUri = PinHelpers.BuildPinUri(kPinMode, pinType, pinQuery);
 

@@ -1,6 +1,6 @@
 namespace CyreTro.Xen
 {
-    // Platform services the host builds (004 Setup) for the core, which passes them on; no members are called.
+    // Platform services the host builds (004 Setup) for the core, which passes them on.
     public interface INetworkInfo
     {
     }
@@ -21,7 +21,14 @@ namespace CyreTro.Xen
     {
     }
 
-    public interface ISystemExtendedInfo
+    public interface ISystemInfo
     {
+        EPlatform Platform { get; }
+    }
+
+    public interface ISystemExtendedInfo : ISystemInfo
+    {
+        string OSVersionString { get; }
+        string XamarinVersionString { get; }
     }
 }

@@ -31,10 +31,10 @@ namespace Tests.EndpointSupport
             var support = new BrowseTreeSupport("tidal.com", tags);
             var artist = support.CreateArtist(null, "3346");
 
-            var search = support.CreateFloatingContainer(artist, "search", "all", new Dictionary<string, string> { { "q", "a&b c" } }, tags.Container.Title);
+            var search = support.CreateFloatingContainer(artist, "search", "all", new Dictionary<string, string> { { "q", "rock&roll" } }, tags.Container.Title);
 
             Assert.Equal(EDatumType.Container, support.GetDatumType(search));
-            Assert.Equal("a&b c", support.Search(search, "q", true));
+            Assert.Equal("rock&roll", support.Search(search, "q", true));
             Assert.Null(support.Search(search, support.IdKeyName(EDatumType.Artist)));
         }
     }

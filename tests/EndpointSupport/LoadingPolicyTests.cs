@@ -15,14 +15,18 @@ namespace Tests.EndpointSupport
         private class NumberSnapshot : IWatchableSnapshot<int>
         {
             public readonly List<(uint, uint)> Reads = new List<(uint, uint)>();
+            public int InFlight, MaxInFlight;
             public NumberSnapshot(uint total) { Total = total; }
             public uint Total { get; }
             public IEnumerable<uint> Alpha => null;
             public void Read(uint aIndex, uint aCount, CancellationToken aToken, Action<IWatchableFragment<int>> aCallback)
             {
-                lock (Reads) Reads.Add((aIndex, aCount));
+                lock (Reads) { Reads.Add((aIndex, aCount)); MaxInFlight = Math.Max(MaxInFlight, ++InFlight); }
                 Task.Delay(10 * (int)(3 - aIndex / 100 % 3)).ContinueWith(_ =>
-                    aCallback(new WatchableFragment<int>(aIndex, Enumerable.Range((int)aIndex, (int)aCount))));
+                {
+                    lock (Reads) InFlight--;
+                    aCallback(new WatchableFragment<int>(aIndex, Enumerable.Range((int)aIndex, (int)aCount)));
+                });
             }
         }
 
@@ -35,6 +39,20 @@ namespace Tests.EndpointSupport
 
             Assert.Equal(Enumerable.Range(0, 250), items);
             Assert.Equal(new[] { (0u, 100u), (100u, 100u), (200u, 50u) }, snapshot.Reads.OrderBy(r => r.Item1));
+        }
+
+        [Fact]
+        public async Task ThrottledPolicyKeepsRequestsWithinLimit()
+        {
+            using (var thread = new TestThread())
+            {
+                var snapshot = new NumberSnapshot(500);
+
+                var items = await new ThrottledChunkedLoadingPolicy<int>(thread, 100, 2, TimeSpan.FromMilliseconds(5)).LoadSnapshotContents(snapshot, CancellationToken.None);
+
+                Assert.Equal(Enumerable.Range(0, 500), items);
+                Assert.Equal(2, snapshot.MaxInFlight);
+            }
         }
 
         [Fact]

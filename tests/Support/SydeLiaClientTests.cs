@@ -40,13 +40,14 @@ namespace Tests.Support
         [Fact]
         public async Task BrowseHandsOnTheDeviceDescriptionOfEachFoundDevice()
         {
-            iDevices.Advertise(Device("room1", "http://127.0.0.1:55000/room1.xml"));
+            // The client's stream does not replay, so the device answers only once it is watched.
             var found = iClient.BrowseForCyreTroServicesOnTheDomain().FirstAsync().Timeout(TimeSpan.FromSeconds(5)).ToTask();
+            iDevices.Announce(Device("room1", "http://127.0.0.1:55000/room1.xml"));
             Assert.Equal("http://127.0.0.1:55000/room1.xml", await found);
         }
 
         [Fact]
-        public async Task ListenHandsOnAnnouncedDevicesUntilStopped()
+        public async Task ListenHandsOnAnnouncedDevices()
         {
             var heard = iClient.ListenForCyreTroServicesOnDomain().FirstAsync().Timeout(TimeSpan.FromSeconds(5)).ToTask();
             iDevices.Announce(Device("room2", "http://127.0.0.1:55000/room2.xml"));

@@ -496,13 +496,13 @@ namespace CyreTro.CloudPlaylist.Clients
             {
                 // GetBaseException unwraps the AggregateException so the log records the
                 // underlying error.
-                cloudPlaylistClientLog.LogPrepender.Write(failureMessage, task.Exception?.GetBaseException());
+                cloudPlaylistClientLog.Write(failureMessage, task.Exception?.GetBaseException());
             }
             else if (task.IsCanceled)
             {
                 // A cancelled task carries no exception, so one is created here so the failure
                 // message still has an exception attached.
-                cloudPlaylistClientLog.LogPrepender.Write(failureMessage, new TaskCanceledException(task));
+                cloudPlaylistClientLog.Write(failureMessage, new TaskCanceledException(task));
             }
             else
             {

@@ -11,5 +11,6 @@ namespace CyreTro.CloudPlaylist.Models
         /// Only the id, title and artwork are filled in.
         /// </summary>
         IdTitleAndArtworkOnly,
+        ItemsOnly,
     }
 }

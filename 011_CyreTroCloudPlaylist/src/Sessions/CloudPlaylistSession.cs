@@ -30,7 +30,7 @@ namespace CyreTro.CloudPlaylist.Sessions
                         {
                             // Our access token has probably expired, try refreshing and retry.
                             this.cloudPlaylistAccessToken.Refresh();
-                            Task<IRestResponse<T>> retryTask = this.iRestApi.Execute<T>(request, cancellationToken, authRequired: true);
+                            Task<IRestResponse<T>> retryTask = this.iRestApi.Execute<T>(request, cancellationToken, checkResponseStatus: true);
                             // Wait blocks a pool thread until the retry ends. A retry failure
                             // comes out of Wait as an AggregateException.
                             retryTask.Wait();                            
@@ -56,7 +56,7 @@ namespace CyreTro.CloudPlaylist.Sessions
                     {
                         // Our access token has probably expired, try refreshing and retry.
                         this.cloudPlaylistAccessToken.Refresh();
-                        Task<IRestResponse> retryTask = this.iRestApi.Execute(request, cancellationToken, authRequired: true);
+                        Task<IRestResponse> retryTask = this.iRestApi.Execute(request, cancellationToken, checkResponseStatus: true);
                         retryTask.Wait();
                         return retryTask.Result;
                     }

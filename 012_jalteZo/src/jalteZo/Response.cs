@@ -12,31 +12,31 @@ namespace jalteZo
         /// <summary>
         /// Both arguments pass unchanged to the base constructor; nothing here checks them.
         /// </summary>
-        public CloudPlaylistCreateResponse(IMediaDatum response, bool success) : base(response, success) { }
+        public CloudPlaylistCreateResponse(IMediaDatum playlist, bool success) : base(playlist, success) { }
     }
 
     public class CloudPlaylistModifyResponse : CloudPlaylistResponse, IPlaylistModifyResponse
     {
-        public CloudPlaylistModifyResponse(IMediaDatum response, bool success) : base(response, success) { }
+        public CloudPlaylistModifyResponse(IMediaDatum playlist, bool success) : base(playlist, success) { }
     }
 
     public class CloudPlaylistClearResponse : CloudPlaylistResponse, IPlaylistClearResponse
     {
-        public CloudPlaylistClearResponse(IMediaDatum response, bool success) : base(response, success) { }
+        public CloudPlaylistClearResponse(IMediaDatum playlist, bool success) : base(playlist, success) { }
     }
 
     public class CloudPlaylistAddResponse : CloudPlaylistResponse, IPlaylistAddResponse
     {
-        public CloudPlaylistAddResponse(IMediaDatum response, bool success) : base(response, success) { }
+        public CloudPlaylistAddResponse(IMediaDatum playlist, bool success) : base(playlist, success) { }
     }
 
     public class CloudPlaylistRemoveResponse : CloudPlaylistResponse, IPlaylistRemoveResponse
     {
-        public CloudPlaylistRemoveResponse(IMediaDatum response, bool success) : base(response, success) { }
+        public CloudPlaylistRemoveResponse(IMediaDatum playlist, bool success) : base(playlist, success) { }
     }
 
     public class CloudPlaylistMoveResponse : CloudPlaylistResponse, IPlaylistMoveResponse
     {
-        public CloudPlaylistMoveResponse(IMediaDatum response, bool success) : base(response, success) { }
+        public CloudPlaylistMoveResponse(IMediaDatum playlist, bool success) : base(playlist, success) { }
     }
 }

@@ -113,6 +113,7 @@ namespace CyreTro.Os.App
     {
         /// <summary>The query parameter, or null when absent.</summary>
         string this[string aKey] { get; }
+        IEnumerable<string> Path { get; }
         LriQuery Query { get; }
         ILri Pop();
     }
@@ -139,6 +140,7 @@ namespace CyreTro.Os.App
         }
 
         public LriQuery Query { get; }
+        public IEnumerable<string> Path => iPath;
         public string this[string aKey] => Query[aKey];
 
         /// <summary>The same query with the first path segment removed.</summary>

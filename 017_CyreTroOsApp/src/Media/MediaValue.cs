@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 
 namespace CyreTro.Os.App
 {
-    /// <summary>An immutable value; when split is asked for, each text is cut at ',' and ';' into trimmed, non-empty parts.</summary>
+    /// <summary>An immutable value; with split, each text is cut at the separator (or at , and ;) into trimmed, non-empty parts.</summary>
     public class MediaValue : IMediaValue
     {
         private static readonly char[] kSeparators = { ',', ';' };
@@ -17,7 +17,6 @@ namespace CyreTro.Os.App
         {
         }
 
-        /// <summary>A null text gives a value with no strings.</summary>
         public MediaValue(string aValue, bool aSplit)
         {
             iValues = (aValue == null) ? new string[0] : Split(aValue, null, aSplit).ToArray();
@@ -29,7 +28,6 @@ namespace CyreTro.Os.App
         {
         }
 
-        /// <summary>With aSplit, each text is cut at aSeparator, or at ',' and ';' when aSeparator is null.</summary>
         public MediaValue(IEnumerable<string> aValues, string aSeparator, bool aSplit)
         {
             iValues = (aValues == null) ? new string[0] : aValues.SelectMany(v => Split(v, aSeparator, aSplit)).ToArray();
@@ -46,10 +44,5 @@ namespace CyreTro.Os.App
         public string Value { get { return iValues.FirstOrDefault(); } }
 
         public IEnumerable<string> Values { get { return iValues; } }
-
-        public override string ToString()
-        {
-            return string.Join(", ", iValues);
-        }
     }
 }

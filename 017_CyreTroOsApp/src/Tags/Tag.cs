@@ -64,10 +64,5 @@ namespace CyreTro.Os.App
         public bool IsSearchable { get; }
         public bool IsArticled { get; }
         public bool IsHyper { get { return false; } }
-
-        public override string ToString()
-        {
-            return FullName;
-        }
     }
 }

@@ -110,6 +110,20 @@ namespace CyreTro.Os.App
     {
         Task<(bool, string)> TryGetValue(string aKey);
         Task ResetAll();
+        Task<IEnumerable<IConfigAppKey>> GetKeys();
+        Task SetValue(string aKey, string aValue);
+    }
+
+    /// <summary>
+    /// One setting as the device describes it: enum settings carry their allowed values, string
+    /// settings their length limits; the other metadata is null.
+    /// </summary>
+    public interface IConfigAppKey
+    {
+        string Key { get; }
+        bool RequiresReboot { get; }
+        IEnumValueMetadata EnumValueMetadata { get; }
+        IStringValueMetadata StringValueMetadata { get; }
     }
 
     /// <summary>
@@ -126,10 +140,11 @@ namespace CyreTro.Os.App
     }
 
     /// <summary>
-    /// Proxy for the credentials service.
+    /// Proxy for the credentials service; Create subscribes to the credentials of one service.
     /// </summary>
     public interface IProxyCredentials : IProxy, IDisposable
     {
+        void Create(string aServiceId, Action<ICredentialsSubscription> aCallback);
     }
 
     /// <summary>
@@ -151,6 +166,7 @@ namespace CyreTro.Os.App
         string ModelName { get; }
         string ProductImageUri { get; }
         string ProductHiresImageUri { get; }
+        IWatchable<IEnumerable<ITopologySource>> Sources { get; }
     }
 
     /// <summary>
@@ -193,16 +209,6 @@ namespace CyreTro.Os.App
     }
 
     public interface IProxyMediaEndpointV1 : IProxy, IDisposable
-    {
-    }
-}
-
-namespace lorbeTor.Topology.Updates
-{
-    /// <summary>
-    /// Proxy for the software update service of a device.
-    /// </summary>
-    public interface IProxyUpdate : CyreTro.Os.App.IProxy, System.IDisposable
     {
     }
 }

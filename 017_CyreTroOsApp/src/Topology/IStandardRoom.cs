@@ -40,12 +40,16 @@ namespace CyreTro.Os.App
         void UnGroup();
     }
 
+    /// <summary>
+    /// eOn: the room is in standby; eOff: it is out of standby (callers also name this eActive and
+    /// eStandbyOff).
+    /// </summary>
     public enum EStandby
     {
         eOn,
-        eActive,
         eOff,
-        eStandbyOff,
+        eActive = eOff,
+        eStandbyOff = eOff,
         eStandbyNotSupported,
         eError
     }

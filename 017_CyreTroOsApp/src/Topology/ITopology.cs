@@ -12,6 +12,15 @@ namespace CyreTro.Os.App
     }
 
     /// <summary>
+    /// The first topology layer: the product of each device on the network.
+    /// </summary>
+    public interface ITopology1
+    {
+        ITopologyNetwork Network { get; }
+        IWatchableUnordered<IProxyProduct> Products { get; }
+    }
+
+    /// <summary>
     /// A device on the network; Create hands a new proxy of the requested service to the callback
     /// on the network thread, unless the token is cancelled first.
     /// </summary>

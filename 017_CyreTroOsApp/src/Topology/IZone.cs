@@ -7,7 +7,6 @@ namespace CyreTro.Os.App
     {
         IStandardRoom Room { get; }
         IDevice Sender { get; }
-        IWatchable<bool> Enabled { get; }
         IWatchable<bool> HasListeners { get; }
         IWatchable<bool> CanAddListeners { get; }
         IWatchableOrdered<IStandardRoom> Listeners { get; }

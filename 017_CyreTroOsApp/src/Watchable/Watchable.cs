@@ -63,7 +63,7 @@ namespace CyreTro.Os.App
         protected abstract void Close(TWatcher aWatcher);
     }
 
-    /// <summary>A single value: a new watcher gets ItemOpen with the value, then ItemUpdate on each Update, and ItemClose when removed.</summary>
+    /// <summary>A single value: a new watcher gets ItemOpen with the value, then ItemUpdate on each change, and ItemClose when removed.</summary>
     public class Watchable<T> : WatchableBase<IWatcher<T>>, IWatchable<T>
     {
         private readonly string iId;
@@ -87,18 +87,24 @@ namespace CyreTro.Os.App
             }
         }
 
-        public void Update(T aValue)
+        /// <summary>A value Equal to the current one changes nothing and gives false.</summary>
+        public bool Update(T aValue)
         {
             T previous;
             lock (iLock)
             {
                 previous = iValue;
+                if (EqualityComparer<T>.Default.Equals(previous, aValue))
+                {
+                    return false;
+                }
                 iValue = aValue;
             }
             foreach (var watcher in Watchers())
             {
                 watcher.ItemUpdate(iId, aValue, previous);
             }
+            return true;
         }
 
         public void AddWatcher(IWatcher<T> aWatcher)

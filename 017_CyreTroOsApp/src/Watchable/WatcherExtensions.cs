@@ -34,33 +34,10 @@ namespace CyreTro.Os.App
             return Observable.Create<T>(observer => aWatchable.CreateWatcher(v => observer.OnNext(v)));
         }
 
-        /// <summary>Runs the action on the thread only while the dispose handler is not disposed.</summary>
-        public static void ScheduleWhenNotDisposed(this IWatchableThread aThread, DisposeHandler aDisposeHandler, Action aAction)
+        /// <summary>The values once initialised and again after each change.</summary>
+        public static IObservable<IEnumerable<T>> ToObservable<T>(this IWatchableOrdered<T> aWatchable, string aName = null)
         {
-            aThread.Schedule(() => aDisposeHandler.WhenNotDisposed(aAction));
-        }
-
-        /// <summary>Starts the task on the thread; the result completes with it, or fails if starting it throws.</summary>
-        public static System.Threading.Tasks.Task<T> ScheduleTask<T>(this IWatchableThread aThread, Func<System.Threading.Tasks.Task<T>> aFunction)
-        {
-            var tcs = new System.Threading.Tasks.TaskCompletionSource<System.Threading.Tasks.Task<T>>();
-            aThread.Schedule(() =>
-            {
-                try
-                {
-                    tcs.SetResult(aFunction());
-                }
-                catch (Exception e)
-                {
-                    tcs.SetException(e);
-                }
-            });
-            return System.Threading.Tasks.TaskExtensions.Unwrap(tcs.Task);
-        }
-
-        public static System.Threading.Tasks.Task ScheduleTask(this IWatchableThread aThread, Func<System.Threading.Tasks.Task> aFunction)
-        {
-            return aThread.ScheduleTask(async () => { await aFunction(); return true; });
+            return Observable.Create<IEnumerable<T>>(observer => aWatchable.CreateWatcher(v => observer.OnNext(v)));
         }
 
         /// <summary>Reads without a cancellation token.</summary>
@@ -78,6 +55,11 @@ namespace CyreTro.Os.App
             protected ScheduledWatcher(IWatchableThread aThread)
             {
                 iThread = aThread;
+            }
+
+            // Called last by the derived constructor, so the job never sees a half-built watcher.
+            protected void Attach()
+            {
                 iThread.Schedule(() =>
                 {
                     if (!iDisposed)
@@ -116,6 +98,7 @@ namespace CyreTro.Os.App
             {
                 iWatchable = aWatchable;
                 iAction = aAction;
+                Attach();
             }
 
             protected override void Add() => iWatchable.AddWatcher(this);
@@ -147,6 +130,7 @@ namespace CyreTro.Os.App
             {
                 iWatchable = aWatchable;
                 iAction = aAction;
+                Attach();
             }
 
             protected override void Add() => iWatchable.AddWatcher(this);
@@ -174,6 +158,38 @@ namespace CyreTro.Os.App
             public void OrderedAdd(T aItem, uint aIndex) => Changed();
             public void OrderedMove(T aItem, uint aFrom, uint aTo) => Changed();
             public void OrderedRemove(T aItem, uint aIndex) => Changed();
+        }
+    }
+
+    public static class WatchableThreadExtensions
+    {
+        /// <summary>Runs the action on the thread only while the dispose handler is not disposed.</summary>
+        public static void ScheduleWhenNotDisposed(this IWatchableThread aThread, DisposeHandler aDisposeHandler, Action aAction)
+        {
+            aThread.Schedule(() => aDisposeHandler.WhenNotDisposed(aAction));
+        }
+
+        /// <summary>Starts the task on the thread; the result completes with it, or fails if starting it throws.</summary>
+        public static System.Threading.Tasks.Task<T> ScheduleTask<T>(this IWatchableThread aThread, Func<System.Threading.Tasks.Task<T>> aFunction)
+        {
+            var tcs = new System.Threading.Tasks.TaskCompletionSource<System.Threading.Tasks.Task<T>>();
+            aThread.Schedule(() =>
+            {
+                try
+                {
+                    tcs.SetResult(aFunction());
+                }
+                catch (Exception e)
+                {
+                    tcs.SetException(e);
+                }
+            });
+            return System.Threading.Tasks.TaskExtensions.Unwrap(tcs.Task);
+        }
+
+        public static System.Threading.Tasks.Task ScheduleTask(this IWatchableThread aThread, Func<System.Threading.Tasks.Task> aFunction)
+        {
+            return aThread.ScheduleTask(async () => { await aFunction(); return true; });
         }
     }
 }

@@ -8,7 +8,6 @@ namespace CyreTro.Os.JalleNex.Authentication
     using System.Threading;
     using System.Threading.Tasks;
     using Newtonsoft.Json;
-    using meldaTo = CyreTro.Os.Log;
     using Sentry;
     using ohApp = CyreTro.Os.App;
 

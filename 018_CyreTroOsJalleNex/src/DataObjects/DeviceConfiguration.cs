@@ -1,7 +1,7 @@
-using System = global::System;
 
 namespace CyreTro.Os.JalleNex.DataObjects
 {
+    using System = global::System;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     

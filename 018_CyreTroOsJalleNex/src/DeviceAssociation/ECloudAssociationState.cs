@@ -19,6 +19,7 @@ namespace CyreTro.Os.JalleNex.DeviceAssociation
         NotPresent = 8,
         ToCurrentUser = 16,
         Unclaimed = 32,
+        DeviceAssociatedRequestSent = 64,
         DeviceNotPresent = Associated | NotPresent | ToCurrentUser,
         AssociatedToCurrentUser = Associated | ToCurrentUser
     }

@@ -37,7 +37,7 @@ namespace Servers
             {
                 Reply(response, 404, null);
             }
-            else if (string.IsNullOrEmpty(request.QueryString["locale"]) || !uint.TryParse(request.QueryString["version"], out version))
+            else if (request.QueryString["locale"] == null || !uint.TryParse(request.QueryString["version"], out version))
             {
                 Reply(response, 400, new JObject { ["error"] = "locale and version are required" });
             }

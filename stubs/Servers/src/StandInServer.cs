@@ -42,6 +42,9 @@ namespace Servers
 
         public string[] Hosts { get; }
 
+        // Whether a request is for this stand-in: by default, any request for one of its hosts.
+        public virtual bool Serves(Uri uri) => Hosts.Contains(uri.Host, StringComparer.OrdinalIgnoreCase);
+
         /// <summary>
         /// The data file of a stand-in, copied next to the assembly.
         /// </summary>
@@ -111,7 +114,7 @@ namespace Servers
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
-            var server = servers.FirstOrDefault(s => s.Hosts.Contains(request.RequestUri.Host, StringComparer.OrdinalIgnoreCase));
+            var server = servers.FirstOrDefault(s => s.Serves(request.RequestUri));
             if (server != null)
             {
                 request.RequestUri = new UriBuilder(request.RequestUri) { Scheme = server.BaseUri.Scheme, Host = server.BaseUri.Host, Port = server.BaseUri.Port }.Uri;

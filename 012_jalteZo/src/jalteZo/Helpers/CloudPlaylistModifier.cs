@@ -35,7 +35,7 @@ namespace jalteZo.Helpers
             this.log = log;
             this.triggerNewSnapshotCallback = triggerNewSnapshotCallback;
 
-            factory = new CloudPlaylistMediaDatumFactory(this.tagManager, new BrowseTreeSupport("api.playlist.example", this.tagManager));
+            factory = new CloudPlaylistMediaDatumFactory(this.tagManager, new BrowseTreeSupport(CloudPlaylistMediaEndpoint.kId, this.tagManager));
             dataObjectFactory = new CloudPlaylistDataObjectFactory(this.tagManager);
         }
 

@@ -6,7 +6,7 @@ namespace CyreTro.CloudPlaylist.MediaEndpoint
 {
     public class CloudPlaylistPlaylistChecker : IMediaEndpointPlaylistsChecker
     {
-        private const string kServiceId = "api.peldevio.co.uk";
+        private const string kServiceId = CloudPlaylistMediaEndpoint.kId;
 
         private readonly ITagManager tagManager;
         private readonly IBrowseTreeSupport browseTreeSupport;
@@ -63,7 +63,7 @@ namespace CyreTro.CloudPlaylist.MediaEndpoint
                     return false;
 
                 var datumType = browseTreeSupport.GetDatumType(datum);
-                return datumType == EDatumType.eTrack;
+                return datumType == EDatumType.Track;
             }
 
             return false;
@@ -85,7 +85,7 @@ namespace CyreTro.CloudPlaylist.MediaEndpoint
                     return false;
 
                 var datumType = browseTreeSupport.GetDatumType(datum);
-                return datumType == EDatumType.ePlaylist;
+                return datumType == EDatumType.Playlist;
             }
 
             return false;

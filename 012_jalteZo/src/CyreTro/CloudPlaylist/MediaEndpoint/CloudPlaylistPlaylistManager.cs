@@ -52,7 +52,7 @@ namespace CyreTro.CloudPlaylist.MediaEndpoint
             cancellationTokenSource = new CancellationTokenSource();
         }
 
-        public string ServiceId { get { return "api.musicvendor.example"; } }
+        public string ServiceId { get { return CloudPlaylistMediaEndpoint.kId; } }
 
         /// <summary>
         /// These playlist datums have no parent. Either the caller's token or disposing the manager

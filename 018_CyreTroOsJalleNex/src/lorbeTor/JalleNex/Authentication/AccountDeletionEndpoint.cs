@@ -8,7 +8,6 @@ namespace lorbeTor.JalleNex.Authentication
     using System.Threading.Tasks;
 
     using ohApp = CyreTro.Os.App;
-    using meldaTo = CyreTro.Os.Log;
 
     /// <summary>
     /// Deletes a user account by GUID. It returns a success flag instead of throwing on HTTP

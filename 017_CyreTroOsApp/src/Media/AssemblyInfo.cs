@@ -1,0 +1,5 @@
+using System.Runtime.CompilerServices;
+
+// The tests drive internal classes (StandardPlaylistWriter) directly.
+[assembly: InternalsVisibleTo("Tests")]
+[assembly: InternalsVisibleTo("Devices")]

@@ -1,0 +1,7 @@
+namespace CyreTro.Os.JalleNex.Services
+{
+    public interface IService
+    {
+        ServiceConfiguration configuration { get; }
+    }
+}

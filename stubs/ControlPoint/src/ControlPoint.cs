@@ -1,0 +1,137 @@
+// Stand-in of the UPnP control point: the devices of the simulated house (house.json) are found at once; no network traffic.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+namespace CyreTro.Net.ControlPoint
+{
+    public interface ICpDevice
+    {
+        string Udn();
+        void AddRef();
+        void RemoveRef();
+    }
+
+    /// <summary>A simulated device: its udn, location, services ("Product", "ContentDirectory", ...) and its entry of house.json.</summary>
+    public class CpDevice : ICpDevice
+    {
+        private int iRefCount = 1;
+
+        public CpDevice(JsonElement aData)
+        {
+            Data = aData;
+            Services = aData.GetProperty("services").EnumerateArray().Select(s => s.GetString()).ToArray();
+        }
+
+        public JsonElement Data { get; }
+        public string[] Services { get; }
+        public string Location => "http://127.0.0.1/sim/" + Udn() + "/device.xml";
+        public string Udn() => Data.GetProperty("udn").GetString();
+        public void AddRef() => System.Threading.Interlocked.Increment(ref iRefCount);
+        public void RemoveRef() => System.Threading.Interlocked.Decrement(ref iRefCount);
+        public bool HasService(string aType) => Services.Contains(aType);
+    }
+
+    /// <summary>The simulated house as read from house.json beside the assembly.</summary>
+    public static class SimulatedHouse
+    {
+        private static readonly Lazy<CpDevice[]> iDevices = new Lazy<CpDevice[]>(() =>
+        {
+            var path = Path.Combine(AppContext.BaseDirectory, "house.json");
+            using (var doc = JsonDocument.Parse(File.ReadAllText(path)))
+            {
+                return doc.RootElement.GetProperty("devices").EnumerateArray().Select(d => new CpDevice(d.Clone())).ToArray();
+            }
+        });
+
+        public static IReadOnlyList<CpDevice> Devices => iDevices.Value;
+    }
+
+    public abstract class CpDeviceList : IDisposable
+    {
+        public delegate void ChangeHandler(CpDeviceList aList, ICpDevice aDevice);
+
+        public abstract void Dispose();
+    }
+
+    public abstract class CpDeviceListUpnp : CpDeviceList
+    {
+        private readonly ChangeHandler iAdded;
+        private readonly Dictionary<string, CpDevice> iListed = new Dictionary<string, CpDevice>();
+        private bool iDisposed;
+
+        protected CpDeviceListUpnp(ChangeHandler aAdded, ChangeHandler aRemoved)
+        {
+            iAdded = aAdded;
+            Refresh();
+        }
+
+        protected abstract bool Matches(CpDevice aDevice);
+
+        /// <summary>Reports each matching device of the house not yet listed.</summary>
+        public void Refresh()
+        {
+            foreach (var device in SimulatedHouse.Devices.Where(Matches))
+            {
+                Add(device);
+            }
+        }
+
+        /// <summary>A device location (device.xml uri) of the house adds that device; any other is refused.</summary>
+        public bool TryAdd(string aLocation)
+        {
+            var device = SimulatedHouse.Devices.FirstOrDefault(d => d.Location == aLocation && Matches(d));
+            return device != null && Add(device);
+        }
+
+        private bool Add(CpDevice aDevice)
+        {
+            lock (iListed)
+            {
+                if (iDisposed || iListed.ContainsKey(aDevice.Udn()))
+                {
+                    return false;
+                }
+                iListed.Add(aDevice.Udn(), aDevice);
+            }
+            iAdded(this, aDevice);
+            return true;
+        }
+
+        /// <summary>Stops reporting; the simulated devices never leave, so nothing is reported removed.</summary>
+        public override void Dispose()
+        {
+            lock (iListed)
+            {
+                iDisposed = true;
+            }
+        }
+    }
+
+    public class CpDeviceListUpnpAll : CpDeviceListUpnp
+    {
+        public CpDeviceListUpnpAll(ChangeHandler aAdded, ChangeHandler aRemoved)
+            : base(aAdded, aRemoved)
+        {
+        }
+
+        protected override bool Matches(CpDevice aDevice) => true;
+    }
+}
+
+namespace CyreTro.Net.ControlPoint
+{
+    /// <summary>A service action the device refused, with the device's error code and description.</summary>
+    public class ProxyError : System.Exception
+    {
+        public ProxyError(uint aCode, string aDescription)
+            : base(aDescription)
+        {
+            Code = aCode;
+        }
+
+        public uint Code { get; }
+    }
+}

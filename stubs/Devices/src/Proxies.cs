@@ -1,0 +1,173 @@
+// Stand-in of the device services: each proxy hands the app's commands to the simulated player and reports its state.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using CyreTro.Os.App;
+
+namespace Devices
+{
+    internal abstract class Proxy : IProxy, IDisposable
+    {
+        protected readonly Player iPlayer;
+
+        protected Proxy(Player aPlayer)
+        {
+            iPlayer = aPlayer;
+        }
+
+        public IDevice Device => iPlayer;
+        public virtual void Dispose() { }
+    }
+
+    internal class ProxyPlaylist : Proxy, IProxyPlaylist
+    {
+        public ProxyPlaylist(Player aPlayer) : base(aPlayer) { }
+
+        public string ProtocolInfo => "http-get:*:audio/x-flac:*,http-get:*:audio/mpeg:*";
+        public IWatchable<IWatchableSnapshot<IMediaPreset>> Snapshot => iPlayer.PlaylistSnapshot;
+        public IWatchable<uint> Id => iPlayer.PlaylistId;
+        public IWatchable<int> InfoCurrentIndex => iPlayer.InfoCurrentIndex;
+        public IWatchable<IInfoMetadata> InfoNext => iPlayer.InfoNext;
+        public IWatchable<string> TransportState => iPlayer.PlaylistTransport;
+        public IWatchable<bool> Repeat => iPlayer.Repeat;
+        public IWatchable<bool> Shuffle => iPlayer.Shuffle;
+        public uint TracksMax => iPlayer.TracksMax;
+
+        public Task Play() => Transport(CyreTro.Os.App.TransportState.kPlaying);
+        public Task Pause() => Transport(CyreTro.Os.App.TransportState.kPaused);
+        public Task Stop() => Transport(CyreTro.Os.App.TransportState.kStopped);
+        public Task Previous() => iPlayer.Run(() => iPlayer.Skip(-1));
+        public Task Next() => iPlayer.Run(() => iPlayer.Skip(1));
+        public Task SeekSecondAbsolute(uint aValue) => iPlayer.Run(() => iPlayer.Seek(aValue));
+        public Task SeekSecondRelative(int aValue) => iPlayer.Run(() => iPlayer.Seek(iPlayer.Seconds.Value + (long)aValue));
+        public Task SetRepeat(bool aValue) => iPlayer.Run(() => iPlayer.Repeat.Update(aValue));
+        public Task SetShuffle(bool aValue) => iPlayer.Run(() => iPlayer.Shuffle.Update(aValue));
+
+        public Task<IMediaPresetIdentifier> Insert(IMediaPresetIdentifier aAfterId, string aUri, IMediaMetadata aMetadata, bool aPlay)
+            => iPlayer.Run(() => iPlayer.Insert(iPlayer.IndexOf(aAfterId) + 1, aUri, aMetadata, aPlay));
+        public Task<IMediaPresetIdentifier> InsertNext(string aUri, IMediaMetadata aMetadata, bool aPlay)
+            => iPlayer.Run(() => iPlayer.Insert(iPlayer.CurrentIndex + 1, aUri, aMetadata, aPlay));
+        public Task<IMediaPresetIdentifier> InsertEnd(string aUri, IMediaMetadata aMetadata, bool aPlay)
+            => iPlayer.Run(() => iPlayer.Insert(iPlayer.TrackCount, aUri, aMetadata, aPlay));
+        public Task Delete(IMediaPresetIdentifier aId) => iPlayer.Run(() => iPlayer.Delete(aId));
+        public Task DeleteAll() => iPlayer.Run(() => iPlayer.DeleteAll());
+
+        private Task Transport(string aState) => iPlayer.Run(() => iPlayer.SetTransport(iPlayer.PlaylistTransport, aState, SourceExtensions.kSourceTypePlaylist));
+    }
+
+    internal class ProxyRadio : Proxy, IProxyRadio
+    {
+        public ProxyRadio(Player aPlayer) : base(aPlayer) { }
+
+        public IWatchable<IWatchableSnapshot<IMediaPreset>> Snapshot => iPlayer.RadioSnapshot;
+        public IWatchable<string> TransportState => iPlayer.RadioTransport;
+
+        public Task Play() => Transport(CyreTro.Os.App.TransportState.kPlaying);
+        public Task Pause() => Transport(CyreTro.Os.App.TransportState.kPaused);
+        public Task Stop() => Transport(CyreTro.Os.App.TransportState.kStopped);
+        public Task SeekSecondAbsolute(uint aValue) => iPlayer.Run(() => iPlayer.Seek(aValue));
+        public Task SeekSecondRelative(int aValue) => iPlayer.Run(() => iPlayer.Seek(iPlayer.Seconds.Value + (long)aValue));
+
+        private Task Transport(string aState) => iPlayer.Run(() => iPlayer.SetTransport(iPlayer.RadioTransport, aState, SourceExtensions.kSourceTypeRadio));
+    }
+
+    internal class ProxyReceiver : Proxy, IProxyReceiver
+    {
+        public ProxyReceiver(Player aPlayer) : base(aPlayer) { }
+
+        public string ProtocolInfo => "ohz:*:*:*,ohm:*:*:*,ohu:*.*.*";
+        public IWatchable<IInfoMetadata> Metadata => iPlayer.Metadata;
+        public IWatchable<string> TransportState => iPlayer.ReceiverTransport;
+
+        public Task Play() => iPlayer.Run(() => iPlayer.Refresh());
+        public Task Play(ISenderMetadata aMetadata) => iPlayer.Run(() => iPlayer.Listen(aMetadata));
+        public Task Stop() => iPlayer.Run(() => iPlayer.Disconnect());
+        public Task Disconnect() => iPlayer.Run(() => iPlayer.Disconnect());
+    }
+
+    internal class ProxySender : Proxy, IProxySender
+    {
+        public ProxySender(Player aPlayer) : base(aPlayer) { }
+
+        public IWatchable<ISenderMetadata> Metadata => iPlayer.SenderMetadata;
+    }
+
+    internal class ProxyInfo : Proxy, IProxyInfo
+    {
+        public ProxyInfo(Player aPlayer) : base(aPlayer) { }
+
+        public IWatchable<IInfoDetails> Details => iPlayer.Details;
+    }
+
+    internal class ProxyPins : Proxy, IProxyPins
+    {
+        public ProxyPins(Player aPlayer) : base(aPlayer)
+        {
+            AccountMaxCount = new Watchable<uint>(aPlayer.Network, "AccountMaxCount", 0);
+            AccountPinCountSparse = new Watchable<uint>(aPlayer.Network, "AccountPinCountSparse", 0);
+            AccountPinsEnabled = new Watchable<bool>(aPlayer.Network, "AccountPinsEnabled", false);
+            CloudConnected = new Watchable<bool>(aPlayer.Network, "CloudConnected", false);
+        }
+
+        public IReadOnlyCollection<string> SupportedModes => new[] { "radio", "playlist" };
+        public uint DeviceMaxCount => iPlayer.PinsMax;
+        public IWatchable<uint> AccountMaxCount { get; }
+        public IWatchable<uint> DevicePinCountSparse => iPlayer.DevicePinCount;
+        public IWatchable<uint> AccountPinCountSparse { get; }
+        public IWatchable<bool> AccountPinsEnabled { get; }
+        public IWatchable<bool> CloudConnected { get; }
+        public IWatchable<IWatchableSnapshot<IMediaPreset>> Snapshot => iPlayer.PinsSnapshot;
+        public IWatchable<IWatchableSnapshot<IMediaPreset>> SnapshotSparse => iPlayer.PinsSnapshotSparse;
+
+        public Task Delete(uint aId) => iPlayer.Run(() => iPlayer.DeletePin(aId));
+        public Task Swap(uint aIndex1, uint aId1, uint aIndex2, uint aId2) => iPlayer.Run(() => iPlayer.SwapPins(aIndex1, aIndex2));
+        public Task Set(uint aIndex, string aMode, string aType, string aUri, string aTitle, string aDescription, bool aShuffle, string aArtworkUri)
+            => iPlayer.Run(() => iPlayer.SetPin(aIndex, aMode, aType, aUri, aTitle, aArtworkUri));
+    }
+
+    internal class ProxyProduct : Proxy, IProxyProduct
+    {
+        public ProxyProduct(Player aPlayer) : base(aPlayer)
+        {
+            Room = new Watchable<string>(aPlayer.Network, "Room", aPlayer.Name);
+            Name = new Watchable<string>(aPlayer.Network, "Name", aPlayer.ProductName);
+        }
+
+        public IWatchable<string> Room { get; }
+        public IWatchable<string> Name { get; }
+        public string ModelName => iPlayer.ModelName;
+        public string ProductImageUri => iPlayer.ProductImageUri;
+        public string ProductHiresImageUri => iPlayer.ProductHiresImageUri;
+        public IWatchable<IEnumerable<ITopologySource>> Sources => iPlayer.Sources;
+    }
+
+    internal class ProxyConfigApp : Proxy, IProxyConfigApp
+    {
+        public ProxyConfigApp(Player aPlayer) : base(aPlayer) { }
+
+        public Task<(bool, string)> TryGetValue(string aKey) => iPlayer.Run(() => (iPlayer.Config.TryGetValue(aKey, out var value), value));
+        public Task ResetAll() => iPlayer.Run(() => iPlayer.ResetConfig());
+        public Task<IEnumerable<IConfigAppKey>> GetKeys() => Task.FromResult<IEnumerable<IConfigAppKey>>(iPlayer.ConfigKeys);
+        public Task SetValue(string aKey, string aValue) => iPlayer.Run(() => iPlayer.Config[aKey] = aValue);
+    }
+
+    internal class ProxyDebug : Proxy, IProxyDebug
+    {
+        public ProxyDebug(Player aPlayer) : base(aPlayer) { }
+
+        // The simulated device has no log to send.
+        public Task SendLog(string aData) => Task.CompletedTask;
+    }
+
+    internal class ProxyCloud : Proxy, IProxyCloud
+    {
+        public ProxyCloud(Player aPlayer) : base(aPlayer)
+        {
+            AccountId = new Watchable<string>(aPlayer.Network, "AccountId", string.Empty);
+            AssociationStatus = new Watchable<string>(aPlayer.Network, "AssociationStatus", "NotAssociated");
+        }
+
+        public IWatchable<string> AccountId { get; }
+        public IWatchable<string> AssociationStatus { get; }
+    }
+}

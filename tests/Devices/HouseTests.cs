@@ -1,0 +1,139 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CyreTro.Net.ControlPoint;
+using CyreTro.Os.App;
+using CyreTro.Os.Support;
+using Tests.EndpointSupport;
+using Xunit;
+
+namespace Tests.Devices
+{
+    /// <summary>The app's topology and 017's watchers and controllers on the simulated house, found through 019's InjectorAll.</summary>
+    public class HouseTests : IDisposable
+    {
+        private readonly meldaTo.Log iLog = new meldaTo.Log();
+        private readonly TestThread iThread = new TestThread();
+        private readonly TopologyNetwork iNetwork;
+        private readonly StandardHouse iHouse;
+        private readonly InjectorAll iInjector;
+        private readonly InjectorAllWatcherService iProducts;
+
+        public HouseTests()
+        {
+            iNetwork = new TopologyNetwork(iThread, 100, iLog);
+            var topology = new Topology6(new Topology5(new Topology4(new Topology3(new Topology2(new Topology1(iNetwork, iLog), iLog), iLog), iLog), iLog), iLog);
+            iHouse = new StandardHouse(iNetwork, topology.Rooms, iLog);
+            iInjector = new InjectorAll(iLog, false);
+            iProducts = new InjectorAllWatcherService("av.cyretro.org", "Product", 1, iLog, iNetwork.Add, iNetwork.Remove);
+            iInjector.AddWatcher(iProducts);
+            WaitFor(() => iHouse.Rooms.Values.Count() == 2);
+        }
+
+        public void Dispose()
+        {
+            iInjector.RemoveWatcher(iProducts);
+            iInjector.Dispose();
+            iHouse.Dispose();
+            iNetwork.Dispose();
+            iThread.Dispose();
+        }
+
+        private T On<T>(Func<T> aFunction)
+        {
+            T result = default;
+            iThread.Execute(() => result = aFunction());
+            return result;
+        }
+
+        private void WaitFor(Func<bool> aCondition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!On(aCondition))
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(5), "timed out");
+                Thread.Sleep(10);
+            }
+        }
+
+        private IStandardRoom Room(string aName) => iHouse.Rooms.Values.Single(r => r.Name == aName);
+
+        private IMediaDatum Track(string aTitle)
+        {
+            var tags = new TagManager();
+            var datum = new MediaDatum("id-" + aTitle);
+            datum.Add(tags.Audio.Title, aTitle);
+            datum.Add(tags.Audio.Uri, "http://127.0.0.1/music/" + aTitle + ".flac");
+            return datum;
+        }
+
+        private string[] Titles(IWatchable<IWatchableSnapshot<IMediaPreset>> aSnapshot)
+        {
+            var read = new TaskCompletionSource<string[]>();
+            iThread.Execute(() => aSnapshot.Value.Read(0, aSnapshot.Value.Total, CancellationToken.None,
+                f => read.SetResult(f.Data.Select(p => p[new TagManager().Audio.Title].Value).ToArray())));
+            return read.Task.Result;
+        }
+
+        [Fact]
+        public void HouseListsTheSimulatedRoomsByName()
+        {
+            Assert.Equal(new[] { "Kitchen", "Lounge" }, On(() => iHouse.Rooms.Values.Select(r => r.Name).ToArray()));
+        }
+
+        [Fact]
+        public async Task VolumeSetThroughTheRoomsControllerIsReportedBack()
+        {
+            var volume = On(() => Room("Lounge").CreateZoneVolumeControllerProvider().MasterVolumeController.Value);
+            uint reported = 0;
+            using (On(() => volume.Volume.CreateWatcher(v => reported = v)))
+            {
+                await volume.SetVolume(45);
+                WaitFor(() => reported == 45);
+            }
+        }
+
+        [Fact]
+        public async Task TracksInsertedThroughThePlaylistWriterFillThePlaylistInOrder()
+        {
+            var room = On(() => Room("Lounge"));
+            using (var music = On(() => new StandardRoomWatcherMusic(room, iLog)))
+            using (var controller = On(() => room.CreateController()))
+            {
+                WaitFor(() => music.Enabled.Value);
+
+                await music.PlaylistWriter.Play(new[] { "one", "two", "three" }.Select(Track));
+
+                WaitFor(() => music.Snapshot.Value.Total == 3);
+                Assert.Equal(new[] { "one", "two", "three" }, Titles(music.Snapshot));
+                WaitFor(() => controller.TransportState.Value == TransportState.kPlaying);
+            }
+        }
+
+        [Fact]
+        public async Task GroupedReceiverFollowsTheSender()
+        {
+            var lounge = On(() => Room("Lounge"));
+            var kitchen = On(() => Room("Kitchen"));
+            using (var music = On(() => new StandardRoomWatcherMusic(lounge, iLog)))
+            using (var loungeController = On(() => lounge.CreateController()))
+            using (var kitchenController = On(() => kitchen.CreateController()))
+            {
+                WaitFor(() => music.Enabled.Value);
+                await music.PlaylistWriter.Play(Track("shared"));
+
+                kitchen.GroupWith(lounge);
+
+                WaitFor(() => kitchen.ZoneReceiver.Value.ZoneSender?.Room == lounge && iHouse.HasMultiroom.Value);
+                Assert.Equal(new[] { kitchen }, On(() => lounge.ZoneSender.Value.Listeners.Values.ToArray()));
+                WaitFor(() => kitchenController.TransportState.Value == TransportState.kPlaying);
+
+                On(() => { loungeController.Pause(); return true; });
+
+                WaitFor(() => kitchenController.TransportState.Value == TransportState.kPaused);
+            }
+        }
+    }
+}
