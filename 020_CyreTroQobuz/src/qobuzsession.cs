@@ -34,7 +34,7 @@ namespace CyreTro.Qobuz
 
             // Only one retry is made. If it fails, retry.Wait() throws, and the returned task
             // faults with that exception.
-            return iRestApi.Execute<T>(aRequest, aCancellationToken, isFinal:true).ContinueWith(aTask =>
+            return iRestApi.Execute<T>(aRequest, aCancellationToken, checkResponseStatus:true).ContinueWith(aTask =>
             {
                 if (aTask.IsFaulted)
                 {
@@ -45,7 +45,7 @@ namespace CyreTro.Qobuz
                         // Repeat previous call after re-authenticating
                         ReAuthenticate(aCancellationToken);
                         this.AppendParameters(aRequest);
-                        var retry = iRestApi.Execute<T>(aRequest, aCancellationToken, isFinal:true);
+                        var retry = iRestApi.Execute<T>(aRequest, aCancellationToken, checkResponseStatus:true);
                         retry.Wait();
                         return retry.Result;
                     }
@@ -67,7 +67,7 @@ namespace CyreTro.Qobuz
         {
             AppendParameters(aRequest);
 
-            return iRestApi.Execute(aRequest, aCancellationToken, isFinal:true).ContinueWith(aTask =>
+            return iRestApi.Execute(aRequest, aCancellationToken, checkResponseStatus:true).ContinueWith(aTask =>
             {
                 if (aTask.IsFaulted)
                 {
@@ -77,7 +77,7 @@ namespace CyreTro.Qobuz
                     {
                         ReAuthenticate(aCancellationToken);
                         AppendParameters(aRequest);
-                        var retry = iRestApi.Execute(aRequest, aCancellationToken, isFinal:true);
+                        var retry = iRestApi.Execute(aRequest, aCancellationToken, checkResponseStatus:true);
                         retry.Wait();
                         return retry.Result;
                     }
@@ -97,7 +97,7 @@ namespace CyreTro.Qobuz
         {
             AppendParameters(request);
 
-            return iRestApi.ExecuteRaw(request, cancellationToken, isFinal:true).ContinueWith(aTask =>
+            return iRestApi.ExecuteRaw(request, cancellationToken, checkResponseStatus:true).ContinueWith(aTask =>
             {
                 if (aTask.IsFaulted)
                 {
@@ -107,7 +107,7 @@ namespace CyreTro.Qobuz
                     {
                         ReAuthenticate(cancellationToken);
                         AppendParameters(request);
-                        var retry = iRestApi.ExecuteRaw(request, cancellationToken, isFinal:true);
+                        var retry = iRestApi.ExecuteRaw(request, cancellationToken, checkResponseStatus:true);
                         retry.Wait();
                         return retry.Result;
                     }

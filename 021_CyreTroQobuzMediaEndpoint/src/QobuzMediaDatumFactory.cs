@@ -211,7 +211,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             {
                 mediaDatum.AddArtistIdTag(
                     track?.Performer?.Id.ToString(),
-                    overwrite: true);
+                    shouldSplit: true);
             }
 
             if (track?.Performer?.Name != null)
@@ -392,7 +392,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 string name = album.Artist?.Name?.ToLowerInvariant().Trim();
                 if (!string.IsNullOrEmpty(album.Artist?.Id) && name != "various artists")
                 {
-                    container.AddArtistIdTag(album.Artist.Id, overwrite: true);
+                    container.AddArtistIdTag(album.Artist.Id, shouldSplit: true);
                 }
             }
 
@@ -748,7 +748,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             {
                 request = requestFactory.GetPressAwardsByGenre(genre);
             }
-            else if (type.Contains(tagManager.Browse.Artists) || pathValue == EDatumType.artist.ToString())
+            else if (type.Contains(tagManager.Browse.Artists) || pathValue == EDatumType.Artist.ToString())
             {
                 request = requestFactory.GetFeaturedArtistsByGenre(genre);
                 responseType = EPinResponseType.Artists;

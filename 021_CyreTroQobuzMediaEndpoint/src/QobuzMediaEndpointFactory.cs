@@ -2,14 +2,10 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Av.MediaEndpointDevice.Support;
 
 using meldaTo;
-using ohQobuz;
-using lorbeTor.App;
 
 using CyreTro.MediaEndpoint.Support;
-using CyreTro.Net.Core;
 using CyreTro.Os.App;
 using CyreTro.Qobuz.Client;
 

@@ -93,10 +93,10 @@ namespace CyreTro.Qobuz.MediaEndpoint
             // 2 at a time with 330 ms between chunks.
             sortingLoadingPolicy = new CachedItemLoadingPolicy<IMediaDatum>(
                 new ThrottledChunkedLoadingPolicy<IMediaDatum>(
-                    aThread: aWatchableThread,
-                    aChunkSize: 500,
-                    aParallelizationLimit: 2, // Qobuz allows a max of 5, parallilizing actually starts to give a decent speedup at 3
-                    aDelayBetweenChunks: kDelayBetwenRequests)
+                    thread: aWatchableThread,
+                    maxChunkSize: 500,
+                    maxParallelRequests: 2, // Qobuz allows a max of 5, parallilizing actually starts to give a decent speedup at 3
+                    delayBetweenRequests: kDelayBetwenRequests)
             );
 
             snapshotAdapter = null;
@@ -141,11 +141,11 @@ namespace CyreTro.Qobuz.MediaEndpoint
             if (snapshotAdapter?.Snapshot.Total <= kMaxItemCountForSortingAndFiltering)
             {
                 capabilities = new List<EMediaEndpointSessionCapabilities>(2)
-                    { EMediaEndpointSessionCapabilities.eFiltering };
+                    { EMediaEndpointSessionCapabilities.Filter };
 
                 // Sorting is offered only when the adapter has options; snapshots built by
                 // CreateSnapshotCallback pass none.
-                if (SortingOptions.Count > 0) capabilities.Add(EMediaEndpointSessionCapabilities.eSorting);
+                if (SortingOptions.Count > 0) capabilities.Add(EMediaEndpointSessionCapabilities.Sort);
             }
 
             return capabilities
@@ -365,7 +365,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
         {
             switch (type)
             {
-                case EFetchByIdType.eArtist:
+                case EFetchByIdType.EFetchByIdArtist:
                     return iQobuzClientFactory.ArtistClient
                         .GetArtist(id, iCancellationToken)
                         .ContinueWith(artistTask =>
@@ -376,7 +376,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                                 throw artistTask.Exception.GetBaseException();
                             return iFactory.CreateArtist(null, artistTask.Result);
                         }, iCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
-                case EFetchByIdType.eAlbum:
+                case EFetchByIdType.EFetchByIdAlbum:
                     return iQobuzClientFactory.AlbumClient
                         .GetAlbum(id, iCancellationToken)
                         .ContinueWith(albumTask =>
@@ -403,7 +403,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
 
             var token = RefreshCancellationToken();
 
-            if (iFactory.Support.GetDatumType(aDatum) == EDatumType.eContainer)
+            if (iFactory.Support.GetDatumType(aDatum) == EDatumType.Container)
             {
                 BrowseContainer(aDatum, token, aCallback);
             }
@@ -581,7 +581,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                          artwork,
                          new[] { iTagManager.Container.Title, iTagManager.Audio.Album },
                          null, null),
-                        iFactory.CreateContainer(aDatum, kLevel2, EDatumType.eArtist.ToString(),
+                        iFactory.CreateContainer(aDatum, kLevel2, EDatumType.Artist.ToString(),
                          iLocalisation.ArtistTab,
                          artwork,
                          new[] { iTagManager.Container.Title, iTagManager.Audio.Artist },
@@ -647,7 +647,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
         private void CreateArtistContainers(IMediaDatum aDatum, CancellationToken token, Action aCallback)
         {
             string artwork = aDatum[iTagManager.Container.Artwork]?.Value;
-            var artistKeyName = iFactory.Support.IdKeyName(EDatumType.eArtist);
+            var artistKeyName = iFactory.Support.IdKeyName(EDatumType.Artist);
             // May be null if the datum lacks the artist id key; BrowseArtistContainer then fails
             // in uint.Parse when an entry is opened.
             var artistId = iFactory.Support.Search(aDatum, artistKeyName);
@@ -856,7 +856,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                     aCancellationToken: token,
                     aCallback: CreateSnapshotCallback(aCallback));
             }
-            else if (leafType == EDatumType.eArtist.ToString())
+            else if (leafType == EDatumType.Artist.ToString())
             {
                 var tags = new[] { iTagManager.Audio.Artist };
                 CreateSnapshot<IArtist>(
@@ -1072,12 +1072,12 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 aSnapshotFn: () => {
                     var items = new List<IMediaDatum>
                     {
-                        iFactory.CreateContainer(aDatum, kLevel2, EDatumType.eAlbum.ToString(),
+                        iFactory.CreateContainer(aDatum, kLevel2, EDatumType.Album.ToString(),
                          iLocalisation.AlbumTab,
                          artwork,
                          new[] { iTagManager.Container.Title, iTagManager.Audio.Album, iTagManager.Browse.Sortable },
                          null, null),
-                        iFactory.CreateContainer(aDatum, kLevel2, EDatumType.eTrack.ToString(),
+                        iFactory.CreateContainer(aDatum, kLevel2, EDatumType.Track.ToString(),
                          iLocalisation.TrackTab,
                          artwork,
                          new[] { iTagManager.Container.Title, iTagManager.Audio.Track, iTagManager.Browse.Sortable},
@@ -1261,15 +1261,15 @@ namespace CyreTro.Qobuz.MediaEndpoint
             {
                 iWatchableThread.Assert();
                 snapshotAdapter = new ModifiableSnapshotAdapter(
-                    aOnSortedOrFilteredCallback: () => iWatchableThread.ScheduleWhenNotDisposed(iDisposeHandler, aCallback),
-                    aOnErrorCallback: OnError,
-                    aSnapshot: aSnapshot,
-                    aThread: iWatchableThread,
-                    aTagManager: iTagManager,
-                    aCancellationToken: iCancellationTokenSource.Token,
-                    aLoadingPolicy: sortingLoadingPolicy,
-                    aSortOptions: sortOptions,
-                    aDefaultSortOrder: defaultSortOrder);
+                    onSnapshotChanged: () => iWatchableThread.ScheduleWhenNotDisposed(iDisposeHandler, aCallback),
+                    onSnapshotError: OnError,
+                    snapshot: aSnapshot,
+                    thread: iWatchableThread,
+                    tagManager: iTagManager,
+                    token: iCancellationTokenSource.Token,
+                    defaultLoadingPolicy: sortingLoadingPolicy,
+                    sortOptions: sortOptions,
+                    defaultSortOrder: defaultSortOrder);
             };
         }
 

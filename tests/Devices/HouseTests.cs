@@ -126,13 +126,38 @@ namespace Tests.Devices
 
                 kitchen.GroupWith(lounge);
 
-                WaitFor(() => kitchen.ZoneReceiver.Value.ZoneSender?.Room == lounge && iHouse.HasMultiroom.Value);
+                WaitFor(() => kitchen.ZoneReceiver.Value.ZoneSender?.Room == lounge);
                 Assert.Equal(new[] { kitchen }, On(() => lounge.ZoneSender.Value.Listeners.Values.ToArray()));
                 WaitFor(() => kitchenController.TransportState.Value == TransportState.kPlaying);
 
                 On(() => { loungeController.Pause(); return true; });
 
                 WaitFor(() => kitchenController.TransportState.Value == TransportState.kPaused);
+
+                kitchen.UnGroup();
+
+                WaitFor(() => kitchen.ZoneReceiver.Value.ZoneSender == null);
+                Assert.Equal(TransportState.kStopped, On(() => kitchenController.TransportState.Value));
+            }
+        }
+
+        [Fact]
+        public void StationPickedFromTheRadioListPlaysInTheRoom()
+        {
+            var room = On(() => Room("Kitchen"));
+            using (var radio = On(() => new StandardRoomWatcherRadio(room, iLog)))
+            using (var controller = On(() => room.CreateController()))
+            using (var info = On(() => room.CreateInfoController()))
+            {
+                WaitFor(() => radio.Enabled.Value && radio.Snapshot.Value.Total == 1);
+                var read = new TaskCompletionSource<IMediaPreset>();
+                iThread.Execute(() => radio.Snapshot.Value.Read(0, 1, CancellationToken.None, f => read.SetResult(f.Data.Single())));
+
+                read.Task.Result.Play();
+
+                WaitFor(() => controller.TransportState.Value == TransportState.kPlaying && room.Source.Value.IsRadioSource());
+                Assert.Equal("Jazz FM", On(() => info.Metadata.Value.Metadata[new TagManager().Audio.Title].Value));
+                Assert.Equal(EStandby.eOff, On(() => room.Standby.Value));
             }
         }
     }

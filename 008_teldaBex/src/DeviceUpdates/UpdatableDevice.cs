@@ -117,7 +117,7 @@ namespace teldaBex.DeviceUpdates
 
                 // The continuation clears the worker under the lock so a new update can start. A
                 // cancelled run is reported as Timeout instead of throwing on t.Result.
-                return Task.Run(updateAction, CancellationToken).Unwrap().ContinueWith(t =>
+                return Task.Run(updateAction, CancellationToken).ContinueWith(t =>
                 {
                     lock (LockObject)
                     {

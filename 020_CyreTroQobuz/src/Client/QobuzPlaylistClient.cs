@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using CyreTro.MediaEndpoint.Support;
-using CyreTro.Os.Platform.Collections;
 using Newtonsoft.Json;
 using CyreTro.Os.App;
 

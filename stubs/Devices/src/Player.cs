@@ -55,8 +55,7 @@ namespace Devices
             iStations = data.GetProperty("radio").EnumerateArray().Select(s => Station(s)).ToList();
             foreach (var pin in data.GetProperty("pins").EnumerateArray())
             {
-                iPins[(uint)iPins.Count] = new Entry(++iNextId, pin.GetProperty("uri").GetString(), Meta.Of(pin.GetProperty("title").GetString(), pin.GetProperty("uri").GetString()))
-                    { Mode = pin.GetProperty("mode").GetString(), Type = pin.GetProperty("type").GetString() };
+                SetPin((uint)iPins.Count, pin.GetProperty("mode").GetString(), pin.GetProperty("type").GetString(), pin.GetProperty("uri").GetString(), pin.GetProperty("title").GetString(), null, false);
             }
 
             Sources = new Watchable<IEnumerable<ITopologySource>>(aNetwork, "Sources", sources);
@@ -186,12 +185,7 @@ namespace Devices
         });
 
         /// <summary>Tunes the radio source to the uri and plays it.</summary>
-        public Task Play(string aUri, IMediaDatum aDatum) => Run(() =>
-        {
-            iChannel = new Entry(++iNextId, aUri, aDatum);
-            Select(SourceOf(SourceExtensions.kSourceTypeRadio));
-            RadioTransport.Update(TransportState.kPlaying);
-        });
+        public Task Play(string aUri, IMediaDatum aDatum) => Run(() => PlayStation(new Entry(++iNextId, aUri, aDatum)));
 
         /// <summary>Replaces the playlist with the mix and plays it.</summary>
         public Task PlayMix(string aUri) => Run(() =>
@@ -217,7 +211,7 @@ namespace Devices
             });
         }
 
-        protected virtual IProxy CreateProxy(Type aType)
+        private IProxy CreateProxy(Type aType)
         {
             if (aType == typeof(IProxyPlaylist)) return new ProxyPlaylist(this);
             if (aType == typeof(IProxyRadio)) return new ProxyRadio(this);
@@ -387,10 +381,15 @@ namespace Devices
         }
 
         // Pins: a sparse list of DeviceMaxCount slots.
-        public void SetPin(uint aIndex, string aMode, string aType, string aUri, string aTitle, string aArtworkUri)
+        public void SetPin(uint aIndex, string aMode, string aType, string aUri, string aTitle, string aArtworkUri, bool aShuffle)
         {
-            iPins[aIndex] = new Entry(++iNextId, aUri, Meta.Of(aTitle, aUri, aArtworkUri)) { Mode = aMode, Type = aType };
-            Refresh();
+            var metadata = (MediaMetadata)Meta.Of(aTitle, aUri, aArtworkUri);
+            metadata.Add(Meta.Tags.Pins.Mode, aMode);
+            metadata.Add(Meta.Tags.Pins.Type, aType);
+            metadata.Add(Meta.Tags.Pins.Uri, aUri);
+            metadata.Add(Meta.Tags.Pins.Title, aTitle);
+            metadata.Add(Meta.Tags.Pins.Shuffle, aShuffle.ToString());
+            iPins[aIndex] = new Entry(++iNextId, aUri, metadata);
         }
 
         public void DeletePin(uint aId)
@@ -415,7 +414,7 @@ namespace Devices
 
         public void PlayPin(Entry aPin)
         {
-            if (aPin.Mode == "radio")
+            if (aPin.Metadata[Meta.Tags.Pins.Type].Value.ToLowerInvariant() == "station")
             {
                 PlayStation(new Entry(++iNextId, aPin.Uri, aPin.Metadata));
             }

@@ -109,7 +109,7 @@ namespace Devices
             CloudConnected = new Watchable<bool>(aPlayer.Network, "CloudConnected", false);
         }
 
-        public IReadOnlyCollection<string> SupportedModes => new[] { "radio", "playlist" };
+        public IReadOnlyCollection<string> SupportedModes => new[] { "source", "transport", "tunein" };
         public uint DeviceMaxCount => iPlayer.PinsMax;
         public IWatchable<uint> AccountMaxCount { get; }
         public IWatchable<uint> DevicePinCountSparse => iPlayer.DevicePinCount;
@@ -122,7 +122,7 @@ namespace Devices
         public Task Delete(uint aId) => iPlayer.Run(() => iPlayer.DeletePin(aId));
         public Task Swap(uint aIndex1, uint aId1, uint aIndex2, uint aId2) => iPlayer.Run(() => iPlayer.SwapPins(aIndex1, aIndex2));
         public Task Set(uint aIndex, string aMode, string aType, string aUri, string aTitle, string aDescription, bool aShuffle, string aArtworkUri)
-            => iPlayer.Run(() => iPlayer.SetPin(aIndex, aMode, aType, aUri, aTitle, aArtworkUri));
+            => iPlayer.Run(() => { iPlayer.SetPin(aIndex, aMode, aType, aUri, aTitle, aArtworkUri, aShuffle); iPlayer.Refresh(); });
     }
 
     internal class ProxyProduct : Proxy, IProxyProduct

@@ -51,8 +51,6 @@ namespace Devices
         public string Uri { get; }
         public IMediaMetadata Metadata { get; }
         public uint Duration { get; }
-        public string Mode { get; init; }
-        public string Type { get; init; }
     }
 
     internal class Preset : MediaPreset

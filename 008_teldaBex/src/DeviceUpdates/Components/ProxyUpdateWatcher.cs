@@ -1,6 +1,5 @@
 namespace teldaBex.DeviceUpdates.Components
 {
-    using Core;
     using lorbeTor.Topology.Updates;
     using CyreTro.Os.App;
     using System;

@@ -128,19 +128,19 @@ namespace teldaBex.DeviceUpdates.Components
                 // V1 has no per-job message, so this fixed text is sent on every check.
                 this.jobMessageCallback?.Invoke("Updating...");
 
-                if ((executeStatus != null) && (executeStatus.Status == EExecutorStatus.eExecutorStatusError))
+                if ((executeStatus != null) && (executeStatus.Status == EExecutorStatus.Error))
                 {
                     this.log.With(nameof(UpdateProgressWatcher), "CheckStatus").Write("Updater V1 has finished with status error.");
                     this.jobMessageCallback?.Invoke("Update finished with error.");
                     this.Callback(EUpdateStatus.Failure);
                 }
-                else if ((executeStatus != null) && (executeStatus.Status == EExecutorStatus.eExecutorStatusSuccess))
+                else if ((executeStatus != null) && (executeStatus.Status == EExecutorStatus.Success))
                 {
                     this.log.With(nameof(UpdateProgressWatcher), "CheckStatus").Write("Updater V1 has finished with status success!");
                     this.jobMessageCallback?.Invoke("Update finished successfully.");
                     this.Callback(EUpdateStatus.Success);
                 }
-                else if ((softStatus != null) && (softStatus.Status == ESoftwareStatus.eSoftwareStatusUpToDate) && this.succeedIfOnLatest)
+                else if ((softStatus != null) && (softStatus.Status == ESoftwareStatus.No_Updates) && this.succeedIfOnLatest)
                 {
                     this.jobMessageCallback?.Invoke("Update finished successfully.");
                     this.Callback(EUpdateStatus.Success);

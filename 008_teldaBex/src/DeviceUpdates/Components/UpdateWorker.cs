@@ -6,7 +6,6 @@ namespace teldaBex.DeviceUpdates.Components
     using System;
     using System.Threading;
     using System.Threading.Tasks;
-    using Core;
     using lorbeTor.Topology.Updates;
 
     /// <summary>
