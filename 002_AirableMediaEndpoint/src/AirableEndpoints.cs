@@ -8,8 +8,6 @@ using Airable.V1.Objects;
 
 using CyreTro.Os.App;
 using CyreTro.Os.App.Pins;
-using CyreTro.Os.Platform;
-using CyreTro.Os.Platform.Logging;
 using CyreTro.MediaEndpoint;
 using CyreTro.MediaEndpoint.Support;
 
@@ -29,6 +27,8 @@ namespace Airable.MediaEndpoint
     {
         None                    = 0,
         DisableContainerPins    = 1 << 0,
+        RadioOnly               = 1 << 1,
+        RssFeedBrowseSectionAsPageable = 1 << 2,
     }
 
     public interface IAirableMediaDatumFactory

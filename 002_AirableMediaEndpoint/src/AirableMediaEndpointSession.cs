@@ -8,6 +8,7 @@ using Airable.V2.Objects;
 using meldaTo;
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
+using Action = System.Action;
 
 namespace Airable.MediaEndpoint
 {

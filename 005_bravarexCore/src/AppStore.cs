@@ -17,8 +17,6 @@ using bravarex.Core.House;
 using bravarex.Core.NowPlaying;
 using bravarex.Core.NowPlaying.Store;
 using Core.Common.Notifications;
-using Core.Common.Notifications.Store;
-using PeldevioUpdate.Backend;
 using bravarex.Core.ImageLoading;
 using bravarex.Core.Ncsi.Store;
 using bravarex.Core.Queue;

@@ -1,7 +1,6 @@
 using CyreTro.Os.App;
 using System;
 using System.Linq;
-using meldaTo = CyreTro.Os.Log;
 
 namespace StreamingService
 {

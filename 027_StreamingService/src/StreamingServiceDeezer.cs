@@ -1,6 +1,5 @@
 using Airable;
 using Airable.V2.Deezer;
-using meldaTo = CyreTro.Os.Log;
 using CyreTro.Os.App;
 using System;
 using System.Reactive;

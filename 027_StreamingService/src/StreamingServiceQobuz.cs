@@ -1,6 +1,5 @@
 using CyreTro.MediaEndpoint.Support;
-using lorbeTor = CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
+using CyreTro.Os.App;
 using ohHttpClients = CyreTro.Os.App.HttpClients;
 using ohQobuz = CyreTro.Qobuz;
 using ohQobuzMediaEndpoints = CyreTro.Qobuz.MediaEndpoint;
@@ -28,16 +27,16 @@ namespace StreamingService
         /// One tag manager shared by every endpoint and by the section classes below, so section
         /// tags match the tags endpoints use.
         /// </summary>
-        private static readonly lorbeTor.ITagManager tagManager = new lorbeTor.TagManager();
+        private static readonly ITagManager tagManager = new TagManager();
 
         public static IOwnedStreamingService Create(
             meldaTo.ILog log,
-            lorbeTor.IWatchableThread thread,
+            IWatchableThread thread,
             IMediaEndpointPlaylistManager playlistManager,
             OAuth.IOAuthFactory oauthFactory,
             ohHttpClients.IHttpClientFactory httpClientFactory, bool verboseHttpLogging,
             Func<string[], ohQobuzMediaEndpoints.ILocalisation> qobuzLocalisation,
-            IObservable<lorbeTor.IStandardRoom> observableRoom,
+            IObservable<IStandardRoom> observableRoom,
             ILocalisedTextProvider textProvider = null)
         {
             // A fresh verifier is created each time the factory is called, and no verifier is
@@ -53,7 +52,7 @@ namespace StreamingService
             };
 
             // This checker gets its own TagManager instance, not the shared tagManager field.
-            var playlistChecker = new ohQobuzMediaEndpoints.QobuzPlaylistChecker(kServiceId, new lorbeTor.TagManager());
+            var playlistChecker = new ohQobuzMediaEndpoints.QobuzPlaylistChecker(kServiceId, new TagManager());
 
             return new UsernamePasswordBackedStreamingService(
                 log,
@@ -75,14 +74,14 @@ namespace StreamingService
         /// </summary>
         private static void CreateEndpoint(
             meldaTo.ILog log,
-            lorbeTor.IWatchableThread thread,
+            IWatchableThread thread,
             ohHttpClients.IHttpClientFactory httpClientFactory,
             Func<string[], ohQobuzMediaEndpoints.ILocalisation> localisation,
             bool verboseHttpLogging,
-            lorbeTor.IPasswordCredentials credentials,
-            lorbeTor.ICredentialsServiceSubscription subscription,
+            IPasswordCredentials credentials,
+            ICredentialsServiceSubscription subscription,
             CancellationToken cancellationToken,
-            Action<lorbeTor.IProxyMediaEndpoint> successCallback,
+            Action<IProxyMediaEndpoint> successCallback,
             Action<Exception> failureCallback)
         {
             var sessionOptions = new ohQobuz.QobuzSessionOptions(credentials.Data);
@@ -287,17 +286,17 @@ namespace StreamingService
         /// </summary>
         public static class GenresSection
         {
-            public static lorbeTor.ITag Tag { get { return tagManager.Browse.Genres; } }
+            public static ITag Tag { get { return tagManager.Browse.Genres; } }
         }
 
         public static class MyQobuzSection
         {
-            public static lorbeTor.ITag Tag { get { return tagManager.Browse.UserContent; } }
+            public static ITag Tag { get { return tagManager.Browse.UserContent; } }
         }
 
         public static class NewReleasesSection
         {
-            public static lorbeTor.ITag Tag { get { return tagManager.Browse.New; } }
+            public static ITag Tag { get { return tagManager.Browse.New; } }
             /// <summary>
             /// RequestPath is a mutable static field. Assigning it changes the path for every user
             /// of the section.
@@ -307,7 +306,7 @@ namespace StreamingService
 
         public static class QobuzPlaylistsSection
         {
-            public static lorbeTor.ITag Tag { get { return tagManager.Browse.Playlists; } }
+            public static ITag Tag { get { return tagManager.Browse.Playlists; } }
             /// <summary>
             /// Same path as QobuzPicksSection; the two sections differ only by tag.
             /// </summary>
@@ -316,25 +315,25 @@ namespace StreamingService
 
         public static class MostStreamedSection
         {
-            public static lorbeTor.ITag Tag { get { return tagManager.Browse.Popular; } }
+            public static ITag Tag { get { return tagManager.Browse.Popular; } }
             public static string RequestPath = "most-streamed";
         }
 
         public static class BestSellersSection
         {
-            public static lorbeTor.ITag Tag { get { return tagManager.Browse.BestSellers; } }
+            public static ITag Tag { get { return tagManager.Browse.BestSellers; } }
             public static string RequestPath = "best-sellers";
         }
 
         public static class QobuzPicksSection
         {
-            public static lorbeTor.ITag Tag { get { return tagManager.Browse.EditorPicks; } }
+            public static ITag Tag { get { return tagManager.Browse.EditorPicks; } }
             public static string RequestPath = "editor-picks";
         }
 
         public static class PressAwardsSection
         {
-            public static lorbeTor.ITag Tag { get { return tagManager.Browse.Press; } }
+            public static ITag Tag { get { return tagManager.Browse.Press; } }
             public static string RequestPath = "press-awards";
         }
     }

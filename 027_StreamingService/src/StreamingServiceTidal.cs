@@ -6,7 +6,6 @@ using CyreTro.Tidal.MediaEndpoint;
 using StreamingService.OAuth;
 using System;
 using System.Threading;
-using meldaTo = CyreTro.Log;
 
 namespace StreamingService
 {
@@ -35,7 +34,7 @@ namespace StreamingService
         /// tabBasedNavigationStructure are optional and default to English text and the non-tab
         /// layout.
         /// </summary>
-        public static IOwnedStreamingService Create(CyreTro.Log.ILog log, IWatchableThread thread, IMediaEndpointPlaylistManager playlistManager, StreamingService.OAuth.IOAuthFactory oauthFactory, IHttpClientFactory httpClientFactory, bool verboseHttpLogging, Func<string[], ILocalisation> tidalLocalisation, System.IObservable<IStandardRoom> observableRoom, ILocalisedTextProvider textProvider = null, bool tabBasedNavigationStructure = false)
+        public static IOwnedStreamingService Create(meldaTo.ILog log, IWatchableThread thread, IMediaEndpointPlaylistManager playlistManager, StreamingService.OAuth.IOAuthFactory oauthFactory, IHttpClientFactory httpClientFactory, bool verboseHttpLogging, Func<string[], ILocalisation> tidalLocalisation, System.IObservable<IStandardRoom> observableRoom, ILocalisedTextProvider textProvider = null, bool tabBasedNavigationStructure = false)
         {
             var p = new OAuthBackedStreamingServiceConstructionParams(kServiceId, new DefaultStreamingServiceStatusLocalisation(textProvider))
             {

@@ -8,7 +8,6 @@ using System;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using meldaTo = CyreTro.Log;
 
 namespace StreamingService
 {
@@ -18,7 +17,7 @@ namespace StreamingService
     /// </summary>
     public static class StreamingServiceTuneIn
     {
-        public static IOwnedStreamingService Create(CyreTro.Log.ILog log, IWatchableThread thread, IOAuthFactory oauthFactory, IHttpClientFactory httpClientFactory, bool verboseHttpLogging, Func<string, Task> onSuccessfulLogin, Func<string, Task> onSuccessfulLogout, System.IObservable<IStandardRoom> observableRoom, ILocalisedTextProvider textProvider = null)
+        public static IOwnedStreamingService Create(meldaTo.ILog log, IWatchableThread thread, IOAuthFactory oauthFactory, IHttpClientFactory httpClientFactory, bool verboseHttpLogging, Func<string, Task> onSuccessfulLogin, Func<string, Task> onSuccessfulLogout, System.IObservable<IStandardRoom> observableRoom, ILocalisedTextProvider textProvider = null)
         {
             var p = new UsernamePasswordBackedStreamingServiceConstructionParams(kServiceId, new DefaultStreamingServiceStatusLocalisation(textProvider))
             {

@@ -115,5 +115,18 @@ namespace Tests.DeviceUpdates
             WaitFor(() => device.RoomName.CurrentValue.Value == "Den");
             Assert.False(On(() => device.RoomName.RequiresReboot.Value));
         }
+
+        [Fact]
+        public void AVisibilityChangeThatNeedsARebootSaysSo()
+        {
+            using var watcher = new ConfigurableDeviceWatcher(iLog, iThread, iVolkano, new string[0]);
+            var device = Device(watcher.Devices, d => d.MacAddress, kLounge);
+            var hdmi = Device(device.Sources, s => s.SourceSystemName, "HDMI 1");
+            WaitFor(() => hdmi.Visibility.RequiresReboot.Value && hdmi.Visibility.CurrentValue.Value == 1);
+
+            Assert.True(device.SetSourceVisibility("HDMI 1", false).Result);
+
+            WaitFor(() => hdmi.Visibility.CurrentValue.Value == 0);
+        }
     }
 }

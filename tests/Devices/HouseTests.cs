@@ -20,6 +20,7 @@ namespace Tests.Devices
         private readonly StandardHouse iHouse;
         private readonly InjectorAll iInjector;
         private readonly InjectorAllWatcherService iProducts;
+        private readonly InjectorAllWatcherService iServers;
 
         public HouseTests()
         {
@@ -28,13 +29,16 @@ namespace Tests.Devices
             iHouse = new StandardHouse(iNetwork, topology.Rooms, iLog);
             iInjector = new InjectorAll(iLog, false);
             iProducts = new InjectorAllWatcherService("av.cyretro.org", "Product", 1, iLog, iNetwork.Add, iNetwork.Remove);
+            iServers = new InjectorAllWatcherService("upnp.org", "ContentDirectory", 1, iLog, iNetwork.Add, iNetwork.Remove);
             iInjector.AddWatcher(iProducts);
+            iInjector.AddWatcher(iServers);
             WaitFor(() => iHouse.Rooms.Values.Count() == 2);
         }
 
         public void Dispose()
         {
             iInjector.RemoveWatcher(iProducts);
+            iInjector.RemoveWatcher(iServers);
             iInjector.Dispose();
             iHouse.Dispose();
             iNetwork.Dispose();
@@ -159,6 +163,58 @@ namespace Tests.Devices
                 Assert.Equal("Jazz FM", On(() => info.Metadata.Value.Metadata[new TagManager().Audio.Title].Value));
                 Assert.Equal(EStandby.eOff, On(() => room.Standby.Value));
             }
+        }
+    
+        [Fact]
+        public async Task PinSetOnTheRoomIsKeptAndPlaysItsStation()
+        {
+            var room = On(() => Room("Lounge"));
+            using (var pins = On(() => new StandardRoomWatcherPins(room, iLog)))
+            using (var info = On(() => room.CreateInfoController()))
+            {
+                WaitFor(() => pins.Enabled.Value);
+
+                await pins.Set(2, "tunein", "Station", "http://127.0.0.1/radio/classic", "Classic Radio", "", false, null);
+
+                WaitFor(() => pins.DevicePinCountSparse.Value == 2);
+                var read = new TaskCompletionSource<IMediaPreset>();
+                iThread.Execute(() => pins.SnapshotSparse.Value.Read(2, 1, CancellationToken.None, f => read.SetResult(f.Data.Single())));
+                await read.Task.Result.Play();
+
+                WaitFor(() => room.Source.Value.IsRadioSource() && info.Metadata.Value.Uri == "http://127.0.0.1/radio/classic");
+            }
+        }
+    
+        [Fact]
+        public async Task AlbumFromTheMediaServerPlayedInARoomFillsItsPlaylist()
+        {
+            var media = new StandardMedia(iNetwork, iLog);
+            WaitFor(() => media.MusicEndpoints.Values.Any());
+            var server = On(() => media.MusicEndpoints.Values.Single());
+            var opened = new TaskCompletionSource<IMediaEndpointSession>(TaskCreationOptions.RunContinuationsAsynchronously);
+            server.CreateSession("test", opened.SetResult, null);
+            var session = await opened.Task;
+            var browsed = new TaskCompletionSource<IMediaDatum[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+            iThread.Execute(() => session.Browse(null, () => session.Snapshot.Read(0, session.Snapshot.Total, CancellationToken.None, f => browsed.SetResult(f.Data.ToArray()))));
+            var album = (await browsed.Task).Single(a => a[new TagManager().Audio.Title].Value == "Kind of Blue");
+            var room = On(() => Room("Kitchen"));
+            using (var music = On(() => new StandardRoomWatcherMusic(room, iLog)))
+            {
+                WaitFor(() => music.Enabled.Value);
+
+                var tracks = await new TrackCollector(iThread, new Policy()).Collect(server, album, CancellationToken.None, null);
+                await music.PlaylistWriter.Play(tracks);
+
+                WaitFor(() => music.Snapshot.Value.Total == 3);
+                Assert.Equal(new[] { "So What", "Freddie Freeloader", "Blue in Green" }, Titles(music.Snapshot));
+            }
+        }
+
+        private class Policy : ITrackCollectorPolicy
+        {
+            public uint MaxTracks => 100;
+            public bool CanExpand(IMediaDatum datum) => datum.Type.Any();
+            public bool CanPlay(IMediaDatum datum) => datum[new TagManager().Audio.Uri] != null;
         }
     }
 }

@@ -20,7 +20,7 @@ using Xunit;
 namespace Tests.JalleNex
 {
     /// <summary>The cloud account client as AccountManager and App join it, against the account stand-in.</summary>
-    public class JalleNexTests : IDisposable
+    public partial class JalleNexTests : IDisposable
     {
         private const string kRedirect = "https://www.vendor.example/signin-oidc";
         private static readonly string[] kScopes = { JwtScope.kAssociationManagement, JwtScope.kListPlaylists, JwtScope.kReadPlaylists, JwtScope.kModifyPlaylists, JwtScope.kModifySessions };

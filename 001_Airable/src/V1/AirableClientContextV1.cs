@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
 
 using Airable.V1.Objects;
 

@@ -1,4 +1,3 @@
-using meldaTo = CyreTro.Os.Log;
 
 namespace Airable.V1
 {

@@ -12,8 +12,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CyreTro.Os.App;
-using CyreTro.Os.Log;
-using meldaTo = CyreTro.Os.Log;
+using meldaTo;
 
 using Airable.V1.Objects;
 

@@ -92,7 +92,7 @@ namespace Airable.MediaEndpoint.V1
             // because a URL pin needs a URL to resolve.
             if (!disableContainerPins && (string.IsNullOrEmpty(listing.Url) == false))
             {
-                datum.AddPinInformation(tagManager, EPinType.ePinURL, listing.ServiceId, listing.Url, deviceId, null);
+                datum.AddPinInformation(tagManager, EPinType.Uri, listing.ServiceId, listing.Url, deviceId, null);
             }
 
             return datum;
@@ -109,7 +109,7 @@ namespace Airable.MediaEndpoint.V1
             datum.Add(tagManager.Browse.Link, directory.Url);
             if (!disableContainerPins && (string.IsNullOrEmpty(directory.Url) == false))
             {
-                datum.AddPinInformation(tagManager, EPinType.ePinURL, directory.ServiceId, directory.Url, deviceId, null);
+                datum.AddPinInformation(tagManager, EPinType.Uri, directory.ServiceId, directory.Url, deviceId, null);
             }
 
             return datum;
@@ -221,7 +221,7 @@ namespace Airable.MediaEndpoint.V1
             if (string.IsNullOrEmpty(radio.Url) == false)
             {
                 /* can only pin this if url is provided */
-                datum.AddPinInformation(tagManager, EPinType.ePinRadio, radio.ServiceId, null, deviceId, radio.ItemId);
+                datum.AddPinInformation(tagManager, EPinType.Radio, radio.ServiceId, null, deviceId, radio.ItemId);
             }
 
             datum.Add(tagManager.Audio.Uri, radio.ServiceId + "://radio?version=1&radioId=" + radio.ItemId + "&deviceId=" + deviceId);

@@ -21,7 +21,7 @@ using System;
 using System.Collections.Generic;
 
 using IAction               = Redux.IAction;
-using IStore                = Redux.IStore<AppState>;
+using IStore                = Redux.IStore<bravarex.Core.AppState>;
 using FormaterFn            = System.Func<uint, uint, uint, string>;
 
 namespace bravarex.Core.Browse

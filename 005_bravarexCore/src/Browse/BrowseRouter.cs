@@ -16,7 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 
-using IStore                = Redux.IStore<AppState>;
+using IStore                = Redux.IStore<bravarex.Core.AppState>;
 
 namespace bravarex.Core.Browse
 {

@@ -1,13 +1,8 @@
 using System;
-using ohMediaEndpoint.Support;
 using CyreTro.Os.App;
 
 namespace bravarex.Core.Common
 {
-    interface ICacheIdFactory
-    {
-        string GetId();
-    }
     
     /// <summary>
     /// Builds cache keys from a media item, an endpoint, a tag and a search term, joined with '~'.

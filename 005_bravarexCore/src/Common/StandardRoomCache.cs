@@ -14,7 +14,7 @@ namespace bravarex.Core.Common
     /// undiscovered streams and the id lookup. The current-room streams follow the store's
     /// CurrentRoom id.
     /// </summary>
-    public interface IStandardRoomCache : IDisposable
+    internal interface IStandardRoomCache : IDisposable
     {
         IObservable<RoomChange> WhenRoomChangeOccurs { get; }
         IObservable<RoomChange> WhenRoomAdded { get; }

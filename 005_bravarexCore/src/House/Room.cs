@@ -1,9 +1,8 @@
-using Peldevio.Ticketing.Interfaces;
+using Linn.Ticketing.Interfaces;
 using Newtonsoft.Json.Linq;
 using meldaTo;
 using CyreTro.Os.App;
 using bravarex.Core.Common;
-using bravarex.Core.Common.Extensions;
 using bravarex.Core.Common.Snapshots;
 using bravarex.Core.House.Store;
 using bravarex.Core.House.Watchers;

@@ -11,7 +11,6 @@ using Linn.Ticketing.Interfaces;
 using MvvmCross;
 using CyreTro.Os.App;
 using Redux;
-using ISubscription = Redux.ISubscription;
 
 namespace bravarex.Core.House
 {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using bravarex.Core.AppModes.Store;
 using bravarex.Core.ViewModels;
 using meldaTo;
-using meldaTo.Extensions;
 
 namespace bravarex.Core.Navigation;
 

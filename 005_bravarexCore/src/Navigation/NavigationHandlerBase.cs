@@ -1,6 +1,5 @@
 using bravarex.Core.House.Store;
 using bravarex.Core.Presentation;
-using bravarex.Core.Store.ViewModels;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using CyreTro.Os.App;

@@ -1,4 +1,3 @@
-using bravarex.Core.Storage;
 using CyreTro.Os.App;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Core.Common.Support;
-using Core.Common.Support.Extensions;
 using bravarex.Core.Support;
 using CyreTro.Os.App;
 

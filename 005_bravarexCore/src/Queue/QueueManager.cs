@@ -11,9 +11,7 @@ using MvvmCross;
 using CyreTro.Os.App;
 using Redux;
 using meldaTo;
-using bravarex.Core.States;
 using Core.Common.Notifications;
-using bravarex.Core.States.Queue;
 
 namespace bravarex.Core.Queue
 {

@@ -4,7 +4,6 @@ using Redux;
 using bravarex.Core;
 using System.Reactive;
 using System.Reactive.Linq;
-using bravarex.Core.Store;
 using meldaTo;
 using MvvmCross;
 using bravarex.Core.ReviewPrompt.Store;

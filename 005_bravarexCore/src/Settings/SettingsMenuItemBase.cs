@@ -14,12 +14,8 @@ using Redux;
 
 namespace bravarex.Core.Settings
 {
-  using Application.Store;
-  using defaultPlayMode.ViewModels;
   using bravarex.Core.Account.Store;
   using bravarex.Core.Common.ViewModels.Actions;
-  using bravarex.Core.Common.ViewModels.Commands;
-  using MvvmCross.Navigation;
   using System.Reactive;
 
 	/// <summary>

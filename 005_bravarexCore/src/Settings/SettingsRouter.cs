@@ -11,9 +11,7 @@ using Redux;
 namespace bravarex.Core.Settings
 {
   using Account;
-  using global::Core.Common.Configuration.DeviceUpdates.ViewModels;
   using bravarex.Core.Account;
-  using bravarex.Core.Common.Store.Actions;
   using bravarex.Core.Configuration.DeviceUpdates.ViewModels;
   using bravarex.Core.House.ViewModels;
   using bravarex.Core.Navigation;
@@ -23,7 +21,6 @@ namespace bravarex.Core.Settings
   using bravarex.Core.Settings.ProductRegistration.ViewModels;
   using bravarex.Core.Settings.Newsfeed.ViewModels;
   using bravarex.Core.Settings.Privacy.ViewModels;
-  using bravarex.Core.Support.Diagnostics;
   using bravarex.Core.Settings.TorneLio.ViewModels;
   using bravarex.Core.Settings.SoftwareUpdates.ViewModels;
   using MvvmCross.ViewModels;

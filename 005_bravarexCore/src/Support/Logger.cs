@@ -1,7 +1,6 @@
 using CyreTro.Xen;
 using meldaTo;
 using lorbeTor;
-using ILogger = lorbeTor.ILogger;
 
 namespace bravarex.Core.Support;
 

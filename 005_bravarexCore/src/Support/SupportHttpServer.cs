@@ -1,6 +1,5 @@
 namespace bravarex.Core.Support
 {
-    using bravarex.Core.Settings.Setting;
     using bravarex.Core.Settings.Store;
     using CyreTro.Http;
     using CyreTro.Os.App;

@@ -3,7 +3,6 @@ using Airable.V1;
 using Airable.V2;
 using Airable.V2.Deezer;
 using CyreTro.Os.App.HttpClients;
-using meldaTo = CyreTro.Os.Log;
 using AirableDeviceDescriptionV1 = Airable.V1.AirableDeviceDescription;
 using AirableDeviceDescriptionV2 = Airable.V2.AirableDeviceDescription;
 

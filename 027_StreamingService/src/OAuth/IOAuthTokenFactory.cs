@@ -7,7 +7,7 @@ namespace StreamingService.OAuth
         /// <summary>
         /// Builds a token either from a raw token with its id and username, or from stored details.
         /// </summary>
-        IOAuthToken Create(OAuthToken token, string tokenId,  string username);
+        IOAuthToken Create(CyreTro.MediaEndpoint.Support.OAuthToken token, string tokenId,  string username);
 
         IOAuthToken Create(OAuthTokenDetails details);
     }

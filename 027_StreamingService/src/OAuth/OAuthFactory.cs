@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using meldaTo = CyreTro.Os.Log;
 using Os = CyreTro.Os.App;
 
 using CyreTro.MediaEndpoint.Support;

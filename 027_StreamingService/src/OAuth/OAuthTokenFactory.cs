@@ -1,6 +1,5 @@
 using System.Reactive.Threading.Tasks;
 using CyreTro.Os.App;
-using meldaTo = CyreTro.Os.Log;
 using CyreTro.MediaEndpoint.Support;
 
 namespace StreamingService.OAuth

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Airable.MediaEndpoint.Support.V2;
+using Airable.MediaEndpoint.V2;
 using Airable.V2.Deezer.Objects;
 using Airable.V2.Objects;
 

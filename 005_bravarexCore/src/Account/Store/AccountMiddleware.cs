@@ -1,11 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using bravarex.Core.Scanner.Store;
 using MvvmCross;
 using CyreTro.Os.App;
 using Redux;
-using Core.Common.Logging;
-using Core.Common.Logging.Catalogue;
 using Core.Common.Notifications;
 using Core.Common.Redux;
 using bravarex.Core.Navigation;

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CyreTro.Os.JalleNex.DeviceAssociation;
 using Redux;
-using Core.Common.Configuration.Products.Store;
-using Core.Common.Logging;
-using Core.Common.Logging.Catalogue;
 using Core.Common.Notifications;
 using Core.Common.Redux;
 

@@ -9,11 +9,9 @@ using MvvmCross.ViewModels;
 using CyreTro.Os.App;
 using CyreTro.Os.JalleNex.Authentication;
 using Redux;
-using bravarex.Core.Support.ExtensionMethods;
 using MvvmCross;
 using linnCrashReport.Interfaces;
 using meldaTo;
-using Converter = bravarex.Core.Support.Converter;
 
 namespace bravarex.Core.Account.ViewModels
 {

@@ -3,7 +3,6 @@ using MvvmCross.ViewModels;
 using bravarex.Core.Browse.CloudPlaylist.ViewModels;
 using bravarex.Core.Browse.ViewModels;
 using bravarex.Core.Navigation;
-using bravarex.Core.Navigation.SpecialNavigation;
 using bravarex.Core.Presentation;
 using bravarex.Core.Support.Extensions;
 using CyreTro.Os.App;

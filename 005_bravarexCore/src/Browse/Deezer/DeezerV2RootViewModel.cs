@@ -1,5 +1,4 @@
 using bravarex.Core.Browse.ViewModels;
-using bravarex.Core.Localisation;
 using bravarex.Core.Search.ViewModels;
 
 namespace bravarex.Core.Browse.Deezer

@@ -5,7 +5,6 @@ using bravarex.Core.Browse.RadioPresets.Store;
 using bravarex.Core.Common;
 using meldaTo;
 using CyreTro.Os.App;
-using CyreTro.Os.App.Extensions;
 using Redux;
 
 namespace bravarex.Core.Browse.RadioPresets

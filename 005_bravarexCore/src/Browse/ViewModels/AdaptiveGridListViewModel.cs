@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using MvvmCross.Commands;
-using MvvmCross.WeakSubscription;
 using meldaTo;
 using CyreTro.Os.App;
 using bravarex.Core.Browse.Store;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Redux;
-using bravarex.Core.Browse.Snapshots;
 using bravarex.Core.Common.Snapshots;
 using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Navigation;

@@ -11,7 +11,6 @@ using bravarex.Core.Support;
 using Microsoft.Maui.ApplicationModel;
 using MvvmCross;
 using MvvmCross.Commands;
-using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using meldaTo;
 using CyreTro.Os.App;

@@ -3,9 +3,6 @@ using System.Threading.Tasks;
 using Airable;
 using bravarex.Core.Browse.Store;
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.Support.Logging;
-using bravarex.Core.Support.Metrics;
-using bravarex.Support.Navigation;
 using MvvmCross;
 using MvvmCross.Commands;
 

@@ -1,10 +1,7 @@
 using System;
 using System.Reactive.Linq;
-using bravarex.Core.Browse.BrowseController;
 using bravarex.Core.Browse.Store;
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.Support.Logging;
-using bravarex.Core.Support.Metrics;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Core.Common.Support;
-using bravarex.Core.Shared;
 using bravarex.Core.Support;
 using MvvmCross;
 using MvvmCross.Base;

@@ -1,6 +1,4 @@
 using MvvmCross.ViewModels;
-using MvvmCross.Binding.BindingContext;
-using bravarex.Core.Shell.ViewModels;
 using CyreTro.Os.App;
 
 

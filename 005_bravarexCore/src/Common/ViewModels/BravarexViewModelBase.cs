@@ -6,7 +6,6 @@ using CyreTro.Os.App;
 using bravarex.Core.Navigation;
 using Redux;
 using System;
-using bravarex.Core.Products.ViewModels;
 using bravarex.Core.SelectedRoom.Store;
 using System.Reactive.Linq;
 

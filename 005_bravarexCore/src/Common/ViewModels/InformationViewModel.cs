@@ -1,4 +1,3 @@
-using bravarex.Core.Api.Models;
 using bravarex.Core.Browse;
 using bravarex.Core.Common.ViewModels.Information;
 using bravarex.Core.Navigation;

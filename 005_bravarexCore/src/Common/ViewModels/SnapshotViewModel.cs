@@ -7,8 +7,6 @@ using meldaTo;
 using CyreTro.Os.App;
 
 using bravarex.Core.Common.Snapshots;
-using bravarex.Core.Rooms;
-using bravarex.Core.Services.Settings;
 
 namespace bravarex.Core.Common.ViewModels
 {

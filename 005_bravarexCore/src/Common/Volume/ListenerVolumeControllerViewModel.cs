@@ -1,6 +1,4 @@
 using bravarex.Core.SelectedRoom.Store;
-using bravarex.Core.Helpers;
-using bravarex.Core.Topology;
 
 namespace bravarex.Core.Common.Volume
 {

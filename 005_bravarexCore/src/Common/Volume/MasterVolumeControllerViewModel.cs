@@ -1,6 +1,5 @@
 using CyreTro.Os.App;
 using MvvmCross;
-using bravarex.Core.Topology;
 using bravarex.Core.SelectedRoom.Store;
 using bravarex.Core.ValueConverters.House;
 

@@ -1,10 +1,6 @@
-using Core.Common.Support.Extensions;
-using bravarex.Core.Common.Support;
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.House.Messaging;
 using bravarex.Core.House.Store;
 using bravarex.Core.House.ViewModels;
-using bravarex.Core.SelectedRoom.Messaging;
 using bravarex.Core.SelectedRoom.Store;
 using bravarex.Core.Support;
 using MvvmCross;

@@ -4,13 +4,6 @@ using bravarex.Core.Common.ViewModels;
 
 namespace bravarex.Core.Common.Volume
 {
-	/// <summary>
-	/// Params for the volume screen, carrying whether it was opened full screen.
-	/// </summary>
-	public interface IVolumeViewModelParams : IBravarexViewModelParams
-	{
-		bool IsPresentedFullscreen { get; }
-	}
 
 	public class VolumeViewModelParams : BravarexViewModelParams, IVolumeViewModelParams
 	{

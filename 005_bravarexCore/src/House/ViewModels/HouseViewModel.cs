@@ -8,11 +8,9 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Airable;
-using CalmRadio;
 using bravarex.Core.Common;
 using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Device.ViewModels.Pins;
-using bravarex.Core.Device.ViewModels.RoomSources;
 using bravarex.Core.Device.ViewModels.Sources;
 using bravarex.Core.House.Store;
 using static bravarex.Core.House.Store.HouseState;
@@ -31,12 +29,9 @@ using CyreTro.Os.App;
 using Redux;
 using CyreTro.Net.Core;
 using CyreTro.Net.ControlPoint;
-using CyreTro.Net.ControlPoint.Wrapper;
 using meldaTo;
 using Core.Common.Notifications;
-using bravarex.Core.CloudService;
 using bravarex.Core.Utils;
-using bravarex.Core.SelectedRoom.ViewModels;
 using CyreTro.MediaEndpoint;
 
 namespace bravarex.Core.House.ViewModels

@@ -4,13 +4,13 @@ using MvvmCross.ViewModels;
 
 namespace bravarex.Core.House.ViewModels
 {
-    public interface IRecoverableDeviceViewModel
+    public interface IRecoverableDeviceViewModel : System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
         /// Device state for the recoverable device. This allows accessing the device's information such as room name, model name,
         /// product ID, latest update message, update worker status, etc.
         /// </summary>
-        DeviceState State { get; }
+        DeviceState State { get; set; }
 
         /// <summary>
         /// Room name of the recoverable device. This is the room name that is displayed in the house view.

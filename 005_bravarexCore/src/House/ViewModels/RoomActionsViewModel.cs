@@ -9,13 +9,6 @@ using MvvmCross.Commands;
 
 namespace bravarex.Core.House.ViewModels
 {
-    public interface IRoomActionsViewModel : IBravarexViewModel
-    {
-        IMvxCommand CommandCloseRoomActions { get; }
-        IMvxCommand<IRoomAction> CommandExecuteRoomAction { get; }
-        IReadOnlyList<IRoomAction> RoomActions { get; }
-        IManageSystemsOpenerDelegate? ManageSystemsOpenerDelegate { set; }
-    }
 
     public class RoomAction : IRoomAction
     {

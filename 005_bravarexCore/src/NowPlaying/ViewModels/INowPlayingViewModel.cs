@@ -1,7 +1,6 @@
 using bravarex.Core.Common.ViewModels;
 using MvvmCross.Commands;
 using System;
-using static bravarex.Core.Device.CurrentDeviceProvider;
 
 namespace bravarex.Core.NowPlaying.ViewModels
 {

@@ -1,5 +1,4 @@
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.Queue.Columns;
 using bravarex.Core.Queue.ViewModels.Helpers;
 using MvvmCross.Commands;
 using CyreTro.Os.App;

@@ -14,23 +14,12 @@ using CyreTro.Os.App;
 
 using Redux;
 
-using Core.Common.Config;
 using Core.Common.Support;
 
-using bravarex.Core.ServiceMonitor.Messages;
 using bravarex.Core.Search.Store;
 
 namespace bravarex.Core.Search.ViewModels
 {
-    public interface IRecentSearchesViewModel : IDisposable
-    {
-        ObservableCollection<IRecentSearchViewModel> Searches { get; }
-
-        IMvxCommand RemoveSearchesCommand { get; }
-        IMvxCommand SelectSearchCommand { get; }
-
-        bool HasSearches { get; }
-    }
 
     public class RecentSearchesViewModel: MvxNotifyPropertyChanged, IRecentSearchesViewModel
     {

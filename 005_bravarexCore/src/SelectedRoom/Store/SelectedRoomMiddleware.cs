@@ -1,7 +1,6 @@
 using Redux;
 using CyreTro.Os.App;
 using bravarex.Core.Common;
-using static bravarex.Core.SelectedRoom.Store.Selectors.SelectedRoomSelectors;
 using bravarex.Core.House;
 
 namespace bravarex.Core.SelectedRoom.Store;

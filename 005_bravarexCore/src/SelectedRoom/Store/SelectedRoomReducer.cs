@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using bravarex.Core.InfoDetails;
-using bravarex.Core.InfoMetatext;
 using bravarex.Core.SelectedRoom.Models;
 using bravarex.Core.Support.Extensions;
 using bravarex.Core.ValueConverters;

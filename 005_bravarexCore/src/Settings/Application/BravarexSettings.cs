@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 
-using bravarex.Core.Settings.IO;
 using bravarex.Core.Support;
 using bravarex.Core.Settings.Store;
 using bravarex.Core.Ncsi.Store;
@@ -13,7 +12,6 @@ using MvvmCross;
 
 using Newtonsoft.Json;
 
-using CyreTro.MediaServices.Cloud.Playlist.Loaders;
 using CyreTro.Os.App;
 using CyreTro.Xen;
 

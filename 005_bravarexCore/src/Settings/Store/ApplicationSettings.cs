@@ -1,6 +1,5 @@
 using System;
 
-using ohNet;
 
 using linnCrashReport.Interfaces;
 using bravarex.Core.Settings.Application;

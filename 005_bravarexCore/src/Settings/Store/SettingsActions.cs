@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Redux;
 
-using bravarex.Core.Support.Images;
 
 namespace bravarex.Core.Settings.Store
 {

@@ -1,5 +1,4 @@
 using meldaTo;
-using UPnP;
 
 using Core.Common.Redux;
 using bravarex.Core.Navigation.Store;

@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using MvvmCross.Commands;
 using CyreTro.Os.App;
-using Redux.LoggingMiddleware;
-using bravarex.Core.Common.Action;
-using bravarex.Core.Common.Store.Actions;
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.Settings.Store.Platform;
 using bravarex.Core.Settings.TorneLio.Store;
 using Redux;
-using bravarex.Core.Log;
 using Core.Common.Configuration.DeviceUpdates.Store;
 using MvvmCross.ViewModels;
 using MvvmCross;
@@ -25,7 +20,6 @@ namespace bravarex.Core.Settings.ViewModels
 	using bravarex.Core.Presentation;
 	using bravarex.Core.Settings.Application;
 	using bravarex.Core.Settings.AppUpdate.ViewModels;
-	using bravarex.Core.Support.Diagnostics;
 	using CyreTro.Os.App;
 	using static bravarex.Core.Presentation.ILinnSidebarModalDelegate;
 

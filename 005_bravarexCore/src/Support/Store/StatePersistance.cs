@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using CyreTro.Os.App;
 using CyreTro.Xen;
 
-using meldaTo = CyreTro.Os.Log;
 
 using bravarex.Core.Settings.Application;
 

@@ -1,5 +1,4 @@
 using System;
-using meldaTo = CyreTro.Os.Log;
 
 namespace bravarex.Core.Support.Store
 {

@@ -17,6 +17,8 @@ namespace Airable.V2.Deezer.Objects
             public const string Message = "message";
         }
 
+        public const string kTypeString = Service.kTypeString;
+
         private readonly Service serviceCommon;
 
         public DeezerService(Service serviceCommon, Message message, Account account, Form searchForm, AirableObjectCollection rootBrowseTree)

@@ -1,6 +1,5 @@
 using System;
 
-using Peldevio.Topology.Support;
 
 using bravarex.Core.Browse.ViewModels.ProblemSolutions;
 using bravarex.Core.Common;

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using bravarex.Core.Browse.Store;
 using bravarex.Core.Browse.ViewModels.ProblemSolutions.SolutionFactories;
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.Store;
 
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;

@@ -3,7 +3,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 
 using bravarex.Core.Browse.ViewModels.ProblemSolutions;
-using bravarex.Core.Store;
 
 using meldaTo;
 

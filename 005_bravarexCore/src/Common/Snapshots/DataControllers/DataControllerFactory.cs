@@ -1,4 +1,3 @@
-using bravarex.Store.Reducers.Browse;
 using CyreTro.Os.App;
 using meldaTo;
 using Redux;

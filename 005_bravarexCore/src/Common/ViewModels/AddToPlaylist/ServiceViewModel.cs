@@ -8,7 +8,6 @@ using Redux;
 using System;
 using System.Collections.Generic;
 using bravarex.Core.Browse.Store;
-using bravarex.Core.Browse.Store.Rooms;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;

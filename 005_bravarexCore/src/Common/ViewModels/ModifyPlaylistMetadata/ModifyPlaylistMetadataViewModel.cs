@@ -55,7 +55,7 @@ namespace bravarex.Core.Common.ViewModels.ModifyPlaylistMetadata
             tagManager = new TagManager();
 
             PageTitle = textProvider.Text("Actions.Playlist.Modify.Title", "Modify Playlist");
-            CommandUpdateDetails = new MvxCommand(action:() =>
+            CommandUpdateDetails = new MvxCommand(execute:() =>
             {
                 var tags = new MediaDatum(string.Empty);
                 // Only changed fields are sent; this compares untrimmed values while canExecute

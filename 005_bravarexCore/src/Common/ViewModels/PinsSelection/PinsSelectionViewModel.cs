@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 
-using ValueConverterProvider = bravarex.Core.ValueConverters.IValueConverterProvider;
 
 namespace bravarex.Core.Common.ViewModels.PinsSelection
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
-using lorbeTor.Support;
 using bravarex.Core.Configuration.DeviceConfiguration.ViewModels.ConfigurationValues;
 
 namespace bravarex.Core.Configuration.DeviceConfiguration.ViewModels
@@ -12,28 +11,6 @@ namespace bravarex.Core.Configuration.DeviceConfiguration.ViewModels
     /// Row view model for one input: wraps a name value and a visibility value, each with its own
     /// edit, validate and commit state.
     /// </summary>
-    public interface IConfigurableSourceViewModel : ISourceViewModel, IMvxNotifyPropertyChanged
-    {
-        /// <summary>
-        /// Pairs (visible, name valid); raised again whenever NewName or NewVisibility is set so
-        /// bound rows restyle.
-        /// </summary>
-        public (bool, bool) SourceState { get; }
-
-        public string NewName { get; set; }
-        public bool IsNameValid { get; }
-        public bool HasNameChanged { get; }
-        public int MinimumRoomNameLength { get; }
-        public int MaximumRoomNameLength { get; }
-
-        public bool NewVisibility { get; set; }
-        public bool HasVisibilityChanged { get; }
-
-        public IMvxCommand CommandRefresh { get; }
-        public IMvxCommand CommandSaveChanges { get; }
-        public IMvxCommand ToggleVisibility { get; }
-    }
-
     class ConfigurableSourceViewModel : MvxViewModel, IConfigurableSourceViewModel, IConfigurationValueHostViewModel
     {
         private readonly Action onNameOrVisibilityChanged;

@@ -5,10 +5,8 @@ using teldaBex.DeviceConfiguration;
 using MvvmCross;
 using MvvmCross.Commands;
 using CyreTro.Os.App;
-using lorbeTor.Support;
 using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Configuration.DeviceConfiguration.Watchers;
-using ohNet;
 using Core.Common.Notifications;
 using meldaTo;
 

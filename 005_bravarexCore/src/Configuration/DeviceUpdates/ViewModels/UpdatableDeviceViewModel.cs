@@ -13,7 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using CyreTro.Os.App;
 using Redux;
-using AppState = bravarex.Core.State.AppState;
+using AppState = bravarex.Core.AppState;
 using EUpdateWorkerStatus = Core.Common.Configuration.DeviceUpdates.Store.EUpdateWorkerStatus;
 
 namespace bravarex.Core.Configuration.DeviceUpdates.ViewModels

@@ -1,14 +1,10 @@
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.House.Extensions;
-using bravarex.Core.House.Services;
 using bravarex.Core.House.Store;
 using bravarex.Core.Navigation;
 using MvvmCross;
 using meldaTo;
-using CyreTro.MediaServer;
 using CyreTro.Net.Core;
 using CyreTro.Os.App;
-using CyreTro.Topology;
 using Redux;
 
 namespace bravarex.Core.House.ViewModels.RoomInfo

@@ -1,7 +1,5 @@
-using bravarex.Core.Common.Redux;
 using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Settings.About.Store;
-using bravarex.Core.Stores;
 using MvvmCross;
 using meldaTo;
 using CyreTro.Os.App;

@@ -8,16 +8,13 @@ using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 
-using CyreTro.Os.Topology;
 using CyreTro.Os.App;
 using CyreTro.Os.JalleNex;
-using InitialisationStage = bravarex.Core.Initialisation.Stage;
 
 using Redux;
 using System.Reactive.Linq;
 using meldaTo;
 using CyreTro.Os.JalleNex.DeviceAssociation;
-using Linn.ProductSupport;
 
 namespace bravarex.Core.Settings.Account.ViewModels
 {

@@ -1,7 +1,5 @@
 using bravarex.Core.Account.Store;
-using bravarex.Core.Common.Redux;
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.UI.Extensions;
 using linnCrashReport.Interfaces;
 using MvvmCross;
 using MvvmCross.Commands;

@@ -6,8 +6,6 @@ using MvvmCross.Commands;
 using meldaTo;
 using Redux;
 
-using bravarex.Core.Controllers;
-using bravarex.Core.Proxy;
 using bravarex.Core.Navigation;
 using bravarex.Core.Settings.AppUpdate.Store;
 using CyreTro.Os.App;

@@ -12,8 +12,6 @@ using Redux;
 using bravarex.Core.Common;
 using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Settings.AppUpdate.Store;
-using bravarex.Core.Proxy;
-using bravarex.Core.Settings.Proxy;
 using CyreTro.Os.App;
 
 namespace bravarex.Core.Settings.AppUpdate.ViewModels

@@ -7,9 +7,7 @@ using meldaTo;
 using Redux;
 
 using bravarex.Core.Common;
-using bravarex.Core.Config;
 using bravarex.Core.Navigation;
-using bravarex.Core.Proxy;
 using CyreTro.Os.App;
 using Core.Common.Configuration.DeviceUpdates.Store;
 

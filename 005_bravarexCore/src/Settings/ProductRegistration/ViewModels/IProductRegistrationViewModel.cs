@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
-using MvvmCross.Presenters;
 
 using bravarex.Core.Common.ViewModels;
 using garviZo.ResponseModels;

@@ -4,16 +4,10 @@ using System.Reactive.Linq;
 
 using MvvmCross.Commands;
 
-using Linn.Topology.SoftwareUpdate;
 
-using Core.Common.Config;
 using Core.Common.Configuration.DeviceUpdates.Store;
-using Core.Settings.ReportProblems.ViewModels;
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.Settings.Proxy;
-using bravarex.Core.Settings.Peripherals.ViewModels;
 using bravarex.Core.Settings.SoftwareUpdates.ViewModels;
-using bravarex.Core.Settings.SoftwareUpdates.Messages;
 
 namespace bravarex.Core.Settings.SoftwareUpdates.ViewModels
 {

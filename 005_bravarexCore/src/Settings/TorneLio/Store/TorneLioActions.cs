@@ -1,3 +1,4 @@
+using Linn.Ticketing;
 using Linn.Ticketing.Interfaces;
 
 using Redux;

@@ -4,19 +4,13 @@ using System.Reactive.Linq;
 using System.Text.RegularExpressions;
 
 using Linn.Ticketing;
-using Linn.Topology.Models;
-using Linn.Topology.Services;
 
 using MvvmCross.Commands;
 
 using meldaTo;
 using Redux;
 
-using bravarex.Core.Common.Services;
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.Common.Widgets;
-using bravarex.Core.Devices.Selector.ViewModels;
-using bravarex.Core.Networking.ViewModels;
 using bravarex.Core.Settings.AppUpdate.Store;
 using bravarex.Core.Settings.AppUpdate.ViewModels;
 using bravarex.Core.Settings.TorneLio.Store;

@@ -1,4 +1,3 @@
-using meldaTo = CyreTro.Os.Log;
 using MvvmCross;
 using System;
 

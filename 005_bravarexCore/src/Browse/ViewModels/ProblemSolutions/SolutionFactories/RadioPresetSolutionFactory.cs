@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
-using Peldevio.Topology.Support;
-using Peldevio.Topology.Support.Preset;
 using CyreTro.Os.App;
 
 using bravarex.Core.Browse.RadioPresets.Store;

@@ -8,7 +8,6 @@ using meldaTo;
 using CyreTro.Os.App;
 using Redux;
 using StreamingService;
-using bravarex.Core.Browse.Model;
 using bravarex.Core.Browse.Store;
 using bravarex.Core.Common.ViewModels.Actions.Model;
 using bravarex.Core.Navigation;

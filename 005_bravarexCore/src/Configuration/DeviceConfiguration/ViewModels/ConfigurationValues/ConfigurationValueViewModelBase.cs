@@ -5,13 +5,6 @@ using MvvmCross.ViewModels;
 
 namespace bravarex.Core.Configuration.DeviceConfiguration.ViewModels.ConfigurationValues
 {
-    interface IConfigurationValueHostViewModel
-    {
-        /// <summary>
-        /// Called by internal VM's so that the HostVM can raise property changes under mapped names
-        /// </summary>
-        void RaisePropertyChanged(object sender, PropertyChangedEventArgs changedArgs);
-    }
 
     /// <summary>
     /// Base for a single editable setting: holds the user's NewValue alongside the device state,

@@ -1,5 +1,4 @@
 using Core.Common.Redux;
-using Core.Common.Support.Extensions;
 using teldaBex.DeviceUpdates;
 using meldaTo;
 using Redux;

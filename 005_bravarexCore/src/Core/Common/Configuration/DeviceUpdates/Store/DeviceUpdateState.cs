@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using Core.Common.Support.Extensions;
 using teldaBex.DeviceUpdates;
 using Newtonsoft.Json;
 

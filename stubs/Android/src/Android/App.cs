@@ -1,0 +1,196 @@
+// Stand-in of Android.App: the application context, activities (started and taken through their lifecycle on the main-thread queue) and dialogs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+
+namespace Android.App
+{
+    public enum Result
+    {
+        Canceled = 0,
+        Ok = -1
+    }
+
+    public class Application : ContextWrapper
+    {
+        public Application() : base(null) { }
+
+        public static Context Context { get; } = new Application();
+
+        public override Context ApplicationContext => this;
+    }
+
+    public class Activity : ContextThemeWrapper
+    {
+        private readonly FrameLayout iContent;
+
+        public Activity() : base(Application.Context, 0)
+        {
+            iContent = new FrameLayout(this);
+        }
+
+        public Intent Intent { get; internal set; }
+        public bool IsFinishing { get; private set; }
+        public LayoutInflater LayoutInflater => LayoutInflater.FromContext(this);
+        internal View ContentRoot => iContent;
+
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnStart() { }
+        protected virtual void OnResume() { }
+        protected virtual void OnPause() { }
+        protected virtual void OnStop() { }
+        protected virtual void OnDestroy() { }
+        protected virtual void OnSaveInstanceState(Bundle outState) { }
+        public virtual void OnAttachedToWindow() { }
+        public virtual void OnDetachedFromWindow() { }
+        public virtual void OnBackPressed() => Finish();
+        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e) => false;
+
+        public void SetContentView(int layoutResID)
+        {
+            iContent.RemoveAllViews();
+            LayoutInflater.Inflate(layoutResID, iContent, true);
+        }
+
+        public View FindViewById(int id) => iContent.FindViewById(id);
+        public T FindViewById<T>(int id) where T : View => iContent.FindViewById(id) as T;
+
+        public void Finish() => ActivityThread.Finish(this);
+
+        internal virtual void PerformCreate(Bundle aState) => OnCreate(aState);
+        internal virtual void PerformStart() => OnStart();
+        internal virtual void PerformResume() => OnResume();
+        internal virtual void PerformPause() => OnPause();
+        internal virtual void PerformStop() => OnStop();
+        internal virtual void PerformDestroy() => OnDestroy();
+
+        internal void PerformFinish()
+        {
+            if (IsFinishing) return;
+            IsFinishing = true;
+            PerformPause();
+            PerformStop();
+            OnDetachedFromWindow();
+            PerformDestroy();
+        }
+    }
+
+    // Starts activities the way the system does: create, start, resume, attach to the window, and finish a NoHistory one left behind.
+    internal static class ActivityThread
+    {
+        private static readonly List<Activity> sActivities = new List<Activity>();
+
+        public static void Start(Context aFrom, Intent aIntent)
+        {
+            if (aIntent?.Component == null || !typeof(Activity).IsAssignableFrom(aIntent.Component)) return;
+            RunOnMain(() => Launch(aIntent));
+        }
+
+        public static void Finish(Activity aActivity) => RunOnMain(() =>
+        {
+            sActivities.Remove(aActivity);
+            aActivity.PerformFinish();
+        });
+
+        internal static void RunOnMain(Action aAction)
+        {
+            var main = Looper.MainLooper;
+            if (main == null || main.Thread == System.Threading.Thread.CurrentThread) aAction();
+            else new Handler(main).Post(aAction);
+        }
+
+        private static void Launch(Intent aIntent)
+        {
+            var previous = sActivities.LastOrDefault();
+            var activity = (Activity)Activator.CreateInstance(aIntent.Component);
+            activity.Intent = aIntent;
+            sActivities.Add(activity);
+            previous?.PerformPause();
+            activity.PerformCreate(null);
+            activity.PerformStart();
+            activity.PerformResume();
+            activity.OnAttachedToWindow();
+            if (previous == null) return;
+            if (previous.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true) Finish(previous);
+            else previous.PerformStop();
+        }
+    }
+
+    public class Dialog : Java.Lang.Object, IDialogInterface
+    {
+        private IDialogInterfaceOnKeyListener iKeyListener;
+
+        public Dialog(Context context) { Context = context; }
+
+        public Context Context { get; }
+        public bool IsShowing { get; private set; }
+        internal event Action Dismissed;
+
+        public void SetOnKeyListener(IDialogInterfaceOnKeyListener onKeyListener) => iKeyListener = onKeyListener;
+        public void Show() => IsShowing = true;
+
+        public void Cancel() => Dismiss();
+
+        public void Dismiss()
+        {
+            if (!IsShowing) return;
+            IsShowing = false;
+            Dismissed?.Invoke();
+        }
+
+        internal bool DispatchKey(KeyEvent aEvent) => iKeyListener?.OnKey(this, aEvent.KeyCode, aEvent) ?? false;
+    }
+
+    public class AlertDialog : Dialog
+    {
+        private AlertDialog(Context aContext) : base(aContext) { }
+
+        public string Title { get; private set; }
+        public string Message { get; private set; }
+        internal readonly Dictionary<int, (string, EventHandler<DialogClickEventArgs>)> Buttons = new Dictionary<int, (string, EventHandler<DialogClickEventArgs>)>();
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly AlertDialog iDialog;
+
+            public Builder(Context context) { iDialog = new AlertDialog(context); }
+
+            public Builder SetTitle(int titleId) { iDialog.Title = iDialog.Context.GetString(titleId); return this; }
+            public Builder SetTitle(string title) { iDialog.Title = title; return this; }
+            public Builder SetMessage(string message) { iDialog.Message = message; return this; }
+            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-1, textId, handler);
+            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-2, textId, handler);
+            public AlertDialog Create() => iDialog;
+
+            private Builder Button(int aWhich, int aTextId, EventHandler<DialogClickEventArgs> aHandler)
+            {
+                iDialog.Buttons[aWhich] = (iDialog.Context.GetString(aTextId), aHandler);
+                return this;
+            }
+        }
+    }
+}
+
+namespace Android.Content
+{
+    public interface IDialogInterface
+    {
+        void Cancel();
+        void Dismiss();
+    }
+
+    public interface IDialogInterfaceOnKeyListener
+    {
+        bool OnKey(IDialogInterface dialog, Android.Views.Keycode keyCode, Android.Views.KeyEvent e);
+    }
+
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which) { Which = which; }
+        public int Which { get; }
+    }
+}
