@@ -54,8 +54,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Airable.V2;
 using Linn.Ticketing;
-using AppUpdated = Core.Common.Redux.AppUpdated;
+using AppUpdated = bravarex.Core.AppUpdated;
 using IDataControllerFactory = bravarex.Core.Common.Snapshots.DataControllers.IDataControllerFactory;
+using MediaEndpoint = bravarex.Core.Browse.MediaEndpoint;
 using Microsoft.Maui.Networking;
 using MvvmCross.Base;
 
@@ -584,10 +585,10 @@ namespace bravarex.Core
                                     {
                                         Title = "No thanks",
                                         InvocationHandler = () => { 
-                                            // isDismissBtn separates "No thanks" from "Ask me
+                                            // permanently separates "No thanks" from "Ask me
                                             // later" when the deferral is sent. The same serial
                                             // numbers are sent in both cases.
-                                            productRegistrationClient.DeferCheck(serialNumbers, productRegistrationTokenSource.Token, isDismissBtn: true);
+                                            productRegistrationClient.DeferCheck(serialNumbers, productRegistrationTokenSource.Token, permanently: true);
                                         }
                                     }
                                 };
@@ -1114,7 +1115,7 @@ namespace bravarex.Core
                         options.Debug = false;
                         options.AutoSessionTracking = true;
                         options.IsGlobalModeEnabled = true;
-                        options.EnableTracing = true;
+                        options.TracesSampleRate = 1.0;
                         options.CaptureFailedRequests = false;
                         options.DisableAppDomainUnhandledExceptionCapture();
                         options.DisableUnobservedTaskExceptionCapture();

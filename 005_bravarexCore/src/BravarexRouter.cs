@@ -145,7 +145,7 @@ internal class BravarexRouter : IBravarexRouter, IDisposable
             "FullscreenArtwork",
             "FullscreenArtwork",
             this.store,
-            new FullscreenArtworkNavigationHandler(),
+            new Common.ViewModels.Artwork.FullscreenArtworkNavigationHandler(),
             (state) => state.Navigation.FullscreenArtworkNavigationState);
         this.modalRouters.Add(fullscreenArtworkRouter.HandlerKey, fullscreenArtworkRouter);
     }
@@ -318,7 +318,7 @@ internal class BravarexRouter : IBravarexRouter, IDisposable
         // Throws if the container has no IMainViewModel; UpdateNavigation checks HasTabWithKey
         // first, so tabKey is a known tab here.
         var tabViewModel = Mvx.IoCProvider!.Resolve<IMainViewModel>().ViewModelForTab(tabKey);
-        _ = transaction.ChangeAppTab(tabKey, tabViewModel);
+        transaction.ChangeAppTab(tabKey, tabViewModel);
     }
     #endregion
     #region Update Navigation

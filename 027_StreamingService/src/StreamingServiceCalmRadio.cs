@@ -60,7 +60,7 @@ namespace StreamingService
                 new UsernamePasswordBackedStreamingService(log,
                                                            observableRoom,
                                                            SourceSelectionPolicies.RadioSourceRequired,
-                                                           parameters);
+                                                           parameters, null, null);
 
             return streamingService;
         }

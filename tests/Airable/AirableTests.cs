@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
 using Airable;
@@ -124,7 +125,9 @@ namespace Tests.Airable
         {
             var gone = Named(Browse(Named(Browse(Named(Browse(null), "Genres")), "News")), "Gone FM");
 
-            var error = Assert.IsType<AirableRequestException>(Assert.Throws<AggregateException>(() => Browse(gone)).InnerException);
+            var fetch = client.GetObject(gone[tags.Browse.Link].Value, CancellationToken.None);
+
+            var error = Assert.IsType<AirableRequestException>(Assert.Throws<AggregateException>(() => Wait(fetch)).InnerException);
             Assert.Equal("No such entry: airable/radios/r1009", error.Message);
         }
 

@@ -62,6 +62,13 @@ namespace Tests.Devices
             }
         }
 
+        /// <summary>Waits, on the test thread, for a task completed on the network thread.</summary>
+        private static T Result<T>(Task<T> aTask)
+        {
+            Assert.True(aTask.Wait(TimeSpan.FromSeconds(5)), "timed out");
+            return aTask.Result;
+        }
+
         private IStandardRoom Room(string aName) => iHouse.Rooms.Values.Single(r => r.Name == aName);
 
         private IMediaDatum Track(string aTitle)
@@ -78,7 +85,7 @@ namespace Tests.Devices
             var read = new TaskCompletionSource<string[]>();
             iThread.Execute(() => aSnapshot.Value.Read(0, aSnapshot.Value.Total, CancellationToken.None,
                 f => read.SetResult(f.Data.Select(p => p[new TagManager().Audio.Title].Value).ToArray())));
-            return read.Task.Result;
+            return Result(read.Task);
         }
 
         [Fact]
@@ -157,7 +164,7 @@ namespace Tests.Devices
                 var read = new TaskCompletionSource<IMediaPreset>();
                 iThread.Execute(() => radio.Snapshot.Value.Read(0, 1, CancellationToken.None, f => read.SetResult(f.Data.Single())));
 
-                read.Task.Result.Play();
+                Result(read.Task).Play();
 
                 WaitFor(() => controller.TransportState.Value == TransportState.kPlaying && room.Source.Value.IsRadioSource());
                 Assert.Equal("Jazz FM", On(() => info.Metadata.Value.Metadata[new TagManager().Audio.Title].Value));
@@ -179,7 +186,7 @@ namespace Tests.Devices
                 WaitFor(() => pins.DevicePinCountSparse.Value == 2);
                 var read = new TaskCompletionSource<IMediaPreset>();
                 iThread.Execute(() => pins.SnapshotSparse.Value.Read(2, 1, CancellationToken.None, f => read.SetResult(f.Data.Single())));
-                await read.Task.Result.Play();
+                await Result(read.Task).Play();
 
                 WaitFor(() => room.Source.Value.IsRadioSource() && info.Metadata.Value.Uri == "http://127.0.0.1/radio/classic");
             }
@@ -191,18 +198,18 @@ namespace Tests.Devices
             var media = new StandardMedia(iNetwork, iLog);
             WaitFor(() => media.MusicEndpoints.Values.Any());
             var server = On(() => media.MusicEndpoints.Values.Single());
-            var opened = new TaskCompletionSource<IMediaEndpointSession>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var opened = new TaskCompletionSource<IMediaEndpointSession>();
             server.CreateSession("test", opened.SetResult, null);
-            var session = await opened.Task;
-            var browsed = new TaskCompletionSource<IMediaDatum[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var session = Result(opened.Task);
+            var browsed = new TaskCompletionSource<IMediaDatum[]>();
             iThread.Execute(() => session.Browse(null, () => session.Snapshot.Read(0, session.Snapshot.Total, CancellationToken.None, f => browsed.SetResult(f.Data.ToArray()))));
-            var album = (await browsed.Task).Single(a => a[new TagManager().Audio.Title].Value == "Kind of Blue");
+            var album = Result(browsed.Task).Single(a => a[new TagManager().Audio.Title].Value == "Kind of Blue");
             var room = On(() => Room("Kitchen"));
             using (var music = On(() => new StandardRoomWatcherMusic(room, iLog)))
             {
                 WaitFor(() => music.Enabled.Value);
 
-                var tracks = await new TrackCollector(iThread, new Policy()).Collect(server, album, CancellationToken.None, null);
+                var tracks = Result(new TrackCollector(iThread, new Policy()).Collect(server, album, CancellationToken.None, null));
                 await music.PlaylistWriter.Play(tracks);
 
                 WaitFor(() => music.Snapshot.Value.Total == 3);

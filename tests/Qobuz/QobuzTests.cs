@@ -86,6 +86,16 @@ namespace Tests.Qobuz
         }
 
         [Fact]
+        public void TopHitsFindArtistsAlbumsAndTracksByName()
+        {
+            var hits = Match(tags.Audio.Top, "night");
+
+            Assert.Contains(hits, h => h[tags.Container.Title]?.Value == "Nightjar Quartet" && h.Type.Contains(tags.Audio.Artist));
+            Assert.Contains(hits, h => h[tags.Container.Title]?.Value == "Night Shift" && h.Type.Contains(tags.Audio.Album));
+            Assert.Equal("qobuz://track?version=2&trackId=30004", hits.Single(h => h[tags.Audio.Title]?.Value == "Night Shift")[tags.Audio.Uri].Value);
+        }
+
+        [Fact]
         public void FavouritingAnAlbumAddsItToTheFavouriteAlbums()
         {
             var album = Named(Match(tags.Audio.Album, "lanterns"), "Paper Lanterns");
@@ -122,6 +132,13 @@ namespace Tests.Qobuz
 
             Assert.Equal("Last Tram", Assert.Single(Browse(purchased))[tags.Audio.Title].Value);
             Assert.True(subscription.Logins > logins);
+        }
+
+        /// <summary>The service refuses an empty search; the session reports it through its Error action.</summary>
+        [Fact]
+        public void ARefusedSearchIsReportedAsAnError()
+        {
+            Assert.Throws<AggregateException>(() => Match(tags.Audio.Album, ""));
         }
 
         private List<IMediaDatum> List(ITag tag) => Read(read => session.List(tag, read));

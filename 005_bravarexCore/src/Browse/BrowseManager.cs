@@ -107,7 +107,7 @@ namespace bravarex.Core.Browse
             string              appVersion  = settings?.About?.Version ?? "1.0.0";
             // The null-forgiving cast throws NullReferenceException if the registered ISettings is
             // not IBravarexSettings.
-            string              installId   = (Mvx.IoCProvider.Resolve<ISettings>() as IBravarexSettings)!.Application.InstallId;
+            string              installId   = (Mvx.IoCProvider.Resolve<evtaFen.ISettings>() as IBravarexSettings)!.Application.InstallId;
 
             // When debugAirableAPI is given, it replaces both the V2 client and every V1 client
             // the factory below builds.

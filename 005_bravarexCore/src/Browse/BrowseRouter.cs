@@ -101,7 +101,7 @@ namespace bravarex.Core.Browse
                             case EMediaEndpointType.CloudPlaylist:
                                 subHandler = null;
                                 break;
-                            case EMediaEndpointType.MediaServer:
+                            case EMediaEndpointType.Music:
                                 switch (typeInfo.SubType)
                                 {
                                     case EMediaEndpointSubType.Library:
@@ -144,7 +144,7 @@ namespace bravarex.Core.Browse
                         INavigationHandler? subHandler = null;
                         // Only media servers were given per-id handlers, so only they are looked
                         // up for removal.
-                        if (item.Type == EMediaEndpointType.MediaServer)
+                        if (item.Type == EMediaEndpointType.Music)
                         {
                             SubHandlers.TryGetValue(id, out subHandler);
                         }

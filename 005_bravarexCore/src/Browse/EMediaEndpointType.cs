@@ -8,5 +8,6 @@ namespace bravarex.Core.Browse
         Music,
         StreamingService,
         Unknown,
+        CloudPlaylist,
     }
 }

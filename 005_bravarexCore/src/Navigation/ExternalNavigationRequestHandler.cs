@@ -153,7 +153,7 @@ internal class ExternalNavigationRequestHandler
         else if (options.ContainsKey(pinOption))
         {
             handledNavigation = true;
-            multiNavigation.ChangeAppTab(nameof(Rooms)).NavigateRoot(nameof(Rooms));
+            multiNavigation.ChangeAppTab("Rooms").NavigateRoot("Rooms");
 
             // attempt to invoke pin at index
             if (uint.TryParse(options[pinOption], out var pinIndex))

@@ -216,7 +216,7 @@ namespace bravarex.Core.Navigation
             {
                 case NavigateMetadata metadataAction :
                 {
-                    if (metadataAction.NavigationInfo.SpecialNavigationType == ENavigationToken.MediaEndpoint)
+                    if (metadataAction.NavigationInfo.SpecialNavigationType == ESpecialNavigationType.None)
                         targetHandler = GetSubHandlerForMediaEndpoint(metadataAction.NavigationInfo.MediaEndpointId);
                     else
                         targetHandler = GetSubHandlerForSegment(segmentDescription.Path);

@@ -5,7 +5,7 @@ using System.Reactive.Subjects;
 
 namespace bravarex.Core.NowPlaying
 {
-    internal class NowPlayingManager : IUpdatableNowPlayingManager
+    internal class NowPlayingManager : IUpdatableNowPlayingManager, IDisposable
     {
         // Any update here will be propagated to all observers
         private BehaviorSubject<IMediaMetadata> currentPlayingMetadataObservable;

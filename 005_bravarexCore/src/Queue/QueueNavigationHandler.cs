@@ -51,7 +51,7 @@ namespace bravarex.Core.Queue
             protected override void ConfigurePlaylistSelectionPresentationBundle(PresentationBundleBuilder builder)
             {
                 builder.SetModal("Queue", "Page", "");
-                builder.SetModalTransition(PresentationStateMachine.ModalTransition.CoverVertical);
+                builder.SetModalTransition(Bundle.kModalTransitionCoverVertical);
             }
         }
     }

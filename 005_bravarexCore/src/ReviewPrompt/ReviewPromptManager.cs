@@ -73,7 +73,7 @@ namespace bravarex.Core.ReviewPrompt
 
             // The fields below are cached copies of ReviewPromptState. They change only through
             // Update when this subscription fires, not directly on Dispatch.
-            storeSubscription = store.DistinctUntilChanged(state => new au<ReviewPromptState>(state.ReviewPrompt)).Subscribe((state) =>
+            storeSubscription = store.DistinctUntilChanged(state => new Utility.ReferenceWrapper<ReviewPromptState>(state.ReviewPrompt)).Subscribe((state) =>
             {
                 // An exception from Update is logged and swallowed here instead of being thrown
                 // back into the store notification.

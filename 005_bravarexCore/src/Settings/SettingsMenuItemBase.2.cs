@@ -7,6 +7,14 @@ namespace bravarex.Core.Settings;
 
 public abstract class SettingsMenuItemBase : MvxViewModel, ISettingsMenuItem
 {
+    /// <summary>
+    /// Items built without a type default to navigating items.
+    /// </summary>
+    public SettingsMenuItemBase(string title, IMvxCommand command)
+    : this(title, ESettingsMenuItemType.Navigates, command)
+    {
+    }
+
     public SettingsMenuItemBase(        
         string title, 
         ESettingsMenuItemType itemType, 

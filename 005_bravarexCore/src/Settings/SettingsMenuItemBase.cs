@@ -19,51 +19,6 @@ namespace bravarex.Core.Settings
   using System.Reactive;
 
 	/// <summary>
-	/// Base for a menu row: a fixed title, type and command, plus a subtitle subclasses may change.
-	/// </summary>
-	abstract class SettingsMenuItemBase : DisposableMvxViewModel, ISettingsMenuItem, IComparable<SettingsMenuItemBase>
-	{
-		/// <summary>
-		/// Items built without a type default to navigating items.
-		/// </summary>
-		public SettingsMenuItemBase(string title, IMvxCommand command)
-		: this(title, ESettingsMenuItemType.Navigates, command)
-		{
-		}
-		public SettingsMenuItemBase(string title, ESettingsMenuItemType itemType, IMvxCommand command)
-		{
-			this.title = title;
-			this.command = command;
-			this.itemType = itemType;
-			this.subtitle = string.Empty;
-		}
-
-		public string Title => this.title;
-		public string Subtitle => this.subtitle;
-		public ESettingsMenuItemType MenuItemType => this.itemType;
-		public IMvxCommand Command => this.command;
-
-
-		/// <summary>
-		/// Orders by title ignoring case using ordinal comparison, so the ordering does not depend
-		/// on culture.
-		/// </summary>
-		public int CompareTo(SettingsMenuItemBase other)
-		{
-			return string.Compare(this.title, other.title, StringComparison.OrdinalIgnoreCase);
-		}
-
-
-		private readonly string title;
-
-		protected string subtitle;
-
-		private readonly ESettingsMenuItemType itemType;
-
-		private readonly IMvxCommand command;
-	}
-
-	/// <summary>
 	/// Plain menu row with no state of its own beyond title, type and command.
 	/// </summary>
 	class BasicSettingsMenuItem : SettingsMenuItemBase

@@ -232,7 +232,7 @@ namespace bravarex.Core.Settings
         // The return route carries its own '?', '=' and '&', so it is escaped to keep it inside
         // one query value.
         authRouteSegment.Append(
-          $"&{ReturnRouteKeys.kReturnRouteKey}={System.Uri.EscapeDataString(returnRoute)}");
+          $"&{Common.ViewModels.Actions.ActionNavigationHandler.kReturnRouteId}={System.Uri.EscapeDataString(returnRoute)}");
       }
 
       multiNav
@@ -329,9 +329,9 @@ namespace bravarex.Core.Settings
       }
 
       // Missing return keys give null, meaning no follow-on navigation.
-      string? returnRoute = routeParams.TryGetValue(ReturnRouteKeys.kReturnRouteKey, out var value) ? value : null;
+      string? returnRoute = routeParams.TryGetValue(Common.ViewModels.Actions.ActionNavigationHandler.kReturnRouteId, out var value) ? value : null;
 
-      string? returnHandler = routeParams.TryGetValue(ReturnRouteKeys.kReturnHandlerKey, out var hVal) ? hVal : null;
+      string? returnHandler = routeParams.TryGetValue(Common.ViewModels.Actions.ActionNavigationHandler.kReturnHandlerId, out var hVal) ? hVal : null;
 
       
       // A fresh random token per sign-in, formatted as 32 hex digits without dashes, passed in the

@@ -7,6 +7,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
 using Core.Common.Support;
+using Range = Core.Common.Support.Range;
 
 namespace bravarex.Core.Support
 {

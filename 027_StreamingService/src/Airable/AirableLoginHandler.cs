@@ -13,7 +13,7 @@ namespace StreamingService.Airable
     /// Wraps the Airable client as a username/password handler and translates the client's service
     /// states into login states.
     /// </summary>
-    internal class AirableLoginHandler : IUsernamePasswordStreamingServiceHandler
+    internal class AirableLoginHandler : IUsernamePasswordStreamingServiceHandler, IStreamingServiceEndpointFactory
     {
         private const string kNotSupported = "Action is not supported by Airable.";
 

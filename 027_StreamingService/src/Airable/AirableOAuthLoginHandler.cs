@@ -12,7 +12,7 @@ namespace StreamingService.Airable
 {
 
 
-    internal class AirableOAuthLoginHandler : IOAuthStreamingServiceHandler
+    internal class AirableOAuthLoginHandler : IOAuthStreamingServiceHandler, IStreamingServiceEndpointFactory
     {
         private readonly IAirableClient airableClient;
         private readonly IDisposable stateSubscription;

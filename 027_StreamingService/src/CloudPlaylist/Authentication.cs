@@ -60,7 +60,7 @@ namespace StreamingService.CloudPlaylist
         /// </summary>
         public CloudPlaylistOAuthHandler(ILog log, IHttpClientFactory httpClientFactory, string baseUri, string serviceId, string clientId, string[] scopes)
         {
-            restApi = new RestApi(baseUri, log, serviceId, httpClientFactory.CreateClient(), allowTransformedUri: true);
+            restApi = new RestApi(baseUri, log, serviceId, httpClientFactory.CreateClient());
             options = new Options(clientId, string.Join(" ", scopes));
         }
 
@@ -72,7 +72,7 @@ namespace StreamingService.CloudPlaylist
         {
             var request = OAuth.ConstructRefreshRequest("auth/connect/token", refreshToken, options.ClientId, null, options.Scope);
 
-            return restApi.ExecuteRaw(request, cancellationToken, allowTransformedUri: true)
+            return restApi.ExecuteRaw(request, cancellationToken, checkResponseStatus: true)
                    .ContinueWith(t =>
                 {
                     // Rethrows the inner exception rather than the AggregateException so callers
@@ -98,7 +98,7 @@ namespace StreamingService.CloudPlaylist
             string userAuth = $"Bearer {accessToken}";
             var request = RestRequest.Post().WithUrl("auth/connect/userinfo").AddHeader("Authorization", userAuth);
 
-            return restApi.ExecuteRaw(request, cancellationToken, allowTransformedUri: true)
+            return restApi.ExecuteRaw(request, cancellationToken, checkResponseStatus: true)
                    .ContinueWith(t =>
                 {
                     if (t.IsFaulted)
@@ -132,7 +132,7 @@ namespace StreamingService.CloudPlaylist
 
             // This continuation passes no cancellation token or scheduler, so unlike the token
             // calls it also runs after cancellation and on the current scheduler.
-            return restApi.ExecuteRaw(request, cancellationToken, allowTransformedUri:true)
+            return restApi.ExecuteRaw(request, cancellationToken, checkResponseStatus: true)
                    .ContinueWith(t =>
                    {
                        if (t.IsFaulted)
@@ -166,8 +166,8 @@ namespace StreamingService.CloudPlaylist
                                      .AddToRequestBody("scope", options.Scope);
 
             // Unlike refresh and userinfo, the initial and polling token requests go out with
-            // allowTransformedUri set to false.
-            return restApi.ExecuteRaw(request, cancellationToken, allowTransformedUri:false)
+            // checkResponseStatus set to false.
+            return restApi.ExecuteRaw(request, cancellationToken, checkResponseStatus: false)
                    .ContinueWith(t =>
                     {
                         if (t.IsFaulted)
@@ -183,8 +183,8 @@ namespace StreamingService.CloudPlaylist
         }
 
         /// <summary>
-        /// Returns ePending or eSlowDown while the user has not yet confirmed, eComplete with a
-        /// token once they have, and eError for any other OAuth error.
+        /// Returns PollAgain or SlowDown while the user has not yet confirmed, Complete with a
+        /// token once they have, and Failed for any other OAuth error.
         /// </summary>
         public Task<(OAuth.EPollingInstruction, OAuthToken)> PollForToken(string deviceCode, CancellationToken cancellationToken)
         {
@@ -192,7 +192,7 @@ namespace StreamingService.CloudPlaylist
 
             // Continuation options are left at their defaults here, so it runs even if the
             // antecedent was cancelled.
-            return restApi.ExecuteRaw(request, cancellationToken, allowTransformedUri:false)
+            return restApi.ExecuteRaw(request, cancellationToken, checkResponseStatus: false)
                     .ContinueWith(t =>
                     {
                         if (t.IsFaulted)
@@ -271,22 +271,22 @@ namespace StreamingService.CloudPlaylist
                     // normal polling states, not failures, so they return instead of throwing.
                     if (error == "authorization_pending")
                     {
-                        return (OAuth.EPollingInstruction.ePending, null);
+                        return (OAuth.EPollingInstruction.PollAgain, null);
                     }
                     if (error == "slow_down")
                     {
-                        return (OAuth.EPollingInstruction.eSlowDown, null);
+                        return (OAuth.EPollingInstruction.SlowDown, null);
                     }
                     // Other errors such as an expired or denied code end polling without a token
                     // and without throwing.
-                    return (OAuth.EPollingInstruction.eError, null);
+                    return (OAuth.EPollingInstruction.Failed, null);
                 }
 
                 string accessToken = json.Value<string>("access_token");
                 string refreshToken = json.Value<string>("refresh_token");
                 uint expiresIn = json.Value<uint>("expires_in");
                 OAuthToken token = new OAuthToken(accessToken, expiresIn, refreshToken);
-                return (OAuth.EPollingInstruction.eComplete, token);
+                return (OAuth.EPollingInstruction.Complete, token);
             };
 
             return ParseResponse(response, jsonDeserialiser);

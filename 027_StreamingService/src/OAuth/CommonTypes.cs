@@ -57,7 +57,7 @@ namespace StreamingService.OAuth
 
         public EOAuthTokenState TokenState { get; }
 
-        public ECredentialsType Type => ECredentialsType.Oauth;
+        public ECredentialsType Type => ECredentialsType.OAuth;
 
         public bool Active { get; }
 

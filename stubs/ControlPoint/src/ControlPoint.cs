@@ -17,8 +17,6 @@ namespace CyreTro.Net.ControlPoint
     /// <summary>A simulated device: its udn, location, services ("Product", "ContentDirectory", ...) and its entry of house.json.</summary>
     public class CpDevice : ICpDevice
     {
-        private int iRefCount = 1;
-
         public CpDevice(JsonElement aData)
         {
             Data = aData;
@@ -29,8 +27,9 @@ namespace CyreTro.Net.ControlPoint
         public string[] Services { get; }
         public string Location => "http://127.0.0.1/sim/" + Udn() + "/device.xml";
         public string Udn() => Data.GetProperty("udn").GetString();
-        public void AddRef() => System.Threading.Interlocked.Increment(ref iRefCount);
-        public void RemoveRef() => System.Threading.Interlocked.Decrement(ref iRefCount);
+        // A simulated device is never freed, so references need no count.
+        public void AddRef() { }
+        public void RemoveRef() { }
         public bool HasService(string aType) => Services.Contains(aType);
     }
 

@@ -304,8 +304,9 @@ namespace Devices
             {
                 return;
             }
+            bool current = iTracks[index].Id == PlaylistId.Value;
             iTracks.RemoveAt(index);
-            if (index == CurrentIndex || CurrentIndex < 0)
+            if (current)
             {
                 PlaylistId.Update(index < iTracks.Count ? iTracks[index].Id : 0);
                 Seconds.Update(0);

@@ -9,6 +9,7 @@ using MvvmCross.ViewModels;
 using CyreTro.Os.App;
 using CyreTro.Os.JalleNex.Authentication;
 using Redux;
+using bravarex.Core.Account.Store;
 using MvvmCross;
 using linnCrashReport.Interfaces;
 using meldaTo;

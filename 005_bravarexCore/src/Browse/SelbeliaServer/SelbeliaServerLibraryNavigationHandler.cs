@@ -30,7 +30,7 @@ namespace bravarex.Core.Browse.SelbeliaServer
         {
             // Only navigations with no special type reach the grid. Special metadata navigations
             // on a genre, composer or artist go to the base handler.
-            if (navigationInfo.SpecialNavigationType == NavigateMetadataInformation.ESpecialNavigationMetadataType.None &&
+            if (navigationInfo.SpecialNavigationType == ESpecialNavigationType.None &&
                 (navigationInfo.Datum.IsGenre() || navigationInfo.Datum.IsComposer() || navigationInfo.Datum.IsArtist()))
             {
 

@@ -86,7 +86,7 @@ namespace bravarex.Core.Browse.Store
         /// Looks up an endpoint's type and subtype in the cache. Ids that are not cached yield
         /// (Unknown, Unknown) instead of throwing.
         /// </summary>
-        public (EMediaEndpointType type, EMediaEndpointSubType subtype) GetEndpointTypesFromId(string mediaEndpointId)
+        public (EMediaEndpointType Type, EMediaEndpointSubType SubType) GetEndpointTypesFromId(string mediaEndpointId)
         {
             MediaEndpointState endpointState = null;
             if (MediaEndpointCache.TryGetValue(mediaEndpointId, out endpointState))

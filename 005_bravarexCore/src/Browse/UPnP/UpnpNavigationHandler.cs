@@ -32,7 +32,7 @@ namespace bravarex.Core.Browse.UPnP
             {
                 bundleBuilder.SetMediaEndpoint(HandlerKey);
 
-                var p = new BrowseAdaptiveGridListViewModelParams(HandlerKey, fullRouteSegment, BaseSegment, string.Empty, datum: null, isInfo: false, navigateOnSelect: false);
+                var p = new BrowseAdaptiveGridListViewModelParams(HandlerKey, fullRouteSegment, BaseSegment, string.Empty, datum: null);
                 var vm = new UPnPRootViewModel();
                 vm.Prepare(p);
 
@@ -71,7 +71,7 @@ namespace bravarex.Core.Browse.UPnP
                     // The grid title comes from the item's metadata through the title converter.
                     var title = MediaMetadataTitleValueConverter.Convert(datum, tagManager);
 
-                    var p = new BrowseAdaptiveGridListViewModelParams(HandlerKey, fullRouteSegment, navigationInfo.MediaEndpointId, title, datum, isInfo: false, navigateOnSelect: false);
+                    var p = new BrowseAdaptiveGridListViewModelParams(HandlerKey, fullRouteSegment, navigationInfo.MediaEndpointId, title, datum);
                     var vm = new AdaptiveGridListViewModel(treeItems: null);
                     vm.Prepare(p);
 

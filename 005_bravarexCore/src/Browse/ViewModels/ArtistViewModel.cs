@@ -8,6 +8,7 @@ using CyreTro.Os.App;
 using bravarex.Core.Browse.Store;
 using bravarex.Core.Support.Extensions;
 using bravarex.Core.Browse.ViewModels.ProblemSolutions;
+using bravarex.Core.Common.Snapshots;
 
 namespace bravarex.Core.Browse.ViewModels
 {

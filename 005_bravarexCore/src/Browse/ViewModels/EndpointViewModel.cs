@@ -151,7 +151,7 @@ namespace bravarex.Core.Browse.ViewModels
             });
             CommandShowArtistView = new MvxCommand(() =>
             {
-                EFetchByIdType type = EFetchByIdType.Artist;
+                EFetchByIdType type = EFetchByIdType.EFetchByIdArtist;
                 string artistId = browseManager.LinkToManager.GetLinkedArtistId(Datum);
                 browseManager.LinkToManager.DoNavigateToLinkedItem(SourceHandler, MediaEndpointId, type, artistId, false);
             }, () => !string.IsNullOrEmpty(browseManager.LinkToManager.GetLinkedArtistId(Datum)));

@@ -116,12 +116,6 @@ internal class VirtualSnapshot<T> : IUpdateableVirtualSnapshot<T>
 
     public bool IsFixedSize => true;
 
-    object IList.this[int index]
-    {
-        get => FetchItem(index);
-        set => throw new NotSupportedException("VirtualSnapshot doesn't allow for setting individual indexes");
-    }
-
     public event NotifyCollectionChangedEventHandler CollectionChanged;
     
     /// <summary>

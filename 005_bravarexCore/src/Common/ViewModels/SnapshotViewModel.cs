@@ -163,8 +163,8 @@ namespace bravarex.Core.Common.ViewModels
             if (Snapshot != null)
             {
                 viewModelState.MoveToState(snapshot.Count == 0
-                                            ? ESnapshotViewModelState.RevealEmpty
-                                            : ESnapshotViewModelState.Reveal);
+                                            ? ESnapshotViewModelState.Empty
+                                            : ESnapshotViewModelState.Contents);
             }
         }
 

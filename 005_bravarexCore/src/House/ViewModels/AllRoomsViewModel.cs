@@ -17,11 +17,11 @@ namespace bravarex.Core.House.ViewModels
             // it does not wait for the rooms to confirm.
             CommandAllRoomsStandby = new MvxCommand(() =>
             {
-                store.Dispatch(new HouseSetStandby(enabled: true)); // Setting standby state to enable to affect all rooms.
-                NotificationBuilder notificationBuilder = new NotificationBuilder(sourceViewModel: this,
+                store.Dispatch(new HouseSetStandby(value: true)); // Setting standby state to enable to affect all rooms.
+                NotificationBuilder notificationBuilder = new NotificationBuilder(sender: this,
                     text: textProvider.Text("House.StandbyAll.Info", "Putting systems into standby"), // fallback message if locale string key not found.
-                    getStore: () => { return store; },
-                    style: ENotificationPriority.Info,
+                    storeGetter: () => { return store; },
+                    priority: ENotificationPriority.Info,
                     options: ENotificationOptions.None);
                 Mvx.IoCProvider.Resolve<INotificationManager>().ShowNotification(notificationBuilder.Build());
             });

@@ -275,7 +275,7 @@ namespace bravarex.Core.House.ViewModels
             // room.
             if (!hasRoomGroupingChanges)
             {
-                RoomList.Where(r => r.IsGrouped).ToList().ForEach(r => store.Dispatch(new SelectedRoomRemoveFromGroup(r: r.Id)));
+                RoomList.Where(r => r.IsGrouped).ToList().ForEach(r => store.Dispatch(new SelectedRoomRemoveFromGroup(roomId: r.Id)));
             }
             else
             {
@@ -292,7 +292,7 @@ namespace bravarex.Core.House.ViewModels
                     }
                     else if (removed)
                     {
-                        actions.Add(new SelectedRoomRemoveFromGroup(r: room.Id));
+                        actions.Add(new SelectedRoomRemoveFromGroup(roomId: room.Id));
                     }
                 }
 

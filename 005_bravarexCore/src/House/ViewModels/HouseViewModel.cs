@@ -31,7 +31,6 @@ using CyreTro.Net.Core;
 using CyreTro.Net.ControlPoint;
 using meldaTo;
 using Core.Common.Notifications;
-using bravarex.Core.Utils;
 using CyreTro.MediaEndpoint;
 
 namespace bravarex.Core.House.ViewModels

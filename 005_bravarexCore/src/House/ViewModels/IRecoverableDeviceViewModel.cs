@@ -83,7 +83,7 @@ namespace bravarex.Core.House.ViewModels
             // The command can run only while the worker is idle and no executor is running, so a
             // second repair cannot start over one in progress.
             CommandRecoverDevice = new MvxCommand(
-                execute: () => deviceUpdateManager.UpdateDevice(state.ProductInformation.RoomName, teldaBex.DeviceUpdates.EDeviceUpdateType.Repair),
+                execute: () => deviceUpdateManager.UpdateDevice(state.ProductInformation.RoomName, teldaBex.DeviceUpdates.EDeviceUpdateType.Recover),
                 canExecute: () => state.UpdateWorkerStatus == EUpdateWorkerStatus.Idle && state.ExecutorRunning == false
                 );
 
@@ -122,7 +122,7 @@ namespace bravarex.Core.House.ViewModels
         {
             get
             {
-                // Created and any unlisted status show an empty label; only the five handled
+                // Any unlisted status shows an empty label; only the five handled
                 // statuses have localised text.
                 return state.UpdateWorkerStatus switch
                 {
@@ -131,7 +131,6 @@ namespace bravarex.Core.House.ViewModels
                     EUpdateWorkerStatus.Timeout => buttonTextTimeout,
                     EUpdateWorkerStatus.Success => buttonTextSuccess,
                     EUpdateWorkerStatus.Idle => buttonTextDefault,
-                    EUpdateWorkerStatus.Created => "",
                     _ => "",
                 };
             }

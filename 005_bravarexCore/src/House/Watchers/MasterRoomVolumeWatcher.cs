@@ -59,7 +59,7 @@ namespace bravarex.Core.House.Watchers
         {
             Dispatch(new SelectedRoom.Store.SelectedRoomHasMasterVolume(
                 RoomId,
-                hasVolume: false));
+                hasMasterVolume: false));
 
             base.Dispose(isDisposing);
         }

@@ -12,4 +12,12 @@ namespace bravarex.Core.Onboarding.ViewModel
         bool ShowHeader { get; }
         IList<OnboardingButton> Buttons { get; }
     }
+
+    /// <summary>
+    /// An onboarding step prepared with its own parameters.
+    /// </summary>
+    public interface IOnboardingStepViewModel<TParams> : IOnboardingStepViewModel
+    {
+        void Prepare(TParams parameter);
+    }
 }

@@ -19,7 +19,7 @@ namespace bravarex.Core.Onboarding.ViewModel
         public OnboardingPrivacyOptionsViewModel(string source)
         {
             var localisedTextProvider = Mvx.IoCProvider.Resolve<ILocalisedTextProvider>();
-            Title = localisedTextProvider.Text(locKey: "Onboarding.PrivacyOptions.Title",
+            Title = localisedTextProvider.Text(key: "Onboarding.PrivacyOptions.Title",
                 fallback: "Account Privacy Settings Title");
 
             innerViewModel = new PrivacyViewModel();

@@ -81,7 +81,7 @@ namespace bravarex.Core.Pins.Store
         [JsonIgnore]
         public bool PinsAvailable => this.CurrentStatus switch
         {
-            EPinsStatus.WaitingForRoom or EPinsStatus.NotSupported => false,
+            EPinsStatus.WaitingForRoom or EPinsStatus.Unsupported => false,
             _ => true
         };
     }

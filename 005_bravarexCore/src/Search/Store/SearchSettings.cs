@@ -2,7 +2,6 @@ namespace bravarex.Core.Search.Store
 {
     using bravarex.Core.Settings.Application;
     using evtaFen;
-    using CyreTro.Os.App;
     using System.Collections.Generic;
 
     /// <summary>

@@ -25,7 +25,7 @@ namespace bravarex.Core.Settings.Application
     /// Stored app settings split into per-area sections that all share this one backing store.
     /// </summary>
     internal class BravarexSettings : evtaFen.Settings,
-                                     ISettings,
+                                     CyreTro.Os.App.ISettings,
                                      IBravarexSettings
     {
         /// <summary>

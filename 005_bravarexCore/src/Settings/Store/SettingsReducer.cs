@@ -1,6 +1,7 @@
 using meldaTo;
 
 using Core.Common.Redux;
+using Redux;
 using bravarex.Core.Navigation.Store;
 using bravarex.Core.Settings.AppUpdate.Store;
 using bravarex.Core.Settings.Newsfeed.Store;

@@ -10,7 +10,7 @@ namespace bravarex.Core.Settings.ViewModels
     /// <summary>
     /// Root settings screen, also acting as sidebar modal delegate.
     /// </summary>
-    public interface ISettingsViewModel : IBravarexViewModel, IMvxViewModel, ILinnSidebarModalDelegate
+    public interface ISettingsViewModel : IBravarexViewModel, IMvxViewModel, IPeldevioSidebarModalDelegate
     {
         IReadOnlyList<ISettingsMenuItem> Sections { get; }
 

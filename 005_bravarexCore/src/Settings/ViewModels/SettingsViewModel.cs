@@ -21,7 +21,7 @@ namespace bravarex.Core.Settings.ViewModels
 	using bravarex.Core.Settings.Application;
 	using bravarex.Core.Settings.AppUpdate.ViewModels;
 	using CyreTro.Os.App;
-	using static bravarex.Core.Presentation.ILinnSidebarModalDelegate;
+	using static bravarex.Core.Presentation.IPeldevioSidebarModalDelegate;
 
 	/// <summary>
 	/// Root settings menu. It tracks account sign-in from the store and adds the device recovery
@@ -30,7 +30,7 @@ namespace bravarex.Core.Settings.ViewModels
 	public class SettingsViewModel
     : BravarexViewModelBase<DefaultViewModelParams>
     , ISettingsViewModel
-		, ILinnSidebarModalDelegate
+		, IPeldevioSidebarModalDelegate
 	{
     private readonly IDisposable linnAccountStoreSubscription;
 		
@@ -184,7 +184,7 @@ namespace bravarex.Core.Settings.ViewModels
     /// <summary>
     /// Logged in means a non-empty access token; Fullname is not updated here.
     /// </summary>
-    private void Update(Account.Store.LinnAccountState accountState)
+    private void Update(bravarex.Core.Account.Store.LinnAccountState accountState)
       => (this.IsLoggedIn, this.Email)
       = (!string.IsNullOrEmpty(accountState.AccessToken)
       , accountState.Email);
@@ -208,7 +208,7 @@ namespace bravarex.Core.Settings.ViewModels
         {
           // Clears any message prefix left by an earlier report flow before opening the report
           // screen.
-          this.store.Dispatch(new TorneLioSetMessagePrefix(message: string.Empty));
+          this.store.Dispatch(new TorneLioSetMessagePrefix(prefix: string.Empty));
           this.NavigationService.NavigateInto("More", "tornelio");
         })));
 

@@ -6,6 +6,7 @@ using System.Reflection;
 using Android.Content;
 using Android.OS;
 using Android.Views;
+using Android.Widget;
 
 namespace Android.App
 {
@@ -35,6 +36,7 @@ namespace Android.App
 
         public Intent Intent { get; internal set; }
         public bool IsFinishing { get; private set; }
+        private bool iStopped;
         public LayoutInflater LayoutInflater => LayoutInflater.FromContext(this);
         internal View ContentRoot => iContent;
 
@@ -61,19 +63,39 @@ namespace Android.App
 
         public void Finish() => ActivityThread.Finish(this);
 
+        // The app goes to the background: its activities stop and stay as they are.
+        public bool MoveTaskToBack(bool nonRoot)
+        {
+            PerformPause();
+            PerformStop();
+            return true;
+        }
+
         internal virtual void PerformCreate(Bundle aState) => OnCreate(aState);
-        internal virtual void PerformStart() => OnStart();
+        internal virtual void PerformStart()
+        {
+            iStopped = false;
+            OnStart();
+        }
         internal virtual void PerformResume() => OnResume();
         internal virtual void PerformPause() => OnPause();
-        internal virtual void PerformStop() => OnStop();
+        internal virtual void PerformStop()
+        {
+            iStopped = true;
+            OnStop();
+        }
         internal virtual void PerformDestroy() => OnDestroy();
 
         internal void PerformFinish()
         {
             if (IsFinishing) return;
             IsFinishing = true;
-            PerformPause();
-            PerformStop();
+            if (!iStopped)
+            {
+                PerformPause();
+                PerformStop();
+            }
+            iContent.DispatchDetachedFromWindow();
             OnDetachedFromWindow();
             PerformDestroy();
         }
@@ -87,21 +109,15 @@ namespace Android.App
         public static void Start(Context aFrom, Intent aIntent)
         {
             if (aIntent?.Component == null || !typeof(Activity).IsAssignableFrom(aIntent.Component)) return;
-            RunOnMain(() => Launch(aIntent));
+            MainThread.Post(() => Launch(aIntent));
         }
 
-        public static void Finish(Activity aActivity) => RunOnMain(() =>
+        public static void Finish(Activity aActivity) => MainThread.Post(() =>
         {
             sActivities.Remove(aActivity);
             aActivity.PerformFinish();
         });
 
-        internal static void RunOnMain(Action aAction)
-        {
-            var main = Looper.MainLooper;
-            if (main == null || main.Thread == System.Threading.Thread.CurrentThread) aAction();
-            else new Handler(main).Post(aAction);
-        }
 
         private static void Launch(Intent aIntent)
         {
@@ -113,10 +129,11 @@ namespace Android.App
             activity.PerformCreate(null);
             activity.PerformStart();
             activity.PerformResume();
+            activity.ContentRoot.DispatchAttachedToWindow();
             activity.OnAttachedToWindow();
             if (previous == null) return;
+            previous.PerformStop();
             if (previous.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true) Finish(previous);
-            else previous.PerformStop();
         }
     }
 

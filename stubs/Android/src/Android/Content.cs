@@ -1,5 +1,6 @@
 // Stand-in of Android.Content (+Res, +PM) and Android.Net: contexts, intents, resources and the activity start.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Android.App;
 using Android.Graphics.Drawables;
@@ -64,6 +65,10 @@ namespace Android.Content
         public Intent PutExtra(string name, string value) => this;
     }
 
+    public class ClipData : Java.Lang.Object
+    {
+    }
+
     public class ContentResolver : Java.Lang.Object
     {
         // Opens the document the uri names as a file on this machine.
@@ -78,6 +83,28 @@ namespace Android.Content.PM
     {
         // No other app is installed on the stand-in device.
         public Intent GetLaunchIntentForPackage(string packageName) => null;
+
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => throw new NameNotFoundException(packageName);
+
+        public sealed class NameNotFoundException : Exception
+        {
+            public NameNotFoundException(string aName) : base(aName) { }
+        }
+    }
+
+    [Flags]
+    public enum PackageInfoFlags
+    {
+        Activities = 1
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        public IList<ActivityInfo> Activities { get; } = new List<ActivityInfo>();
+    }
+
+    public class ActivityInfo : Java.Lang.Object
+    {
     }
 }
 

@@ -9,6 +9,7 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         M = 23,
+        N = 24,
         Q = 29,
         S = 31,
         UpsideDownCake = 34
@@ -74,21 +75,23 @@ namespace Android.OS
         }
     }
 
+    // Work for the main thread: queued on the main looper, or run at once when no main looper has been prepared.
+    internal static class MainThread
+    {
+        public static void Post(Action aAction)
+        {
+            if (Looper.MainLooper == null) aAction();
+            else Looper.MainLooper.Enqueue(aAction);
+        }
+    }
+
     public class Handler : Java.Lang.Object
     {
         private readonly Looper iLooper;
 
         public Handler(Looper looper) { iLooper = looper; }
 
-        public Looper Looper => iLooper;
-
         public bool Post(Action action) => iLooper.Enqueue(action);
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            new Timer(_ => iLooper.Enqueue(action), null, delayMillis, Timeout.Infinite);
-            return true;
-        }
     }
 
     public class ParcelFileDescriptor : Java.Lang.Object

@@ -73,8 +73,8 @@ namespace Android.Content.Res
             var table = new Table();
             var constants = AppDomain.CurrentDomain.GetAssemblies()
                 .Select(a => a.GetType("_Microsoft.Android.Resource.Designer.ResourceConstant", false))
-                .FirstOrDefault(t => t != null);
-            foreach (var nested in constants?.GetNestedTypes() ?? Type.EmptyTypes)
+                .Where(t => t != null).Append(typeof(Android.Resource));
+            foreach (var nested in constants.SelectMany(t => t.GetNestedTypes()))
             {
                 if (!kKinds.TryGetValue(nested.Name, out var kind)) continue;
                 foreach (var field in nested.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))

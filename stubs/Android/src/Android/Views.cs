@@ -73,6 +73,8 @@ namespace Android.Views
         private readonly float iX, iY;
         public MotionEvent(MotionEventActions action, float x, float y) { Action = action; iX = x; iY = y; }
         public MotionEventActions Action { get; }
+        public float RawX => iX;
+        public float RawY => iY;
         public float GetX() => iX;
         public float GetY() => iY;
     }
@@ -92,13 +94,54 @@ namespace Android.Views
     {
     }
 
+    // Reports a tap (down then up) and a scroll (moves while down) to its listener.
+    public class GestureDetector : Java.Lang.Object
+    {
+        private readonly IOnGestureListener iListener;
+        private MotionEvent iDown;
+        private MotionEvent iLast;
+
+        public GestureDetector(Context context, IOnGestureListener listener) { iListener = listener; }
+
+        public interface IOnGestureListener
+        {
+            bool OnDown(MotionEvent e);
+            bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
+            void OnLongPress(MotionEvent e);
+            bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
+            void OnShowPress(MotionEvent e);
+            bool OnSingleTapUp(MotionEvent e);
+        }
+
+        public bool OnTouchEvent(MotionEvent e)
+        {
+            switch (e.Action)
+            {
+                case MotionEventActions.Down:
+                    iDown = iLast = e;
+                    return iListener.OnDown(e);
+                case MotionEventActions.Move when iDown != null:
+                    var handled = iListener.OnScroll(iDown, e, iLast.GetX() - e.GetX(), iLast.GetY() - e.GetY());
+                    iLast = e;
+                    return handled;
+                case MotionEventActions.Up when iDown != null:
+                    var tap = iLast == iDown && iListener.OnSingleTapUp(e);
+                    iDown = null;
+                    return tap;
+            }
+            return false;
+        }
+    }
+
     public interface IMenuItem
     {
         int ItemId { get; }
+        IMenuItem SetChecked(bool @checked);
     }
 
     public interface IMenu
     {
+        IMenuItem GetItem(int index);
         IMenuItem FindItem(int id);
     }
 
@@ -115,7 +158,6 @@ namespace Android.Views
         private IOnClickListener iClickListener;
         private IOnLongClickListener iLongClickListener;
         private IOnDragListener iDragListener;
-        private IOnKeyListener iKeyListener;
 
         public View(Context context) { Context = context; }
         public View(Context context, IAttributeSet attrs) : this(context) { Attributes = attrs; }
@@ -124,7 +166,6 @@ namespace Android.Views
         public interface IOnClickListener { void OnClick(View v); }
         public interface IOnLongClickListener { bool OnLongClick(View v); }
         public interface IOnDragListener { bool OnDrag(View v, DragEvent e); }
-        public interface IOnKeyListener { bool OnKey(View v, Keycode keyCode, KeyEvent e); }
         public interface IOnFocusChangeListener { void OnFocusChange(View v, bool hasFocus); }
 
         public class DragShadowBuilder : Java.Lang.Object
@@ -140,11 +181,8 @@ namespace Android.Views
         public int Id { get; set; } = NoId;
         public virtual ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
-        public bool Selected { get; set; }
         public bool Clickable { get; set; }
         public bool Focusable { get; set; }
-        public bool HasFocus { get; private set; }
-        public float Alpha { get; set; } = 1;
         public Java.Lang.Object Tag { get; set; }
         public IViewParent Parent { get; internal set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
@@ -155,7 +193,11 @@ namespace Android.Views
         public int PaddingBottom { get; private set; }
         public int Width { get; internal set; }
         public int Height { get; internal set; }
+        public int Left { get; internal set; }
         public int Top { get; internal set; }
+        public float Rotation { get; set; }
+        public bool Activated { get; set; }
+        public virtual bool Pressed { get; set; }
         public int Bottom => Top + Height;
         public int Right => Width;
         public Drawable Background { get; set; }
@@ -182,7 +224,6 @@ namespace Android.Views
         public void SetOnClickListener(IOnClickListener l) { iClickListener = l; Clickable = true; }
         public void SetOnLongClickListener(IOnLongClickListener l) => iLongClickListener = l;
         public void SetOnDragListener(IOnDragListener l) => iDragListener = l;
-        public void SetOnKeyListener(IOnKeyListener l) => iKeyListener = l;
 
         public bool PerformClick()
         {
@@ -193,7 +234,6 @@ namespace Android.Views
             return true;
         }
 
-        public bool PerformLongClick() => Enabled && (iLongClickListener?.OnLongClick(this) ?? false);
 
         internal virtual void OnClickInternal() { }
 
@@ -212,10 +252,8 @@ namespace Android.Views
         public void SetRenderEffect(RenderEffect renderEffect) { }
         public void SetScrollContainer(bool isScrollContainer) { }
         public void RequestLayout() { }
-        public void Invalidate() { }
-        public bool RequestFocus() => HasFocus = Focusable || this is Android.Widget.EditText;
-        public void ClearFocus() => HasFocus = false;
-        public bool Post(Action action) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(action);
+        public void SetWillNotDraw(bool willNotDraw) { }
+        public void ClearFocus() { }
 
         internal virtual void DispatchAttachedToWindow()
         {
@@ -252,22 +290,12 @@ namespace Android.Views
             public int Height { get; set; }
         }
 
-        public class MarginLayoutParams : LayoutParams
-        {
-            public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public int LeftMargin { get; set; }
-            public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
-            public int BottomMargin { get; set; }
-            public void SetMargins(int left, int top, int right, int bottom)
-            {
-                LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom;
-            }
-        }
 
         public int ChildCount => iChildren.Count;
         public View GetChildAt(int index) => index >= 0 && index < iChildren.Count ? iChildren[index] : null;
         internal IReadOnlyList<View> Children => iChildren;
+
+        public void SetClipToPadding(bool clipToPadding) { }
 
         public virtual void AddView(View child) => AddView(child, -1);
         public void AddView(View child, ViewGroup.LayoutParams @params) { child.LayoutParameters = @params; AddView(child, -1); }
@@ -320,63 +348,48 @@ namespace Android.Views
     {
     }
 
-    // Builds views from layout XML: each element becomes the view class it names, given its id, text and visibility;
+    // Builds views from layout XML: each element becomes the view class it names, given its id and text;
     // a <fragment> element is added to the activity's fragment manager in a frame with the element's id.
     public class LayoutInflater : Java.Lang.Object
     {
         private static readonly XNamespace kAndroid = "http://schemas.android.com/apk/res/android";
 
+        private AndroidX.Fragment.App.FragmentManager iFragments;
+
         private LayoutInflater(Context aContext) { Context = aContext; }
 
         public Context Context { get; }
 
-        public static LayoutInflater FromContext(Context context) => new LayoutInflater(context);
+        public static LayoutInflater FromContext(Context context)
+            => new LayoutInflater(context) { iFragments = (context as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager };
 
-        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+        internal LayoutInflater With(AndroidX.Fragment.App.FragmentManager aFragments) => new LayoutInflater(Context) { iFragments = aFragments };
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
-            var element = ResourceTable.Layout(resource);
-            View result;
-            if (element.Name.LocalName == "merge")
-            {
-                foreach (var child in element.Elements()) root.AddView(Create(child));
-                return root;
-            }
-            result = Create(element);
-            if (attachToRoot && root != null)
-            {
-                root.AddView(result);
-                return root;
-            }
-            return result;
+            var result = Create(ResourceTable.Layout(resource));
+            if (!attachToRoot || root == null) return result;
+            root.AddView(result);
+            return root;
         }
 
         private View Create(XElement aElement)
         {
-            var name = aElement.Name.LocalName == "view" ? (string)aElement.Attribute("class") : aElement.Name.LocalName;
+            var name = aElement.Name.LocalName;
             var attrs = new AttributeSet(aElement);
-            if (name == "include") return Inflate(ResourceTable.GetId(Ref(attrs.Get("layout")), "layout"), null, false);
-            if (name == "fragment" || name == "androidx.fragment.app.FragmentContainerView" && attrs.Get("name") != null)
+            if (name == "fragment")
             {
                 var frame = new Android.Widget.FrameLayout(Context, attrs) { Id = IdOf(attrs) };
-                if (Context is AndroidX.Fragment.App.FragmentActivity activity)
-                {
-                    activity.SupportFragmentManager.AddFromLayout(JavaTypes.Find(attrs.Get("name") ?? attrs.Get("class")), frame);
-                }
+                iFragments?.AddFromLayout(JavaTypes.Find(attrs.Get("name")), frame);
                 return frame;
             }
             var type = JavaTypes.Find(name) ?? throw new InvalidOperationException("Binary XML file: Error inflating class " + name);
             var view = (View)Activator.CreateInstance(type, Context, (IAttributeSet)attrs);
             view.Id = IdOf(attrs);
-            var visibility = attrs.Get("visibility");
-            if (visibility != null) view.Visibility = Enum.Parse<ViewStates>(visibility, true);
             if (view is Android.Widget.TextView text)
             {
                 var value = attrs.Get("text");
                 if (value != null) text.Text = ResourceTable.Resolve(value) ?? value;
-                var hint = attrs.Get("hint");
-                if (hint != null) text.Hint = ResourceTable.Resolve(hint) ?? hint;
             }
             if (view is ViewGroup group)
             {
@@ -397,7 +410,6 @@ namespace Android.Views
         {
             private readonly XElement iElement;
             public AttributeSet(XElement aElement) { iElement = aElement; }
-            public int AttributeCount => iElement.Attributes().Count();
             public string Get(string aName) => (string)iElement.Attribute(kAndroid + aName) ?? (string)iElement.Attribute(aName);
             public string GetAttributeValue(string namespaceURI, string name) => (string)iElement.Attribute(XName.Get(name, namespaceURI ?? string.Empty));
         }
@@ -449,31 +461,18 @@ namespace Android.Views.InputMethods
     }
 }
 
-namespace Android.Views.Animations
-{
-    public class Animation : Java.Lang.Object
-    {
-    }
-}
 
 namespace Android.Util
 {
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
         string GetAttributeValue(string namespaceURI, string name);
     }
 
     public class DisplayMetrics : Java.Lang.Object
     {
         public int WidthPixels { get; set; } = 1080;
-        public int HeightPixels { get; set; } = 2340;
         public float Density { get; set; } = 2.75f;
-    }
-
-    public static class Log
-    {
-        public static int Debug(string tag, string msg) { Console.WriteLine(tag + ": " + msg); return 0; }
     }
 
     public static class TypedValue

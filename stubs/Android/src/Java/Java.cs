@@ -7,6 +7,8 @@ namespace Java.Lang
 {
     public class Object : IDisposable
     {
+        public static implicit operator Object(int value) => new Integer(value);
+
         public virtual void Dispose() => Dispose(true);
         protected virtual void Dispose(bool disposing) { }
     }
@@ -71,7 +73,8 @@ namespace Java.IO
         public FileOutputStream(FileDescriptor fd) { iStream = fd.Stream; }
         public void Write(byte[] buffer) => iStream.Write(buffer, 0, buffer.Length);
         public void Flush() => iStream.Flush();
-        protected override void Dispose(bool disposing) => iStream.Flush();
+        public void Close() => iStream.Dispose();
+        protected override void Dispose(bool disposing) => iStream.Dispose();
     }
 }
 

@@ -7,6 +7,7 @@ using bravarex.Core.Search.ViewModels;
 using bravarex.Core.Settings;
 
 using CyreTro.Os.App;
+using ESearchState = bravarex.Core.Search.ViewModels.SearchViewModel.ESearchVMState;
 
 namespace bravarex.Core.Browse.UPnP.ViewModels
 {

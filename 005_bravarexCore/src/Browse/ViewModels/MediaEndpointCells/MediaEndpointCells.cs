@@ -138,7 +138,7 @@ namespace bravarex.Core.Browse.ViewModels.MediaEndpointCells
     /// <summary>
     /// View Model for the Cloud Playlists supported endpoint.
     /// </summary>
-    class CloudPlaylistsCellViewModel : MediaEndpointCellViewModelBase
+    class CloudPlaylistsCellViewModel : MediaEndpointCellViewModelBase, ICloudPlaylistsCellViewModel
     {
         /// <summary>
         /// Fixed service name for Playlists

@@ -170,7 +170,7 @@ namespace bravarex.Core.Browse.ViewModels.ProblemSolutions
                     mediaEndpointId);
             }
 
-            return endpoint.Type == MediaEndpointType.MediaServer
+            return endpoint.Type == EMediaEndpointType.Music
                 ? new MediaServerSolutionFactory(
                     this.log,
                     this.store,

@@ -11,7 +11,7 @@ namespace bravarex.Core.Common.Snapshots.DataControllers;
 /// pass them on to the snapshot manager
 /// </summary>
 
-abstract class DataController : IDataController, IDataControllerInternal
+abstract class DataController : IDataController, IDataControllerInternal, IUpdateableSessionModel<IMediaDatum>
 {
     /// <summary>
     /// Guards watchers, currentSnapshot and sessionController. The factory holds its own lock while

@@ -106,7 +106,7 @@ public class ActionsViewModel : BravarexViewModelBase<IActionsViewModelParams>, 
         viewModelState = EActionsViewModelState.Loading;
 
         // Rebuilds when the room cache changes, which can change pin state shown in the actions.
-        pinStateSubscription = store.DistinctUntilChanged(state => new q<IDictionary<string, RoomState>>(state.House.RoomCache))
+        pinStateSubscription = store.DistinctUntilChanged(state => new Utility.ReferenceWrapper<IDictionary<string, RoomState>>(state.House.RoomCache))
              .Subscribe(state => GetNewActions(IsCurrentRoomAvailable));
     }
 
@@ -234,7 +234,7 @@ public class ActionsViewModel : BravarexViewModelBase<IActionsViewModelParams>, 
         actionFactory = new UiActionFactory(store, SourceHandler, RouteSegment, NavigationService);
 
         actionSections.Add(new PlaybackActionsSection(actionFactory, textProvider, playbackController, notificationManager, ParentDatum));
-        actionSections.Add(new LinnActionSection(MediaEndpointId, ParentDatum, store, actionFactory, pinsManager, textProvider, playlistManager, actionsSnapshotManager));
+        actionSections.Add(new PeldevioActionSection(MediaEndpointId, ParentDatum, store, actionFactory, pinsManager, textProvider, playlistManager, actionsSnapshotManager));
         actionSections.Add(new StreamingServiceSection(MediaEndpointId, store, ParentDatum, tagManager, actionFactory, textProvider, actionsSnapshotManager, playlistManager, favouritesManager, this));
         actionSections.Add(new ExploreSection(MediaEndpointId, tagManager, actionFactory, textProvider, browseManager.LinkToManager));
     }
@@ -334,7 +334,7 @@ public class ActionsViewModel : BravarexViewModelBase<IActionsViewModelParams>, 
 
             RaisePropertyChanged(() => NewSections);
 
-            ViewModelState = visibleSections.Count > 0 ? EActionsViewModelState.Ready : EActionsViewModelState.NoActions;
+            ViewModelState = visibleSections.Count > 0 ? EActionsViewModelState.ActionsAvailable : EActionsViewModelState.Empty;
         });
     }
 

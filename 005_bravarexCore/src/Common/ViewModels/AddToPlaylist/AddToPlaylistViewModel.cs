@@ -9,7 +9,6 @@ using MvvmCross;
 using MvvmCross.Commands;
 using CyreTro.Os.App;
 using StreamingService;
-using bravarex.Core.AppState;
 using bravarex.Core.Browse;
 using bravarex.Core.Browse.Store;
 using bravarex.Core.Common.ViewModels.Actions;

@@ -3,7 +3,6 @@ namespace bravarex.Core.Common.ViewModels.AddToPlaylist;
 using System;
 using System.Collections.Generic;
 using MvvmCross.ViewModels;
-using bravarex.Core.AppState;
 
 /// <summary>
 /// Carries what the add-to-playlist screen needs: the snapshot holding the chosen items, where they

@@ -18,7 +18,7 @@ namespace bravarex.Core.Common.ViewModels.AddToPlaylist
 
         string StateText { get; }
 
-        (EAddToPlaylistCollectionState Previous, EAddToPlaylistCollectionState Current) CollectionState { get; }
+        (EAddToPlaylistCollectionState LastState, EAddToPlaylistCollectionState CurrentState) CollectionState { get; }
 
         /// <summary>
         /// CollectionState holds the previous and current values so a view can react to a
@@ -71,7 +71,7 @@ namespace bravarex.Core.Common.ViewModels.AddToPlaylist
         /// <summary>
         /// Takes the name and description that the user entered in the create form.
         /// </summary>
-        IMvxCommand<(string Name, string Description)> CommandCreateNewPlaylist { get; }
+        IMvxCommand<(string playlistName, string playlistDescription)> CommandCreateNewPlaylist { get; }
 
         // ShowDescriptionTextView
         bool ShowDescriptionTextView { get;  }

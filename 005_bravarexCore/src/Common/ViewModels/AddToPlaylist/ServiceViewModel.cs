@@ -23,11 +23,11 @@ namespace bravarex.Core.Common.ViewModels.AddToPlaylist
         internal interface IHost
         {
             bool IsEndpointLoggedIn(string endpointId, AppState state);
-            (string header, string message, string button) GetLoginMessages(string endpointId);
+            (string Header, string Message, string Button) GetLoginMessages(string endpointId);
             void OnLoginRequested(string endpointId);
-            (string header, string message) GetDefaultErrorMessage(string endpointId);
+            (string CustomHeader, string CustomMessage) GetDefaultErrorMessage(string endpointId);
             void OnAddToRequested(string endpointId, IMediaDatum playlist);
-            (string header, string headerText, string descriptionText) GetDefaultCreateNewMessage(string endpointId);
+            (string Header, string Message, string MessageDescription) GetDefaultCreateNewMessage(string endpointId);
             void OnCreateNewRequested(string endpointId, string playlistName, string playlistDescription);
         }
 
@@ -263,7 +263,7 @@ namespace bravarex.Core.Common.ViewModels.AddToPlaylist
                         var playlists = t.Result;
 
                         ExistingPlaylists = playlists;
-                        ViewModelState = playlists.Count == 0 ? EServiceViewModelState.NoPlaylists : EServiceViewModelState.ContentDisplay;
+                        ViewModelState = playlists.Count == 0 ? EServiceViewModelState.Empty : EServiceViewModelState.PlaylistsAvailable;
                     }
                 }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }

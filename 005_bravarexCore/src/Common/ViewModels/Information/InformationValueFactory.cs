@@ -252,7 +252,7 @@ namespace bravarex.Core.Common.ViewModels.Information
             }
             else
             {
-                var action = linkActionFactory(EFetchByIdType.AlbumById, linkedAlbumId);
+                var action = linkActionFactory(EFetchByIdType.EFetchByIdAlbum, linkedAlbumId);
                 return GetLinkedInfo(metadata, tagManager.Audio.AlbumTitle, action);
             }
         }
@@ -278,7 +278,7 @@ namespace bravarex.Core.Common.ViewModels.Information
             }
             else
             {
-                var action = linkActionFactory(EFetchByIdType.ArtistById, linkedArtistId);
+                var action = linkActionFactory(EFetchByIdType.EFetchByIdArtist, linkedArtistId);
                 return GetLinkedInfo(metadata, tag: artistTag, action);
             }
         }

@@ -11,6 +11,7 @@ using MvvmCross;
 using MvvmCross.Commands;
 using meldaTo;
 using CyreTro.Os.App;
+using ConfigurableDeviceWatcher = bravarex.Core.Configuration.DeviceConfiguration.Watchers.ConfigurableDeviceWatcher;
 
 namespace bravarex.Core.Configuration.DeviceConfiguration.ViewModels
 {

@@ -9,6 +9,7 @@ using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Configuration.DeviceConfiguration.Watchers;
 using Core.Common.Notifications;
 using meldaTo;
+using ConfigurableDeviceWatcher = bravarex.Core.Configuration.DeviceConfiguration.Watchers.ConfigurableDeviceWatcher;
 
 namespace bravarex.Core.Configuration.DeviceConfiguration.ViewModels
 {

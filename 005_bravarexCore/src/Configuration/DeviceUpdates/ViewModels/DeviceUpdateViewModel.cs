@@ -246,7 +246,7 @@ namespace bravarex.Core.Configuration.DeviceUpdates.ViewModels
 			var supportsUpdating = deviceState.SupportsUpdating;
 			var updateAvailable = deviceState.UpdateCheckStatus == EUpdateCheckStatus.UpdateAvailable;
 
-			return deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.None
+			return deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.Idle
 				   && deviceState.UpdateWorkerStatus != EUpdateWorkerStatus.Success
 				   || isAvailable && supportsUpdating && updateAvailable;
 		}

@@ -264,7 +264,7 @@ namespace bravarex.Core.Configuration.DeviceUpdates.ViewModels
                 return;
             }
 
-            if (deviceState.UpdateWorkerStatus == EUpdateWorkerStatus.Unknown)
+            if (deviceState.UpdateWorkerStatus == EUpdateWorkerStatus.Idle)
             {
                 ViewModelState = EUpdatableDeviceViewModelState.Unknown;
                 return;

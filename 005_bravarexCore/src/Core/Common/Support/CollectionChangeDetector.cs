@@ -177,7 +177,7 @@ namespace Core.Common.Support
             }
         }
 
-        public CollectionChangeDetector(IEnumerable<T>? initial, IEnumerable<T>? final, IEqualityComparer<T>? comparer = null)
+        public CollectionChangeDetector(IEnumerable<T>? initial = null, IEnumerable<T>? final = null, IEqualityComparer<T>? comparer = null)
         {
             // The inputs are copied, so later changes to the caller's lists do not affect results.
             // A null input counts as an empty list.

@@ -45,6 +45,6 @@ namespace bravarex.Core.Device.ViewModels.Pins
         /// <summary>
         /// Swaps the positions of the two pins given.
         /// </summary>
-        IMvxCommand<(IPin item1, IPin item2)> CommandSwap { get; }
+        IMvxCommand<(IPin pin1, IPin pin2)> CommandSwap { get; }
     }
 }

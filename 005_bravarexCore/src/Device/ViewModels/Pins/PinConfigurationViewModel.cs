@@ -297,7 +297,7 @@ namespace bravarex.Core.Device.ViewModels.Pins
             [EPinsStatus.Unsupported] = EPinConfigurationViewModelState.Unsupported,
             [EPinsStatus.Empty] = EPinConfigurationViewModelState.Empty,
             [EPinsStatus.Error] = EPinConfigurationViewModelState.Error,
-            [EPinsStatus.HasPins] = EPinConfigurationViewModelState.HasPins
+            [EPinsStatus.HasPins] = EPinConfigurationViewModelState.PinsAvailable
         };
 
         private readonly IWatchableThread thread;

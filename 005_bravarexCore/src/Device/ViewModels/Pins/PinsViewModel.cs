@@ -21,10 +21,10 @@ namespace bravarex.Core.Device.ViewModels.Pins
         private static readonly Dictionary<EPinsStatus, EPinsViewModelState> kStatusToViewModelStateMap = new()
         {
             { EPinsStatus.WaitingForRoom, EPinsViewModelState.Waiting },
-            { EPinsStatus.Unsupported, EPinsViewModelState.NotSupported },
-            { EPinsStatus.Empty, EPinsViewModelState.EmptyPins },
+            { EPinsStatus.Unsupported, EPinsViewModelState.Unsupported },
+            { EPinsStatus.Empty, EPinsViewModelState.Empty },
             { EPinsStatus.Error, EPinsViewModelState.Error },
-            { EPinsStatus.HasPins, EPinsViewModelState.HasPins },
+            { EPinsStatus.HasPins, EPinsViewModelState.PinsAvailable },
         };
 
         private readonly ILog log;
@@ -82,7 +82,7 @@ namespace bravarex.Core.Device.ViewModels.Pins
         /// pins or the service failed.
         /// </summary>
         public bool PinsAvailable => viewModelState.CurrentState != EPinsViewModelState.Waiting
-                                    && viewModelState.CurrentState != EPinsViewModelState.NotSupported;
+                                    && viewModelState.CurrentState != EPinsViewModelState.Unsupported;
 
         public ObservableCollection<IPin> PinCollection => pinsCollection;
 

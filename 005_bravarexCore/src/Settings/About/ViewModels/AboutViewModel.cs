@@ -21,7 +21,7 @@ namespace bravarex.Core.Settings.About.ViewModels
             // StateRef compares the About slice by reference, so updates elsewhere in the store do
             // not refresh this page.
             storeSubscription = store
-                .DistinctUntilChanged(state => new StateRef<AboutState>(state.Settings.About))
+                .DistinctUntilChanged(state => new Utility.ReferenceWrapper<AboutState>(state.Settings.About))
                 .Subscribe(state =>
                 {
                     try

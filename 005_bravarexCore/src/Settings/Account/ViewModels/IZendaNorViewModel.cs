@@ -13,7 +13,7 @@ namespace bravarex.Core.Settings.Account.ViewModels
     {
         IMvxCommand CommandForceCrash { get; }
 
-        bool UsingLinnBetaEndpoint { get; }
+        bool UsingDraneNiaEndpoint { get; }
 
         IMvxCommand CommandToggleSysEndpoint { get; }
 

@@ -33,7 +33,7 @@ namespace bravarex.Core.Settings.AppUpdate.ViewModels
 			// DistinctState wraps the AppUpdate slice, so Update runs only when that comparison
 			// sees a difference.
 			storeSubscription = store
-				.DistinctUntilChanged(state => new DistinctState<AppUpdateState>(state.Settings.AppUpdate))
+				.DistinctUntilChanged(state => new Utility.ReferenceWrapper<AppUpdateState>(state.Settings.AppUpdate))
 				.Subscribe(state =>
 				{
 					// An exception inside an Rx OnNext would end the subscription, so it is logged

@@ -35,7 +35,7 @@ namespace bravarex.Core.Settings.AppUpdate.ViewModels
 		{
 			// DistinctUpdateState decides which DeviceUpdates changes trigger a recount. Changes
 			// it treats as equal keep the old badge.
-			return store.DistinctUntilChanged(state => new DistinctUpdateState<DeviceUpdateState>(state.DeviceUpdates))
+			return store.DistinctUntilChanged(state => new Utility.ReferenceWrapper<DeviceUpdateState>(state.DeviceUpdates))
 				.Subscribe(state =>
 				{
 					try

@@ -40,7 +40,7 @@ namespace bravarex.Core.Settings.Application.ViewModels
             currentSubnetName = string.Empty;
 
             storeSubscription = store
-               .DistinctUntilChanged(state => new Redux.Value<SettingsState>(state.Settings))
+               .DistinctUntilChanged(state => new Utility.ReferenceWrapper<SettingsState>(state.Settings))
                .Subscribe(state =>
                {
                    try

@@ -24,7 +24,7 @@ namespace bravarex.Core.Settings.Newsfeed.ViewModels
             // Boxer wraps the newsfeed state so DistinctUntilChanged compares it through the
             // wrapper's equality instead of the state's own.
             watcher = store
-                      .DistinctUntilChanged(state => new Boxer<NewsfeedState>(state.Settings.Newsfeed))
+                      .DistinctUntilChanged(state => new Utility.ReferenceWrapper<NewsfeedState>(state.Settings.Newsfeed))
                       .Subscribe(state =>
                       {
                           try

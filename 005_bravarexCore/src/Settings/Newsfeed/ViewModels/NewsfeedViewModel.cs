@@ -28,7 +28,7 @@ namespace bravarex.Core.Settings.Newsfeed.ViewModels
             articles = new NewsArticleViewModel[0];
 
             newsfeedWatcher = store
-                              .DistinctUntilChanged(state => new Boxer<NewsfeedState>(state.Settings.Newsfeed))
+                              .DistinctUntilChanged(state => new Utility.ReferenceWrapper<NewsfeedState>(state.Settings.Newsfeed))
                               .Subscribe(state => {
                                   try {
                                       UpdateState(state.Settings.Newsfeed);

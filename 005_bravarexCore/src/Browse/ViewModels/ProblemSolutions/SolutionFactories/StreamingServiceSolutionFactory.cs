@@ -174,12 +174,12 @@ namespace bravarex.Core.Browse.ViewModels.ProblemSolutions.SolutionFactories
                 // The account's access token is read when the action runs, not when the hint is
                 // built. With a token the user goes straight to association; without one the user
                 // first logs in to the account.
-                if (!string.IsNullOrEmpty(Store.GetState().Account.PeldevioAccount.AccessToken))
+                if (!string.IsNullOrEmpty(Store.GetState().Account.LinnAccount.AccessToken))
                 {
                     SettingsNavigationHandler.NavigateToProductAssociationProblemSolution(((IBravarexViewModel)HostViewModel).NavigationService);
                 }
                 else {
-                    SettingsNavigationHandler.NavigateToPeldevioAccountLoginThenAssociateProductsProblemSolution(((IBravarexViewModel)HostViewModel).NavigationService);
+                    SettingsNavigationHandler.NavigateToLinnAccountLoginThenAssociateProductsProblemSolution(((IBravarexViewModel)HostViewModel).NavigationService);
                 }
 
             });

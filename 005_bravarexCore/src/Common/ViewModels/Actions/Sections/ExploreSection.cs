@@ -102,7 +102,7 @@ internal class ExploreSection : MvxViewModel, IActionsSectionViewModel, IOwnedAc
             // mediaEndpointId only when it runs, so a later UpdateMediaEndpointId still applies.
             Action request = this.actionFactory.CreateAction(type, (src) =>
             {
-                this.linkToManager.DoNavigateToLinkedItem(src, this.mediaEndpointId, EFetchByIdType.Album, albumIdPtr, isQueueOrNowPlaying);
+                this.linkToManager.DoNavigateToLinkedItem(src, this.mediaEndpointId, EFetchByIdType.EFetchByIdAlbum, albumIdPtr, isQueueOrNowPlaying);
             });
 
             navigateAlbum = new UiAction(caption, "smallcircle.fill.circle.fill", type, request);
@@ -116,7 +116,7 @@ internal class ExploreSection : MvxViewModel, IActionsSectionViewModel, IOwnedAc
             string caption = this.textProvider.Text("Action.Navigate.Artist", "View artist");
             Action request = this.actionFactory.CreateAction(type, (src) =>
             {
-                this.linkToManager.DoNavigateToLinkedItem(src, this.mediaEndpointId, EFetchByIdType.Artist, artistIdPtr, isQueueOrNowPlaying);
+                this.linkToManager.DoNavigateToLinkedItem(src, this.mediaEndpointId, EFetchByIdType.EFetchByIdArtist, artistIdPtr, isQueueOrNowPlaying);
             });
 
             navigateArtist = new UiAction(caption, "person.crop.circle", type, request);

@@ -61,7 +61,7 @@ namespace bravarex.Core.Common.ViewModels.Actions.Sections
 
             // Only room changes pass the filter, so unrelated state updates don't reassign the
             // field. The subscription is released in Dispose.
-            this.currentRoomSubscription = this.store.DistinctUntilChanged(state => new Unit<string>(state.House.CurrentRoom)).Subscribe((state) =>
+            this.currentRoomSubscription = this.store.DistinctUntilChanged(state => new Utility.ReferenceWrapper<string>(state.House.CurrentRoom)).Subscribe((state) =>
             {
                 try
                 {

@@ -142,13 +142,13 @@ public class DeviceUpdateManager : IDeviceUpdateManager, IDisposable, IUnordered
 
                 switch (result)
                 {
-                    case EUpdateStatus.Completed:
+                    case EUpdateStatus.Success:
                         notificationBuilder = new NotificationBuilder(this, string.Format(this.textProvider.Text("DeviceUpdateSuccess", "Updated {0}"), device.ProductId), () => this.store, ENotificationPriority.Info, ENotificationOptions.None);
 
                         status = EUpdateWorkerStatus.Success;
                         break;
-                    case EUpdateStatus.Failed:
-                    case EUpdateStatus.Unknown:
+                    case EUpdateStatus.Failure:
+                    case EUpdateStatus.TemporarilyUnavailable:
                         status = EUpdateWorkerStatus.Failed;
                         break;
                     // Timeout gets its own worker status but still shows the failure notification.

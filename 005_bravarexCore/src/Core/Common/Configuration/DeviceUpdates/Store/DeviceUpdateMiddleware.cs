@@ -59,7 +59,7 @@ public class DeviceUpdateMiddleware<TState>
             // addresses are still processed.
             try
             {
-                deviceUpdateManager.Value.UpdateDevice(macAddress, teldaBex.DeviceUpdates.EDeviceUpdateType.eFirmwareUpdate);
+                deviceUpdateManager.Value.UpdateDevice(macAddress, teldaBex.DeviceUpdates.EDeviceUpdateType.StandardUpdate);
             }
             catch (Exception e)
             {
@@ -74,7 +74,7 @@ public class DeviceUpdateMiddleware<TState>
         {
             try
             {
-                deviceUpdateManager.Value.UpdateDevice(macAddress, teldaBex.DeviceUpdates.EDeviceUpdateType.eRecoveryUpdate);
+                deviceUpdateManager.Value.UpdateDevice(macAddress, teldaBex.DeviceUpdates.EDeviceUpdateType.Recover);
             }
             catch (Exception e)
             {

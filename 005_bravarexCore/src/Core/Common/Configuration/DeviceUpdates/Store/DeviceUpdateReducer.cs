@@ -83,7 +83,7 @@ public class DeviceUpdateReducer
 	{
 		var copiedDevicesDictionary = previousState.Devices.MutableCopy();
 
-		var deviceState = new DeviceState( new ProductInformationState(), false, false, false, string.Empty, EUpdateCheckStatus.Idle, null,
+		var deviceState = new DeviceState( new ProductInformationState(), false, false, false, string.Empty, EUpdateCheckStatus.Unknown, null,
 			EUpdateWorkerStatus.Idle, 0 );
 		// Dictionary.Add throws if the MAC address is already tracked, so a duplicate add fails
 		// instead of resetting the device.

@@ -154,7 +154,7 @@ public class DeviceState
 	[JsonProperty( DefaultValueHandling = DefaultValueHandling.Populate )]
 	public PendingUpdateState PendingUpdateState { get; }
 
-	[DefaultValue( EUpdateCheckStatus.Idle )]
+	[DefaultValue( EUpdateCheckStatus.Unknown )]
 	[JsonProperty( DefaultValueHandling = DefaultValueHandling.Populate )]
 	public EUpdateCheckStatus UpdateCheckStatus { get; }
 

@@ -1,0 +1,8 @@
+using bravarex.Core.Browse.ViewModels;
+
+namespace bravarex.Core.Browse.CloudPlaylist.ViewModels
+{
+    public interface ICloudPlaylistRootViewModelParams : IAdaptiveGridListViewModelParams
+    {
+    }
+}
