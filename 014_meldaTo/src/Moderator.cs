@@ -59,4 +59,46 @@ namespace CyreTro.Os.App
         readonly Timer iTimer;
         bool iDisposed;
     }
+
+    /// <summary>
+    /// As ModeratorWaitUntilQuiet, unless the signals keep coming: the callback runs at once on the
+    /// signal that reaches the cutoff count since the last run.
+    /// </summary>
+    public class ModeratorWaitUntilQuietUnless : IModerator
+    {
+        public ModeratorWaitUntilQuietUnless(uint aTimeoutMs, uint aSignalCutoff, Action aCallback)
+        {
+            iSignalCutoff = aSignalCutoff;
+            iCallback = aCallback;
+            iQuiet = new ModeratorWaitUntilQuiet(aTimeoutMs, Run);
+        }
+
+        public void Signal()
+        {
+            if (Interlocked.Increment(ref iSignals) >= iSignalCutoff)
+            {
+                Run();
+            }
+            else
+            {
+                iQuiet.Signal();
+            }
+        }
+
+        public void Dispose()
+        {
+            iQuiet.Dispose();
+        }
+
+        void Run()
+        {
+            Interlocked.Exchange(ref iSignals, 0);
+            iCallback();
+        }
+
+        readonly uint iSignalCutoff;
+        readonly Action iCallback;
+        readonly ModeratorWaitUntilQuiet iQuiet;
+        int iSignals;
+    }
 }

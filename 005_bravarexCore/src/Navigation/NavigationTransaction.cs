@@ -107,7 +107,7 @@ namespace bravarex.Core.Navigation
                 // newly selected tab.
                 if (tabChangeRequest != null)
                 {
-                    presenter.ChangeAppTab(tabChangeRequest.ViewModelRequest, tabChangeRequest.TabKey, animated: false);
+                    presenter.ChangeAppTab(tabChangeRequest.ViewModelRequest, tabChangeRequest.TabKey, suggestedAnimationHint: false);
                 }
 
                 bool tabPresentationNeeded = tabPresentationChanges.Any();
@@ -115,13 +115,13 @@ namespace bravarex.Core.Navigation
                 bool onboardingPresentationNeeded = onboardingChanges.ShowRequests.Any() || onboardingChanges.CloseRequests.Any();
 
                 if (modalPresentationNeeded)
-                    presenter.ChangeModalPresentation(GetModalChanges(modalPresentationChanges), animated: false);
+                    presenter.ChangeModalPresentation(GetModalChanges(modalPresentationChanges), hasFurtherChanges: false);
 
                 if (tabPresentationNeeded)
-                    presenter.ChangeTabPresentation(tabPresentationChanges.ToDictionary(kvp => kvp.Key, kvp => kvp.Value as IPresentationChange), animated : onboardingPresentationNeeded);
+                    presenter.ChangeTabPresentation(tabPresentationChanges.ToDictionary(kvp => kvp.Key, kvp => kvp.Value as IPresentationChange), hasFurtherChanges : onboardingPresentationNeeded);
                 
                 if (onboardingPresentationNeeded)
-                    presenter.ChangeOnboardingPresentation(onboardingChanges, animated: false);
+                    presenter.ChangeOnboardingPresentation(onboardingChanges, hasFurtherChanges: false);
                 
                 // This is called even when nothing was queued, so the presenter always learns that
                 // the pass has ended.

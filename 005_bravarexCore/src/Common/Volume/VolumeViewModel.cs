@@ -251,7 +251,7 @@ namespace bravarex.Core.Common.Volume
                         sortedControllerCollection =
                             sortedControllerCollection
                                     .Select(controller => controller as IGroupingInfoViewModel)
-                                    .SortRooms(null)
+                                    .SortRooms()
                                     .Select(controller => controller as IVolumeControllerViewModel)
                                     .ToList();
 

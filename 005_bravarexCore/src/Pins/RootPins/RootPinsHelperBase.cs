@@ -40,10 +40,10 @@ namespace bravarex.Core.Pins.RootPins
             var uri = BuildRootPinUri(tagId);
 
             var mediaMetaData = new MediaMetadata();
-            mediaMetaData.Add(tag : tagManager.Audio.Title, value : title, updateChanged : false);
-            mediaMetaData.Add(tag : tagManager.Pins.Mode, value : this.PinMode, updateChanged : false);
-            mediaMetaData.Add(tag : tagManager.Pins.Type, value : pinType.ToTypeString(), updateChanged : false);
-            mediaMetaData.Add(tag : tagManager.Pins.Uri, value : uri, updateChanged : false);
+            mediaMetaData.Add(tag : tagManager.Audio.Title, value : title, split : false);
+            mediaMetaData.Add(tag : tagManager.Pins.Mode, value : this.PinMode, split : false);
+            mediaMetaData.Add(tag : tagManager.Pins.Type, value : pinType.ToTypeString(), split : false);
+            mediaMetaData.Add(tag : tagManager.Pins.Uri, value : uri, split : false);
 
             return new MediaDatum(mediaMetaData, "wrapper", new [] { tagManager.Container.Title });
         }

@@ -24,11 +24,16 @@ namespace MvvmCross.ViewModels
             => Mvx.IoCProvider.RegisterSingleton<IMvxAppStart>(new MvxAppStart<TViewModel>());
     }
 
-    // Builds the first view model from the container and shows it through the registered presenter.
+    // Builds the first view model from the container and shows it through the registered presenter,
+    // once: a second Start does nothing.
     internal sealed class MvxAppStart<TViewModel> : IMvxAppStart where TViewModel : IMvxViewModel
     {
+        private int started;
+
         public void Start()
         {
+            if (System.Threading.Interlocked.Exchange(ref started, 1) == 1)
+                return;
             var viewModel = (IMvxViewModel)((MvxIoCContainer)Mvx.IoCProvider).Construct(typeof(TViewModel));
             Mvx.IoCProvider.Resolve<IMvxViewPresenter>().Show(new MvxViewModelInstanceRequest(viewModel));
         }
