@@ -14,17 +14,6 @@ using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Presentation;
 using bravarex.Core.ReviewPrompt;
 using bravarex.Core.ViewModels;
-using bravarex.Core.ViewModels.Activity;
-using bravarex.Core.ViewModels.Browse;
-using bravarex.Core.ViewModels.Browse.Album;
-using bravarex.Core.ViewModels.Browse.Playlist;
-using bravarex.Core.ViewModels.Browse.Radio;
-using bravarex.Core.ViewModels.Browse.Track;
-using bravarex.Core.ViewModels.Device.Info;
-using bravarex.Core.ViewModels.Device.Upgrade;
-using bravarex.Core.ViewModels.Library;
-using bravarex.Core.ViewModels.Player;
-using bravarex.Core.ViewModels.Sources;
 using bravarex.Language;
 using bravarex.Navigation;
 using bravarex.ViewUtil;
@@ -137,7 +126,7 @@ public class BravarexPresenter
 
         // Throws KeyNotFoundException if the tab key has no index in the lookup.
         var tabIndex = TabHelpers.TabKeyToIndexLookup[tabKey];
-        MainContentPresenter!.SwitchTab(tabIndex, animationHint: true);
+        MainContentPresenter!.SwitchTab(tabIndex, animated: true);
     }
 
     /// <summary>
@@ -165,7 +154,7 @@ public class BravarexPresenter
             {
                 // A false result means fewer fragments were present than requested; it is only
                 // logged, and any pushes still go ahead.
-                var isClosePoppingActiveFragment = MainContentPresenter.PopFragments(closeCount, tabIndex, animationHint: true);
+                var isClosePoppingActiveFragment = MainContentPresenter.PopFragments(closeCount, tabIndex, animated: true);
                 if(!isClosePoppingActiveFragment)
                 {
                     var logPipe = log.Value.With(nameof(BravarexPresenter), nameof(ChangeTabPresentation));
@@ -182,7 +171,7 @@ public class BravarexPresenter
 
             if(viewModelTags.Count > 0)
             {
-                MainContentPresenter.PushFragments(viewModelTags, tabIndex, updateVisibility: isVisible);
+                MainContentPresenter.PushFragments(viewModelTags, tabIndex, animated: isVisible);
             }
         }
     }

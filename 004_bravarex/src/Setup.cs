@@ -136,7 +136,7 @@ public class Setup : MvxAndroidSetup
             connectivityWatch,
             platform,
             sentryDsn: dsn,
-            imageLoadingManager: new GlideImageLoadingManager()
+            platformImageLoadingManager: new GlideImageLoadingManager()
         );
     }
 

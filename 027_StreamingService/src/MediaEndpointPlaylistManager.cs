@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
+using CyreTro.Qobuz.MediaEndpoint;
+using CyreTro.Tidal.MediaEndpoint;
+using Airable.MediaEndpoint;
 
 namespace StreamingService
 {
     /// <summary>
-    /// The playlist calls of each endpoint that edits playlists (one that is an IMediaEndpointPlaylists), and the
-    /// playlist checker of each service, both by id.
+    /// The playlist calls of each endpoint that edits playlists (one that is an IMediaEndpointPlaylists, or a service
+    /// endpoint with a PlaylistManager), and the playlist checker of each service, both by id.
     /// </summary>
     public class MediaEndpointPlaylistManager : IMediaEndpointPlaylistManager, IDisposable
     {
@@ -32,7 +35,11 @@ namespace StreamingService
         /// </summary>
         public bool Register(IProxyMediaEndpoint endpoint)
         {
-            if (!(endpoint is IMediaEndpointPlaylists playlists))
+            var playlists = endpoint as IMediaEndpointPlaylists
+                            ?? (endpoint as TidalMediaEndpoint)?.PlaylistManager
+                            ?? (endpoint as QobuzMediaEndpoint)?.PlaylistManager
+                            ?? (endpoint as AirableMediaEndpoint)?.PlaylistManager;
+            if (playlists == null)
             {
                 return false;
             }

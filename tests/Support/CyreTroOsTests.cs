@@ -46,7 +46,12 @@ namespace Tests.Support
             volume.Value = new JsonInteger(12);
             using var http = new HttpClient();
             var uri = $"http://127.0.0.1:{server.Port}/room/volume";
-            Assert.Equal("12", await http.GetStringAsync(uri));
+            // Start returns before the server listens: the first request waits for it.
+            for (var i = 0; ; i++)
+            {
+                try { Assert.Equal("12", await http.GetStringAsync(uri)); break; }
+                catch (HttpRequestException) when (i < 100) { await Task.Delay(20); }
+            }
             Assert.Equal(HttpStatusCode.NotFound, (await http.PostAsync(uri, new StringContent("20"))).StatusCode);
             Assert.Contains(("ps.room.volume", 1u), events.Sets);
         }

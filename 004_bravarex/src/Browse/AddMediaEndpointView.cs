@@ -17,7 +17,6 @@ using bravarex.Core.Browse;
 using bravarex.Core.Browse.ViewModels;
 using bravarex.Core.Browse.ViewModels.MediaEndpointCells;
 using bravarex.Core.Common.ViewModels;
-using bravarex.Core.Models;
 using bravarex.Core.ValueConverters;
 using MvvmCross.Commands;
 
@@ -373,7 +372,7 @@ namespace bravarex.Browse
                 this.adapter = new AddMediaEndpointAdapter();
             }
 
-            this.recyclerView.Adapter = this.adapter;
+            this.recyclerView.SetAdapter(this.adapter);
 
             return this.recyclerView;
         }

@@ -2,7 +2,6 @@ using System;
 using Android.Views;
 using AndroidX.Core.Content;
 using AndroidX.RecyclerView.Widget;
-using bravarex.Core.Models;
 using MvvmCross.Binding.BindingContext;
 
 namespace bravarex.Browse;

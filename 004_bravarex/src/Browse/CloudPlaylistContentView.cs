@@ -9,7 +9,6 @@ using AndroidX.RecyclerView.Widget;
 using MvvmCross.Commands;
 using CyreTro.Os.App;
 using bravarex.Core.Browse.CloudPlaylist.ViewModels;
-using bravarex.Core.Common.ViewModels.Inputs;
 using bravarex.Core.Support.Extensions;
 using bravarex.Core.ValueConverters.MediaMetadata;
 using bravarex.Extensions;

@@ -17,7 +17,7 @@ using System.Collections.Generic;
 namespace bravarex.Browse
 {
     // Displays the content sorting options as a simple list of buttons.
-    internal class ContentSortingMenuAdapter : LinnRecyclerViewAdapter<IContentSortingOptionViewModel>
+    internal class ContentSortingMenuAdapter : PeldevioRecyclerViewAdapter<IContentSortingOptionViewModel>
     {
         /// <summary>
         /// Every row gets this adapter as its click listener, which forwards the click to
@@ -27,7 +27,7 @@ namespace bravarex.Browse
         {
             var view = LayoutInflater.Inflate(Resource.Layout.musiclist_contentsortingbar_item_simple_button, parent, false);
             view.SetOnClickListener(this);
-            return new LinnRecyclerViewViewHolder(view);
+            return new PeldevioRecyclerViewViewHolder(view);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

@@ -17,13 +17,13 @@ namespace bravarex.Browse
     /// Lists suggested solutions; each row's click is forwarded to OnItemClickCommand with its
     /// solution.
     /// </summary>
-    class SolutionListAdapter : LinnRecyclerViewAdapter<ISolutionViewModel>
+    class SolutionListAdapter : PeldevioRecyclerViewAdapter<ISolutionViewModel>
     {
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var view = LayoutInflater.Inflate(Resource.Layout.endpoint_problem_solution_item, parent, false);
             view.SetOnClickListener(this);
-            return new LinnRecyclerViewViewHolder(view);
+            return new PeldevioRecyclerViewViewHolder(view);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

@@ -10,7 +10,7 @@ using bravarex.Core.Browse.ViewModels.Endpoints;
 
 namespace bravarex.Browse
 {
-    class FixedSearchTermEndpointView : StateSwitchingFragment<EFixedSearchTermViewModelState, IFixedSearchTermEndpointViewModel>
+    class FixedSearchTermEndpointView : ViewUtil.StateSwitchingFragment<EFixedSearchTermViewModelState, IFixedSearchTermEndpointViewModel>
     {
         private Common.PeldevioSearchBar searchBar;
 

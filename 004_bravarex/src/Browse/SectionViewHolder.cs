@@ -5,7 +5,6 @@ using Android.Widget;
 
 using CyreTro.Os.App;
 using bravarex.Core.Browse.ViewModels;
-using bravarex.Core.EventArguments;
 using bravarex.Extensions;
 using System.Collections.Generic;
 using System;

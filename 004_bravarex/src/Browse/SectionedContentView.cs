@@ -8,7 +8,6 @@ using Android.OS;
 using Android.Graphics;
 
 using bravarex.Core.Browse.ViewModels;
-using bravarex.Core.EventArguments;
 using bravarex.Extensions;
 
 using CyreTro.Os.App;

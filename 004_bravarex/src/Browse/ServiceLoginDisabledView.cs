@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using Android.Views;
 using Android.OS;
 using Android.Widget;
-using bravarex.Core.Strings;
 using bravarex.Core.Browse.ViewModels;
 using bravarex.ViewUtil;
-using bravarex.Core.Extensions;
 
 namespace bravarex.Browse
 {

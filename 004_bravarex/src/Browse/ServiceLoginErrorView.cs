@@ -7,7 +7,6 @@ using Android.Widget;
 
 using bravarex.Core.Browse.ViewModels;
 using bravarex.ViewUtil;
-using bravarex.Core.Strings;
 using bravarex.Core.Support;
 using bravarex.Extensions;
 

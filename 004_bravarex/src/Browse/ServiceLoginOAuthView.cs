@@ -70,7 +70,7 @@ namespace bravarex.Browse
 
         protected override void RegisterPropertyChangeHandlers(IDictionary<string, System.Action> propertyChangeHandlers)
         {
-            propertyChangeHandlers.Add(nameof(IWebLoginViewModel.LoginTitle), UpdatePageTitle);
+            propertyChangeHandlers.Add(nameof(IOAuthLoginViewModel.LoginTitle), UpdatePageTitle);
         }
 
         private void UpdatePageTitle()

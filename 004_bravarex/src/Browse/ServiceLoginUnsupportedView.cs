@@ -5,10 +5,8 @@ using Android.Views;
 using Android.OS;
 using Android.Widget;
 
-using bravarex.Core.Strings;
 using bravarex.Core.Browse.ViewModels;
 using bravarex.ViewUtil;
-using bravarex.Core.Extensions;
 
 namespace bravarex.Browse
 {

@@ -507,7 +507,7 @@ namespace bravarex.Browse
             if (ViewModel != null)
             {
                 var deletedItems = new[] { ViewModel.Snapshot[atIndex] }; // get track currently being deleted
-                ViewModel.CommandDeleteTrackItem.ExecuteIfAble(deletedItems);
+                ViewModel.CommandDeleteTrackItem.ExecuteIfAble<System.Collections.IEnumerable>(deletedItems);
             }
         }
 

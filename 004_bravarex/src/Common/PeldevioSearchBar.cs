@@ -5,7 +5,6 @@ using Android.Widget;
 using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Content;
 using AndroidX.Fragment.App;
-using Core.Common.Diagnostics;
 using System.Collections.Generic;
 using bravarex.Core.Search.ViewModels;
 using bravarex.Extensions;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using Android.Widget;
 using bravarex.Core.Common.Volume;
-using Core.Common.Diagnostics;
 using AndroidX.RecyclerView.Widget;
 
 namespace bravarex.Common

@@ -90,7 +90,7 @@ namespace bravarex.Extensions
         {
             if(context != null)
             {
-                var parsedUri = Uri.Parse(uri);
+                var parsedUri = Android.Net.Uri.Parse(uri);
                 var intent = new Intent(Intent.ActionView, parsedUri);
                 // NewTask lets a non-activity context start the activity.
                 intent.AddFlags(ActivityFlags.NewTask);

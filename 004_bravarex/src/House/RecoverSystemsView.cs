@@ -2,7 +2,6 @@ using System;
 using Android.OS;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
-using bravarex.Core.House.Controllers;
 using bravarex.Core.House.ViewModels;
 using bravarex.ViewUtil;
 using MvvmCross;

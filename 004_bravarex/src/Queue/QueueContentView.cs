@@ -7,7 +7,6 @@ using AndroidX.Core.Content;
 using AndroidX.Core.Widget;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.Transitions;
-using Core.Common.Presets.ViewModels;
 using Core.Common.Support;
 using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Queue;

@@ -14,7 +14,6 @@ using CyreTro.Os.App;
 using bravarex.Core.Common.ViewModels;
 using bravarex.Core.House.ViewModels;
 using bravarex.Extensions;
-using bravarex.ServiceCon.Brand;
 using bravarex.ViewUtil;
 
 

@@ -14,7 +14,6 @@ using CyreTro.Os.App;
 using bravarex.Core.House.ViewModels;
 using bravarex.Extensions;
 using bravarex.ViewUtil;
-using bravarex.Source;
 
 
 namespace bravarex.Rooms

@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
-using bravarex.Core.Extensions;
 using bravarex.Extensions;
 using bravarex.Onboarding;
 

@@ -3,7 +3,7 @@ using Java.Lang;
 
 namespace bravarex.ViewUtil
 {
-    public class NavigationCloseListener : Object, View.IOnClickListener
+    public class NavigationCloseListener : Java.Lang.Object, View.IOnClickListener
     {
         /// <summary>
         /// When no callback is set, a click does nothing.

@@ -15,7 +15,6 @@ using bravarex.Core.ViewModels;
 using bravarex.Extensions;
 using bravarex.Navigation;
 using bravarex.ViewUtil;
-using bravarex.Views.Browse.Spotify;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views;
@@ -260,7 +259,7 @@ namespace bravarex.Views
 			var showBadge = badgeCount > 0;
 
 			var bottomNavigationView = FindViewById<BottomNavigationView>(Resource.Id.navigation);
-			var moreTabBadge = bottomNavigationView.GetOrCreateBadge(Resource.Id.moreTabRoot);
+			var moreTabBadge = bottomNavigationView.GetOrCreateBadge(Resource.Id.tab_settings);
 			moreTabBadge.Number = badgeCount;
 			moreTabBadge.BadgeTextColor = ApplicationContext.GetARGBColour(Resource.Color.text_selected_checked);
 			moreTabBadge.BackgroundColor = ApplicationContext.GetARGBColour(Resource.Color.primary);

@@ -91,7 +91,7 @@ namespace bravarex.Core.Browse
             // OAuth
 
             tokenRegistry   = new OAuthTokenRegistry(new OAuthTokenSecureStorage(Mvx.IoCProvider.Resolve<ISecureSettings>()), this.log);
-            oAuthFactory    = new OAuthFactory(this.log, thread, tokenRegistry, forceMock: false);
+            oAuthFactory    = new OAuthFactory(this.log, thread, tokenRegistry, isMultiUser: false);
             // Must be populated before the watchers below receive oAuthFactory.
             oAuthFactory.PopulateWithServices(httpClientFactory, this.log);
 
@@ -292,8 +292,8 @@ namespace bravarex.Core.Browse
 
             if (stremingService is not null)
             {
-                // Runs on the watchable thread with verify: true.
-                return thread.ScheduleTask(() => stremingService.UsernamePasswordHandler.Login(username, password, verify: true));
+                // Runs on the watchable thread with verifyFirst: true.
+                return thread.ScheduleTask(() => stremingService.UsernamePasswordHandler.Login(username, password, verifyFirst: true));
             }
             else
             {

@@ -157,7 +157,7 @@ namespace bravarex.Core.Support
                     });
                 });
 
-            handler = router.Handle;
+            handler = router.HandleRequest;
 
             // setup the framework
             this.log = log;

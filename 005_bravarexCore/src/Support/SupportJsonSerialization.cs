@@ -30,7 +30,7 @@ namespace bravarex.Core.Support {
             return JsonConvert.DeserializeObject(json, type, kConverters);
         }
 
-        static private readonly JsonConverter kTagConverter = new TagConverter();
+        static private readonly JsonConverter kTagConverter = new TagJsonConverter();
         /// <summary>
         /// Enum values are written as camel-case names; the second argument also lets them be read
         /// back from integer values.

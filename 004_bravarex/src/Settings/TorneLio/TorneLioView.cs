@@ -112,9 +112,9 @@ namespace bravarex.Settings.TorneLio {
             } else if(v.Id == Resource.Id.SuggestionRadioButton) {
                 // Unlike the text fields, the ticket type is pushed to the view model as soon as a
                 // radio button is tapped.
-                ViewModel.Type= Peldevio.Ticketing.ETicketType.Info;
+                ViewModel.Type= Linn.Ticketing.ETicketType.Request;
             } else if(v.Id == Resource.Id.ProblemRadioButton) {
-                ViewModel.Type = Peldevio.Ticketing.ETicketType.Problem;
+                ViewModel.Type = Linn.Ticketing.ETicketType.Report;
             }
         }
 

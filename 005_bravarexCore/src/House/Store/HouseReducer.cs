@@ -418,7 +418,7 @@ namespace bravarex.Core.House.Store
             var newRoomCache = new Dictionary<string, RoomState>();
             foreach (var roomState in previousState.RoomCache.Values)
             {
-                var newUdn = roomState.Udn.Select(v => new KeyValuePair<string, ERoomDiscoveryState>(v.Key, v.Value == ERoomDiscoveryState.Unknown ? ERoomDiscoveryState.Undiscovered : v.Value))
+                var newUdn = roomState.Udn.Select(v => new KeyValuePair<string, ERoomDiscoveryState>(v.Key, v.Value == ERoomDiscoveryState.Searching ? ERoomDiscoveryState.Undiscovered : v.Value))
                     .ToDictionary(v => v.Key, v => v.Value);
                 var newState = new RoomState(
                     roomState.Id,

@@ -244,9 +244,9 @@ namespace bravarex.Core.House.ViewModels
 
         void OnSourceStateChanged(ESourceListViewModelState newViewModelState)
         {
-            // Only MixedVisibility and AllInvisible count as having sources. Every other state
+            // Only Default and AllInvisible count as having sources. Every other state
             // clears HasSources.
-            if (newViewModelState == ESourceListViewModelState.MixedVisibility ||
+            if (newViewModelState == ESourceListViewModelState.Default ||
                 newViewModelState == ESourceListViewModelState.AllInvisible)
             {
                 HasSources = true;

@@ -21,7 +21,7 @@ namespace bravarex.Core.Onboarding.ViewModel
             this.isPresentedFromPlaylistsOnboarding = isPresentedFromPlaylistsOnboarding;
 
             var localisedTextProvider = Mvx.IoCProvider.Resolve<ILocalisedTextProvider>();
-            Title = localisedTextProvider.Text(key: "Onboarding.Login.Title", fallback: "Login Title");
+            Title = localisedTextProvider.Text(key: "Onboarding.Login.Title", comment: "Login Title");
 
             CommandLogin = new MvxCommand(() =>
             {

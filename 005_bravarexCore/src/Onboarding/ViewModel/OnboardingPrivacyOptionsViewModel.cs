@@ -20,7 +20,7 @@ namespace bravarex.Core.Onboarding.ViewModel
         {
             var localisedTextProvider = Mvx.IoCProvider.Resolve<ILocalisedTextProvider>();
             Title = localisedTextProvider.Text(key: "Onboarding.PrivacyOptions.Title",
-                fallback: "Account Privacy Settings Title");
+                comment: "Account Privacy Settings Title");
 
             innerViewModel = new PrivacyViewModel();
 

@@ -18,7 +18,7 @@ namespace bravarex.Core.Onboarding.ViewModel
         public OnboardingWelcomeViewModel(string source)
         {
             var localisedTextProvider = Mvx.IoCProvider.Resolve<ILocalisedTextProvider>();
-            Title = localisedTextProvider.Text(key: "Onboarding.Welcome.Title", fallback: "Welcome Title");
+            Title = localisedTextProvider.Text(key: "Onboarding.Welcome.Title", comment: "Welcome Title");
 
             CommandNext = new MvxCommand(() => MoveToNextOnboardingStep(source));
             Buttons = new List<OnboardingButton>

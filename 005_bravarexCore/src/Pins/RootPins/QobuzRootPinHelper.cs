@@ -1,8 +1,10 @@
 using bravarex.Core.Browse;
 using CyreTro.Qobuz;
 using CyreTro.Os.App;
+using CyreTro.Os.App.Pins;
 using StreamingService;
 using CyreTro.MediaEndpoint.Support;
+using CyreTro.Os.App.Pins;
 
 namespace bravarex.Core.Pins.RootPins
 {

@@ -38,7 +38,7 @@ namespace bravarex.Core.Queue.ViewModels
         private readonly IQueueManager queueManager;
         private readonly IViewModelStateComponent<EQueueViewModelState> viewModelState;
         private IDisposable? queueWatcher;
-        private SnapshotReader<IQueueItem>? reader;
+        private CyreTro.Os.App.ISnapshotReader<IQueueItem>? reader;
         private CancellationTokenSource? readerTokenSource;
         private bool repeat;
         private bool shuffle;

@@ -66,7 +66,7 @@ namespace bravarex.Core.ValueConverters.MediaMetadata
                 {
                     // Tracks always use the track tag's key; this index throws if that key is
                     // absent from the dictionary.
-                    datumString = textProviderToUse.Text(SearchLocalisationHelper.TagIDToLocalisationKeyDictionary[tm.Audio.Track.Id]);
+                    datumString = textProviderToUse.Text(SearchLocalisationHelper.TagIDToLocalisationKeyDictionary[tm.Audio.Track.Id], null);
                 }
                 else
                 {
@@ -76,7 +76,7 @@ namespace bravarex.Core.ValueConverters.MediaMetadata
 
                     if (SearchLocalisationHelper.TagIDToLocalisationKeyDictionary.ContainsKey(tag.Id))
                     {
-                        datumString = textProviderToUse.Text(SearchLocalisationHelper.TagIDToLocalisationKeyDictionary[tag.Id]);
+                        datumString = textProviderToUse.Text(SearchLocalisationHelper.TagIDToLocalisationKeyDictionary[tag.Id], null);
                     }
                 }
 

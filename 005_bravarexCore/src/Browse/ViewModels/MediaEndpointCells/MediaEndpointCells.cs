@@ -440,7 +440,7 @@ namespace bravarex.Core.Browse.ViewModels.MediaEndpointCells
                         var availableSources = state.SelectedRoom.SourceState.Configured.Select(s => s.Type)
                                      .Concat(state.SelectedRoom.SourceState.Unconfigured.Select(s => s.Type));
 
-                        var isSpotifyAvailable = availableSources.Any(s => s.IsSpotifySourceType());
+                        var isSpotifyAvailable = availableSources.Any(s => SourceExtensions.IsSpotifySourceType(s));
 
                         IsAvailable = isSpotifyAvailable;
                     }
@@ -478,9 +478,9 @@ namespace bravarex.Core.Browse.ViewModels.MediaEndpointCells
         {
             this.onLogin = onLogin;
 
-            Title = serviceId.GetServiceNameFromId();
+            Title = StreamingServiceHelpers.GetServiceNameFromId(serviceId);
 
-            Artwork = serviceId.GetHintLogoForServiceId();
+            Artwork = StreamingServiceHelpers.GetHintLogoForServiceId(serviceId);
 
             // Always true for streaming cells, so the authenticate command is always enabled;
             // whether the user is logged in is shown only through the logout action and the

@@ -254,11 +254,11 @@ namespace bravarex.Core.Common.ViewModels.PinsSelection
         #region IPinsSelectionViewModel Methods
 
         public string GetReplaceDialogTitle() => textProvider.Text(key: "Pin.Dialog.Header",
-                                                                   fallback: "Replace Pin");
+                                                                   comment:  "Replace Pin");
         public string GetCancelDialogOptionText() => textProvider.Text(key: "Pin.Dialog.Cancel",
-                                                                        fallback: "Replace Pin Dialog ~~ Cancel Option");
+                                                                        comment:  "Replace Pin Dialog ~~ Cancel Option");
         public string GetReplaceDialogOptionText() => textProvider.Text(key: "Pin.Dialog.Replace",
-                                                                        fallback: "Replace Pin Dialog ~~ Replace Option");
+                                                                        comment:  "Replace Pin Dialog ~~ Replace Option");
         public string GetReplaceDialogText(IPin pinToReplace)
         {
             var titleConverter = new PinTitleValueConverter();
@@ -274,7 +274,7 @@ namespace bravarex.Core.Common.ViewModels.PinsSelection
                                                                   null);
 
             return string.Format(textProvider.Text(key: "Pin.Dialog.BodyFormat",
-                                                   fallback: "Replace pin body format"),
+                                                   comment:  "Replace pin body format"),
                                  previousPinTitle, newPinTitle);
         }
 
@@ -359,8 +359,8 @@ namespace bravarex.Core.Common.ViewModels.PinsSelection
                 }
                 catch (Exception err)
                 {
-                    Mvx.IoCProvider.Resolve<ILog>().With(tag: nameof(PinsSelectionViewModel), 
-                                                         path: "controllerSubscription")
+                    Mvx.IoCProvider.Resolve<ILog>().With(nameof(PinsSelectionViewModel), 
+                                                         "controllerSubscription")
                                                     .Write("Failed.", err);
                 }
             });

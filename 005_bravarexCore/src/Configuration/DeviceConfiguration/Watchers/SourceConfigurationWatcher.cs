@@ -136,7 +136,7 @@ namespace bravarex.Core.Configuration.DeviceConfiguration.Watchers
 
         internal static bool ShouldWatchSource(ISourceConfigurationValue sourceConfigurationValue)
         {
-            return sourceConfigurationValue.SourceType.IsSourceExternal();
+            return SourceExtensions.IsSourceExternal(sourceConfigurationValue.SourceType);
         }
 
         public void Dispose()

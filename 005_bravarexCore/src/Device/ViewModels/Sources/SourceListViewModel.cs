@@ -76,11 +76,11 @@ namespace bravarex.Core.Device.ViewModels.Sources
             try
             {
                 var hasConfiguredExternalSource = sourceState.Configured
-                    .Where(s => s.Type.IsSourceExternal())
+                    .Where(s => SourceExtensions.IsSourceExternal(s.Type))
                     .Any();
 
                 var hasUnconfiguredExternalSourceNotConfigured = sourceState.Unconfigured
-                    .Where(s => s.Type.IsSourceExternal())
+                    .Where(s => SourceExtensions.IsSourceExternal(s.Type))
                     .Any();
 
                 var hasExternalSources = hasConfiguredExternalSource ||
@@ -127,12 +127,12 @@ namespace bravarex.Core.Device.ViewModels.Sources
             // Configured inputs come first and unconfigured ones after, each sorted by name. The
             // view models are created lazily when AddRange enumerates them.
             var mappedConfigured = sourceState.Configured
-                .Where(s => s.Type.IsSourceExternal())
+                .Where(s => SourceExtensions.IsSourceExternal(s.Type))
                 .OrderBy(s => s.Name)
                 .Select(s => new SourceViewModel(currentRoomId, s, navigationService, pinsManager));
 
             var mappedUnconfigured = sourceState.Unconfigured
-                .Where(s => s.Type.IsSourceExternal())
+                .Where(s => SourceExtensions.IsSourceExternal(s.Type))
                 .OrderBy(s => s.Name)
                 .Select(s => new SourceViewModel(currentRoomId, s, navigationService, pinsManager));
 
