@@ -106,8 +106,7 @@ namespace StreamingService
                     return false;
                 }
             }
-            // The credentials service's Set action; 017's ICredentialsServiceSubscription does not declare it yet.
-            await ((dynamic)target).Set(username, password);
+            await target.Set(username, password);
             await onSuccessfulLogin(username);
             return true;
         }

@@ -165,6 +165,7 @@ namespace Tests.CalmRadio
             public string Username { get; }
             public string Data { get; }
             public string Status => string.Empty;
+            public Task Set(string aUsername, string aPassword) => Task.CompletedTask;
             public Task Clear() => Task.CompletedTask;
             public Task<string> Login() => Task.FromResult(token);
             public Task<string> ReLogin() => Login();

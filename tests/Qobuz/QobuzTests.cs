@@ -198,6 +198,7 @@ namespace Tests.Qobuz
             public string Username => "listener@example.org";
             public string Data => "app-1";
             public string Status => string.Empty;
+            public Task Set(string aUsername, string aPassword) => Task.CompletedTask;
             public Task Clear() => Task.CompletedTask;
             public Task<string> Login() { Logins++; return Task.FromResult(server.IssueToken()); }
             public Task<string> ReLogin() => Login();

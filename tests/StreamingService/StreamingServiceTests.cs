@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
+using CyreTro.Net.ControlPoint;
 using CyreTro.Os.App;
 using CyreTro.Xen;
 using CyreTro.Xen.Storage;
@@ -22,22 +23,31 @@ using Xunit;
 
 namespace Tests.StreamingService
 {
-    /// <summary>The app's streaming services on a test device, logging in against the TuneIn and Tidal stand-ins.</summary>
+    /// <summary>The app's streaming services on the simulated house's lounge player, logging in against the TuneIn and Tidal stand-ins.</summary>
     public class StreamingServiceTests : IDisposable
     {
         private static readonly TimeSpan kTimeout = TimeSpan.FromSeconds(15);
         private readonly TestThread thread = new TestThread();
         private readonly Log log = new Log();
         private readonly List<string> logins = new List<string>();
+        private readonly TopologyNetwork network;
+        private readonly IStandardRoom room;
+
+        public StreamingServiceTests()
+        {
+            network = new TopologyNetwork(thread, 100, log);
+            var rooms = new Topology6(new Topology5(new Topology4(new Topology3(new Topology2(new Topology1(network, log), log), log), log), log), log).Rooms;
+            network.Add(SimulatedHouse.Devices[0]);
+            room = On(() => rooms.Values.Single());
+        }
 
         [Fact]
         public void TuneInLoginCreatesTheEndpointAndLogoutRemovesIt()
         {
             using (var server = new TuneInServer())
             {
-                var device = new Player(thread, "Playlist");
                 var service = On(() => StreamingServiceTuneIn.Create(log, thread, null, new LoopbackClients(server), false,
-                    u => Logged("in " + u), u => Logged("out " + u), Observable.Return(device.Room)));
+                    u => Logged("in " + u), u => Logged("out " + u), Observable.Return(room)));
                 WaitFor(service, EStreamingServiceState.UPLogin);
 
                 Assert.True(Wait(On(() => service.UsernamePasswordHandler.Login("listener", "radio-pass"))));
@@ -57,9 +67,8 @@ namespace Tests.StreamingService
         {
             using (var server = new TuneInServer())
             {
-                var device = new Player(thread, "Playlist");
                 var service = On(() => StreamingServiceTuneIn.Create(log, thread, null, new LoopbackClients(server), false,
-                    u => Logged("in " + u), u => Logged("out " + u), Observable.Return(device.Room)));
+                    u => Logged("in " + u), u => Logged("out " + u), Observable.Return(room)));
                 WaitFor(service, EStreamingServiceState.UPLogin);
 
                 Assert.False(Wait(On(() => service.UsernamePasswordHandler.Login("listener", "wrong"))));
@@ -80,11 +89,11 @@ namespace Tests.StreamingService
             var keys = Task.FromResult<IKeyPair>(new KeyPair { PublicKey = rsa.ExportSubjectPublicKeyInfo(), PrivateKey = rsa.ExportPkcs8PrivateKey() });
             using (var server = new TidalServer())
             {
-                var device = new Player(thread, "Playlist");
+                var playlists = new MediaEndpointPlaylistManager();
                 using (var settings = OpenSettings(folder))
                 {
                     var registry = new OAuthTokenRegistry(new OAuthTokenSecureStorage(new SecureSettings(settings, keys)), log);
-                    var service = StartTidal(server, registry, device);
+                    var service = StartTidal(server, registry, playlists);
                     WaitFor(service, EStreamingServiceState.OAuthLogin);
 
                     var flow = Wait(service.OAuthHandler.BeginLimitedInputFlow());
@@ -92,14 +101,15 @@ namespace Tests.StreamingService
                     Assert.Equal("listener@example.org", Wait(flow.CompletionCallback).Username);
 
                     WaitFor(service, EStreamingServiceState.Available);
-                    Assert.NotNull(Wait(service.Endpoint.FirstAsync().ToTask()));
+                    Assert.True(playlists.Register(Wait(service.Endpoint.FirstAsync().ToTask())));
+                    Assert.True(playlists.IsCheckerRegistered(StreamingServiceTidal.kServiceId));
                     On(() => { service.Dispose(); registry.Dispose(); return 0; });
                 }
 
                 using (var settings = OpenSettings(folder))
                 {
                     var registry = new OAuthTokenRegistry(new OAuthTokenSecureStorage(new SecureSettings(settings, keys)), log);
-                    var service = StartTidal(server, registry, device);
+                    var service = StartTidal(server, registry, new MediaEndpointPlaylistManager());
 
                     Assert.True(registry.IsServiceLoggedIn(StreamingServiceTidal.kServiceId));
                     WaitFor(service, EStreamingServiceState.Available);
@@ -108,13 +118,13 @@ namespace Tests.StreamingService
             }
         }
 
-        private IOwnedStreamingService StartTidal(TidalServer server, OAuthTokenRegistry registry, Player device)
+        private IOwnedStreamingService StartTidal(TidalServer server, OAuthTokenRegistry registry, MediaEndpointPlaylistManager playlists)
         {
             var clients = new LoopbackClients(server);
             var factory = new OAuthFactory(log, thread, registry, false);
             factory.PopulateWithServices(clients, log);
-            return On(() => StreamingServiceTidal.Create(log, thread, new MediaEndpointPlaylistManager(), factory, clients, false,
-                locale => DispatchProxy.Create<CyreTro.Tidal.MediaEndpoint.ILocalisation, Names>(), Observable.Return(device.Room)));
+            return On(() => StreamingServiceTidal.Create(log, thread, playlists, factory, clients, false,
+                locale => DispatchProxy.Create<CyreTro.Tidal.MediaEndpoint.ILocalisation, Names>(), Observable.Return(room)));
         }
 
         private Settings OpenSettings(string folder)
@@ -153,7 +163,11 @@ namespace Tests.StreamingService
             Assert.True(task.Wait(kTimeout), "timed out");
         }
 
-        public void Dispose() => thread.Dispose();
+        public void Dispose()
+        {
+            network.Dispose();
+            thread.Dispose();
+        }
 
         private class KeyPair : IKeyPair
         {

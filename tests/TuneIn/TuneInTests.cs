@@ -181,6 +181,7 @@ namespace Tests.TuneIn
             public string Username => "listener";
             public string Data => "{\"username\": \"listener\", \"partnerId\": \"test-partner\"}";
             public string Status => string.Empty;
+            public Task Set(string aUsername, string aPassword) => Task.CompletedTask;
             public Task Clear() => Task.CompletedTask;
             public Task<string> Login() => Task.FromResult("ok");
             public Task<string> ReLogin() => Login();

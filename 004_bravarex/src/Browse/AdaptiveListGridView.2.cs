@@ -122,7 +122,7 @@ namespace bravarex.Browse
             propertyChangeHandlers.Add(nameof(ISnapshotViewModel.HasIndexList), UpdateAlphamap);
             propertyChangeHandlers.Add(nameof(IAdaptiveGridListViewModel.HideHeader), UpdateHeaderVisibility);
             propertyChangeHandlers.Add(nameof(IAdaptiveGridListViewModel.LayoutMode), UpdateLayout);
-            propertyChangeHandlers.Add(nameof(ISnapshotViewModel.CanPerformContentSorting), PerformHeaderUpdate);
+            propertyChangeHandlers.Add(nameof(IEndpointViewModel.CanPerformContentSorting), PerformHeaderUpdate);
         }
 
         protected override void SetupToolbar(LinearLayout lhs, LinearLayout rhs)
@@ -452,7 +452,7 @@ namespace bravarex.Browse
 
             this.MoveToState(searchIsActive
                 ? ESearchableAdaptiveListGridContentViewState.Search
-                : ESearchableAdaptiveListGridContentViewState.Content);
+                : ESearchableAdaptiveListGridContentViewState.Contents);
         }
     }
 }

@@ -34,7 +34,7 @@ namespace bravarex.Browse
 
         protected override void SetViewModelForState(EEndpointViewModelState state, Fragment fragment, IEndpointViewModel viewModel)
         {
-            if (state == EEndpointViewModelState.ProblemSolutions)
+            if (state == EEndpointViewModelState.Error)
             {
                 // The problem solutions fragment takes the nested view model rather than the
                 // endpoint view model.

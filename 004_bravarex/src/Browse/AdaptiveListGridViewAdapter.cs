@@ -107,9 +107,9 @@ namespace bravarex.Browse
                 // The actions image is never shown as clickable here, because the separate actions
                 // button takes those presses.
                 DatumItemBinding.Bind(datum, tagManager, metadata,
-                                      showClickableActionsImageView: false,
-                                      artworkVisibilityType: artworkVisibilityType,
-                                      showTrackNumberIfPresent: ShowTrackNumbers);
+                                      isPodcastEpisode: false,
+                                      artworkVisibility: artworkVisibilityType,
+                                      showTrackNumbers: ShowTrackNumbers);
             }
         }
 

@@ -134,10 +134,10 @@ namespace bravarex.Browse
                 {
                     var text = this.Collection!.Groups[groupIndex].GroupType switch
                     {
-                        EEndpointGroupType.PeldevioProducts => this.textProvider.Text("Browse.AddMusicSource.Grouping.Peldevio", "Peldevio"),
+                        EEndpointGroupType.Linn => this.textProvider.Text("Browse.AddMusicSource.Grouping.Peldevio", "Peldevio"),
                         EEndpointGroupType.InternetRadio => this.textProvider.Text("Browse.AddMusicSource.Grouping.InternetRadio", "Internet Radio"),
-                        EEndpointGroupType.SelbeliaSource => this.textProvider.Text("Browse.AddMusicSource.Grouping.StreamingService", "Music Streaming"),
-                        EEndpointGroupType.LocalEndpoints => this.textProvider.Text("Browse.AddMusicSource.Grouping.LocalEndpoints", "Local Servers"),
+                        EEndpointGroupType.StreamingServices => this.textProvider.Text("Browse.AddMusicSource.Grouping.StreamingService", "Music Streaming"),
+                        EEndpointGroupType.MediaServers => this.textProvider.Text("Browse.AddMusicSource.Grouping.LocalEndpoints", "Local Servers"),
                         _ => throw new SwitchExpressionException(this.Collection.Groups[groupIndex].GroupType),
                     };
 
@@ -219,10 +219,10 @@ namespace bravarex.Browse
         /// </summary>
         private void OnCollectionChanged(GroupedEndpointCollectionChangedEventArgs args)
         {
-            if (args.Type is GroupedEndpointCollectionChangedEventArgs.Action.AddedViewModel
-                or GroupedEndpointCollectionChangedEventArgs.Action.RemovedViewModel)
+            if (args.Type is GroupedEndpointCollectionChangedEventArgs.Action.ItemAdded
+                or GroupedEndpointCollectionChangedEventArgs.Action.ItemRemoved)
             {
-                if (args.Type == GroupedEndpointCollectionChangedEventArgs.Action.AddedViewModel)
+                if (args.Type == GroupedEndpointCollectionChangedEventArgs.Action.ItemAdded)
                 {
                     this.NotifyItemInserted(args.UIChangeIndexIncludingHeaders);
                 }
@@ -231,11 +231,11 @@ namespace bravarex.Browse
                     this.NotifyItemRemoved(args.UIChangeIndexIncludingHeaders);
                 }
             }
-            else if (args.Type == GroupedEndpointCollectionChangedEventArgs.Action.AddedGroup)
+            else if (args.Type == GroupedEndpointCollectionChangedEventArgs.Action.GroupAdded)
             {
                 this.NotifyItemInserted(args.UIChangeIndexIncludingHeaders);
             }
-            else if (args.Type == GroupedEndpointCollectionChangedEventArgs.Action.RemovedGroup)
+            else if (args.Type == GroupedEndpointCollectionChangedEventArgs.Action.GroupRemoved)
             {
                 this.NotifyItemRemoved(args.UIChangeIndexIncludingHeaders);
             }

@@ -38,10 +38,10 @@ namespace bravarex.Browse
                 case EEndpointViewModelState.Empty:
                     fragment = new EndpointEmptyView();
                     break;
-                case EEndpointViewModelState.Problem:
+                case EEndpointViewModelState.Error:
                     fragment = new EndpointProblemSolutionsView();
                     break;
-                case EEndpointViewModelState.Loaded:
+                case EEndpointViewModelState.Contents:
                     fragment = CreateContentViewFragment();
                     break;
                 default:

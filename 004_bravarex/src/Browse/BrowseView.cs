@@ -109,7 +109,7 @@ namespace bravarex.Browse
 			}
 
 			var artistArt = view.FindViewById<ImageView>(Resource.Id.artist_artwork);
-			artistArt?.SetNewImagePath(MediaMetadataArtworkValueConverter.Convert(artistViewModel.Datum, EDesiredArtworkQuality.Medium), false, Resource.Drawable.ic_playlist_placeholder_grey_144dp, Resource.Drawable.ic_playlist_placeholder_grey_144dp);
+			artistArt?.SetNewImagePath(MediaMetadataArtworkValueConverter.Convert(artistViewModel.Datum, EDesiredArtworkQuality.Default, false), false, Resource.Drawable.ic_playlist_placeholder_grey_144dp, Resource.Drawable.ic_playlist_placeholder_grey_144dp);
 			
 			var titleTextView = view.FindViewById<TextView>(Resource.Id.artist_header_artist_name);
 			if (titleTextView != null)
@@ -482,7 +482,7 @@ namespace bravarex.Browse
 			{
 				// Any view model state other than HasMediaSourcesConfigured maps to the
 				// unconfigured screen.
-				state = ViewModel.ViewModelState == EBrowseViewModelState.HasMediaSourcesConfigured
+				state = ViewModel.ViewModelState == EBrowseViewModelState.HasConfiguredEndpoints
 					? EAndroidBrowseViewModelState.HasConfigured
 					: EAndroidBrowseViewModelState.NoConfigured;
 			}
@@ -606,7 +606,7 @@ namespace bravarex.Browse
 		{
 			// When not authenticated, the fragment gets the problem-solutions view model instead
 			// of the root one.
-			if (state == EEndpointViewModelState.NotAuthenticated)
+			if (state == EEndpointViewModelState.Error)
 			{
 				SetViewModelOnFragment(fragment, viewModel.ProblemSolutionsViewModel);
 			}

@@ -58,7 +58,7 @@ namespace bravarex.Browse
             var artwork = view.FindViewById<ImageView>(Resource.Id.DatumItemArtwork);
             var artworkGrid = view.FindViewById<ItemImageGrid>(Resource.Id.DatumItemImageGrid);
 
-            var artworkPath = MediaMetadataArtworkValueConverter.Convert(datum, EDesiredArtworkQuality.Thumbnail, true, tagManager);
+            var artworkPath = MediaMetadataArtworkValueConverter.Convert(datum, EDesiredArtworkQuality.Default, true, tagManager);
             // When thumbnails must not be hidden, the image grid is used and artwork counts as
             // present even without a path.
             var forceThumbnails = !MediaMetadataArtworkThumbnailsShouldHideValueConverter.Convert(datum);

@@ -37,10 +37,10 @@ namespace bravarex.Browse
             {
                 // Both problem-solution states share one fragment type and one view model; only
                 // the search state gets a different screen.
-                case EFixedSearchTermViewModelState.ProblemSolutions:
-                case EFixedSearchTermViewModelState.ProblemSolutionsWithSearch:
+                case EFixedSearchTermViewModelState.Error:
+                case EFixedSearchTermViewModelState.EndpointUnavailable:
                     return new EndpointProblemSolutionsView();
-                case EFixedSearchTermViewModelState.Search:
+                case EFixedSearchTermViewModelState.SearchResults:
                     return new Search.SearchView();
                 default:
                     // An unhandled state value fails loudly instead of leaving the container
@@ -65,13 +65,13 @@ namespace bravarex.Browse
         {
             switch (state)
             {
-                case EFixedSearchTermViewModelState.ProblemSolutions:
-                case EFixedSearchTermViewModelState.ProblemSolutionsWithSearch:
+                case EFixedSearchTermViewModelState.Error:
+                case EFixedSearchTermViewModelState.EndpointUnavailable:
                 {
                     (fragment as EndpointProblemSolutionsView).ViewModel = viewModel.ProblemsSolutionsViewModel;
                     break;
                 }
-                case EFixedSearchTermViewModelState.Search:
+                case EFixedSearchTermViewModelState.SearchResults:
                     (fragment as Search.SearchView).ViewModel = viewModel.SearchViewModel;
                     break;
                 default:

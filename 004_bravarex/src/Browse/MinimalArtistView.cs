@@ -95,7 +95,7 @@ namespace bravarex.Browse
 
             // Low-quality artwork is enough here because the same path feeds both the header image
             // and its background.
-            var artwork = MediaMetadataArtworkValueConverter.Convert(ViewModel?.Datum as IMediaMetadata, EDesiredArtworkQuality.Low);
+            var artwork = MediaMetadataArtworkValueConverter.Convert(ViewModel?.Datum as IMediaMetadata, EDesiredArtworkQuality.Default, false);
 
             v.FindViewById<ImageView>(Resource.Id.artwork_image)?.SetNewImagePath(artwork, false, Resource.Drawable.default_album_art, Resource.Drawable.default_album_art);
             v.FindViewById<ImageView>(Resource.Id.artwork_background)?.SetNewImagePath(artwork, true, Resource.Drawable.default_album_art, Resource.Drawable.default_album_art);
@@ -158,7 +158,7 @@ namespace bravarex.Browse
         {
             // The problem-solutions state needs its own nested view model; other states take the
             // base handling.
-            if (state == EEndpointViewModelState.ProblemSolutions)
+            if (state == EEndpointViewModelState.Error)
             {
                 SetViewModelOnFragment(fragment, viewModel.ProblemSolutionsViewModel);
             }

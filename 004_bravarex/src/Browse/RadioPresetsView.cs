@@ -182,7 +182,7 @@ namespace bravarex.Browse
                 // other than the two error states shows the loading text.
                 messageLabel.SetText(ViewModel.ViewModelState switch
                 {
-                    ERadioPresetViewModelState.LoadingError => Resource.String.message_error_loading_radio,
+                    ERadioPresetViewModelState.Error => Resource.String.message_error_loading_radio,
                     ERadioPresetViewModelState.NoNetwork => Resource.String.message_no_netowrk_connection,
                     _ => Resource.String.message_loading,
                 });
@@ -197,13 +197,13 @@ namespace bravarex.Browse
         {
             if (messageLabel is not null)
             {
-                var showTextMessage = ViewModel.ViewModelState == ERadioPresetViewModelState.LoadingError || ViewModel.ViewModelState == ERadioPresetViewModelState.NoNetwork;
+                var showTextMessage = ViewModel.ViewModelState == ERadioPresetViewModelState.Error || ViewModel.ViewModelState == ERadioPresetViewModelState.NoNetwork;
                 messageLabel.Visibility = showTextMessage ? ViewStates.Visible : ViewStates.Gone;
             }
 
             if (recycler is not null)
             {
-                recycler.Visibility = ViewModel.ViewModelState == ERadioPresetViewModelState.Loaded ? ViewStates.Visible : ViewStates.Gone;
+                recycler.Visibility = ViewModel.ViewModelState == ERadioPresetViewModelState.PresetsAvailable ? ViewStates.Visible : ViewStates.Gone;
             }
 
             if (loadingSpinner is not null)

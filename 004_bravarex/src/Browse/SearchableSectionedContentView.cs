@@ -97,7 +97,7 @@ namespace bravarex.Browse
         {
             // The view model is told first, then the visible fragment is switched.
             SearchViewModel?.CommandSetSearchActive?.ExecuteIfAble(searchIsActive);
-            MoveToState(searchIsActive ? ESerachableSectionedContentViewState.Search : ESerachableSectionedContentViewState.Content);
+            MoveToState(searchIsActive ? ESerachableSectionedContentViewState.Search : ESerachableSectionedContentViewState.Contents);
         }
     }
 }

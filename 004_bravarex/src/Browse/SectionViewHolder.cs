@@ -115,10 +115,10 @@ namespace bravarex.Browse
 			var recyclerView = ItemView.FindViewById<RecyclerView>(Resource.Id.SectionContent);
 			switch (ViewModel.ContentType)
 			{
-				case ESectionContentType.Album:
-				case ESectionContentType.Pin:
-				case ESectionContentType.Playlist:
-				case ESectionContentType.PodcastSeries:
+				case ESectionContentType.Container:
+				case ESectionContentType.WideContainer:
+				case ESectionContentType.UltraWideContainer:
+				case ESectionContentType.Bubble:
 					recyclerView.SetLayoutManager(new LinearLayoutManager(recyclerView.Context, LinearLayoutManager.Horizontal, false));
 					break;
 				case ESectionContentType.DeezerMix:
@@ -150,13 +150,13 @@ namespace bravarex.Browse
 			var contentView = ItemView.FindViewById(Resource.Id.SectionContent);
 			if (contentView != null)
 			{
-				contentView.Visibility = ViewModel.EndpointViewModelState == EEndpointViewModelState.Ready ? ViewStates.Visible : ViewStates.Gone;
+				contentView.Visibility = ViewModel.EndpointViewModelState == EEndpointViewModelState.Contents ? ViewStates.Visible : ViewStates.Gone;
 			}
 
 			var busyView = ItemView.FindViewById(Resource.Id.BusyHost);
 			if (busyView != null)
 			{
-				busyView.Visibility = ViewModel.EndpointViewModelState == EEndpointViewModelState.Busy ? ViewStates.Visible : ViewStates.Gone;
+				busyView.Visibility = ViewModel.EndpointViewModelState == EEndpointViewModelState.Loading ? ViewStates.Visible : ViewStates.Gone;
 			}
 
 			var errorLabel = ItemView.FindViewById<TextView>(Resource.Id.ErrorLabelHost);

@@ -55,7 +55,7 @@ namespace bravarex.Browse
 
         protected override void SetViewModelForState(EEndpointViewModelState state, Fragment fragment, ISectionedViewModel viewModel)
         {
-            if (state == EEndpointViewModelState.ProblemSolutions)
+            if (state == EEndpointViewModelState.Error)
             {
                 SetViewModelOnFragment(fragment, viewModel.ProblemSolutionsViewModel);
             }
@@ -144,13 +144,13 @@ namespace bravarex.Browse
         {
             return ContentType switch
             {
-                ESectionContentType.ContainerGenreInformationRailOnly => kItemTypeBubble,
-                ESectionContentType.ContainerArtistInformationRailOnly => kItemTypeBubble,
+                ESectionContentType.Bubble => kItemTypeBubble,
+                ESectionContentType.StackedBubble => kItemTypeBubble,
                 ESectionContentType.Container => kItemTypeContainer,
-                ESectionContentType.TruncatedTrack => kItemTypeTrack,
+                ESectionContentType.StackedTrack => kItemTypeTrack,
                 ESectionContentType.Track => kItemTypeTrack,
-                ESectionContentType.ContainerWideLayout => kItemTypeWideContainer,
-                ESectionContentType.ContainerPlaylistRailLayout => kItemTypeUltraWideContainer,
+                ESectionContentType.WideContainer => kItemTypeWideContainer,
+                ESectionContentType.UltraWideContainer => kItemTypeUltraWideContainer,
                 _ => kItemTypeUnknown
 
             };
@@ -226,7 +226,7 @@ namespace bravarex.Browse
                 int imageDefaultArt = datum.IsArtist() ? Resource.Drawable.default_artist_art : Resource.Drawable.default_album_art;
 
                 artworkView.SetNewImagePath(
-                    MediaMetadataArtworkValueConverter.Convert(datum, EDesiredArtworkQuality.Low, false, tagManager),
+                    MediaMetadataArtworkValueConverter.Convert(datum, EDesiredArtworkQuality.Default, false, tagManager),
                     false,
                     imageDefaultArt,
                     imageDefaultArt);

@@ -58,7 +58,7 @@ namespace bravarex.Browse
                 EServiceLoginViewModelState.Form => new ServiceLoginFormView(),
                 EServiceLoginViewModelState.Busy => new ServiceLoginBusyView(),
                 EServiceLoginViewModelState.Error => new ServiceLoginErrorView(),
-                EServiceLoginViewModelState.OauthForm => new ServiceLoginOAuthView(),
+                EServiceLoginViewModelState.OAuth => new ServiceLoginOAuthView(),
                 EServiceLoginViewModelState.Disabled => new ServiceLoginDisabledView(),
                 EServiceLoginViewModelState.Unsupported => new ServiceLoginUnsupportedView(),
                 _ => new ColouredFragment(),
@@ -68,7 +68,7 @@ namespace bravarex.Browse
         protected override void SetViewModelForState(EServiceLoginViewModelState state, Fragment fragment, IServiceLoginViewModel viewModel)
         {
             // The OAuth child takes a nested view model and not the login one.
-            if (state == EServiceLoginViewModelState.OauthForm)
+            if (state == EServiceLoginViewModelState.OAuth)
             {
                 SetViewModelOnFragment<IOAuthLoginViewModel>(fragment, viewModel.OAuthLoginViewModel);
             }
@@ -101,7 +101,7 @@ namespace bravarex.Browse
             MoveToState(ViewModel.ViewModelState);
 
             // The OAuth form hides the logo and header, which leaves it the whole area.
-            var visibility = ViewModel.ViewModelState == EServiceLoginViewModelState.OauthForm ? ViewStates.Gone : ViewStates.Visible;
+            var visibility = ViewModel.ViewModelState == EServiceLoginViewModelState.OAuth ? ViewStates.Gone : ViewStates.Visible;
             if (artworkHeader != null)
             {
                 artworkHeader.Visibility = visibility;

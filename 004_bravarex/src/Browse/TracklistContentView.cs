@@ -56,7 +56,7 @@ namespace bravarex.Browse
         /// </summary>
         protected override void SetViewModelForState(EEndpointViewModelState state, AndroidX.Fragment.App.Fragment fragment, ITrackListViewModel viewModel)
         {
-            if (state == EEndpointViewModelState.ProblemSolution)
+            if (state == EEndpointViewModelState.Error)
             {
                 SetViewModelOnFragment<Core.Browse.ViewModels.ProblemSolutions.IProblemSolutionsViewModel>(fragment, viewModel.ProblemSolutionsViewModel);
 
@@ -172,7 +172,7 @@ namespace bravarex.Browse
             // The type comes from the same item check used for layout choice, so binding always
             // matches the inflated cell.
             bool isEpisode = GetItemViewType(position) == kEpisodeCellType;
-            DatumItemBinding.EArtworkVisibility artworkVisibility = ShowTrackArtwork ? DatumItemBinding.EArtworkVisibility.Show : DatumItemBinding.EArtworkVisibility.Hidden;
+            DatumItemBinding.EArtworkVisibility artworkVisibility = ShowTrackArtwork ? DatumItemBinding.EArtworkVisibility.AlwaysShow : DatumItemBinding.EArtworkVisibility.Hide;
             DatumItemBinding.Bind(view, tagManager, item, isEpisode, artworkVisibility, ShowTrackNumbers);
             
             // Items that cannot be played get secondary text colour and a non-selectable
@@ -371,7 +371,7 @@ namespace bravarex.Browse
                 headerTitle.Text = MediaMetadataTitleValueConverter.Convert(datum);
             TextView headerSubtitle = view.FindViewById<TextView>(Resource.Id.TextViewHeaderSubtitle);
             if (headerSubtitle != null)
-                headerSubtitle.Text = MediaMetadataSubtitleValueConverter.Convert(datum);
+                headerSubtitle.Text = MediaMetadataSubtitleValueConverter.Convert(datum, false);
             TextView headerMeta = view.FindViewById<TextView>(Resource.Id.TextViewHeaderCount);
             if (headerMeta != null)
                 headerMeta.Text = MediaMetadataCountValueConverter.Convert(datum);
@@ -382,7 +382,7 @@ namespace bravarex.Browse
 
             var headerArtwork = view.FindViewById<ImageView>(Resource.Id.ImageViewHeaderArtwork);
             var headerItemTiles = view.FindViewById<ItemImageGrid>(Resource.Id.ControlItemTiles);
-            string largeArtworkPath = MediaMetadataArtworkValueConverter.Convert(datum, EDesiredArtworkQuality.Standard);
+            string largeArtworkPath = MediaMetadataArtworkValueConverter.Convert(datum, EDesiredArtworkQuality.Default, false);
 
             if (showArtworkThumbnails)
             {

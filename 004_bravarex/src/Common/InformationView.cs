@@ -55,7 +55,7 @@ namespace bravarex.Common
             if (imageView is not null)
             {
                 string artworkPath = MediaMetadataArtworkValueConverter.Convert(ViewModel.Metadata,
-                    EDesiredArtworkQuality.Hd, false);
+                    EDesiredArtworkQuality.BestAvailable, false);
 
                 imageView.SetNewImagePath(artworkPath,
                     false, Resource.Drawable.notfound, Resource.Drawable.notfound);

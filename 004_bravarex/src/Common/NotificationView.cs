@@ -137,7 +137,7 @@ namespace bravarex.Common
                 }
 
                 // Options is a flag set; a flag is set when its masked value is non-zero.
-                bool isClickable = ((notification.Options & ENotificationOptions.IsClickable) > 0);
+                bool isClickable = ((notification.Options & ENotificationOptions.Interactable) > 0);
                 View!.Clickable = isClickable;
 
                 if (icon != null)
@@ -156,7 +156,7 @@ namespace bravarex.Common
                 if (closeButton != null)
                 {
                     closeButton.Visibility =
-                        ((notification.Options & ENotificationOptions.IsClosable) > 0) ? ViewStates.Visible : ViewStates.Gone;
+                        ((notification.Options & ENotificationOptions.Cancellable) > 0) ? ViewStates.Visible : ViewStates.Gone;
                 }
 
                 bool hasCustomButtons = notification.CustomButtons.Count > 0;
@@ -208,12 +208,12 @@ namespace bravarex.Common
 
             switch (notification.Icon)
             {
-                case ENotificationIcon.Informative:
+                case ENotificationIcon.Info:
                     // Icons outside these four cases get no drawable and no tint.
                     image = ctx.GetDrawable(Android.Resource.Drawable.IcDialogInfo);
                     break;
 
-                case ENotificationIcon.Custom:
+                case ENotificationIcon.Update:
                     image = ctx.GetDrawable(Android.Resource.Drawable.IcMenuUpload);
                     break;
 
@@ -233,8 +233,8 @@ namespace bravarex.Common
         {
             switch (notification.Icon)
             {
-                case ENotificationIcon.Informative:
-                case ENotificationIcon.Custom:
+                case ENotificationIcon.Info:
+                case ENotificationIcon.Update:
                     return AndroidX.Core.Content.ContextCompat.GetColorStateList(ctx, Resource.Color.peldevio_blue); 
 
                 case ENotificationIcon.Error:

@@ -137,8 +137,8 @@ namespace bravarex.Device
             // Any state not listed maps to an empty string, which hides the label.
             var labelText = ViewModel.ViewModelState switch
             {
-                EPinConfigurationViewModelState.Connecting => Context.GetString(Resource.String.progress_connecting_to_speaker),
-                EPinConfigurationViewModelState.ConnectError => Context.GetString(Resource.String.connect_to_speaker_error),
+                EPinConfigurationViewModelState.Waiting => Context.GetString(Resource.String.progress_connecting_to_speaker),
+                EPinConfigurationViewModelState.Error => Context.GetString(Resource.String.connect_to_speaker_error),
                 EPinConfigurationViewModelState.SpeakerOffline => Context.GetString(Resource.String.device_please_switch_on),
                 _ => string.Empty,
             };

@@ -70,13 +70,13 @@ namespace bravarex.House
         {
             // Update info shows for the two update-available states and once the user has
             // requested an update.
-            bool showUpdateInfo = ViewModel.ViewModelState == EUpdatableDeviceViewModelState.kV1UpdateAvailable || ViewModel.ViewModelState == EUpdatableDeviceViewModelState.kV1RequiredForPlaybackUpdate || ViewModel.ViewModelState == EUpdatableDeviceViewModelState.kUpdateRequestedByUser;
+            bool showUpdateInfo = ViewModel.ViewModelState == EUpdatableDeviceViewModelState.FirmwareUpdateAvailable || ViewModel.ViewModelState == EUpdatableDeviceViewModelState.kV1RequiredForPlaybackUpdate || ViewModel.ViewModelState == EUpdatableDeviceViewModelState.Updating;
             this.ItemView.FindViewById(Resource.Id.systems_cell_update_info)!.Visibility = showUpdateInfo ? ViewStates.Visible : ViewStates.Gone;
 
-            bool hideSuccessIcon = ViewModel.ViewModelState != EUpdatableDeviceViewModelState.kUpdateSuccess;
+            bool hideSuccessIcon = ViewModel.ViewModelState != EUpdatableDeviceViewModelState.UpdateSuccess;
             this.ItemView.FindViewById(Resource.Id.systems_cell_success_icon)!.Visibility = hideSuccessIcon ? ViewStates.Gone : ViewStates.Visible;
 
-            bool showingUpdateFailed = ViewModel.ViewModelState == EUpdatableDeviceViewModelState.kUpdateError;
+            bool showingUpdateFailed = ViewModel.ViewModelState == EUpdatableDeviceViewModelState.UpdateFailed;
             bool showingContactSupport = ViewModel.ViewModelState == EUpdatableDeviceViewModelState.kShouldContactSupport;
             // The status line shows only for a failed update or when support must be contacted.
             bool hideUnableToUpdate = !(showingUpdateFailed || showingContactSupport);

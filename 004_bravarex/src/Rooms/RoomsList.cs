@@ -263,7 +263,7 @@ namespace bravarex.Rooms
     private void UpdateStandby()
     {
       var standbyButton = ItemView.FindViewById<ImageButton>(Resource.Id.Group_StandbyButton);
-      bool active = (ViewModel as IGroupingInfoViewModel).Standby;
+      bool active = (ViewModel as IRoomInfoViewModel).Standby;
       standbyButton.ImageTintList = ContextCompat.GetColorStateList(standbyButton.Context, active ? Resource.Color.white_color_hint_text : Resource.Color.standby_off_color);
     }
 

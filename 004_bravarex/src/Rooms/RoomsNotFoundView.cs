@@ -87,7 +87,7 @@ namespace bravarex.Rooms
       {
         // NoRoomsNoConnection gets its own message, and every other state shows the general
         // no-room text.
-        string newText = Resources.GetString(ViewModel.ViewModelState == EHouseViewModelState.NoRoomsNoConnection ? Resource.String.rooms_noroom_noconnection_label :
+        string newText = Resources.GetString(ViewModel.ViewModelState == EHouseViewModelState.NoRoomsFound ? Resource.String.rooms_noroom_noconnection_label :
           Resource.String.rooms_noroom_label);
         headerLabel.Text = newText;
       }

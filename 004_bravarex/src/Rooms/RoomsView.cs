@@ -75,10 +75,10 @@ namespace bravarex.Rooms
       switch (state)
       {
         case EHouseViewModelState.WaitingForRoom: return new RoomsWaitingForRoomView();
-        case EHouseViewModelState.NoRoomsNoConnection: return new RoomsNotFoundView();
+        case EHouseViewModelState.NoRoomsFound: return new RoomsNotFoundView();
         // Both no-room states share one fragment, which picks its header text from ViewModelState.
-        case EHouseViewModelState.NoRoomsNoUserPermission: return new RoomsNotFoundView();
-        case EHouseViewModelState.SelectedRoom: return new RoomsSelectedRoomView();
+        case EHouseViewModelState.SystemNotFound: return new RoomsNotFoundView();
+        case EHouseViewModelState.CurrentRoomAvailable: return new RoomsSelectedRoomView();
         // Any unlisted state falls back to a placeholder fragment.
         default: return new ColouredFragment();
       }

@@ -36,7 +36,7 @@ namespace bravarex.Settings
             int icon = ViewModel.ItemType == ESettingsMenuItemType.Advanced ? Resource.Drawable.svg_ic_chevron_right_24dp : Resource.Drawable.svg_ic_navigate_next_24dp;
             // Non-navigating header rows keep the arrow slot Invisible rather than Gone, so titles
             // stay aligned with the other rows.
-            var viewState = ViewModel.ItemType == ESettingsMenuItemType.NonNavHeader ? ViewStates.Invisible : ViewStates.Visible;
+            var viewState = ViewModel.ItemType == ESettingsMenuItemType.Plain ? ViewStates.Invisible : ViewStates.Visible;
 
             var view = ItemView.FindViewById<ImageView>(Resource.Id.ImageViewNav);
             view.SetImageResource(icon);

@@ -16,25 +16,31 @@ namespace bravarex.Core.Ncsi;
 /// Turns connectivity changes into store state and user notifications. Services left null are
 /// resolved from the MvvmCross IoC container when the instance is built.
 /// </summary>
-public class NcsiManager (
-    IStore<AppState> store,
-    IObservable<System.Reactive.EventPattern<ConnectivityChangedEventArgs>> networkChanged,
-    INotificationManager? notificationManager = null,
-    ILocalisedTextProvider? textProvider = null,
-    meldaTo.ILog? logger = null)
-    : IDisposable
+public class NcsiManager : IDisposable
 {
-    private readonly IStore<AppState> store = store;
-    private readonly INotificationManager notificationManager = notificationManager ?? Mvx.IoCProvider.Resolve<INotificationManager>();
-    private readonly ILocalisedTextProvider textProvider = textProvider ?? Mvx.IoCProvider.Resolve<ILocalisedTextProvider>();
-    private readonly meldaTo.ILog logger = logger ?? Mvx.IoCProvider.Resolve<meldaTo.ILog>();
-    /// <summary>
-    /// DistinctUntilChanged compares whole EventPattern instances, so a repeated event only drops
-    /// out if it is the same instance.
-    /// </summary>
-    private readonly IDisposable statusSubscription = networkChanged
-        .DistinctUntilChanged()
-        .Subscribe(pattern => ConnectivityChangedHandler(pattern.EventArgs.NetworkAccess, pattern.EventArgs.ConnectionProfiles));
+    private readonly IStore<AppState> store;
+    private readonly INotificationManager notificationManager;
+    private readonly ILocalisedTextProvider textProvider;
+    private readonly meldaTo.ILog logger;
+    private readonly IDisposable statusSubscription;
+
+    public NcsiManager (
+        IStore<AppState> store,
+        IObservable<System.Reactive.EventPattern<ConnectivityChangedEventArgs>> networkChanged,
+        INotificationManager? notificationManager = null,
+        ILocalisedTextProvider? textProvider = null,
+        meldaTo.ILog? logger = null)
+    {
+        this.store = store;
+        this.notificationManager = notificationManager ?? Mvx.IoCProvider.Resolve<INotificationManager>();
+        this.textProvider = textProvider ?? Mvx.IoCProvider.Resolve<ILocalisedTextProvider>();
+        this.logger = logger ?? Mvx.IoCProvider.Resolve<meldaTo.ILog>();
+        // DistinctUntilChanged compares whole EventPattern instances, so a repeated event only drops
+        // out if it is the same instance.
+        statusSubscription = networkChanged
+            .DistinctUntilChanged()
+            .Subscribe(pattern => ConnectivityChangedHandler(pattern.EventArgs.NetworkAccess, pattern.EventArgs.ConnectionProfiles));
+    }
 
 
     /// <summary>

@@ -35,9 +35,10 @@ namespace CyreTro.Os.App
         Task Clear();
     }
 
-    /// <summary>Login and ReLogin give the service's login result.</summary>
+    /// <summary>Set hands the device a username and password; Login and ReLogin give the service's login result.</summary>
     public interface ICredentialsServiceSubscription : ICredentialsSubscription
     {
+        Task Set(string aUsername, string aPassword);
         Task<string> Login();
         Task<string> ReLogin();
     }

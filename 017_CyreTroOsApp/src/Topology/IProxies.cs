@@ -148,12 +148,15 @@ namespace CyreTro.Os.App
     }
 
     /// <summary>
-    /// Proxy for the cloud service: the account the device is associated with.
+    /// Proxy for the cloud service: the device's association (made with the user's token) and its answer to a locality challenge.
     /// </summary>
     public interface IProxyCloud : IProxy, IDisposable
     {
         IWatchable<string> AccountId { get; }
         IWatchable<string> AssociationStatus { get; }
+
+        Task Associate(string aToken);
+        Task<string> GetChallengeResponse(string aChallenge);
     }
 
     /// <summary>
@@ -164,6 +167,7 @@ namespace CyreTro.Os.App
         IWatchable<string> Room { get; }
         IWatchable<string> Name { get; }
         string ModelName { get; }
+        string ProductId { get; }
         string ProductImageUri { get; }
         string ProductHiresImageUri { get; }
         IWatchable<IEnumerable<ITopologySource>> Sources { get; }

@@ -11,7 +11,8 @@ namespace CyreTro.Os.App
     /// </summary>
     public static class WatcherExtensions
     {
-        public static IDisposable CreateWatcher<T>(this IWatchable<T> aWatchable, Action<T> aAction)
+        /// <summary>The name only labels the caller.</summary>
+        public static IDisposable CreateWatcher<T>(this IWatchable<T> aWatchable, Action<T> aAction, string aName = null)
         {
             return new ActionWatcher<T>(aWatchable, (v, initial) => aAction(v));
         }

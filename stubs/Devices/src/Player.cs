@@ -47,7 +47,7 @@ namespace Devices
             Attributes = new[] { "Info", "Time", "Volume", "Pins", "ConfigApp", "Debug", "Cloud" }.Concat(IsSender ? new[] { "Sender" } : new string[0]).ToArray();
             iGrouping = new ZoneGroupingHelper(aNetwork, this, aLog);
 
-            var group = new Group(this);
+            var group = new Group(this, data);
             uint index = 0;
             var sources = data.GetProperty("sources").EnumerateArray()
                 .Select(s => (ITopologySource)new Source(index++, s.GetProperty("name").GetString(), s.GetProperty("type").GetString(),
@@ -93,6 +93,8 @@ namespace Devices
             Details = new Watchable<IInfoDetails>(aNetwork, "Details", new InfoDetails(false, 0, 0, 0, 0, false, null));
             Duration = new Watchable<uint>(aNetwork, "Duration", 0);
             Seconds = new Watchable<uint>(aNetwork, "Seconds", 0);
+            CloudAccountId = new Watchable<string>(aNetwork, "AccountId", string.Empty);
+            CloudAssociation = new Watchable<string>(aNetwork, "AssociationStatus", "NotAssociated");
             Update = new UpdateState(this, data);
             Refresh();
         }
@@ -166,6 +168,9 @@ namespace Devices
         public Watchable<IInfoDetails> Details { get; }
         public Watchable<uint> Duration { get; }
         public Watchable<uint> Seconds { get; }
+        // The cloud service: the device's own account id and its association, kept while the app runs.
+        public Watchable<string> CloudAccountId { get; }
+        public Watchable<string> CloudAssociation { get; }
         public uint TracksMax => 1000;
 
         public IStandardRoomController CreateController() => new StandardRoomController(this, iLog);
@@ -557,19 +562,23 @@ namespace Devices
     {
         private readonly Player iPlayer;
 
-        public Group(Player aPlayer)
+        /// <summary>The services of house.json "oauth" and "credentials", when the device has them.</summary>
+        public Group(Player aPlayer, JsonElement aData)
         {
             iPlayer = aPlayer;
-            OAuthService = new Watchable<INeverNull<IProxyOAuth>>(aPlayer.Network, "OAuthService", new NeverNull<IProxyOAuth>(null));
-            CredentialsService = new Watchable<INeverNull<IProxyCredentials>>(aPlayer.Network, "CredentialsService", new NeverNull<IProxyCredentials>(null));
+            HasOAuthService = aData.TryGetProperty("oauth", out var oauth);
+            HasCredentialsService = aData.TryGetProperty("credentials", out var credentials);
+            OAuthService = new Watchable<INeverNull<IProxyOAuth>>(aPlayer.Network, "OAuthService", new NeverNull<IProxyOAuth>(HasOAuthService ? new ProxyOAuth(aPlayer, oauth) : null));
+            CredentialsService = new Watchable<INeverNull<IProxyCredentials>>(aPlayer.Network, "CredentialsService",
+                new NeverNull<IProxyCredentials>(HasCredentialsService ? new ProxyCredentials(aPlayer, credentials) : null));
         }
 
         public IDevice Device => iPlayer;
         public IEnumerable<string> Attributes => iPlayer.Attributes;
         public IWatchable<ITopologySource> GroupSource => iPlayer.Source;
         public bool HasTransport => false;
-        public bool HasOAuthService => false;
-        public bool HasCredentialsService => false;
+        public bool HasOAuthService { get; }
+        public bool HasCredentialsService { get; }
         public IWatchable<INeverNull<IProxyOAuth>> OAuthService { get; }
         public IWatchable<INeverNull<IProxyCredentials>> CredentialsService { get; }
     }

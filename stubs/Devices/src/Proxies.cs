@@ -136,6 +136,7 @@ namespace Devices
         public IWatchable<string> Room { get; }
         public IWatchable<string> Name { get; }
         public string ModelName => iPlayer.ModelName;
+        public string ProductId => iPlayer.ProductId;
         public string ProductImageUri => iPlayer.ProductImageUri;
         public string ProductHiresImageUri => iPlayer.ProductHiresImageUri;
         public IWatchable<IEnumerable<ITopologySource>> Sources => iPlayer.Sources;
@@ -161,13 +162,21 @@ namespace Devices
 
     internal class ProxyCloud : Proxy, IProxyCloud
     {
-        public ProxyCloud(Player aPlayer) : base(aPlayer)
-        {
-            AccountId = new Watchable<string>(aPlayer.Network, "AccountId", string.Empty);
-            AssociationStatus = new Watchable<string>(aPlayer.Network, "AssociationStatus", "NotAssociated");
-        }
+        public ProxyCloud(Player aPlayer) : base(aPlayer) { }
 
-        public IWatchable<string> AccountId { get; }
-        public IWatchable<string> AssociationStatus { get; }
+        public IWatchable<string> AccountId => iPlayer.CloudAccountId;
+        public IWatchable<string> AssociationStatus => iPlayer.CloudAssociation;
+
+        // The device signs in to the cloud with the user's token and gets its own account id; no token, no association.
+        public Task Associate(string aToken) => iPlayer.Run(() =>
+        {
+            if (string.IsNullOrEmpty(aToken)) throw new InvalidOperationException("no token");
+            iPlayer.CloudAccountId.Update("device-" + iPlayer.ProductId);
+            iPlayer.CloudAssociation.Update("Associated");
+        });
+
+        // The proof of locality: a digest of the device's product id and the challenge.
+        public Task<string> GetChallengeResponse(string aChallenge)
+            => Task.FromResult(Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(iPlayer.ProductId + ":" + aChallenge))));
     }
 }

@@ -72,8 +72,8 @@ namespace bravarex.Common.Actions
         /// The list stays visible while loading, while viewing, and when logged out, so the refresh
         /// spinner can still be shown and stopped in those states.
         /// </summary>
-        private static readonly EServiceViewModelState[] playlistListVisibleStates = [EServiceViewModelState.Initialising,
-                                                                                      EServiceViewModelState.ViewingExisting,
+        private static readonly EServiceViewModelState[] playlistListVisibleStates = [EServiceViewModelState.Loading,
+                                                                                      EServiceViewModelState.PlaylistsAvailable,
                                                                                       EServiceViewModelState.LoggedOut];
 
         // The track collection spinner
@@ -386,13 +386,13 @@ namespace bravarex.Common.Actions
 
             if (creationContainer != null)
             {
-                creationContainer.Visibility = currentService.ViewModelState == EServiceViewModelState.CreatingNew ?
+                creationContainer.Visibility = currentService.ViewModelState == EServiceViewModelState.CreateNewForm ?
                                                                                 ViewStates.Visible : ViewStates.Gone;
             }
 
             if (loginContainer != null)
             {
-                loginContainer.Visibility = currentService.ViewModelState == EServiceViewModelState.LoginRequired ?
+                loginContainer.Visibility = currentService.ViewModelState == EServiceViewModelState.NeedsLogin ?
                                                                              ViewStates.Visible : ViewStates.Gone;
             }
 
@@ -400,7 +400,7 @@ namespace bravarex.Common.Actions
             switch (currentService.ViewModelState)
             {
                 // Only these two states set the spinner; in the others it keeps its current value.
-                case EServiceViewModelState.Initialising: refreshLayout.Refreshing = true; break;
+                case EServiceViewModelState.Loading: refreshLayout.Refreshing = true; break;
                 case EServiceViewModelState.LoggedOut: refreshLayout.Refreshing = false; break;
             }
         }
@@ -417,9 +417,9 @@ namespace bravarex.Common.Actions
         {
             // Item1 is the previous collection state and Item2 the current one; only the current
             // state sets the spinner and icon.
-            var collectionLoading = ViewModel.CollectionState.Item2 == EAddToPlaylistCollectionState.Busy;
-            var collectionLocked = ViewModel.CollectionState.Item2 == EAddToPlaylistCollectionState.Locked;
-            var collectionNotLocked = ViewModel.CollectionState.Item2 == EAddToPlaylistCollectionState.Unlocked;
+            var collectionLoading = ViewModel.CollectionState.Item2 == EAddToPlaylistCollectionState.Collecting;
+            var collectionLocked = ViewModel.CollectionState.Item2 == EAddToPlaylistCollectionState.CollectionFailed;
+            var collectionNotLocked = ViewModel.CollectionState.Item2 == EAddToPlaylistCollectionState.CollectionComplete;
 
             if (trackCollectionSpinner != null)
             {
@@ -445,17 +445,17 @@ namespace bravarex.Common.Actions
                 // shown colour to the new one.
                 var previousColor = ContextCompat.GetColor(Context!, ViewModel.CollectionState.Item1 switch
                 {
-                    EAddToPlaylistCollectionState.Busy => Resource.Color.add_track_playlist_spinner_background,
-                    EAddToPlaylistCollectionState.Locked => Resource.Color.md_theme_light_errorContainer,
-                    EAddToPlaylistCollectionState.Unlocked => Resource.Color.md_theme_light_inversePrimary,
+                    EAddToPlaylistCollectionState.Collecting => Resource.Color.add_track_playlist_spinner_background,
+                    EAddToPlaylistCollectionState.CollectionFailed => Resource.Color.md_theme_light_errorContainer,
+                    EAddToPlaylistCollectionState.CollectionComplete => Resource.Color.md_theme_light_inversePrimary,
                     _ => Resource.Color.green
                 });
 
                 var newColour = ContextCompat.GetColor(Context!, ViewModel.CollectionState.Item2 switch
                 {
-                    EAddToPlaylistCollectionState.Busy => Resource.Color.add_track_playlist_spinner_background,
-                    EAddToPlaylistCollectionState.Locked => Resource.Color.md_theme_light_errorContainer,
-                    EAddToPlaylistCollectionState.Unlocked => Resource.Color.md_theme_light_inversePrimary,
+                    EAddToPlaylistCollectionState.Collecting => Resource.Color.add_track_playlist_spinner_background,
+                    EAddToPlaylistCollectionState.CollectionFailed => Resource.Color.md_theme_light_errorContainer,
+                    EAddToPlaylistCollectionState.CollectionComplete => Resource.Color.md_theme_light_inversePrimary,
                     _ => Resource.Color.green
                 });
 

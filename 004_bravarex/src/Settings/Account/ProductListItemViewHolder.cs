@@ -121,10 +121,10 @@ namespace bravarex.Settings.Account
                 // a recycled row.
                 switch (this.ViewModel.PermittedAction)
                 {
-                    case ECloudAssociationItemAction.Disassociate:
+                    case ECloudAssociationItemAction.Remove:
                         associationCommand.SetImageResource(Resource.Drawable.ic_remove);
                         break;
-                    case ECloudAssociationItemAction.Register:
+                    case ECloudAssociationItemAction.Add:
                         associationCommand.SetImageResource(Resource.Drawable.ic_play_arrow);
                         break;
                 }

@@ -34,7 +34,7 @@ namespace bravarex.Settings.Account
 
         protected override void RegisterPropertyChangeHandlers(IDictionary<string, Action> propertyChangeHandlers)
         {
-            propertyChangeHandlers.Add(nameof(ViewModel.UsingPeldevioBetaEndpoint), UpdateBetaEndpointsSwitch);
+            propertyChangeHandlers.Add(nameof(ViewModel.UsingDraneNiaEndpoint), UpdateBetaEndpointsSwitch);
         }
 
         /// <inheritdoc/>
@@ -64,7 +64,7 @@ namespace bravarex.Settings.Account
         {
             // The comparison stops a loop: setting Checked from the view model also raises this
             // callback, and equal values must not toggle again.
-            if (buttonView == betaEndpointsSwitch && isChecked != ViewModel.UsingPeldevioBetaEndpoint)
+            if (buttonView == betaEndpointsSwitch && isChecked != ViewModel.UsingDraneNiaEndpoint)
             {
                 ViewModel.CommandToggleSysEndpoint.ExecuteIfAble();
             }
@@ -100,7 +100,7 @@ namespace bravarex.Settings.Account
 
         private void UpdateBetaEndpointsSwitch()
         {
-            betaEndpointsSwitch.Checked = ViewModel.UsingPeldevioBetaEndpoint;
+            betaEndpointsSwitch.Checked = ViewModel.UsingDraneNiaEndpoint;
         }
     }  
 }

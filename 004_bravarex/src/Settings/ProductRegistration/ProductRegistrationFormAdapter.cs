@@ -45,7 +45,7 @@ namespace bravarex.Settings.ProductRegistration {
             // A Type with no case here throws. Each new item type needs an entry in this switch,
             // in OnCreateViewHolder and in OnBindViewHolder.
             return item.Type switch {
-                ERegistrationFormItemType.TextDisplay => kItemTypeDisplay,
+                ERegistrationFormItemType.Display => kItemTypeDisplay,
                 ERegistrationFormItemType.TextEntry => kItemTypeTextEntry,
                 ERegistrationFormItemType.Picker => kItemTypePicker,
                 ERegistrationFormItemType.Segment => kItemTypeSegment,

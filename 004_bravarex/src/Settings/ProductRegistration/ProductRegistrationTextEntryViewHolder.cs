@@ -31,8 +31,8 @@ namespace bravarex.Settings.ProductRegistration {
             // Content types with no case fall back to plain text input.
             editText.InputType = item.ContentType switch {
                 ERegistrationFormItemContentType.Name => InputTypes.TextVariationPersonName,
-                ERegistrationFormItemContentType.EmailAddress => InputTypes.TextVariationEmailAddress,
-                ERegistrationFormItemContentType.PostalAddress => InputTypes.TextVariationPostalAddress,
+                ERegistrationFormItemContentType.Email => InputTypes.TextVariationEmailAddress,
+                ERegistrationFormItemContentType.Postcode => InputTypes.TextVariationPostalAddress,
                 _ => InputTypes.ClassText,
             };
         }

@@ -161,7 +161,7 @@ namespace bravarex.Settings.ProductRegistration
                 // Last() throws on an empty list; the submit path assumes the visible form always
                 // has at least one item.
                 var choicePrompt = ViewModel.VisibleRegistrationFormItems.Last();
-                if (choicePrompt.Type is Core.Settings.ProductRegistration.ViewModels.ERegistrationFormItemType.ApplicationChoicePrompt)
+                if (choicePrompt.Type is Core.Settings.ProductRegistration.ViewModels.ERegistrationFormItemType.Button)
                 {
                     // Resetting to null first makes the next assignment a real change even when
                     // Value already equals Title, so a change notification fires on every tap.

@@ -17,9 +17,9 @@ namespace bravarex.Settings.TorneLio {
             // The three message states share one fragment, which restyles its buttons and text per
             // state. Any state without a case here throws, so a new enum value needs an entry.
             return state switch {
-                ETorneLioState.ViewInstructions or ETorneLioState.SendSuccessful or ETorneLioState.SendUnsuccessful => new TorneLioMessageView(),
+                ETorneLioState.UpdateAvailable or ETorneLioState.ResultSuccess or ETorneLioState.ResultFailure => new TorneLioMessageView(),
                 ETorneLioState.GatherData => new TorneLioGatherDataView(),
-                ETorneLioState.Waiting => new TorneLioWaitingView(),
+                ETorneLioState.SendingTicket => new TorneLioWaitingView(),
                 _ => throw new InvalidOperationException(),
             };
         }
@@ -165,12 +165,12 @@ namespace bravarex.Settings.TorneLio {
             // After success Button1 ends the report. After failure Button1 retries and Button2
             // ends. Clicks in any other state are ignored.
             switch(ViewModel.ViewModelState) {
-                case ETorneLioState.SendSuccessful:
+                case ETorneLioState.ResultSuccess:
                     if(v.Id == Resource.Id.Button1) {
                         ViewModel.CommandEndReport.ExecuteIfAble();
                     }
                     break;
-                case ETorneLioState.SendUnsuccessful:
+                case ETorneLioState.ResultFailure:
                     if(v.Id == Resource.Id.Button1) {
                         ViewModel.CommandSend.ExecuteIfAble();
                     } else if(v.Id == Resource.Id.Button2) {
@@ -186,20 +186,20 @@ namespace bravarex.Settings.TorneLio {
         /// </summary>
         private void UpdateOnStateChange() {
             switch(ViewModel.ViewModelState) {
-                case ETorneLioState.ViewInstructions:
+                case ETorneLioState.UpdateAvailable:
                     button1.Visibility = ViewStates.Gone;
                     button2.Visibility = ViewStates.Gone;
                     messageLabel.Visibility = ViewStates.Visible;
                     messageLabel.Text = Context.GetString(Resource.String.TorneLioMessageViewInstruction);
                     break;
-                case ETorneLioState.SendSuccessful:
+                case ETorneLioState.ResultSuccess:
                     button1.Visibility = ViewStates.Visible;
                     button1.Text = Context.GetString(Resource.String.TorneLioDone);
                     button2.Visibility = ViewStates.Gone;
                     messageLabel.Visibility = ViewStates.Visible;
                     messageLabel.Text = ViewModel.SuccessMessage;
                     break;
-                case ETorneLioState.SendUnsuccessful:
+                case ETorneLioState.ResultFailure:
                     button1.Visibility = ViewStates.Visible;
                     button1.Text = Context.GetString(Resource.String.TorneLioTryAgain);
                     button2.Visibility = ViewStates.Visible;
@@ -219,7 +219,7 @@ namespace bravarex.Settings.TorneLio {
             if(messageLabel != null) {
                 // A message update applies only while its matching state is shown, so a late
                 // failure text cannot replace a success message and vice versa.
-                if(ViewModel.ViewModelState == ETorneLioState.SendUnsuccessful) {
+                if(ViewModel.ViewModelState == ETorneLioState.ResultFailure) {
                     messageLabel.Text = ViewModel.FailureMessage;
                 }
             }
@@ -227,7 +227,7 @@ namespace bravarex.Settings.TorneLio {
 
         private void UpdateSuccessMessage() {
             if(messageLabel != null) {
-                if(ViewModel.ViewModelState == ETorneLioState.SendSuccessful) {
+                if(ViewModel.ViewModelState == ETorneLioState.ResultSuccess) {
                     messageLabel.Text = ViewModel.SuccessMessage;
                 }
             }

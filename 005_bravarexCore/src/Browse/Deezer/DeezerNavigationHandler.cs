@@ -42,7 +42,7 @@ namespace bravarex.Core.Browse.Deezer
 
                 // The trailing true is the only difference from the other root-style params here;
                 // the genre and "more" screens pass false.
-                BrowseEndpointViewModelParams viewModelParams = new BrowseEndpointViewModelParams(HandlerKey, fullRouteSegment, kBaseSegment, string.Empty, true);
+                BrowseEndpointViewModelParams viewModelParams = new BrowseEndpointViewModelParams(HandlerKey, fullRouteSegment, kBaseSegment, string.Empty, true, null);
                 DeezerV2RootViewModel deezerRootViewModel = new DeezerV2RootViewModel();
                 deezerRootViewModel.Prepare(viewModelParams);
                 return deezerRootViewModel;
@@ -117,8 +117,8 @@ namespace bravarex.Core.Browse.Deezer
                     else
                     {
                         // Unlike the minimal screen, the full artist screen is built against the
-                        // base segment and forces "listen now" to show.
-                        BrowseEndpointViewModelParams viewModelParams = new BrowseEndpointViewModelParams(HandlerKey, fullRouteSegment, BaseSegment, string.Empty, forceShowListenNow: true, navigationInfo.Datum);
+                        // base segment with the header hidden.
+                        BrowseEndpointViewModelParams viewModelParams = new BrowseEndpointViewModelParams(HandlerKey, fullRouteSegment, BaseSegment, string.Empty, hideHeader: true, navigationInfo.Datum);
                         ArtistViewModel viewModel = new ArtistViewModel();
                         viewModel.Prepare(viewModelParams);
                         return viewModel;

@@ -138,7 +138,7 @@ namespace bravarex.Core.Browse.Store
                     string id = v.Key;
                     StreamingServiceState state = v.Value;
 
-                    StreamingServiceState newState = new StreamingServiceState(StreamingService.EStreamingServiceState.Unreachable);
+                    StreamingServiceState newState = new StreamingServiceState(StreamingService.EStreamingServiceState.Unreachable, null, null, state.PreferredLoginMethod);
 
                     return new KeyValuePair<string, StreamingServiceState>(id, newState);
                 }).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);

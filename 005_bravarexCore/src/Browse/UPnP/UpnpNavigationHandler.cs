@@ -60,7 +60,7 @@ namespace bravarex.Core.Browse.UPnP
                 // Albums and playlists open as playable track lists.
                 if (datum.IsAlbum() || datum.IsPlaylist())
                 {
-                    var p = new TrackListViewModelParams(HandlerKey, fullRouteSegment, navigationInfo.MediaEndpointId, datum, playable: true, isInfo: false);
+                    var p = new TrackListViewModelParams(HandlerKey, fullRouteSegment, navigationInfo.MediaEndpointId, datum, hasSubTitle: true, hasDescription: false);
                     var vm = new TrackListViewModel();
 
                     vm.Prepare(p);
@@ -72,7 +72,7 @@ namespace bravarex.Core.Browse.UPnP
                     var title = MediaMetadataTitleValueConverter.Convert(datum, tagManager);
 
                     var p = new BrowseAdaptiveGridListViewModelParams(HandlerKey, fullRouteSegment, navigationInfo.MediaEndpointId, title, datum);
-                    var vm = new AdaptiveGridListViewModel(treeItems: null);
+                    var vm = new AdaptiveGridListViewModel();
                     vm.Prepare(p);
 
                     return vm;

@@ -237,7 +237,7 @@ namespace bravarex.Core.Browse.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    log.With(nameof(EndpointViewModel), "OnDataControllerStateChanged")
+                    log.With(nameof(EndpointViewModel<TVMParams>), "OnDataControllerStateChanged")
                         .Write("Failed to udpate ViewModel state.", ex);
                 }
             });
@@ -247,7 +247,7 @@ namespace bravarex.Core.Browse.ViewModels
 
             CommandShufflePlay = new MvxCommand<IMediaDatum>(d =>
             {
-                log.With(nameof(EndpointViewModel), nameof(CommandPlay))
+                log.With(nameof(EndpointViewModel<TVMParams>), nameof(CommandPlay))
                    .Write("Command ShufflePlay\nPlaybackController: {0}\nSnapshot: {1}", playbackController != null,
                           Snapshot != null);
 
@@ -274,7 +274,7 @@ namespace bravarex.Core.Browse.ViewModels
             {
                 CommandPlay = new MvxCommand<IMediaDatum>(d =>
                 {
-                    log.With(nameof(EndpointViewModel), nameof(CommandPlay))
+                    log.With(nameof(EndpointViewModel<TVMParams>), nameof(CommandPlay))
                        .Write(
                            "[Browse/Match] Command Play\nPlaybackController: {0}\nSnapshot: {1}\nDatum: {2}",
                            playbackController != null,
@@ -322,7 +322,7 @@ namespace bravarex.Core.Browse.ViewModels
             {
                 CommandPlay = new MvxCommand<IMediaDatum>(d =>
                 {
-                    log.With(nameof(EndpointViewModel), nameof(CommandPlay))
+                    log.With(nameof(EndpointViewModel<TVMParams>), nameof(CommandPlay))
                        .Write("[List] Command Play\nPlaybackController: {0}\nSnapshot: {1}",
                               playbackController != null,
                               Snapshot != null);
@@ -358,7 +358,7 @@ namespace bravarex.Core.Browse.ViewModels
                                               }
                                               catch (Exception ex)
                                               {
-                                                  log.With(nameof(EndpointViewModel), nameof(defaultPlayModeWatcher))
+                                                  log.With(nameof(EndpointViewModel<TVMParams>), nameof(defaultPlayModeWatcher))
                                                      .Write("Store subscription threw exception", ex);
                                               }
                                           });
@@ -806,7 +806,7 @@ namespace bravarex.Core.Browse.ViewModels
         {
             if (datum == null)
             {
-                log.With(nameof(EndpointViewModel), nameof(Browse))
+                log.With(nameof(EndpointViewModel<TVMParams>), nameof(Browse))
                    .Write("Attempting to 'Browse' with a NULL MediaDatum");
                 return;
             }
@@ -915,7 +915,7 @@ namespace bravarex.Core.Browse.ViewModels
 
                     if (aSnapshot == null)
                     {
-                        Mvx.IoCProvider.Resolve<meldaTo.ILog>().With(nameof(EndpointViewModel), nameof(ShowActions))
+                        Mvx.IoCProvider.Resolve<meldaTo.ILog>().With(nameof(EndpointViewModel<TVMParams>), nameof(ShowActions))
                            .Write("Actions invoked on a snapshot, but by the time the WT got round to processing it" +
                                   " the snapshot was null. Navigation has been ignored...");
                         return;
@@ -950,7 +950,7 @@ namespace bravarex.Core.Browse.ViewModels
             }
             else
             {
-                Mvx.IoCProvider.Resolve<meldaTo.ILog>().With(nameof(EndpointViewModel), nameof(ShowActions))
+                Mvx.IoCProvider.Resolve<meldaTo.ILog>().With(nameof(EndpointViewModel<TVMParams>), nameof(ShowActions))
                    .Write("ShowActions() has been ignored as endpoint ViewModel doesn't know how to handle it...");
             }
         }

@@ -109,10 +109,10 @@ namespace bravarex.Core.Browse.ViewModels
                 NavigateMoreInformation navigateMoreInformation = new NavigateMoreInformation(
                     ENavigateMoreType.List,
                     MediaEndpointId,
-                    parentTitle: PageSubtitle,
-                    pinnableParent: pinnableParent,
-                    root: ListTag.Id,
-                    sortOption: CurrentContentSortOption);
+                    title: PageSubtitle,
+                    datum: pinnableParent,
+                    tagId: ListTag.Id,
+                    contentSortingOption: CurrentContentSortOption);
 
                 NavigationService.NavigateInto(SourceHandler, navigateMoreInformation);
             }

@@ -278,7 +278,7 @@ public class RoomViewModel : MvxViewModel, IGroupingInfoViewModel, INotifyProper
             // assigned above are already current when it runs.
             this.RoomName = RoomNameValueConverter.ConvertUnboxed(
                 info.RoomState.Name,
-                showProductNameIfUnnamed: true,
+                isMaster: true,
                 this,
                 this.textProvider);
             this.ModelName = info.RoomState.ModelName;

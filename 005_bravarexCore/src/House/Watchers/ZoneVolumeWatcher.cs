@@ -53,7 +53,7 @@ namespace bravarex.Core.House.Watchers
                                 new MasterRoomVolumeWatcher(
                                     volumeControllers.ElementAt(0),
                                     this.store,
-                                    isDuplicate: true
+                                    asyncDispatch: true
                                 )
                             );
 
@@ -66,7 +66,7 @@ namespace bravarex.Core.House.Watchers
                                 this.volumeWatchers.Add(new ListenerRoomVolumeWatcher(
                                     volumeController, 
                                     this.store, 
-                                    isDuplicate: true
+                                    asyncDispatch: true
                                 ));
                             }
                         }

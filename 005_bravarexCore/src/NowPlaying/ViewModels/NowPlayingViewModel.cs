@@ -841,7 +841,7 @@ namespace bravarex.Core.NowPlaying.ViewModels
             }
             else if (!String.IsNullOrEmpty(infoTitle))
             {
-                value = InputTitleToImageValueConverter.ConvertUnboxed(infoTitle, forceSystemScheme: true);
+                value = InputTitleToImageValueConverter.ConvertUnboxed(infoTitle, defaultIfNotFound: true);
                 isExternal = true;
             }
             else

@@ -26,8 +26,8 @@ namespace bravarex.Core.Common.ViewModels.Information
         /// </param>
         public InformationValue(string key,
                                 string value,
-                                Action linkToAction,
-                                Action searchAction)
+                                Action linkToAction = null,
+                                Action searchAction = null)
         {
             Key = key;
             Value = value;

@@ -409,7 +409,7 @@ namespace bravarex.Core.Common.ViewModels.Actions.Sections
         {
             var actionType = pinType.ToActionType();
 
-            // closeAfter is false, so the actions view stays open under the pin selection screen.
+            // closeActions is false, so the actions view stays open under the pin selection screen.
             Action theNavAction = this.actionFactory.CreateActionThatNavigatesTo(actionType, theNavigationInformation, closeActions: false);
 
             return new UiAction(this.GetPinActionText(pinType), "action.pin", actionType, theNavAction);

@@ -283,7 +283,7 @@ namespace bravarex.Core.Common.ViewModels.Actions.Sections
                     // when the action runs.
                     MediaDatum track = new MediaDatum("deezer/artist/radio", tagManager.Audio.Mix);
                     track.Add(tagManager.Audio.Uri, first[tagManager.Audio.Mix].Value);
-                    store.Dispatch(new SelectedRoomPlayNow(ETargetSource.Mix, track));
+                    store.Dispatch(new SelectedRoomPlayNow(ETargetSource.Mix, new[] { track }));
                 };
                 var action = ENavigateActionType.ArtistRadio.ToActionType();
                 return new UiAction(actionName, "dot.radiowaves.left.and.right", action, actionFactory.CreateActionThatNavigatesBack(action, radioaction));

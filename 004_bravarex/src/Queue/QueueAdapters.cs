@@ -1,0 +1,110 @@
+using System;
+using Android.Views;
+using AndroidX.RecyclerView.Widget;
+using bravarex.Core.Queue;
+using bravarex.Core.Queue.ViewModels;
+using bravarex.Core.ValueConverters.MediaMetadata;
+using bravarex.ViewUtil;
+using CyreTro.Os.App;
+
+namespace bravarex.Queue;
+
+// The queue's rows: title and subtitle of each item. A click plays the item, or in edit mode
+// selects or deselects it.
+internal class QueueContentAdapter : PeldevioRecyclerViewAdapter<IQueueItem>
+{
+    private bool editMode;
+
+    public IQueueViewModel? ParentViewModel { get; set; }
+
+    public bool EditMode
+    {
+        get => editMode;
+        set
+        {
+            editMode = value;
+            NotifyDataSetChanged();
+        }
+    }
+
+    public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
+    {
+        var view = LayoutInflater.Inflate(Resource.Layout.cell_track, parent, false)!;
+        view.SetOnClickListener(this);
+        return new PeldevioRecyclerViewViewHolder(view);
+    }
+
+    public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
+    {
+        var item = GetItemAt(position);
+        var view = holder.ItemView;
+        view.FindViewById<TextView>(Resource.Id.DatumItemTitle)!.Text = MediaMetadataTitleValueConverter.Convert(item);
+        view.FindViewById<TextView>(Resource.Id.DatumItemSubtitle)!.Text = MediaMetadataSubtitleValueConverter.Convert(item, item is IQueueItemHeader);
+    }
+
+    protected override void OnItemClick(int position, View view, IQueueItem item)
+    {
+        if (!editMode)
+        {
+            base.OnItemClick(position, view, item);
+        }
+        else if (item.Selected)
+        {
+            ParentViewModel?.CommandDeselectQueueItem.Execute(item);
+        }
+        else
+        {
+            ParentViewModel?.CommandSelectQueueItem.Execute(item);
+        }
+    }
+}
+
+// The single header row above the queue, filled by the view's callback.
+internal class QueueDetailsHeaderAdapter : RecyclerView.Adapter
+{
+    private readonly LayoutInflater inflater;
+    private readonly Action<View> updateHeader;
+
+    public QueueDetailsHeaderAdapter(LayoutInflater inflater, Action<View> updateHeader)
+    {
+        this.inflater = inflater;
+        this.updateHeader = updateHeader;
+    }
+
+    public override int ItemCount => 1;
+
+    public void TriggerHeaderUpdate() => NotifyItemChanged(0);
+
+    public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
+    {
+        var header = new LinearLayout(inflater.Context);
+        header.AddView(new TextView(inflater.Context) { Id = Resource.Id.text });
+        return new PeldevioRecyclerViewViewHolder(header);
+    }
+
+    public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
+    {
+        updateHeader(holder.ItemView);
+    }
+}
+
+// Reorders the queue through the view's delegate, and moves the row when the delegate accepts.
+internal class QueueReorderHandler : PeldevioReorderHandler
+{
+    private readonly QueueContentAdapter adapter;
+
+    public QueueReorderHandler(ReorderCallback reorderCallback, QueueContentAdapter adapter) : base(reorderCallback)
+    {
+        this.adapter = adapter;
+    }
+
+    public override bool OnItemMoved(int oldPosition, int newPosition)
+    {
+        var moved = base.OnItemMoved(oldPosition, newPosition);
+        if (moved)
+        {
+            adapter.MoveItem(oldPosition, newPosition);
+        }
+        return moved;
+    }
+}

@@ -1,0 +1,120 @@
+// Stand-in of a player's credentials and OAuth services: per service of house.json "credentials" the username and
+// password the app hands over (the device then reports itself logged in with the service's data from house.json, it checks
+// nothing), and per service of "oauth" the tokens the app sets, reported in the service status.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+using CyreTro.Net.ControlPoint;
+using CyreTro.Os.App;
+
+namespace Devices
+{
+    internal record PasswordCredentials(string Username, string Data) : IPasswordCredentials
+    {
+        public ECredentialsType Type => ECredentialsType.Password;
+        public bool Active => true;
+        public bool Enabled => true;
+        public bool Available => true;
+        public string Status => string.Empty;
+    }
+
+    internal record TokenState(string Id, bool IsLongLived) : ITokenState;
+    internal record ServiceState(string Id, bool Visible, uint MaxNumberOfTokens, IEnumerable<ITokenState> Tokens) : IServiceState;
+    internal record ServiceStatus(uint UpdateId, IEnumerable<IServiceState> Services) : IServiceStatus;
+
+    internal class ProxyCredentials : Proxy, IProxyCredentials
+    {
+        private readonly Dictionary<string, CredentialsSubscription> iServices;
+
+        public ProxyCredentials(Player aPlayer, JsonElement aServices) : base(aPlayer)
+        {
+            iServices = aServices.EnumerateObject().ToDictionary(s => s.Name, s => new CredentialsSubscription(aPlayer, s.Name, s.Value.GetString()));
+        }
+
+        /// <summary>A service the device does not know is never answered.</summary>
+        public void Create(string aServiceId, Action<ICredentialsSubscription> aCallback) => iPlayer.Network.Schedule(() =>
+        {
+            if (iServices.TryGetValue(aServiceId, out var subscription))
+            {
+                aCallback(subscription);
+            }
+        });
+    }
+
+    /// <summary>One service's credentials on the device; they outlive the app's subscriptions, so Dispose keeps them.</summary>
+    internal class CredentialsSubscription : ICredentialsServiceSubscription
+    {
+        private readonly Player iPlayer;
+        private readonly string iData;
+        private readonly Watchable<ICredentials> iCredentials;
+        private string iPassword = string.Empty;
+
+        public CredentialsSubscription(Player aPlayer, string aServiceId, string aData)
+        {
+            iPlayer = aPlayer;
+            iData = aData;
+            iCredentials = new Watchable<ICredentials>(aPlayer.Network, aServiceId, new PasswordCredentials(string.Empty, string.Empty));
+        }
+
+        public ECredentialsType Type => ECredentialsType.Password;
+        public IWatchable<ICredentials> Credentials => iCredentials;
+
+        public Task Set(string aUsername, string aPassword) => Update(aUsername, aPassword, iData);
+        public Task Clear() => Update(string.Empty, string.Empty, string.Empty);
+
+        /// <summary>The session of the login; without a password there is none.</summary>
+        public Task<string> Login() => iPlayer.Run(() => iPassword == string.Empty ? throw new ProxyError(800, "Not logged in") : "session-" + Guid.NewGuid().ToString("N"));
+        public Task<string> ReLogin() => Login();
+        public void Dispose() { }
+
+        private Task Update(string aUsername, string aPassword, string aData) => iPlayer.Run(() =>
+        {
+            iPassword = aPassword;
+            iCredentials.Update(new PasswordCredentials(aUsername, aData));
+        });
+    }
+
+    internal class ProxyOAuth : Proxy, IProxyOAuth
+    {
+        private const uint kMaxNumberOfTokens = 4;
+        private readonly Dictionary<string, Dictionary<string, (string Token, bool IsLongLived)>> iTokens;
+        private readonly Watchable<IServiceStatus> iServiceStatus;
+
+        public ProxyOAuth(Player aPlayer, JsonElement aServiceIds) : base(aPlayer)
+        {
+            iTokens = aServiceIds.EnumerateArray().ToDictionary(s => s.GetString(), s => new Dictionary<string, (string, bool)>());
+            iServiceStatus = new Watchable<IServiceStatus>(aPlayer.Network, "ServiceStatus", Status(0));
+        }
+
+        public IEnumerable<string> SupportedServiceIds => iTokens.Keys;
+        public IWatchable<IServiceStatus> ServiceStatus => iServiceStatus;
+
+        /// <summary>The status changes only when a token is new or other than the one held.</summary>
+        public Task SetToken(string aServiceId, string aTokenId, string aToken, bool aIsLongLived) => Change(aServiceId, tokens =>
+        {
+            var changed = !tokens.TryGetValue(aTokenId, out var held) || held != (aToken, aIsLongLived);
+            tokens[aTokenId] = (aToken, aIsLongLived);
+            return changed;
+        });
+
+        public Task ClearShortLivedToken(string aServiceId, string aTokenId) => Change(aServiceId, tokens => tokens.Remove(aTokenId));
+        public Task ClearLongLivedToken(string aServiceId, string aTokenId) => Change(aServiceId, tokens => tokens.Remove(aTokenId));
+
+        private Task Change(string aServiceId, Func<Dictionary<string, (string, bool)>, bool> aChange) => iPlayer.Run(() =>
+        {
+            if (!iTokens.TryGetValue(aServiceId, out var tokens))
+            {
+                throw new ProxyError(801, "Unknown service " + aServiceId);
+            }
+            if (aChange(tokens))
+            {
+                iServiceStatus.Update(Status(iServiceStatus.Value.UpdateId + 1));
+            }
+        });
+
+        private IServiceStatus Status(uint aUpdateId) => new ServiceStatus(aUpdateId, iTokens.Select(s =>
+            new ServiceState(s.Key, true, kMaxNumberOfTokens, s.Value.Select(t => new TokenState(t.Key, t.Value.IsLongLived)).ToArray())).ToArray());
+    }
+}
