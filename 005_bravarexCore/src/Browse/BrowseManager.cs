@@ -241,7 +241,7 @@ namespace bravarex.Core.Browse
                 // We need to check the oauth2 login node for this.
                 using IDisposable x = streamingServiceWatcher.GetServiceById("deezer.com")!.CombinedState.Subscribe(s =>
                 {
-                    tcs.SetResult(s.State == EStreamingServiceState.Authenticated);
+                    tcs.SetResult(s.State == EStreamingServiceState.Available);
                 });
             }
             else

@@ -79,14 +79,18 @@ namespace CyreTro.Os.JalleNex.DeviceAssociation
         // Entries neither on the network nor listed any more are dropped; the list changes only when its members do.
         private void Publish()
         {
-            foreach (var gone in this.byId.Values.Where(d => d.Product == null && d.Cloud == null).ToArray())
+            var gone = this.byId.Values.Where(d => d.Product == null && d.Cloud == null).ToArray();
+            foreach (var device in gone)
             {
-                this.byId.Remove(gone.ProductId);
-                gone.Dispose();
+                this.byId.Remove(device.ProductId);
             }
             if (!this.devices.Value.ToHashSet().SetEquals(this.byId.Values))
             {
                 this.devices.Update(this.byId.Values.ToArray());
+            }
+            foreach (var device in gone)
+            {
+                device.Dispose();
             }
         }
 

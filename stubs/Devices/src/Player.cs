@@ -93,8 +93,9 @@ namespace Devices
             Details = new Watchable<IInfoDetails>(aNetwork, "Details", new InfoDetails(false, 0, 0, 0, 0, false, null));
             Duration = new Watchable<uint>(aNetwork, "Duration", 0);
             Seconds = new Watchable<uint>(aNetwork, "Seconds", 0);
-            CloudAccountId = new Watchable<string>(aNetwork, "AccountId", string.Empty);
-            CloudAssociation = new Watchable<string>(aNetwork, "AssociationStatus", "NotAssociated");
+            var associated = data.TryGetProperty("cloudAssociated", out var cloud) && cloud.GetBoolean();
+            CloudAccountId = new Watchable<string>(aNetwork, "AccountId", associated ? "device-" + ProductId : string.Empty);
+            CloudAssociation = new Watchable<string>(aNetwork, "AssociationStatus", associated ? "Associated" : "NotAssociated");
             Update = new UpdateState(this, data);
             Refresh();
         }

@@ -130,7 +130,7 @@ namespace bravarex.Core.Browse.Store
             // unavailable. Only ids that survived the startup cache filter are kept, so dropped
             // devices do not linger in this set.
             HashSet<string>                                         unavailable             = new HashSet<string>(previousState.UnavailableMediaEndpoints.Concat(previousState.AvailableMediaEndpoints).Where(id => cache.ContainsKey(id)));
-            // Each known streaming service keeps its entry, but its status resets to Unreachable.
+            // Each known streaming service keeps its entry, but its status resets to Unknown.
             // Username and status message are dropped, so login status has to be reported again
             // after startup.
             Dictionary<string, StreamingServiceState>               streamingServiceState   = previousState.StreamingServiceState == null ? new Dictionary<string, StreamingServiceState>() : previousState.StreamingServiceState.Select(v => 
@@ -138,7 +138,7 @@ namespace bravarex.Core.Browse.Store
                     string id = v.Key;
                     StreamingServiceState state = v.Value;
 
-                    StreamingServiceState newState = new StreamingServiceState(StreamingService.EStreamingServiceState.Unreachable, null, null, state.PreferredLoginMethod);
+                    StreamingServiceState newState = new StreamingServiceState(StreamingService.EStreamingServiceState.Unknown, null, null, state.PreferredLoginMethod);
 
                     return new KeyValuePair<string, StreamingServiceState>(id, newState);
                 }).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);

@@ -146,14 +146,15 @@ namespace bravarex.Core.Browse.Store
 
         public bool CanLogin(EStreamingServiceState state)
         {
-            // eLoggingIn and eLoggingOut count as able to log in. eBusy and any other state do
-            // not.
+            // The login forms, their errors and Available count as able to log in. Busy and any
+            // other state do not.
             switch (state)
             {
-                case EStreamingServiceState.eLoggedIn:
-                case EStreamingServiceState.eLoggedOut:
-                case EStreamingServiceState.eLoggingIn:
-                case EStreamingServiceState.eLoggingOut:
+                case EStreamingServiceState.Available:
+                case EStreamingServiceState.UPLogin:
+                case EStreamingServiceState.OAuthLogin:
+                case EStreamingServiceState.UPLoginError:
+                case EStreamingServiceState.OAuthLoginError:
                     return true;
                 default:
                     return false;
@@ -162,7 +163,7 @@ namespace bravarex.Core.Browse.Store
 
         public static bool SupportsOAuth(EPreferredLoginMethod credentialsType)
         {
-            return credentialsType == EPreferredLoginMethod.eOAuth;
+            return credentialsType == EPreferredLoginMethod.OAuth;
         }
 
         public Task<bool> AnyDeviceCanLoginToService(string serviceId)
@@ -437,7 +438,7 @@ namespace bravarex.Core.Browse.Store
                 .CombineLatest(
                     service.PreferredLoginMethod,
                     (state, loginType) => new ValueTuple<EStreamingServiceState, EPreferredLoginMethod>(state, loginType))
-                .Where(s => s.Item1 != EStreamingServiceState.eBusy)
+                .Where(s => s.Item1 != EStreamingServiceState.Busy)
                 .Throttle(TimeSpan.FromMilliseconds(500d))
                 .Timeout(TimeSpan.FromSeconds(HouseStreamingServicesLoginManager.kTimeoutSeconds))
                 .FirstAsync();

@@ -48,7 +48,7 @@ namespace bravarex.Core.Browse.ViewModels
                     storeSubscription?.Dispose();
                     storeSubscription = store.Select(state => state.Browse.StreamingServiceState.TryGetValue(ServiceId, out var serviceState) ? serviceState?.ServiceState : null)
                                              .DistinctUntilChanged()
-                                             .Where(serviceState => serviceState == StreamingService.EStreamingServiceState.Installed)
+                                             .Where(serviceState => serviceState == StreamingService.EStreamingServiceState.Available)
                                              .Subscribe(_ => AddServiceAndClose());
                     viewModelState.MoveToState(EServiceLoginViewModelState.OAuth);
                 }

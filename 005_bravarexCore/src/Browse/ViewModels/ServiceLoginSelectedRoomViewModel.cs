@@ -29,7 +29,7 @@ namespace bravarex.Core.Browse.ViewModels
         {
             ShowBackButton = kShowBack;
             ShowSetupLater = kShowSetupLater;
-            preferredLoginMethod = StreamingService.EPreferredLoginMethod.DefaultLoginMethod;
+            preferredLoginMethod = StreamingService.EPreferredLoginMethod.None;
         }
 
         /// <summary>
@@ -71,22 +71,22 @@ namespace bravarex.Core.Browse.ViewModels
 
         protected override void OnInvalidCredentials()
         {
-            // A failed check is turned into a NeedsLogin status with a localised message. The
+            // A failed check is turned into a UPLogin status with a localised message. The
             // subscription then shows the form with that error.
-            store.Dispatch(new SetStreamingServiceStatus(ServiceId, StreamingService.EStreamingServiceState.NeedsLogin, Username, new StreamingService.DefaultStreamingServiceStatusLocalisation(textProvider).InvalidLogin(), preferredLoginMethod));
+            store.Dispatch(new SetStreamingServiceStatus(ServiceId, StreamingService.EStreamingServiceState.UPLogin, Username, new StreamingService.DefaultStreamingServiceStatusLocalisation(textProvider).InvalidLogin(), preferredLoginMethod));
         }
 
         /// <summary>
-        /// Maps the service state to a header and a screen state. Installed is handled on its own,
+        /// Maps the service state to a header and a screen state. Available is handled on its own,
         /// by adding the service and leaving.
         /// </summary>
         void UpdateViewModel(bravarex.Core.Browse.Store.StreamingServiceState state)
         {
             var serviceState = state.ServiceState;
 
-            if (serviceState != StreamingService.EStreamingServiceState.Installed)
+            if (serviceState != StreamingService.EStreamingServiceState.Available)
             {
-                if (serviceState == StreamingService.EStreamingServiceState.Busy || serviceState == StreamingService.EStreamingServiceState.Installing)
+                if (serviceState == StreamingService.EStreamingServiceState.Busy)
                 {
                     HeaderText = textProvider.Text("Service.Header.Busy", "Please Wait");
                     viewModelState.MoveToState(EServiceLoginViewModelState.Busy);
@@ -101,17 +101,17 @@ namespace bravarex.Core.Browse.ViewModels
                     HeaderText = textProvider.Text("Service.Header.Disabled", "Disabled");
                     viewModelState.MoveToState(EServiceLoginViewModelState.Disabled);
                 }
-                else if (serviceState == StreamingService.EStreamingServiceState.Error || serviceState == StreamingService.EStreamingServiceState.Offline)
+                else if (serviceState == StreamingService.EStreamingServiceState.UPLoginError || serviceState == StreamingService.EStreamingServiceState.OAuthLoginError)
                 {
                     HeaderText = textProvider.Text("Service.Header.Error", "Login Error");
                     viewModelState.MoveToState(EServiceLoginViewModelState.Error);
                 }
-                else if (serviceState == StreamingService.EStreamingServiceState.NeedsLogin)
+                else if (serviceState == StreamingService.EStreamingServiceState.UPLogin)
                 {
                     HeaderText = textProvider.Text("Service.Header.Login", "Login");
                     viewModelState.MoveToState(EServiceLoginViewModelState.Form);
                 }
-                else if (serviceState == StreamingService.EStreamingServiceState.OAuthLoginRequired)
+                else if (serviceState == StreamingService.EStreamingServiceState.OAuthLogin)
                 {
                     InitialiseOAuthVMIfRequired();
                     HeaderText = textProvider.Text("Service.Header.Login", "Login");
@@ -121,7 +121,7 @@ namespace bravarex.Core.Browse.ViewModels
                 ErrorMessage = state.StatusMessage;
                 // Errors are shown only on the login forms; other states can still set
                 // ErrorMessage while it stays hidden.
-                ShowErrorMessage = serviceState == StreamingService.EStreamingServiceState.NeedsLogin || serviceState == StreamingService.EStreamingServiceState.OAuthLoginRequired;
+                ShowErrorMessage = serviceState == StreamingService.EStreamingServiceState.UPLogin || serviceState == StreamingService.EStreamingServiceState.OAuthLogin;
 
                 // Assigning only on change avoids a needless property change and a can-execute
                 // refresh.
@@ -131,7 +131,7 @@ namespace bravarex.Core.Browse.ViewModels
                 }
 
                 // clear password on errors
-                if (serviceState == StreamingService.EStreamingServiceState.NeedsLogin || serviceState == StreamingService.EStreamingServiceState.Error)
+                if (serviceState == StreamingService.EStreamingServiceState.UPLogin || serviceState == StreamingService.EStreamingServiceState.UPLoginError)
                 {
                     // Clearing the password also disables Login until the password is typed again.
                     Password = string.Empty;
@@ -141,8 +141,8 @@ namespace bravarex.Core.Browse.ViewModels
             }
             else
             {
-                // Installed means the login succeeded, so the endpoint is added and the page
-                // closes. Any later Installed state would do this again.
+                // Available means the login succeeded, so the endpoint is added and the page
+                // closes. Any later Available state would do this again.
                 AddServiceAndClose();
             }
         }

@@ -45,7 +45,7 @@ namespace bravarex.Core.Browse.Watchers
         /// </summary>
         private string GenerateStatusMessage(EStreamingServiceState serviceState, string reportedStatus, string currentUsername)
         {
-            if (serviceState == EStreamingServiceState.eRunning)
+            if (serviceState == EStreamingServiceState.Available)
             {
                 return currentUsername;
             }
@@ -62,7 +62,7 @@ namespace bravarex.Core.Browse.Watchers
                 // Resets this service's store entry to disabled, with empty names and browser
                 // login. Unlike the throttled updates, this goes through the non-cancelling
                 // dispatch.
-                this.DispatchWithoutCancellation(new SetStreamingServiceStatus(this.serviceId, EStreamingServiceState.eDisabled, string.Empty, string.Empty, EPreferredLoginMethod.eBrowser));
+                this.DispatchWithoutCancellation(new SetStreamingServiceStatus(this.serviceId, EStreamingServiceState.Disabled, string.Empty, string.Empty, EPreferredLoginMethod.OAuth));
             }
 
             base.Dispose(disposing);

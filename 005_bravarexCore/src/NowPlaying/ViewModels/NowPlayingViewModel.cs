@@ -789,7 +789,7 @@ namespace bravarex.Core.NowPlaying.ViewModels
                 var isDeezer = !String.IsNullOrEmpty(HintImageUrl) && HintImageUrl.Contains("deezer.com");
                 var deezerStreamingServiceState = state.Browse.StreamingServiceState;
                 var isDeezerFree = deezerStreamingServiceState.ContainsKey("deezer.com")
-                    && deezerStreamingServiceState["deezer.com"].ServiceState == StreamingService.EStreamingServiceState.eLoggedOut
+                    && deezerStreamingServiceState["deezer.com"].ServiceState == StreamingService.EStreamingServiceState.OAuthLogin
                     && deezerStreamingServiceState["deezer.com"].StatusMessage.ToLowerInvariant().Contains("free");
 
                 if (isRmx && isDeezer)

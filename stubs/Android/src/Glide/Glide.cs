@@ -19,7 +19,14 @@ namespace Bumptech.Glide
 {
     public class Glide : Java.Lang.Object
     {
+        private static readonly Glide sGlide = new Glide();
+
         public static RequestManager With(View view) => new RequestManager();
+        public static Glide Get(Android.Content.Context context) => sGlide;
+
+        // The stand-in keeps no cache of images (each load fetches anew), so there is nothing to clear.
+        public void ClearMemory() { }
+        public void ClearDiskCache() { }
     }
 
     public class RequestManager : Java.Lang.Object
@@ -36,7 +43,7 @@ namespace Bumptech.Glide
 
     public class RequestBuilder : Java.Lang.Object
     {
-        private static readonly HttpClient sClient = new HttpClient();
+        private static readonly HttpClient sClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler());
         private readonly string iUri;
         private IRequestListener iListener;
         private int iPlaceholder;

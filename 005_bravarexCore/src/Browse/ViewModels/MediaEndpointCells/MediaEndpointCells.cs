@@ -509,16 +509,16 @@ namespace bravarex.Core.Browse.ViewModels.MediaEndpointCells
                         if(serviceStates.TryGetValue(EndpointId, out serviceState))
                         {
                             var serviceMessage = serviceState.StatusMessage;
-                            // Offline states from, blocked by source, not available, service error, or offline...
-                            isLoggedOut = serviceState.ServiceState == StreamingService.EStreamingServiceState.BlockedBySource ||
-                                          serviceState.ServiceState == StreamingService.EStreamingServiceState.NotAvailable ||
-                                          serviceState.ServiceState == StreamingService.EStreamingServiceState.Terminated ||
-                                          serviceState.ServiceState == StreamingService.EStreamingServiceState.Error ||
+                            // Offline states from, unsupported, not associated, disabled, login error, or unknown...
+                            isLoggedOut = serviceState.ServiceState == StreamingService.EStreamingServiceState.Unsupported ||
+                                          serviceState.ServiceState == StreamingService.EStreamingServiceState.NotAssociated ||
+                                          serviceState.ServiceState == StreamingService.EStreamingServiceState.Disabled ||
+                                          serviceState.ServiceState == StreamingService.EStreamingServiceState.UPLoginError ||
                                           serviceState.ServiceState == StreamingService.EStreamingServiceState.Unknown ||
-                                          serviceState.ServiceState == StreamingService.EStreamingServiceState.Offline;
-                            // An Unknown login method is treated as no login support, so logout
+                                          serviceState.ServiceState == StreamingService.EStreamingServiceState.OAuthLoginError;
+                            // A None login method is treated as no login support, so logout
                             // stays hidden.
-                            supportsLogin = serviceState.PreferredLoginMethod != StreamingService.EStreamingServiceLoginMethod.Unknown;
+                            supportsLogin = serviceState.PreferredLoginMethod != StreamingService.EPreferredLoginMethod.None;
 
                             // Logout is shown only when login is supported, the service is online
                             // and the list is not being edited; SetEditing repeats this same
@@ -529,8 +529,7 @@ namespace bravarex.Core.Browse.ViewModels.MediaEndpointCells
                             // through |=, never show logout again.
                             if (EndpointId == "deezer.com")
                             {
-                                var loggedInNoUserStates = serviceState.ServiceState == StreamingService.EStreamingServiceState.LoggedOut ||
-                                                           serviceState.ServiceState == StreamingService.EStreamingServiceState.LoggedIn;
+                                var loggedInNoUserStates = serviceState.ServiceState == StreamingService.EStreamingServiceState.OAuthLogin;
 
                                 // Don't show terminate option for deezer when user is offline which can occur
                                 // when user has not validated their email prior to login

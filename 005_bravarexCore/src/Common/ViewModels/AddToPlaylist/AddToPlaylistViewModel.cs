@@ -174,7 +174,7 @@ public class AddToPlaylistViewModel : BravarexViewModelBase<IAddToPlaylistViewMo
         // report an explicit login state.
         return endpointId == CloudEndpointId
             ? state.Browse.AvailableMediaEndpoints.Contains(endpointId)
-            : state.Browse.StreamingServiceState[endpointId].ServiceState == EStreamingServiceState.LoggedIn;
+            : state.Browse.StreamingServiceState[endpointId].ServiceState == EStreamingServiceState.Available;
     }
 
     /// <inheritdoc />

@@ -95,18 +95,17 @@ namespace bravarex.Core.Browse.ViewModels.ProblemSolutions.SolutionFactories
 
         private (HeaderUpdateInformation, IReadOnlyList<ISolutionViewModel>) UpdateOnUnavailableWhenDevicePresent()
         {
-            // Login errors and proxy errors share the retry hint, while a blocked login and
-            // invalid credentials share the login hint. States not listed here, including
-            // Undefined, give a null header and a null list.
+            // Both login errors share the retry hint, while both login forms share the login
+            // hint. States not listed here, including Unknown, give a null header and a null list.
             switch (currentServiceState)
             {
-                case EStreamingServiceState.ServiceDisabled: return UpdateOnServiceDisabled();
-                case EStreamingServiceState.LegacyUnsupported: return UpdateOnServiceUnsupported();
-                case EStreamingServiceState.AccountNotAssociated: return UpdateOnNotAssoicated();
-                case EStreamingServiceState.LoginError:
-                case EStreamingServiceState.LoginProxyError: return UpdateOnLoginError();
-                case EStreamingServiceState.LoginBlocked:
-                case EStreamingServiceState.CredentialsInvalid: return UpdateOnNoCredentials();
+                case EStreamingServiceState.Disabled: return UpdateOnServiceDisabled();
+                case EStreamingServiceState.Unsupported: return UpdateOnServiceUnsupported();
+                case EStreamingServiceState.NotAssociated: return UpdateOnNotAssoicated();
+                case EStreamingServiceState.UPLoginError:
+                case EStreamingServiceState.OAuthLoginError: return UpdateOnLoginError();
+                case EStreamingServiceState.OAuthLogin:
+                case EStreamingServiceState.UPLogin: return UpdateOnNoCredentials();
             }
 
             return (null, null);
@@ -215,11 +214,11 @@ namespace bravarex.Core.Browse.ViewModels.ProblemSolutions.SolutionFactories
                 {
                     if(state.Browse.StreamingServiceState.TryGetValue(streamingServiceId, out var serviceState))
                     {
-                        // An id with a null entry counts as Undefined, the same as an id that is
+                        // An id with a null entry counts as Unknown, the same as an id that is
                         // missing.
-                        return serviceState?.ServiceState ?? EStreamingServiceState.Undefined;
+                        return serviceState?.ServiceState ?? EStreamingServiceState.Unknown;
                     }
-                    return EStreamingServiceState.Undefined;
+                    return EStreamingServiceState.Unknown;
                 })
                 .DistinctUntilChanged()
                 .Subscribe(serviceState => {
