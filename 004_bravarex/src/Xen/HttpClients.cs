@@ -48,9 +48,10 @@ namespace CyreTro.Xen.HttpClients
         }
     }
 
-    // The platform's message handler (the Android head uses the runtime's HttpClientHandler).
+    // The platform's message handler: Android's client handler, accepting gzip and deflate responses.
     internal class PlatformMessageHandlerFactory : DefaultMessageHandlerFactory
     {
+        public override HttpMessageHandler CreateMessageHandler() => new Xamarin.Android.Net.AndroidClientHandler { AutomaticDecompression = System.Net.DecompressionMethods.Deflate | System.Net.DecompressionMethods.GZip };
     }
 
     internal class PlatformNoRedirectConfigurator : IHttpClientConfigurator

@@ -28,6 +28,8 @@ namespace Servers
             neverAskAgain = new HashSet<string>(data["neverAskAgain"].Values<string>());
         }
 
+        public override bool Serves(Uri uri) => base.Serves(uri) && uri.AbsolutePath.StartsWith("/api/product-registrations");
+
         public bool IsRegistered(string serialNumber)
         {
             lock (lockObj) { return registered.Contains(serialNumber); }

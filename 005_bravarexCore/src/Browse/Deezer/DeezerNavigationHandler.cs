@@ -80,9 +80,9 @@ namespace bravarex.Core.Browse.Deezer
 
         public override IMvxViewModel GetViewModelForMetadataNavigation(string fullRouteSegment, RouteSegmentDescription segmentDescription, NavigateMetadataInformation navigationInfo, PresentationBundleBuilder bundleBuilder)
         {
-            // Only "navigate to more" requests are handled here; any other navigation type, or a
+            // Only plain browse requests are handled here; any other navigation type, or a
             // datum that is not a podcast, genre or artist, goes to the base handler.
-            if (navigationInfo.SpecialNavigationType == ENavigationType.NavigateToMore)
+            if (navigationInfo.SpecialNavigationType == ESpecialNavigationType.None)
             {
                 if (navigationInfo.Datum.IsPodcast())
                 {

@@ -23,6 +23,16 @@ namespace Android.App
         public static Context Context { get; } = new Application();
 
         public override Context ApplicationContext => this;
+
+        // The application's activities, as the system takes them through their lifecycle (only the resume is reported).
+        public interface IActivityLifecycleCallbacks
+        {
+            void OnActivityResumed(Activity activity);
+        }
+
+        internal static readonly List<IActivityLifecycleCallbacks> Callbacks = new List<IActivityLifecycleCallbacks>();
+
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => Callbacks.Add(callback);
     }
 
     public class Activity : ContextThemeWrapper
@@ -129,6 +139,7 @@ namespace Android.App
             activity.PerformCreate(null);
             activity.PerformStart();
             activity.PerformResume();
+            Application.Callbacks.ForEach(c => c.OnActivityResumed(activity));
             activity.ContentRoot.DispatchAttachedToWindow();
             activity.OnAttachedToWindow();
             if (previous == null) return;
