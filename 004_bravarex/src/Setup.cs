@@ -83,7 +83,7 @@ public class Setup : MvxAndroidSetup
             DeviceDetails = string.Concat(DeviceInfo.Manufacturer, " ", DeviceInfo.Model),
         };
 
-        string dsn = "<sentry-dsn>";
+        string dsn = "";  // The DSN is not in the source (it read "<sentry-dsn>"); empty keeps Sentry off.
 
         // Argument order must match the App constructor.
         return new bravarex.Core.App(

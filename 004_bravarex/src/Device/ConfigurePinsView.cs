@@ -139,7 +139,7 @@ namespace bravarex.Device
             {
                 EPinConfigurationViewModelState.Waiting => Context.GetString(Resource.String.progress_connecting_to_speaker),
                 EPinConfigurationViewModelState.Error => Context.GetString(Resource.String.connect_to_speaker_error),
-                EPinConfigurationViewModelState.SpeakerOffline => Context.GetString(Resource.String.device_please_switch_on),
+                EPinConfigurationViewModelState.Unsupported => Context.GetString(Resource.String.device_please_switch_on),
                 _ => string.Empty,
             };
 

@@ -68,9 +68,9 @@ namespace bravarex.House
 
         private void UpdateOnStateChange()
         {
-            // Update info shows for the two update-available states and once the user has
+            // Update info shows for the update-available states and once the user has
             // requested an update.
-            bool showUpdateInfo = ViewModel.ViewModelState == EUpdatableDeviceViewModelState.FirmwareUpdateAvailable || ViewModel.ViewModelState == EUpdatableDeviceViewModelState.kV1RequiredForPlaybackUpdate || ViewModel.ViewModelState == EUpdatableDeviceViewModelState.Updating;
+            bool showUpdateInfo = ViewModel.ViewModelState == EUpdatableDeviceViewModelState.FirmwareUpdateAvailable || ViewModel.ViewModelState == EUpdatableDeviceViewModelState.ExaktUpdateAvailable || ViewModel.ViewModelState == EUpdatableDeviceViewModelState.CombinedUpdateAvailable || ViewModel.ViewModelState == EUpdatableDeviceViewModelState.Updating;
             this.ItemView.FindViewById(Resource.Id.systems_cell_update_info)!.Visibility = showUpdateInfo ? ViewStates.Visible : ViewStates.Gone;
 
             bool hideSuccessIcon = ViewModel.ViewModelState != EUpdatableDeviceViewModelState.UpdateSuccess;

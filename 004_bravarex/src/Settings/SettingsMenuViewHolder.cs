@@ -33,7 +33,7 @@ namespace bravarex.Settings
 
         private void UpdateIcons()
         {
-            int icon = ViewModel.ItemType == ESettingsMenuItemType.Advanced ? Resource.Drawable.svg_ic_chevron_right_24dp : Resource.Drawable.svg_ic_navigate_next_24dp;
+            int icon = ViewModel.ItemType == ESettingsMenuItemType.OpensExternally ? Resource.Drawable.svg_ic_chevron_right_24dp : Resource.Drawable.svg_ic_navigate_next_24dp;
             // Non-navigating header rows keep the arrow slot Invisible rather than Gone, so titles
             // stay aligned with the other rows.
             var viewState = ViewModel.ItemType == ESettingsMenuItemType.Plain ? ViewStates.Invisible : ViewStates.Visible;

@@ -3,7 +3,7 @@
 // has settled prints what the user sees and exits.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using Stopwatch = System.Diagnostics.Stopwatch;
 using System.IO;
 using System.Linq;
 using Android.App;
@@ -32,6 +32,7 @@ namespace Start
             var servers = new StandInServer[] { new AccountServer(), new CloudPlaylistServer(), new TicketServer(), new ProductRegistrationServer(),
                 new TuneInServer(), new TidalServer(), new QobuzServer(), new AirableServer(), new CalmRadioServer(), new NewsfeedServer(), new UpdateFeedServer() };
             AndroidClientHandler.Network = () => new LoopbackRedirectHandler(servers);
+            ohAutoUpdate.AutoUpdate.Handler = Linn.Ticketing.TicketEndpoint.Handler = new AndroidClientHandler();
 
             Looper.PrepareMainLooper();
             var application = (Application)Application.Context;
@@ -70,12 +71,15 @@ namespace Start
         private static void Texts(View aView, List<string> aLines)
         {
             if (aView == null || aView.Visibility != ViewStates.Visible) return;
-            if (aView is TextView text && !string.IsNullOrWhiteSpace(text.Text)) aLines.Add("  " + text.Text);
+            if (aView is TextView text && !string.IsNullOrWhiteSpace(text.Text)) aLines.Add("  " + IdName(aView.Id) + text.Text);
             if (aView is ViewGroup group)
             {
                 for (var i = 0; i < group.ChildCount; i++) Texts(group.GetChildAt(i), aLines);
             }
         }
+
+        private static string IdName(int aId)
+            => typeof(bravarex.Resource.Id).GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetValue(null) == aId) is { } id ? id.Name + ": " : "";
 
         private sealed class Resumed : Java.Lang.Object, Application.IActivityLifecycleCallbacks
         {

@@ -74,7 +74,7 @@ namespace bravarex.Common.Actions
         /// </summary>
         private static readonly EServiceViewModelState[] playlistListVisibleStates = [EServiceViewModelState.Loading,
                                                                                       EServiceViewModelState.PlaylistsAvailable,
-                                                                                      EServiceViewModelState.LoggedOut];
+                                                                                      EServiceViewModelState.NeedsLogin];
 
         // The track collection spinner
         private View? trackCollectionSpinner = null;
@@ -401,7 +401,7 @@ namespace bravarex.Common.Actions
             {
                 // Only these two states set the spinner; in the others it keeps its current value.
                 case EServiceViewModelState.Loading: refreshLayout.Refreshing = true; break;
-                case EServiceViewModelState.LoggedOut: refreshLayout.Refreshing = false; break;
+                case EServiceViewModelState.NeedsLogin: refreshLayout.Refreshing = false; break;
             }
         }
 

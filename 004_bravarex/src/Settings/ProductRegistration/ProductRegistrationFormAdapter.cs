@@ -50,7 +50,7 @@ namespace bravarex.Settings.ProductRegistration {
                 ERegistrationFormItemType.Picker => kItemTypePicker,
                 ERegistrationFormItemType.Segment => kItemTypeSegment,
                 ERegistrationFormItemType.Switch => kItemTypeSwitch,
-                ERegistrationFormItemType.Space => kItemTypeSpace,
+                ERegistrationFormItemType.Button => kItemTypeSpace,
                 _ => throw new Exception("Unknown form item type"),
             };
         }

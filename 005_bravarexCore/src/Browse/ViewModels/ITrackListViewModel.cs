@@ -14,6 +14,7 @@ namespace bravarex.Core.Browse.ViewModels
     /// fix handling, plus optional editing of its contents.
     /// </summary>
     public interface ITrackListViewModel : 
+        IEndpointViewModel,
         IEndpointBrowseViewModel,
         ITrackViewModel,
         IEndpointListViewModel,

@@ -9,5 +9,6 @@ namespace bravarex.Core.Browse.RadioPresets.ViewModels
         Empty,
         PresetsAvailable,
         Error,
+        NoNetwork,
     }
 }

@@ -20,7 +20,7 @@ namespace bravarex.Core.Browse.ViewModels.ProblemSolutions
     /// Problem panel shown when an endpoint fails or is unavailable: a header, an optional icon,
     /// spinner and subtext, and a list of suggested fixes.
     /// </summary>
-    public interface IProblemSolutionsViewModel : IMvxViewModel
+    public interface IProblemSolutionsViewModel : IMvxViewModel, System.ComponentModel.INotifyPropertyChanged
     {
         string MediaEndpointId { get; }
 

@@ -12,6 +12,7 @@ namespace bravarex.Core.Configuration.DeviceUpdates.ViewModels
         CombinedUpdateAvailable,
         Updating,
         UpdateSuccess,
-        UpdateFailed
+        UpdateFailed,
+        kShouldContactSupport
     }
 }

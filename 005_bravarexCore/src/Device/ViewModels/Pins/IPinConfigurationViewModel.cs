@@ -11,6 +11,8 @@ namespace bravarex.Core.Device.ViewModels.Pins
     /// </summary>
     public interface IPinConfigurationViewModel : ISelectionViewModel<IPin>
     {
+        string PageTitle { get; }
+
         uint DevicePinMax { get; }
 
         /// <summary>

@@ -5,6 +5,6 @@ namespace bravarex.Core.Settings.ProductRegistration.ViewModels
     /// </summary>
     public enum ERegistrationFormItemContentType
     {
-        Default, Name, Email, Postcode, Country
+        Default, Name, Email, Postcode, Country, Space
     }
 }

@@ -1,6 +1,6 @@
-using CyreTro.Os.App;
+using System;
 
-namespace bravarex.Core
+namespace CyreTro.Os.App
 {
     /// <summary>
     /// The artwork URI of an external input (a source of a device): its type and system name under the special input URI.
