@@ -14,7 +14,7 @@ namespace Tests.Clients
     {
         private static SerialNumberCheckRequestModel Check(params string[] serials) => new SerialNumberCheckRequestModel
         {
-            Products = serials.Select(sn => new SerialNumberCheckProduct { Sn = sn, ProductName = "Majik DSM", RoomName = "Living Room" }).ToList()
+            Products = serials.Select(sn => new SerialNumberCheckProduct { Sn = sn, ProductName = "Studio DSM", RoomName = "Living Room" }).ToList()
         };
 
         [Fact]

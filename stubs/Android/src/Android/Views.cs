@@ -368,6 +368,8 @@ namespace Android.Views
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
             var result = Create(ResourceTable.Layout(resource));
+            // Given a root, the view gets layout params from it (the layouts here name no size: the width of the root, wrapped height).
+            if (root != null) result.LayoutParameters ??= new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             if (!attachToRoot || root == null) return result;
             root.AddView(result);
             return root;
