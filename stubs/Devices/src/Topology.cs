@@ -166,6 +166,7 @@ namespace CyreTro.Os.App
         private readonly TopologyNetwork iNetwork;
         private readonly IWatchableUnordered<IStandardRoom> iSource;
         private readonly WatchableOrdered<IStandardRoom> iRooms;
+        private readonly WatchableOrdered<IStandardRoom> iRoomsAll;
         private readonly WatchableOrdered<IProxySender> iSenders;
         private readonly Watchable<IEnumerable<ITopologyRegistration>> iRegistrations;
         private readonly Watchable<bool> iHasMultiroom;
@@ -176,6 +177,7 @@ namespace CyreTro.Os.App
             iNetwork = aNetwork;
             iSource = aRooms;
             iRooms = new WatchableOrdered<IStandardRoom>(aNetwork);
+            iRoomsAll = new WatchableOrdered<IStandardRoom>(aNetwork);
             iSenders = new WatchableOrdered<IProxySender>(aNetwork);
             iRegistrations = new Watchable<IEnumerable<ITopologyRegistration>>(aNetwork, "Registrations", new ITopologyRegistration[0]);
             iHasMultiroom = new Watchable<bool>(aNetwork, "HasMultiroom", false);
@@ -185,7 +187,7 @@ namespace CyreTro.Os.App
 
         public IWatchableOrdered<IStandardRoom> Rooms => iRooms;
         public IWatchableOrdered<IStandardRoom> RoomsAvailable => iRooms;
-        public IWatchableOrdered<IStandardRoom> RoomsAll => iRooms;
+        public IWatchableOrdered<IStandardRoom> RoomsAll => iRoomsAll;
         public IWatchableOrdered<IProxySender> Senders => iSenders;
         public IWatchable<IEnumerable<ITopologyRegistration>> Registrations => iRegistrations;
         public IWatchable<bool> HasMultiroom => iHasMultiroom;
@@ -197,6 +199,7 @@ namespace CyreTro.Os.App
 
         public void UnorderedAdd(IStandardRoom aItem)
         {
+            iRoomsAll.Add(aItem, (uint)iRoomsAll.Values.Count());
             iRooms.Add(aItem, (uint)iRooms.Values.Count(r => string.CompareOrdinal(r.Name, aItem.Name) < 0));
             if (((Player)aItem).IsSender)
             {
@@ -208,6 +211,7 @@ namespace CyreTro.Os.App
         public void UnorderedRemove(IStandardRoom aItem)
         {
             iRooms.Remove(aItem);
+            iRoomsAll.Remove(aItem);
             foreach (var sender in iSenders.Values.Where(s => s.Device == aItem))
             {
                 iSenders.Remove(sender);

@@ -17,27 +17,13 @@ using Xamarin.Android.Net;
 
 namespace Start
 {
-    internal static class Program
+    public static class Program
     {
         private static Activity sActivity;
 
         private static void Main()
         {
-            // The app's private storage: a fresh install each run.
-            var data = Path.Combine(Path.GetTempPath(), "bravarex-start");
-            if (Directory.Exists(data)) Directory.Delete(data, true);
-            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-            Essentials.Install();
-            Zeroconf.ZeroconfResolver.LoopbackOnly = true;
-            var servers = new StandInServer[] { new AccountServer(), new CloudPlaylistServer(), new TicketServer(), new ProductRegistrationServer(),
-                new TuneInServer(), new TidalServer(), new QobuzServer(), new AirableServer(), new CalmRadioServer(), new NewsfeedServer(), new UpdateFeedServer() };
-            AndroidClientHandler.Network = () => new LoopbackRedirectHandler(servers);
-            ohAutoUpdate.AutoUpdate.Handler = Linn.Ticketing.TicketEndpoint.Handler = new AndroidClientHandler();
-
-            Looper.PrepareMainLooper();
-            var application = (Application)Application.Context;
-            application.RegisterActivityLifecycleCallbacks(new Resumed());
-            application.StartActivity(new Intent(application, typeof(bravarex.SplashScreen)));
+            Launch("bravarex-start");
             var clock = Stopwatch.StartNew();
             var last = (string)null;
             var settled = TimeSpan.Zero;
@@ -51,6 +37,26 @@ namespace Start
             }), null, 500, 500);
             Looper.Loop();
             System.Environment.Exit(0);
+        }
+
+        /// <summary>The host's part, shared with the tests: the house, servers and host set going and the launcher queued on this thread's main looper.</summary>
+        public static void Launch(string aInstall)
+        {
+            // The app's private storage: a fresh install each run.
+            var data = Path.Combine(Path.GetTempPath(), aInstall);
+            if (Directory.Exists(data)) Directory.Delete(data, true);
+            System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            Essentials.Install();
+            Zeroconf.ZeroconfResolver.LoopbackOnly = true;
+            var servers = new StandInServer[] { new AccountServer(), new CloudPlaylistServer(), new TicketServer(), new ProductRegistrationServer(),
+                new TuneInServer(), new TidalServer(), new QobuzServer(), new AirableServer(), new CalmRadioServer(), new NewsfeedServer(), new UpdateFeedServer() };
+            AndroidClientHandler.Network = () => new LoopbackRedirectHandler(servers);
+            ohAutoUpdate.AutoUpdate.Handler = Linn.Ticketing.TicketEndpoint.Handler = new AndroidClientHandler();
+
+            Looper.PrepareMainLooper();
+            var application = (Application)Application.Context;
+            application.RegisterActivityLifecycleCallbacks(new Resumed());
+            application.StartActivity(new Intent(application, typeof(bravarex.SplashScreen)));
         }
 
         // What the user sees: the activity on top, the texts shown in the page and the selected tab.
