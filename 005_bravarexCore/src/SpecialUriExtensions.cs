@@ -16,7 +16,7 @@ namespace bravarex.Core
         static readonly string kQobuzLogoUri = SpecialUri.MakeSpecialUri("qobuz.com");
         static readonly string kCalmRadioLogoUri = SpecialUri.MakeSpecialUri("calmradio.com");
         static readonly string kRadioPresetsLogoUri = SpecialUri.MakeSpecialUri("radio");
-        static readonly string kCloudPlaylistsLogoUri = SpecialUri.MakeSpecialUri("api.audio-vendor.example");
+        static readonly string kCloudPlaylistsLogoUri = SpecialUri.MakeSpecialUri(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId);
         static readonly string kDeezerLogoUri = SpecialUri.MakeSpecialUri("deezer.com");
         static readonly string kAirableRadioLogoUri = SpecialUri.MakeSpecialUri("airable.radio");
         static readonly string kSpotifyLogoUri = SpecialUri.MakeSpecialUri("spotify.connect");

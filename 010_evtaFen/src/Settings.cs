@@ -106,7 +106,7 @@ namespace evtaFen
                         {
                             try
                             {
-                                return (T)Enum.ToObject(typeof(T), obj);
+                                return (T)(obj is string name ? Enum.Parse(typeof(T), name, true) : Enum.ToObject(typeof(T), obj));
                             }
                             catch (ArgumentException)
                             {

@@ -31,7 +31,7 @@ namespace bravarex.Core.Browse
 
         public const string kLoginServiceId = "serviceId";
 
-        public const string kCloudPlaylists = "api.linn.co.uk";
+        public const string kCloudPlaylists = global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId;
 
         private const string kBaseSegment = "Browse";
 

@@ -194,7 +194,7 @@ internal class ConfiguredGroupedEndpointCollection : GroupedEndpointCollectionBa
 		}
 	}
 
-	private static readonly string[] kLinnGroup = ["api.linn.co.uk"];
+	private static readonly string[] kLinnGroup = [global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId];
 }
 
 /// <summary>
@@ -217,7 +217,7 @@ internal class AdjustConfiguredEndpointCollection : GroupedEndpointCollectionBas
 
 		// Groups are filled in index order so that each group's StartIndex lands after the
 		// previous group's entries.
-		this.AddItemToGroup(0, cellViewModelFactory.CreateViewModelFor("api.linn.co.uk"));
+		this.AddItemToGroup(0, cellViewModelFactory.CreateViewModelFor(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId));
 
 		var radioViewModels = cellViewModelFactory.CreateViewModelForList(Constants.InternetRadioServices);
 		for (var idx = 0; idx < radioViewModels.Count; idx++)

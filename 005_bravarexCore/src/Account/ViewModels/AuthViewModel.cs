@@ -32,7 +32,7 @@ namespace bravarex.Core.Account.ViewModels
                 {
                     if (Parameters.ConfigurePlaylistsOnSuccess)
                     {
-                        Mvx.IoCProvider.Resolve<IStore<AppState>>().Dispatch(new ConfiguredMediaEndpointAdd("api.linn.co.uk"));
+                        Mvx.IoCProvider.Resolve<IStore<AppState>>().Dispatch(new ConfiguredMediaEndpointAdd(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId));
                     }
                     // No return route from the main view means going back to the More root; with a
                     // return route, open actions are cleared and the app moves into that route

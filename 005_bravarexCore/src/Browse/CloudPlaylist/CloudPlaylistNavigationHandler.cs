@@ -14,7 +14,7 @@ namespace bravarex.Core.Browse.CloudPlaylist
     /// </summary>
     internal class CloudPlaylistNavigationHandler : MediaEndpointNavigationHandler
     {
-        const string kBaseSegment = "api.peldevio.co.uk";
+        const string kBaseSegment = global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId;
 
         public CloudPlaylistNavigationHandler() : this("Browse")
         { }

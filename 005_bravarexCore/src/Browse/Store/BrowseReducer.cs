@@ -142,13 +142,13 @@ namespace bravarex.Core.Browse.Store
 
                     return new KeyValuePair<string, StreamingServiceState>(id, newState);
                 }).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
-            // "radio" and "api.peldevio.co.uk" stay configured even with no cache entry. Any other
+            // "radio" and global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId stay configured even with no cache entry. Any other
             // configured id is kept only if its cached state or its streaming-service entry
             // survived. For example, a configured device has no cache entry after startup, so it
             // drops out of this list.
             List<string>                                            configured              = previousState.ConfiguredMediaEndpoints.Where(endpointId => 
                 {
-                    if (endpointId == "radio" || endpointId == "api.peldevio.co.uk")
+                    if (endpointId == "radio" || endpointId == global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId)
                         return true;
                     else
                         return cache.ContainsKey(endpointId) || streamingServiceState.ContainsKey(endpointId);
@@ -278,9 +278,9 @@ namespace bravarex.Core.Browse.Store
                 // main switch in Reduce covers the other cases.
                 radioPresetsState = radioReducer.Reduce(state.RadioPresetsState, new RadioPresetsConfigure());
             }
-            if ((state.HiddenMediaEndpoints.Contains("api.peldevio.co.uk") == false) && (configured.Contains("api.peldevio.co.uk") == false))
+            if ((state.HiddenMediaEndpoints.Contains(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId) == false) && (configured.Contains(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId) == false))
             {
-                configured.Add("api.peldevio.co.uk");
+                configured.Add(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId);
             }
             // Distinct guards against duplicates already present in the saved configured list, not
             // just those added above.

@@ -117,7 +117,7 @@ namespace bravarex.Core.Browse.ViewModels
             }
             else
             {
-                isEditableUserPlaylist = MediaEndpointId == "api.linn.co.uk";
+                isEditableUserPlaylist = MediaEndpointId == global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId;
             }
         }
         protected override void UpdateSnapshot(IVirtualSnapshot<IMediaDatum> newSnapshot, IEnumerable<uint> alphamap)

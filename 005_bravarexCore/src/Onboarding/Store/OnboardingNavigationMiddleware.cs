@@ -118,7 +118,7 @@ namespace bravarex.Core.Onboarding.Store
             {
                 // Add the playlists source after login if presented from playlists request
                 var store = Mvx.IoCProvider.Resolve<IStore<AppState>>();
-                store.Dispatch(new ConfiguredMediaEndpointAdd("api.musicservice.example"));
+                store.Dispatch(new ConfiguredMediaEndpointAdd(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId));
             } 
             else if (!skippedLogin)
             {

@@ -276,7 +276,7 @@ namespace bravarex.Core.Support.Extensions
 
         public static bool IsFromCloud(this IMediaDatum datum) {
             // Cloud items are recognised by this host appearing anywhere in the Id.
-            return datum != null && datum.Id != null && datum.Id.Contains("api.musicvendor.example");
+            return datum != null && datum.Id != null && datum.Id.Contains(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId);
         }
 
 

@@ -39,7 +39,7 @@ namespace bravarex.Core.Browse.CloudPlaylist.ViewModels
             : base(
                 sourceHandler,
                 routeSegment,
-                "api.vendor.example",
+                global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId,
                 string.Empty, //hosting purely MediaEndpoint based stuff
                 tagId,
                 false,

@@ -158,7 +158,7 @@ namespace bravarex.Core.Browse.ViewModels.MediaEndpointCells
             INavigationService navigationService,
             ILog log,
             ILocalisedTextProvider textProvider) :
-            base("api.linn.co.uk", store, navigationService, log, textProvider)
+            base(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId, store, navigationService, log, textProvider)
         {
             // The localised text is fixed at construction; a language change later does not update
             // this title.
@@ -356,7 +356,7 @@ namespace bravarex.Core.Browse.ViewModels.MediaEndpointCells
             {
                 case "radio":
                     return new RadioPresetsCellViewModel(store, navigationService, log, textProvider);
-                case "api.linn.co.uk":
+                case global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId:
                     return new CloudPlaylistsCellViewModel(store, navigationService, log, textProvider);
                 case "spotify.connect":
                     return new SpotifyConnectCellViewModel(store, navigationService, log, textProvider);

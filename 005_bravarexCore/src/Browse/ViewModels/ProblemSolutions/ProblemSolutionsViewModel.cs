@@ -152,7 +152,7 @@ namespace bravarex.Core.Browse.ViewModels.ProblemSolutions
             {
                 case "radio":
                     return new RadioPresetSolutionFactory(this.log, this.store, this.textProvider, this.hostViewModel);
-                case "api.linn.co.uk":
+                case global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId:
                     return new CloudPlaylistSolutionFactory(this.log, this.store, this.textProvider, this.hostViewModel);
             }
 

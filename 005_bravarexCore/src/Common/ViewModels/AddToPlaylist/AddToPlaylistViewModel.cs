@@ -30,7 +30,7 @@ public class AddToPlaylistViewModel : BravarexViewModelBase<IAddToPlaylistViewMo
     /// <summary>Maximum number of tracks that will be collected from an album, playlist or radio station.</summary>
     private const uint kMaxTracks = 1000;
 
-    private const string CloudEndpointId = "api.contoso.example";
+    private const string CloudEndpointId = global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId;
 
     private readonly List<AvailableService> serviceDetails;
     private readonly List<ServiceViewModel> serviceViewModels;

@@ -31,7 +31,7 @@ namespace bravarex.Core.Common.ViewModels.AddToPlaylist
             void OnCreateNewRequested(string endpointId, string playlistName, string playlistDescription);
         }
 
-        private const string kCloudPlaylistId = "api.linn.co.uk";
+        private const string kCloudPlaylistId = global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId;
         private readonly ILog log;
         private readonly IHost host;
         private readonly IMediaMetadata rootItem;

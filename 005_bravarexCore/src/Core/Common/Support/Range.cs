@@ -93,7 +93,7 @@ namespace Core.Common.Support
                     yield return newRange.Value;
                 }
 
-                newRange = new Range(index);
+                newRange = new Range(index, 1);
             }
 
 

@@ -169,14 +169,14 @@ namespace bravarex.Core.Common.ViewModels.Actions.Sections
             var shouldDisplayAddToKloudPlaylistAction = canAddToKloudPlaylist;
             // We hard code a list of services we allow playlists for, we should probably change
             // this design to check for the playlist capabilities on the service again...
-            var shouldDisplayAddToServicePlaylistAction = canAddToServicePlaylist && this.mediaEndpointId != "api.peldevio.co.uk";
+            var shouldDisplayAddToServicePlaylistAction = canAddToServicePlaylist && this.mediaEndpointId != global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId;
 
             // Only display Peldevio services if its supported for source item (and mep in case of Peldevio).
             var servicesToShow = new List<string>(2);
             // Peldevio is always offered as a target. The current endpoint is added as a second
             // target only when service playlists are allowed and it is not Peldevio, e.g.
             // "api.peldevio.co.uk,<mepId>".
-            servicesToShow.Add("api.peldevio.co.uk");            
+            servicesToShow.Add(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId);            
             if (shouldDisplayAddToServicePlaylistAction)
             {
                 servicesToShow.Add(this.mediaEndpointId);
@@ -335,7 +335,7 @@ namespace bravarex.Core.Common.ViewModels.Actions.Sections
                 IActionsSnapshot snapshot = !forPreset ? DatumActionsSnapshot.FromDatums(items.Cast<IMediaDatum>()) : PresetActionsSnapshot.FromPresets(items.Cast<IMediaPreset>());
                 this.actionsSnapshotManager.Register("Action.Playlist.Add", snapshot);
 
-                // For example, with one service this gives "api.peldevio.co.uk", and with two it
+                // For example, with one service this gives global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId, and with two it
                 // gives "api.peldevio.co.uk,<mepId>". Values are not URL-escaped.
                 var servicesToShowString = servicesToShow.Count == 1 ? servicesToShow[0] : string.Join(",", servicesToShow);
 

@@ -10,7 +10,7 @@ internal static class PlaylistActionFetcher
   /// Key under which the cloud playlist checker is registered with the playlist manager; it is
   /// looked up the same way as an endpoint id.
   /// </summary>
-  private const string kCloudPlaylistId = "api.linn.co.uk";
+  private const string kCloudPlaylistId = global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId;
 
   public static PlaylistActionsForItem GetPlaylistActionsFor(IMediaMetadata metadata,
                                                              IMediaEndpointPlaylistManager playlistManager,

@@ -171,7 +171,7 @@ namespace bravarex.Core.Common.ViewModels.Actions.Sections
             };
             if (canBeAddedToKloudPlaylist)
             {
-                servicesToShow.Add("api.linn.co.uk");
+                servicesToShow.Add(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId);
             }
 
             // Build Actions

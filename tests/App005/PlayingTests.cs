@@ -1,0 +1,51 @@
+// Now playing and the queue of the started app's current room, down to the simulated device's playlist.
+using System.Linq;
+using bravarex.Core.Queue;
+using bravarex.Core.Queue.ViewModels;
+using CyreTro.Os.App;
+using Xunit;
+
+namespace Tests.App005
+{
+    [Collection("App")]
+    public class PlayingTests
+    {
+        private readonly AppFixture iApp;
+
+        public PlayingTests(AppFixture aApp) { iApp = aApp; }
+
+        private string[] Shown(QueueViewModel aQueue) => aQueue.QueueItems.Where(i => i is not QueueItemHeader).Select(i => i[iApp.Tags.Audio.Title].Value).ToArray();
+
+        [Fact]
+        public void PlayPauseAndNextAnAlbumOnTheCurrentRoom()
+        {
+            iApp.Select("Lounge");
+            iApp.Fill("Lounge", "So What", "Freddie Freeloader", "Blue in Green");
+            var nowPlaying = iApp.NowPlaying;
+            var playlist = iApp.Playlist("Lounge");
+            iApp.OnMain(() => nowPlaying.CommandPlayBack.Execute());
+            iApp.WaitForDevice("Lounge", _ => playlist.TransportState.Value == "Playing");
+            iApp.WaitFor(() => nowPlaying.Title == "So What" && nowPlaying.ShowPause);
+            iApp.OnMain(() => nowPlaying.CommandPlayBack.Execute());
+            iApp.WaitForDevice("Lounge", _ => playlist.TransportState.Value == "Paused");
+            iApp.WaitFor(() => nowPlaying.CanNext);
+            iApp.OnMain(() => nowPlaying.CommandNext.Execute());
+            iApp.WaitForDevice("Lounge", _ => playlist.InfoCurrentIndex.Value == 1);
+            iApp.WaitFor(() => nowPlaying.Title == "Freddie Freeloader");
+        }
+
+        [Fact]
+        public void TheQueueShowsThePlaylistAndDeletingAnItemRemovesItFromTheDevice()
+        {
+            iApp.Select("Lounge");
+            iApp.Fill("Lounge", "Blue Train", "Moment's Notice");
+            var queue = iApp.Queue;
+            iApp.WaitFor(() => Shown(queue).SequenceEqual(new[] { "Blue Train", "Moment's Notice" }));
+            var first = iApp.OnMain(() => queue.QueueItems.Where(i => i is not QueueItemHeader).First());
+            iApp.WaitFor(() => queue.CommandDeleteItem.CanExecute(first));
+            iApp.OnMain(() => queue.CommandDeleteItem.Execute(first));
+            iApp.Eventually(() => iApp.Titles("Lounge").SequenceEqual(new[] { "Moment's Notice" }));
+            iApp.WaitFor(() => Shown(queue).SequenceEqual(new[] { "Moment's Notice" }));
+        }
+    }
+}
