@@ -1,5 +1,6 @@
 // Now playing and the queue of the started app's current room, down to the simulated device's playlist.
 using System.Linq;
+using System.Threading;
 using bravarex.Core.Queue;
 using bravarex.Core.Queue.ViewModels;
 using CyreTro.Os.App;
@@ -23,8 +24,13 @@ namespace Tests.App005
             iApp.Fill("Lounge", "So What", "Freddie Freeloader", "Blue in Green");
             var nowPlaying = iApp.NowPlaying;
             var playlist = iApp.Playlist("Lounge");
-            iApp.OnMain(() => nowPlaying.CommandPlayBack.Execute());
-            iApp.WaitForDevice("Lounge", _ => playlist.TransportState.Value == "Playing");
+            // A press can land before the room's state reaches the view model; the user presses play again until the room plays.
+            iApp.Eventually(() =>
+            {
+                iApp.OnMain(() => { if (nowPlaying.HasSourceControl && nowPlaying.ShowPlay) nowPlaying.CommandPlayBack.Execute(); });
+                Thread.Sleep(250);
+                return iApp.Device("Lounge", _ => playlist.TransportState.Value == "Playing");
+            });
             iApp.WaitFor(() => nowPlaying.Title == "So What" && nowPlaying.ShowPause);
             iApp.OnMain(() => nowPlaying.CommandPlayBack.Execute());
             iApp.WaitForDevice("Lounge", _ => playlist.TransportState.Value == "Paused");

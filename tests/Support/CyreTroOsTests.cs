@@ -31,7 +31,7 @@ namespace Tests.Support
             var uri = server.Add("ps", (request, lri) => properties.HandleRequest(new HttpAdapter(request), lri));
             server.Start();
             using var http = new HttpClient();
-            Assert.Equal("\"Kitchen\"", await http.GetStringAsync(uri(new[] { "name" })));
+            Assert.Equal("\"Kitchen\"", await GetWhenListening(http, uri(new[] { "name" })));
             Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(uri(new[] { "colour" }))).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(support.GetUri(new[] { "other" }))).StatusCode);
         }
@@ -46,12 +46,7 @@ namespace Tests.Support
             volume.Value = new JsonInteger(12);
             using var http = new HttpClient();
             var uri = $"http://127.0.0.1:{server.Port}/room/volume";
-            // Start returns before the server listens: the first request waits for it.
-            for (var i = 0; ; i++)
-            {
-                try { Assert.Equal("12", await http.GetStringAsync(uri)); break; }
-                catch (HttpRequestException) when (i < 100) { await Task.Delay(20); }
-            }
+            Assert.Equal("12", await GetWhenListening(http, uri));
             Assert.Equal(HttpStatusCode.NotFound, (await http.PostAsync(uri, new StringContent("20"))).StatusCode);
             Assert.Contains(("ps.room.volume", 1u), events.Sets);
         }
@@ -145,6 +140,16 @@ namespace Tests.Support
         }
 
         // The host's HTTP server, on 127.0.0.1 and a free port.
+        // Start returns before the server listens: the first request waits for it.
+        static async Task<string> GetWhenListening(HttpClient aHttp, string aUri)
+        {
+            for (var i = 0; ; i++)
+            {
+                try { return await aHttp.GetStringAsync(aUri); }
+                catch (HttpRequestException) when (i < 100) { await Task.Delay(20); }
+            }
+        }
+
         class LoopbackHttpServer : ISupportHttpServer, IDisposable
         {
             IHttpFramework iFramework;
