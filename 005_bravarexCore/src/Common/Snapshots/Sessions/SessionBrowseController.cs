@@ -8,7 +8,7 @@ namespace bravarex.Core.Common.Snapshots.Sessions
     private readonly IMediaDatum mediaDatum;
 
     public SessionBrowseController(IMediaDatum datum, IUpdateableSessionModel<IMediaDatum> sessionModel, IProxyMediaEndpoint endpoint, string[] locale, System.Action<System.Exception> onErrorCallback, IWatchableThread thread)
-      : base($"endpoint-session::{string.Join("~", endpoint.Id, datum.Id)}", sessionModel, endpoint, locale, onErrorCallback, thread)
+      : base($"endpoint-session::{string.Join("~", endpoint.Id, datum?.Id)}", sessionModel, endpoint, locale, onErrorCallback, thread)
     {
       mediaDatum = datum;
       cacheId = new CacheIdFactory(endpoint, datum).GetId();
