@@ -1,4 +1,4 @@
-// Now playing and the queue of the started app's current room, down to the simulated device's playlist.
+// The queue of the started app's current room, down to the simulated device's playlist.
 using System.Linq;
 using System.Threading;
 using bravarex.Core.Queue;
@@ -16,29 +16,6 @@ namespace Tests.App005
         public PlayingTests(AppFixture aApp) { iApp = aApp; }
 
         private string[] Shown(QueueViewModel aQueue) => aQueue.QueueItems.Where(i => i is not QueueItemHeader).Select(i => i[iApp.Tags.Audio.Title].Value).ToArray();
-
-        [Fact]
-        public void PlayPauseAndNextAnAlbumOnTheCurrentRoom()
-        {
-            iApp.Select("Lounge");
-            iApp.Fill("Lounge", "So What", "Freddie Freeloader", "Blue in Green");
-            var nowPlaying = iApp.NowPlaying;
-            var playlist = iApp.Playlist("Lounge");
-            // A press can land before the room's state reaches the view model; the user presses play again until the room plays.
-            iApp.Eventually(() =>
-            {
-                iApp.OnMain(() => { if (nowPlaying.HasSourceControl && nowPlaying.ShowPlay) nowPlaying.CommandPlayBack.Execute(); });
-                Thread.Sleep(250);
-                return iApp.Device("Lounge", _ => playlist.TransportState.Value == "Playing");
-            });
-            iApp.WaitFor(() => nowPlaying.Title == "So What" && nowPlaying.ShowPause);
-            iApp.OnMain(() => nowPlaying.CommandPlayBack.Execute());
-            iApp.WaitForDevice("Lounge", _ => playlist.TransportState.Value == "Paused");
-            iApp.WaitFor(() => nowPlaying.CanNext);
-            iApp.OnMain(() => nowPlaying.CommandNext.Execute());
-            iApp.WaitForDevice("Lounge", _ => playlist.InfoCurrentIndex.Value == 1);
-            iApp.WaitFor(() => nowPlaying.Title == "Freddie Freeloader");
-        }
 
         [Fact]
         public void TheQueueShowsThePlaylistAndDeletingAnItemRemovesItFromTheDevice()

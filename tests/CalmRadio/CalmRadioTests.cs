@@ -138,9 +138,8 @@ namespace Tests.CalmRadio
 
         public void Dispose()
         {
-            if (endpoint != null)
-                thread.Execute(() => endpoint.Dispose());
-            thread.Dispose();
+            // The endpoint and the thread go together, so no work queued for the endpoint runs after it.
+            thread.Execute(() => { endpoint?.Dispose(); thread.Dispose(); });
             server.Dispose();
         }
 

@@ -122,7 +122,7 @@ namespace Tests.DeviceUpdates
             using var watcher = new ConfigurableDeviceWatcher(iLog, iThread, iVolkano, new string[0]);
             var device = Device(watcher.Devices, d => d.MacAddress, kLounge);
             var hdmi = Device(device.Sources, s => s.SourceSystemName, "HDMI 1");
-            WaitFor(() => hdmi.Visibility.RequiresReboot.Value && hdmi.Visibility.CurrentValue.Value == 1);
+            WaitFor(() => hdmi.Visibility.RequiresReboot.Value && hdmi.Visibility.CurrentValue.Value == 1 && hdmi.Visibility.AllowedValues.Value?.ContainsKey(0) == true);
 
             Assert.True(device.SetSourceVisibility("HDMI 1", false).Result);
 

@@ -10,10 +10,11 @@ namespace Tests.EndpointSupport
     {
         private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         private readonly Thread thread;
+        private volatile bool disposed;
 
         public TestThread()
         {
-            thread = new Thread(() => { foreach (var action in queue.GetConsumingEnumerable()) action(); }) { IsBackground = true };
+            thread = new Thread(() => { foreach (var action in queue.GetConsumingEnumerable()) if (!disposed) action(); }) { IsBackground = true };
             thread.Start();
         }
 
@@ -33,6 +34,11 @@ namespace Tests.EndpointSupport
             }
         }
 
-        public void Dispose() => queue.CompleteAdding();
+        // Work still queued when the thread is disposed is dropped, as the objects it was for are gone.
+        public void Dispose()
+        {
+            disposed = true;
+            queue.CompleteAdding();
+        }
     }
 }
