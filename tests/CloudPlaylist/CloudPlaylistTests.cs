@@ -155,17 +155,7 @@ namespace Tests.CloudPlaylist
 
         private List<IMediaDatum> Browse(IMediaDatum playlist) => Read(done => session.Browse(playlist, done));
 
-        /// <summary>Makes the request on the watchable thread and reads the whole first snapshot it gives.</summary>
-        private List<IMediaDatum> Read(Action<Action> request)
-        {
-            var result = new TaskCompletionSource<List<IMediaDatum>>();
-            thread.Schedule(() =>
-            {
-                session.Error = e => result.TrySetException(e);
-                request(() => session.Snapshot.Read(0, session.Snapshot.Total, CancellationToken.None, f => result.TrySetResult(f.Data.ToList())));
-            });
-            return Wait(result.Task);
-        }
+        private List<IMediaDatum> Read(Action<Action> request) => Wait(SessionReads.Read(thread, session, request));
 
         private static T Wait<T>(Task<T> task)
         {

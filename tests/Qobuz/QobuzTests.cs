@@ -147,17 +147,7 @@ namespace Tests.Qobuz
 
         private List<IMediaDatum> Match(ITag tag, string value) => Read(read => session.Match(tag, value, read));
 
-        /// <summary>Makes the request on the watchable thread and reads the whole snapshot it gives.</summary>
-        private List<IMediaDatum> Read(Action<Action> request)
-        {
-            var result = new TaskCompletionSource<List<IMediaDatum>>();
-            thread.Schedule(() =>
-            {
-                session.Error = e => result.TrySetException(e);
-                request(() => session.Snapshot.Read(0, session.Snapshot.Total, CancellationToken.None, f => result.TrySetResult(f.Data.ToList())));
-            });
-            return Wait(result.Task);
-        }
+        private List<IMediaDatum> Read(Action<Action> request) => Wait(SessionReads.Read(thread, session, request));
 
         private IMediaDatum Named(IEnumerable<IMediaDatum> data, string title, ITag tag = null)
         {
