@@ -26,7 +26,7 @@ namespace Tests.App005
     [CollectionDefinition("App")]
     public class AppCollection : ICollectionFixture<AppFixture> { }
 
-    public sealed class AppFixture : IDisposable
+    public sealed partial class AppFixture : IDisposable
     {
         private INowPlayingViewModel iNowPlaying;
 
@@ -35,7 +35,12 @@ namespace Tests.App005
             var launched = new TaskCompletionSource();
             new Thread(() =>
             {
-                try { Start.Program.Launch("bravarex-tests"); launched.SetResult(); }
+                try
+                {
+                    Start.Program.Launch("bravarex-tests");
+                    ((Android.App.Application)Android.App.Application.Context).RegisterActivityLifecycleCallbacks(new Resumed());
+                    launched.SetResult();
+                }
                 catch (Exception e) { launched.SetException(e); return; }
                 while (true)
                 {

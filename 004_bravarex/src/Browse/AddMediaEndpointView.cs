@@ -211,6 +211,8 @@ namespace bravarex.Browse
             {
                 this.collectionWatcher = collection!.OnCollectionChanged.Subscribe(OnCollectionChanged);
             }
+
+            NotifyDataSetChanged();
         }
 
         /// <summary>

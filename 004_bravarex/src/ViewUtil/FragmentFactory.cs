@@ -45,7 +45,12 @@ namespace bravarex.ViewUtil
 
         public static Fragment CreateRootFragment(string tag)
         {
-            return TabHelpers.TabKeyToIndexLookup[tag] switch
+            if (!TabHelpers.TabKeyToIndexLookup.TryGetValue(tag, out var index))
+            {
+                return new ColouredFragment();
+            }
+
+            return index switch
             {
                 TabHelpers.kTabRoomsIndex => new Rooms.RoomsView(),
                 TabHelpers.kTabBrowseIndex => new Browse.BrowseView(),

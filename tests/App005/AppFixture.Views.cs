@@ -1,0 +1,144 @@
+// The user's side of the started app: the views shown (the activity's content and its open dialogs), found by id or
+// text the way the driver finds them, and taps, long presses, typing, the keyboard's action, tabs and back on the main thread.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Views;
+using Android.Widget;
+using AndroidX.Fragment.App;
+using Google.Android.Material.BottomNavigation;
+using Google.Android.Material.Navigation;
+using Xunit;
+
+namespace Tests.App005
+{
+    public sealed partial class AppFixture
+    {
+        private static Activity sActivity;
+
+        private sealed class Resumed : Java.Lang.Object, Application.IActivityLifecycleCallbacks
+        {
+            public void OnActivityResumed(Activity activity) => sActivity = activity;
+        }
+
+        public Activity Activity => sActivity;
+
+        private static IEnumerable<Fragment> Fragments(FragmentManager aManager)
+        {
+            if (aManager == null) yield break;
+            foreach (var fragment in (IList<Fragment>)typeof(FragmentManager).GetProperty("Fragments", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(aManager))
+            {
+                yield return fragment;
+                foreach (var child in Fragments((FragmentManager)typeof(Fragment).GetField("iChildren", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fragment))) yield return child;
+            }
+        }
+
+        private static IEnumerable<View> Roots()
+        {
+            yield return (View)typeof(Activity).GetProperty("ContentRoot", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sActivity);
+            if (sActivity is not FragmentActivity activity) yield break;
+            foreach (var fragment in Fragments(activity.SupportFragmentManager))
+            {
+                if (fragment is DialogFragment dialog && dialog.Dialog != null && dialog.Dialog.IsShowing && dialog.View != null) yield return (dialog.View.Parent as View) ?? dialog.View;
+            }
+        }
+
+        private static IEnumerable<View> Visible(View aView)
+        {
+            if (aView == null || aView.Visibility != ViewStates.Visible) yield break;
+            yield return aView;
+            if (aView is ViewGroup group)
+            {
+                for (var i = 0; i < group.ChildCount; i++)
+                {
+                    foreach (var child in Visible(group.GetChildAt(i))) yield return child;
+                }
+            }
+        }
+
+        private static string IdName(int aId) => typeof(bravarex.Resource.Id).GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetValue(null) == aId)?.Name;
+
+        /// <summary>The visible views, in the activity and then in the open dialogs.</summary>
+        public List<View> Views() => OnMain(() => sActivity == null ? new List<View>() : Roots().SelectMany(Visible).ToList());
+
+        /// <summary>The n-th visible view that "#id[:n]" or "text[:n]" selects, or null.</summary>
+        public View Find(string aSelector) => OnMain(() => FindNow(aSelector));
+
+        private View FindNow(string aSelector)
+        {
+            var n = 0;
+            var colon = aSelector.LastIndexOf(':');
+            if (colon > 0 && int.TryParse(aSelector.Substring(colon + 1), out var index)) (n, aSelector) = (index, aSelector.Substring(0, colon));
+            var views = sActivity == null ? new List<View>() : Roots().SelectMany(Visible).ToList();
+            var match = aSelector.StartsWith("#") ? views.Where(v => IdName(v.Id) == aSelector.Substring(1)) : views.Where(v => v is TextView t && t.Text == aSelector);
+            return match.Skip(n).FirstOrDefault();
+        }
+
+        /// <summary>The texts shown, in order.</summary>
+        public string[] Texts() => OnMain(() => sActivity == null ? new string[0] : Roots().SelectMany(Visible).OfType<TextView>().Select(t => t.Text).Where(t => !string.IsNullOrWhiteSpace(t)).ToArray());
+
+        /// <summary>Waits until the selected view is shown and returns it.</summary>
+        public View Shown(string aSelector, int aSeconds = 10)
+        {
+            View view = null;
+            WaitFor(() => (view = FindNow(aSelector)) != null, aSeconds);
+            return view;
+        }
+
+        public void Gone(string aSelector, int aSeconds = 10) => WaitFor(() => FindNow(aSelector) == null, aSeconds);
+
+        /// <summary>Taps the selected view once it is shown: the first view from it up to the root that takes a click.</summary>
+        public void Tap(string aSelector)
+        {
+            var view = Shown(aSelector);
+            Assert.True(OnMain(() =>
+            {
+                for (var v = view; v != null; v = v.Parent as View)
+                {
+                    if (v.PerformClick()) return true;
+                }
+                return false;
+            }), "nothing clickable at " + aSelector);
+        }
+
+        public void LongTap(string aSelector)
+        {
+            var view = Shown(aSelector);
+            Assert.True(OnMain(() =>
+            {
+                for (var v = view; v != null; v = v.Parent as View)
+                {
+                    if (typeof(View).GetField("iLongClickListener", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(v) is View.IOnLongClickListener listener) return listener.OnLongClick(v) || true;
+                }
+                return false;
+            }), "nothing long-clickable at " + aSelector);
+        }
+
+        public void Type(string aSelector, string aText)
+        {
+            var view = (TextView)Shown(aSelector);
+            OnMain(() => view.Text = aText);
+        }
+
+        /// <summary>The keyboard's Done on a text field.</summary>
+        public void Enter(string aSelector)
+        {
+            var view = (TextView)Shown(aSelector);
+            OnMain(() => typeof(TextView).GetMethod("OnEditorAction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { Android.Views.InputMethods.ImeAction.Done }));
+        }
+
+        public void Back() => OnMain(() => sActivity.OnBackPressed());
+
+        public void Tab(string aName)
+        {
+            var bar = (BottomNavigationView)Shown("#navigation");
+            Assert.True(OnMain(() =>
+            {
+                var item = bar.Menu.FindItem(bravarex.Navigation.TabHelpers.TabIndexToResourceIdLookup[bravarex.Navigation.TabHelpers.TabKeyToIndexLookup[aName]]);
+                return (bool)typeof(NavigationBarView).GetMethod("Select", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { item });
+            }), "tab " + aName + " refused");
+        }
+    }
+}
