@@ -139,16 +139,21 @@ namespace CyreTro.Qobuz
                 task = iReauthenticateTask;
             }
 
-            lock(iLock)
+            try
             {
-                try
+                // Blocks until the shared login finishes, outside the lock: the login runs on the
+                // watchable thread, which takes the lock in IsAuthenticated. If it fails, the
+                // exception propagates, iCredentials keeps its old value and the finally block
+                // still clears the task.
+                var credentials = task.Result;
+                lock (iLock)
                 {
-                    // Blocks until the shared login finishes. If it fails, the exception
-                    // propagates, iCredentials keeps its old value and the finally block still
-                    // clears the task.
-                    iCredentials = task.Result;
+                    iCredentials = credentials;
                 }
-                finally
+            }
+            finally
+            {
+                lock (iLock)
                 {
                     // Cleared only if no other login task has replaced it, so a later
                     // authentication error starts a fresh login.

@@ -134,6 +134,28 @@ namespace Tests.Qobuz
             Assert.True(subscription.Logins > logins);
         }
 
+        /// <summary>
+        /// A refused token while the worker thread asks whether the session is signed in: the re-login, which the device's
+        /// credentials do on that thread, still goes through and the request is repeated.
+        /// </summary>
+        [Fact]
+        public void AReLoginGoesThroughWhileTheWorkerThreadAsksWhetherTheSessionIsSignedIn()
+        {
+            var restApi = new RestApi(new QobuzSessionOptions("app-1").BaseUri, new Log(), "Qobuz", clients.CreateClient());
+            QobuzSession qobuz = null;
+            var device = new QobuzCredentialsServiceAuthenticator(thread, restApi, subscription);
+            qobuz = new QobuzSession(restApi, "app-1", new QobuzCredentials { IsAuthenticated = true, UserAuthToken = "refused" }, new Asking(thread, device, () => qobuz.IsAuthenticated));
+            using (var cancel = new CancellationTokenSource())
+            {
+                var ids = qobuz.Execute<Newtonsoft.Json.Linq.JObject>(RestRequest.Get().WithUrl("favorite/getUserFavoriteIds"), cancel.Token);
+                var done = ids.Wait(kTimeout);
+                // A stuck login is cancelled, so that the worker thread is free again.
+                cancel.Cancel();
+                Assert.True(done, "timed out");
+                Assert.Equal("0880001", (string)ids.Result.Data["albums"][0]);
+            }
+        }
+
         /// <summary>The service refuses an empty search; the session reports it through its Error action.</summary>
         [Fact]
         public void ARefusedSearchIsReportedAsAnError()
@@ -171,6 +193,24 @@ namespace Tests.Qobuz
         public class Names : DispatchProxy
         {
             protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name.Substring("get_".Length);
+        }
+
+        /// <summary>The device's sign-in, with the worker thread asking whether the session is signed in as each login starts.</summary>
+        private class Asking : IStreamingServiceAuthenticator<QobuzCredentials>
+        {
+            private readonly IWatchableThread thread;
+            private readonly IStreamingServiceAuthenticator<QobuzCredentials> device;
+            private readonly Func<bool> ask;
+
+            public Asking(IWatchableThread thread, IStreamingServiceAuthenticator<QobuzCredentials> device, Func<bool> ask) { this.thread = thread; this.device = device; this.ask = ask; }
+
+            public Task<QobuzCredentials> Login(CancellationToken cancellationToken)
+            {
+                thread.Schedule(() => ask());
+                return device.Login(cancellationToken);
+            }
+
+            public Task Logout(IStreamingServiceCredentials credentials, CancellationToken cancellationToken) => device.Logout(credentials, cancellationToken);
         }
 
         /// <summary>The device's Qobuz credentials: each login gives a fresh user auth token from the service.</summary>

@@ -176,12 +176,13 @@ namespace StreamingService.Airable
                         return;
                 }
 
-                // An OAuth or username/password method both go on to the client state here; no
-                // configured method makes the service unsupported.
+                // An OAuth, username/password or no login method all go on to the client state
+                // here; any other method makes the service unsupported.
                 EPreferredLoginMethod activeLoginMethod = ChooseLoginMethod();
 
                 switch (activeLoginMethod)
                 {
+                    case EPreferredLoginMethod.None:
                     case EPreferredLoginMethod.OAuth:
                     case EPreferredLoginMethod.UsernamePassword: OnInternalAirableStateChanged(newState.AirableClientState); break;
                     default:

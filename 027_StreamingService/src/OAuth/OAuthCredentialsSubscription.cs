@@ -187,7 +187,8 @@ namespace StreamingService.OAuth
                 return Task.CompletedTask;
             }
             
-            var tokenId = this.token.TokenId;
+            // The service holds the token under the suffixed id it was set with.
+            var tokenId = this.token.TokenId + ":" + kAppId;
 
             if (!this.isLongLived)
             {

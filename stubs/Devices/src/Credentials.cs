@@ -1,9 +1,13 @@
 // Stand-in of a player's credentials and OAuth services: per service of house.json "credentials" the username and
 // password the app hands over (the device then reports itself logged in with the service's data from house.json, it checks
-// nothing), and per service of "oauth" the tokens the app sets, reported in the service status.
+// nothing at once; its login signs in to the service as a device does and hands out the service's session), and per
+// service of "oauth" the tokens the app sets, reported in the service status.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using CyreTro.Net.ControlPoint;
@@ -18,6 +22,12 @@ namespace Devices
         public bool Enabled => true;
         public bool Available => true;
         public string Status => string.Empty;
+    }
+
+    /// <summary>The players' way out to the services' hosts; the start points it at the stand-in servers.</summary>
+    public static class ServiceNetwork
+    {
+        public static Func<HttpMessageHandler> Handler { get; set; } = () => new HttpClientHandler();
     }
 
     internal record TokenState(string Id, bool IsLongLived) : ITokenState;
@@ -46,14 +56,24 @@ namespace Devices
     /// <summary>One service's credentials on the device; they outlive the app's subscriptions, so Dispose keeps them.</summary>
     internal class CredentialsSubscription : ICredentialsServiceSubscription
     {
+        /// <summary>The sign-in a device makes per service (the request from its data, user name and password) and the reply's session field.</summary>
+        private static readonly Dictionary<string, (Func<string, string, string, string> Uri, string Session)> kSignIns = new()
+        {
+            ["qobuz.com"] = ((data, user, password) => $"https://www.qobuz.com/api.json/0.2/user/login?app_id={data}&username={Uri.EscapeDataString(user)}&password="
+                + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(password))).ToLowerInvariant(), "user_auth_token"),
+            ["calmradio.com"] = ((data, user, password) => $"https://api.calmradio.com/get_token?username={Uri.EscapeDataString(user)}&password={Uri.EscapeDataString(password)}", "token"),
+        };
         private readonly Player iPlayer;
+        private readonly string iServiceId;
         private readonly string iData;
         private readonly Watchable<ICredentials> iCredentials;
+        private string iUsername = string.Empty;
         private string iPassword = string.Empty;
 
         public CredentialsSubscription(Player aPlayer, string aServiceId, string aData)
         {
             iPlayer = aPlayer;
+            iServiceId = aServiceId;
             iData = aData;
             iCredentials = new Watchable<ICredentials>(aPlayer.Network, aServiceId, new PasswordCredentials(string.Empty, string.Empty));
         }
@@ -64,14 +84,33 @@ namespace Devices
         public Task Set(string aUsername, string aPassword) => Update(aUsername, aPassword, iData);
         public Task Clear() => Update(string.Empty, string.Empty, string.Empty);
 
-        /// <summary>The session of the login; without a password there is none.</summary>
-        public Task<string> Login() => iPlayer.Run(() => iPassword == string.Empty ? throw new ProxyError(800, "Not logged in") : "session-" + Guid.NewGuid().ToString("N"));
+        /// <summary>
+        /// The session of the login: the one the service issues for the user name and password, or one of the device's own
+        /// for a service it signs in to no further; without a password there is none.
+        /// </summary>
+        public async Task<string> Login()
+        {
+            var (username, password) = await iPlayer.Run(() => iPassword == string.Empty ? throw new ProxyError(800, "Not logged in") : (iUsername, iPassword));
+            if (!kSignIns.TryGetValue(iServiceId, out var signIn))
+            {
+                return "session-" + Guid.NewGuid().ToString("N");
+            }
+            using (var client = new HttpClient(ServiceNetwork.Handler()))
+            using (var response = await client.GetAsync(signIn.Uri(iData, username, password)))
+            {
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new ProxyError(802, "Login refused by " + iServiceId);
+                }
+                return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty(signIn.Session).GetString();
+            }
+        }
         public Task<string> ReLogin() => Login();
         public void Dispose() { }
 
         private Task Update(string aUsername, string aPassword, string aData) => iPlayer.Run(() =>
         {
-            iPassword = aPassword;
+            (iUsername, iPassword) = (aUsername, aPassword);
             iCredentials.Update(new PasswordCredentials(aUsername, aData));
         });
     }

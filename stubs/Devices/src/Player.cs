@@ -44,7 +44,8 @@ namespace Devices
             ResetConfig();
             PinsMax = data.GetProperty("pinsMax").GetUInt32();
             IsSender = data.GetProperty("sender").GetBoolean();
-            Attributes = new[] { "Info", "Time", "Volume", "Pins", "ConfigApp", "Debug", "Cloud" }.Concat(IsSender ? new[] { "Sender" } : new string[0]).ToArray();
+            Attributes = new[] { "Info", "Time", "Volume", "Pins", "ConfigApp", "Debug", "Cloud" }.Concat(IsSender ? new[] { "Sender" } : new string[0])
+                .Concat(data.TryGetProperty("attributes", out var attributes) ? attributes.EnumerateArray().Select(a => a.GetString()) : new string[0]).ToArray();
             iGrouping = new ZoneGroupingHelper(aNetwork, this, aLog);
 
             var group = new Group(this, data);

@@ -3,14 +3,16 @@
 // playlists and artists; albums, artists, playlists and their tracks; the signed-in user's favourites, playlists (edits
 // checked against the playlist's ETag) and mixes; searches and top hits. Every API request needs a bearer token.
 // Sign-in is a plain stand-in that issues tokens: the OAuth device flow (oauth2/device_authorization, then polling
-// oauth2/token until the user code is signed in with SignIn or GET /link/{userCode}), the browser flow (GET authorize
-// redirects with a code) and refresh. ExpireAccessTokens makes every access token issued so far expire.
+// oauth2/token until the user code is signed in with SignIn or GET /link/{userCode}), the browser flow (authorize, also
+// on login.tidal.example: a sign-in form whose user name and password, posted back, redirect with a code; a wrong
+// password gets the form again) and refresh. ExpireAccessTokens makes every access token issued so far expire.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
@@ -31,7 +33,7 @@ namespace Servers
         private readonly Dictionary<string, int> playlistVersions = new Dictionary<string, int>();
         private readonly Dictionary<string, List<(string Id, DateTime Created)>> favourites = new Dictionary<string, List<(string, DateTime)>>();
 
-        public TidalServer() : base("api.tidal.example", "api.stage.tidal.example", "auth.tidal.example")
+        public TidalServer() : base("api.tidal.example", "api.stage.tidal.example", "auth.tidal.example", "login.tidal.example")
         {
             data = JObject.Parse(File.ReadAllText(DataFile("tidal.json")));
             user = (JObject)data["user"];
@@ -65,7 +67,7 @@ namespace Servers
                 if (path == "oauth2/device_authorization") DeviceAuthorization(response);
                 else if (path == "oauth2/token") Token(form, response);
                 else if (path.StartsWith("link/")) { SignIn(path.Substring(5)); Reply(response, 200, new JObject { ["signedIn"] = true }); }
-                else if (path == "authorize") Authorize(request, response);
+                else if (path == "authorize") Authorize(request, form, response);
                 else if (!IsAuthorised(request)) Reply(response, 401, new JObject { ["status"] = 401, ["subStatus"] = 11003, ["userMessage"] = "The token has expired." });
                 else Api(request.HttpMethod, path.Split('/'), request, form, response);
             }
@@ -84,11 +86,20 @@ namespace Servers
             });
         }
 
-        private void Authorize(HttpListenerRequest request, HttpListenerResponse response)
+        private void Authorize(HttpListenerRequest request, NameValueCollection form, HttpListenerResponse response)
         {
-            var code = Guid.NewGuid().ToString("N");
-            loginCodes.Add(code);
-            response.Redirect(request.QueryString["redirect_uri"] + "?code=" + code);
+            if ((string)user["username"] == form["username"] && (string)user["password"] == form["password"])
+            {
+                var code = Guid.NewGuid().ToString("N");
+                loginCodes.Add(code);
+                response.Redirect(request.QueryString["redirect_uri"] + "?code=" + code);
+                return;
+            }
+            var refused = request.HttpMethod == "POST" ? "<p>Wrong user name or password</p>" : "";
+            var page = Encoding.UTF8.GetBytes("<html><body><form method=\"post\">" + refused + "<input name=\"username\" placeholder=\"Email\">"
+                + "<input name=\"password\" type=\"password\" placeholder=\"Password\"><button type=\"submit\">Log in</button></form></body></html>");
+            response.ContentType = "text/html";
+            response.OutputStream.Write(page, 0, page.Length);
         }
 
         private void Token(NameValueCollection form, HttpListenerResponse response)
