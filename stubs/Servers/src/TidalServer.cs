@@ -3,8 +3,8 @@
 // playlists and artists; albums, artists, playlists and their tracks; the signed-in user's favourites, playlists (edits
 // checked against the playlist's ETag) and mixes; searches and top hits. Every API request needs a bearer token.
 // Sign-in is a plain stand-in that issues tokens: the OAuth device flow (oauth2/device_authorization, then polling
-// oauth2/token until the user code is signed in with SignIn or GET /link/{userCode}), the browser flow (GET authorize
-// redirects with a code) and refresh. ExpireAccessTokens makes every access token issued so far expire.
+// oauth2/token until the user code is signed in with SignIn or GET /link/{userCode}), the browser flow (GET authorize,
+// also on login.tidal.example, redirects with a code) and refresh. ExpireAccessTokens makes every access token issued so far expire.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -31,7 +31,7 @@ namespace Servers
         private readonly Dictionary<string, int> playlistVersions = new Dictionary<string, int>();
         private readonly Dictionary<string, List<(string Id, DateTime Created)>> favourites = new Dictionary<string, List<(string, DateTime)>>();
 
-        public TidalServer() : base("api.tidal.example", "api.stage.tidal.example", "auth.tidal.example")
+        public TidalServer() : base("api.tidal.example", "api.stage.tidal.example", "auth.tidal.example", "login.tidal.example")
         {
             data = JObject.Parse(File.ReadAllText(DataFile("tidal.json")));
             user = (JObject)data["user"];

@@ -90,7 +90,7 @@ namespace Android.Content.Res
                 foreach (var element in XDocument.Load(file).Root.Elements())
                 {
                     var kind = element.Name.LocalName == "item" ? (string)element.Attribute("type") : element.Name.LocalName;
-                    table.Values[(kind, (string)element.Attribute("name"))] = element.Value.Trim().Replace("\\'", "'").Replace("\\n", "\n");
+                    table.Values[(kind, (string)element.Attribute("name"))] = element.Value.Trim().Replace("\\'", "'").Replace("\\\"", "\"").Replace("\\n", "\n");
                 }
             }
             return table;

@@ -227,15 +227,16 @@ namespace Android.Views
 
         public bool PerformClick()
         {
-            if (!Enabled || (iClickListener == null && Click == null)) return false;
-            OnClickInternal();
+            if (!Enabled) return false;
+            var handled = OnClickInternal();
+            if (iClickListener == null && Click == null) return handled;
             iClickListener?.OnClick(this);
             Click?.Invoke(this, EventArgs.Empty);
             return true;
         }
 
-
-        internal virtual void OnClickInternal() { }
+        // A view's own response to a click (a compound button toggles); true when it took the click.
+        internal virtual bool OnClickInternal() => false;
 
         internal bool DispatchDrag(DragEvent aEvent) => iDragListener?.OnDrag(this, aEvent) ?? false;
 
@@ -253,7 +254,7 @@ namespace Android.Views
         public void SetScrollContainer(bool isScrollContainer) { }
         public void RequestLayout() { }
         public void SetWillNotDraw(bool willNotDraw) { }
-        public void ClearFocus() { }
+        public virtual void ClearFocus() { }
 
         internal virtual void DispatchAttachedToWindow()
         {

@@ -1,6 +1,12 @@
-// Stand-in of Android.Webkit: a web view that loads no page; LoadUrl runs its client's page callbacks on the main-thread queue.
+// Stand-in of Android.Webkit: a web view that loads the page it is given over the app's HTTP handler (AndroidClientHandler)
+// and shows nothing of it; each navigation after the first, redirects included, goes to its client's ShouldOverrideUrlLoading,
+// and the client's page callbacks run on the main-thread queue.
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
+using Android.OS;
 using Android.Util;
 using Android.Views;
 
@@ -34,7 +40,10 @@ namespace Android.Webkit
 
     public class WebView : ViewGroup
     {
+        // One network and cookie store for all web views, as the app's WebView has.
+        private static readonly HttpClient sHttp = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler { AllowAutoRedirect = false });
         private WebViewClient iClient;
+        private int iLoads;
 
         public WebView(Context context) : base(context) { }
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -44,15 +53,37 @@ namespace Android.Webkit
 
         public void SetWebViewClient(WebViewClient client) => iClient = client;
 
+        // A later load stops this one; a redirect the client takes, or a page that fails to load, finishes the load where it stands.
         public void LoadUrl(string url)
         {
             var client = iClient ?? new WebViewClient();
-            if (client.ShouldOverrideUrlLoading(this, new Request(url))) return;
+            var load = ++iLoads;
             Url = url;
-            Android.OS.MainThread.Post(() =>
+            MainThread.Post(() => { if (load == iLoads) client.OnPageStarted(this, url, null); });
+            Task.Run(async () =>
             {
-                client.OnPageStarted(this, url, null);
-                client.OnPageFinished(this, url);
+                var uri = new Uri(url);
+                try
+                {
+                    while (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
+                    {
+                        using var response = await sHttp.GetAsync(uri);
+                        var status = (int)response.StatusCode;
+                        if (status < 300 || status >= 400 || response.Headers.Location == null) break;
+                        var next = new Uri(uri, response.Headers.Location);
+                        var taken = new TaskCompletionSource<bool>();
+                        MainThread.Post(() => taken.SetResult(load != iLoads || client.ShouldOverrideUrlLoading(this, new Request(next.ToString()))));
+                        if (await taken.Task) break;
+                        uri = next;
+                    }
+                }
+                catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException) { }
+                MainThread.Post(() =>
+                {
+                    if (load != iLoads) return;
+                    Url = uri.ToString();
+                    client.OnPageFinished(this, Url);
+                });
             });
         }
 

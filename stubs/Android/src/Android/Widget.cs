@@ -148,7 +148,11 @@ namespace Android.Widget
         public void Toggle() => Checked = !Checked;
         public void SetOnCheckedChangeListener(IOnCheckedChangeListener listener) => iListener = listener;
 
-        internal override void OnClickInternal() => Toggle();
+        internal override bool OnClickInternal()
+        {
+            Toggle();
+            return true;
+        }
     }
 
     public class Switch : CompoundButton
@@ -270,16 +274,28 @@ namespace Android.Widget
         public int Count => iItems.Count;
     }
 
+    // The query is typed into its text field, shown while the view is expanded: each change goes to the query listener,
+    // the keyboard's action submits it. Expanding focuses the field and tells the search-click listener; collapsing
+    // clears the text if there is any, else asks the close listener, which may keep the view open.
     public class SearchView : LinearLayout
     {
+        private readonly EditText iField;
         private IOnQueryTextListener iListener;
         private IOnCloseListener iCloseListener;
         private Android.Views.View.IOnClickListener iSearchClickListener;
         private View.IOnFocusChangeListener iFocusListener;
-        private string iQuery = string.Empty;
+        private bool iIconified = true;
+        private bool iFocused;
 
-        public SearchView(Context context) : base(context) { }
-        public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public SearchView(Context context) : this(context, null) { }
+
+        public SearchView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            iField = new EditText(context) { Visibility = ViewStates.Gone };
+            iField.TextChanged += (sender, e) => iListener?.OnQueryTextChange(iField.Text);
+            iField.SetOnEditorActionListener(new Submit(this));
+            AddView(iField);
+        }
 
         public interface IOnQueryTextListener
         {
@@ -292,8 +308,32 @@ namespace Android.Widget
             bool OnClose();
         }
 
-        public string Query => iQuery;
-        public bool Iconified { get; set; } = true;
+        public string Query => iField.Text;
+
+        public bool Iconified
+        {
+            get => iIconified;
+            set
+            {
+                if (!value && iIconified)
+                {
+                    iIconified = false;
+                    iField.Visibility = ViewStates.Visible;
+                    Focus(true);
+                    iSearchClickListener?.OnClick(this);
+                }
+                else if (value && !iIconified)
+                {
+                    if (Query.Length > 0) iField.Text = string.Empty;
+                    else if (iCloseListener == null || !iCloseListener.OnClose())
+                    {
+                        ClearFocus();
+                        iIconified = true;
+                        iField.Visibility = ViewStates.Gone;
+                    }
+                }
+            }
+        }
 
         public void SetOnQueryTextListener(IOnQueryTextListener listener) => iListener = listener;
         public void SetOnCloseListener(IOnCloseListener listener) => iCloseListener = listener;
@@ -302,12 +342,30 @@ namespace Android.Widget
 
         public void SetQuery(string query, bool submit)
         {
-            if (iQuery != (query ?? string.Empty))
-            {
-                iQuery = query ?? string.Empty;
-                iListener?.OnQueryTextChange(iQuery);
-            }
-            if (submit) iListener?.OnQueryTextSubmit(iQuery);
+            iField.Text = query;
+            if (submit) SubmitQuery();
+        }
+
+        public override void ClearFocus() => Focus(false);
+
+        private void Focus(bool aFocused)
+        {
+            if (iFocused == aFocused) return;
+            iFocused = aFocused;
+            iFocusListener?.OnFocusChange(this, aFocused);
+        }
+
+        private bool SubmitQuery()
+        {
+            if (Query.Trim().Length > 0) iListener?.OnQueryTextSubmit(Query);
+            return true;
+        }
+
+        private sealed class Submit : Java.Lang.Object, TextView.IOnEditorActionListener
+        {
+            private readonly SearchView iView;
+            public Submit(SearchView aView) { iView = aView; }
+            public bool OnEditorAction(TextView v, ImeAction actionId, KeyEvent e) => iView.SubmitQuery();
         }
     }
 }

@@ -177,14 +177,15 @@ namespace AndroidX.Fragment.App
         internal ViewGroup FindContainerView(int aId)
             => (iActivity != null ? iActivity.FindViewById(aId) : iParent.View?.FindViewById(aId)) as ViewGroup;
 
-        // A <fragment> element of a layout: the fragment joins at once and its view goes into the element's frame.
+        // A <fragment> element of a layout: the fragment joins at once and, as AndroidX does, gets its view during the
+        // inflation, into the element's frame.
         internal void AddFromLayout(Type aType, ViewGroup aFrame)
         {
             var fragment = (Fragment)Activator.CreateInstance(aType);
             fragment.ContainerId = aFrame.Id;
             fragment.LayoutFrame = aFrame;
             Add(fragment);
-            fragment.MoveTo(Target(fragment));
+            fragment.MoveTo(Math.Max(Target(fragment), 2));
         }
 
         internal void Add(Fragment aFragment)
@@ -207,10 +208,12 @@ namespace AndroidX.Fragment.App
 
         internal int Target(Fragment aFragment) => aFragment.Removed ? 0 : aFragment.IsDetached ? Math.Min(iState, 1) : iState;
 
+        // A fragment of a layout keeps its view until the host goes down.
         internal void DispatchState(int aState)
         {
+            var falling = aState < iState;
             iState = aState;
-            foreach (var fragment in iFragments.ToList()) fragment.MoveTo(Target(fragment));
+            foreach (var fragment in iFragments.ToList()) fragment.MoveTo(fragment.LayoutFrame != null && !falling ? Math.Max(Target(fragment), fragment.State) : Target(fragment));
         }
     }
 

@@ -58,6 +58,13 @@ namespace AndroidX.RecyclerView.Widget
 
         internal void Changed() => Rebuild();
 
+        // Attached, the view lays out its rows afresh, as Android's first layout pass after the view is created.
+        internal override void DispatchAttachedToWindow()
+        {
+            if (CurrentAdapter != null) Rebuild();
+            base.DispatchAttachedToWindow();
+        }
+
         private void Clear()
         {
             foreach (var holder in iHolders)
@@ -75,7 +82,7 @@ namespace AndroidX.RecyclerView.Widget
             for (var i = 0; i < adapter.ItemCount; i++)
             {
                 var holder = adapter.Create(this, i);
-                holder.BindingAdapterPosition = holder.AbsoluteAdapterPosition = i;
+                holder.AbsoluteAdapterPosition = i;
                 iHolders.Add(holder);
                 AddView(holder.ItemView);
             }
@@ -117,6 +124,7 @@ namespace AndroidX.RecyclerView.Widget
                 var type = GetItemViewType(aPosition);
                 var holder = OnCreateViewHolder(aParent, type);
                 holder.ItemViewType = type;
+                holder.BindingAdapterPosition = aPosition;
                 OnBindViewHolder(holder, aPosition);
                 return holder;
             }

@@ -47,13 +47,14 @@ namespace MvvmCross.ViewModels
 
         public void RaiseAllPropertiesChanged() => RaisePropertyChanged(new PropertyChangedEventArgs(string.Empty));
 
+        // As MvvmCross by default: the change is raised on the main thread (at once when already there), if anyone listens.
         public virtual void RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
         {
-            if (InterceptRaisePropertyChanged(changedArgs) == MvxInpcInterceptionResult.DoNotRaisePropertyChanged)
+            if (InterceptRaisePropertyChanged(changedArgs) == MvxInpcInterceptionResult.DoNotRaisePropertyChanged || PropertyChanged == null)
             {
                 return;
             }
-            PropertyChanged?.Invoke(this, changedArgs);
+            InvokeOnMainThread(() => PropertyChanged?.Invoke(this, changedArgs), false);
         }
 
         protected virtual MvxInpcInterceptionResult InterceptRaisePropertyChanged(PropertyChangedEventArgs changedArgs)
