@@ -17,7 +17,7 @@ namespace bravarex.Core.Browse
         private const int kNumberOfGroups = 4;
         private const int kInitialEntryCapacity = 16;  // No way to determine how many entries we'll have, chose 16
 
-        private readonly Action<Action> changeDispatcher;
+        protected readonly Action<Action> changeDispatcher;
         private readonly IReadOnlyList<EndpointGroup> groups;
         private readonly List<IMediaEndpointCellViewModel> viewModels;
         private readonly Subject<GroupedEndpointCollectionChangedEventArgs> observableChanged;

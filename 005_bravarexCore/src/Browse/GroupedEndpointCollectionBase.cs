@@ -105,10 +105,11 @@ internal class ConfiguredGroupedEndpointCollection : GroupedEndpointCollectionBa
 		this.store = store;
 		this.viewModelFactory = cellViewModelFactory;
 
-		// Subscribe to store for configured endpoints changes
+		// Subscribe to store for configured endpoints changes. Each change is handled inside the
+		// dispatcher, where the list changes, so it reads the entries that earlier changes added.
 		this.configuredSubscription = this.store.Select(state => state.Browse.ConfiguredMediaEndpoints)
 			.DistinctUntilChanged()
-			.Subscribe(this.OnConfiguredEndpointsChanged);
+			.Subscribe(endpoints => this.changeDispatcher(() => this.OnConfiguredEndpointsChanged(endpoints)));
 	}
 
 	private void OnConfiguredEndpointsChanged(IEnumerable<string> configuredMediaEndpoints)
@@ -234,7 +235,7 @@ internal class AdjustConfiguredEndpointCollection : GroupedEndpointCollectionBas
 		// Subscribe to the store for a change in the media endpoint cache
 		this.endpointSubscription = this.store.Select(state => state.Browse.MediaEndpointCache)
 			.DistinctUntilChanged()
-			.Subscribe(this.OnEndpointCacheChanged);
+			.Subscribe(endpointCache => this.changeDispatcher(() => this.OnEndpointCacheChanged(endpointCache)));
 	}
 
 	private void OnEndpointCacheChanged(IDictionary<string, MediaEndpointState> endpointCache)

@@ -14,7 +14,7 @@ namespace bravarex.Core.Browse.ViewModels.MediaEndpointCells
     /// Base ViewModel for media endpoint cells providing common functionality including
     /// store subscriptions, state management, and command bindings.
     /// </summary>
-    internal abstract class MediaEndpointCellViewModelBase : MvxViewModel, IMediaEndpointCellViewModel
+    internal abstract class MediaEndpointCellViewModelBase : MvxViewModel, IMediaEndpointCellViewModel, IDisposable
     {
         protected readonly meldaTo.ILog log;
         protected readonly IStore<AppState> store;
