@@ -129,7 +129,19 @@ namespace Tests.App005
             OnMain(() => typeof(TextView).GetMethod("OnEditorAction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { Android.Views.InputMethods.ImeAction.Done }));
         }
 
-        public void Back() => OnMain(() => sActivity.OnBackPressed());
+        /// <summary>Back as Android delivers it: to the top open dialog's window first (its key listener, else it cancels), then to the activity.</summary>
+        public void Back() => OnMain(() =>
+        {
+            var dialog = sActivity is FragmentActivity activity ? Fragments(activity.SupportFragmentManager).OfType<DialogFragment>().Select(d => d.Dialog).LastOrDefault(d => d != null && d.IsShowing) : null;
+            if (dialog == null)
+            {
+                sActivity.OnBackPressed();
+                return;
+            }
+            var dispatch = typeof(Dialog).GetMethod("DispatchKey", BindingFlags.NonPublic | BindingFlags.Instance);
+            dispatch.Invoke(dialog, new object[] { new KeyEvent(KeyEventActions.Down, Keycode.Back) });
+            if (!(bool)dispatch.Invoke(dialog, new object[] { new KeyEvent(KeyEventActions.Up, Keycode.Back) })) dialog.Cancel();
+        });
 
         public void Tab(string aName)
         {
