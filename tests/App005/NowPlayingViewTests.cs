@@ -1,5 +1,6 @@
 // Now Playing of the started app as the user opens it: a tap on the mini player while the current room plays a track.
 using Android.Widget;
+using CyreTro.Os.App;
 using Xunit;
 
 namespace Tests.App005
@@ -17,7 +18,9 @@ namespace Tests.App005
             iApp.Tab("Queue");
             iApp.Select("Lounge");
             iApp.Fill("Lounge", "Blue Train", "Moment's Notice");
-            iApp.Tap("#btnPlayPauseStop");
+            // Another control point starts the room playing.
+            var playlist = iApp.Playlist("Lounge");
+            iApp.IoC.Resolve<IWatchableThread>().Execute(() => playlist.Play());
             var title = (TextView)iApp.Shown("#titleLabel");
             iApp.WaitFor(() => title.Text == "Blue Train");
 
