@@ -22,7 +22,7 @@ namespace Android.Content.Res
 
         public static string Folder => Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        public static int GetId(string aName, string aKind) => sTable.Value.Ids.TryGetValue((aKind, aName), out var id) ? id : 0;
+        public static int GetId(string aName, string aKind) => sTable.Value.Ids.TryGetValue((aKind, aName.Replace('.', '_')), out var id) ? id : 0;
 
         public static (string Kind, string Name) GetName(int aId)
             => sTable.Value.Names.TryGetValue(aId, out var name) ? name : throw new Resources.NotFoundException("Resource ID #0x" + aId.ToString("x"));
@@ -90,7 +90,7 @@ namespace Android.Content.Res
                 foreach (var element in XDocument.Load(file).Root.Elements())
                 {
                     var kind = element.Name.LocalName == "item" ? (string)element.Attribute("type") : element.Name.LocalName;
-                    table.Values[(kind, (string)element.Attribute("name"))] = element.Value.Trim().Replace("\\'", "'").Replace("\\\"", "\"").Replace("\\n", "\n");
+                    table.Values[(kind, ((string)element.Attribute("name")).Replace('.', '_'))] = element.Value.Trim().Replace("\\'", "'").Replace("\\\"", "\"").Replace("\\n", "\n");
                 }
             }
             return table;
