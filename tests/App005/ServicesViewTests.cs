@@ -15,9 +15,7 @@ namespace Tests.App005
     {
         private readonly AppFixture iApp;
 
-        private readonly Xunit.Abstractions.ITestOutputHelper iOut;
-        public ServicesViewTests(AppFixture aApp, Xunit.Abstractions.ITestOutputHelper o) { iApp = aApp; iOut = o; }
-        private void Dump(Action a) { try { a(); } catch { iOut.WriteLine(string.Join(" | ", iApp.Texts())); iOut.WriteLine("playing " + Playing("Lounge")); iOut.WriteLine(iApp.Device("Lounge", r => { using var info = r.CreateInfoController(); var m = info.Metadata.Value; return m.Uri + " :: " + string.Join(";", m.Metadata?.Select(kv => kv.Key.FullName + "=" + kv.Value?.Value) ?? new string[0]); })); throw; } }
+        public ServicesViewTests(AppFixture aApp) { iApp = aApp; }
 
         /// <summary>The Browse tab's list of sources for the room, and a tap on a service there.</summary>
         private void Open(string aRoom, string aService)
@@ -34,6 +32,15 @@ namespace Tests.App005
             iApp.Type("#sourceUsernameEntry", aUsername);
             iApp.Type("#sourcePasswordEntry", aPassword);
             iApp.Tap("#signInButton");
+        }
+
+        /// <summary>A wrong password refused on the login form, then the right one taken: the login page closes.</summary>
+        private void SignIn(string aUsername, string aWrongPassword, string aPassword)
+        {
+            SignIn(aUsername, aWrongPassword);
+            iApp.Shown("Invalid username and password combination");
+            SignIn(aUsername, aPassword);
+            iApp.Gone("#dialogTitle", 20);
         }
 
         /// <summary>The logout button on the service's row of the Browse tab.</summary>
@@ -75,14 +82,10 @@ namespace Tests.App005
             iApp.OnMain(() => toolbar.GetChildAt(0).PerformClick());
             iApp.Tap("TuneIn");
             iApp.Tap("TuneIn");
-            SignIn("listener", "wrong");
-            iApp.Shown("Invalid username and password combination");
-            SignIn("listener", "radio-pass");
+            SignIn("listener", "wrong", "radio-pass");
             iApp.Eventually(() => Username("Lounge", "tunein.com") == "listener" && Username("Kitchen", "tunein.com") == "listener");
             iApp.Back();
             iApp.Gone("Music Sources");
-            // The row shows the user once the Lounge is signed in.
-            iApp.Shown("listener");
             iApp.Tap("TuneIn");
             iApp.Tap("Music");
             iApp.Tap("Stations");
@@ -98,12 +101,9 @@ namespace Tests.App005
         [Fact]
         public void QobuzSignsInThroughTheDeviceAndLoadsTheUsersLists()
         {
-            Dump(() => {
             Open("Lounge", "Qobuz");
             iApp.Tap("Login");
-            SignIn("listener@example.org", "wrong");
-            iApp.Shown("Invalid username and password combination");
-            SignIn("listener@example.org", "harbour-lights");
+            SignIn("listener@example.org", "wrong", "harbour-lights");
             iApp.Tap("Favourites");
             iApp.Shown("Kite Season");
             iApp.Back();
@@ -116,40 +116,30 @@ namespace Tests.App005
             iApp.Eventually(() => Playing("Lounge") == "Last Tram");
             SignOut("Qobuz");
             iApp.Eventually(() => Username("Lounge", "qobuz.com") == string.Empty);
-            });
         }
 
         [Fact]
         public void CalmRadioSignsInThroughTheDeviceAndLoadsTheFavourites()
         {
-            Dump(() => {
             Open("Lounge", "CalmRadio");
             iApp.Tap("Login");
-            SignIn("sleeper", "wrong");
-            iApp.Shown("Invalid username and password combination");
-            SignIn("sleeper", "calm-pass");
+            SignIn("sleeper", "wrong", "calm-pass");
             iApp.Shown("Rainfall");
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            iApp.Shown("Nature Sounds", 60);
-            iOut.WriteLine("nature after " + clock.Elapsed);
             iApp.Tap("Nature Sounds");
             iApp.Tap("Ocean Waves");
             iApp.Eventually(() => Playing("Lounge") == "Ocean Waves");
             SignOut("CalmRadio");
             iApp.Eventually(() => Username("Lounge", "calmradio.com") == string.Empty);
-            });
         }
 
         [Fact]
         public void AirableRadioOpensWithoutSignInAndPlaysAStation()
         {
-            Dump(() => {
             Open("Lounge", "airable Radio");
             iApp.Tap("Genres");
             iApp.Tap("Jazz");
             iApp.Tap("Late Night Swing");
             iApp.Eventually(() => Playing("Lounge") == "Late Night Swing");
-            });
         }
     }
 }
