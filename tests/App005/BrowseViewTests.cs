@@ -34,7 +34,7 @@ namespace Tests.App005
             iApp.Tab("Browse");
             iApp.Shown("Music Store", 20);
             var texts = iApp.Texts();
-            Assert.Equal(new[] { "Peldevio", "Internet Radio", "Music Streaming", "Local Servers" }, texts.Where(t => t is "Peldevio" or "Internet Radio" or "Music Streaming" or "Local Servers"));
+            Assert.Equal(new[] { "Peldevio", "Internet Radio", "Music Streaming", "Local Servers" }, iApp.Views().Where(v => v.Id == bravarex.Resource.Id.blurbText).Select(v => ((TextView)v).Text));
             Assert.Single(texts, "Music Store");
             Assert.Contains("TIDAL", texts);
 

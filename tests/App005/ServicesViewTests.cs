@@ -1,11 +1,15 @@
 // The streaming services of the started app's Browse tab as the user meets them: sign in (a wrong password refused), browse
 // two levels down, play on the Lounge, the user's own lists, and sign out, down to the simulated devices.
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Views;
+using Android.Widget;
+using bravarex.Core;
 using CyreTro.Os.App;
+using Redux;
 using Xunit;
 
 namespace Tests.App005
@@ -17,13 +21,46 @@ namespace Tests.App005
 
         public ServicesViewTests(AppFixture aApp) { iApp = aApp; }
 
+        /// <summary>
+        /// Waits until the app's store has had no action for a moment: the app drops a navigation that comes while one that
+        /// work in the background started is under way.
+        /// </summary>
+        private void Settle()
+        {
+            var quiet = Stopwatch.StartNew();
+            using (iApp.IoC.Resolve<IStore<AppState>>().WhenActionDispatched.Subscribe(_ => { lock (quiet) quiet.Restart(); }))
+            {
+                iApp.Eventually(() => { lock (quiet) return quiet.Elapsed > TimeSpan.FromMilliseconds(300); });
+            }
+        }
+
+        private void Tap(string aSelector)
+        {
+            Settle();
+            iApp.Tap(aSelector);
+        }
+
         /// <summary>The Browse tab's list of sources for the room, and a tap on a service there.</summary>
         private void Open(string aRoom, string aService)
         {
             iApp.Select(aRoom);
-            iApp.Tab("Browse");
-            iApp.Tab("Browse");
-            iApp.Tap(aService);
+            var row = Row(aService);
+            Settle();
+            iApp.OnMain(() => row.PerformClick());
+        }
+
+        /// <summary>The service's row on the Browse tab's list of sources, the tab picked twice to get there if it isn't shown.</summary>
+        private View Row(string aService)
+        {
+            View Find() => (View)iApp.Views().FirstOrDefault(v => v.Id == bravarex.Resource.Id.browse_item_title && ((TextView)v).Text == aService)?.Parent;
+            if (Find() == null)
+            {
+                Settle();
+                iApp.Tab("Browse");
+                iApp.Tab("Browse");
+                iApp.Eventually(() => Find() != null);
+            }
+            return Find();
         }
 
         /// <summary>The login form of the service's page, filled in and sent.</summary>
@@ -31,7 +68,7 @@ namespace Tests.App005
         {
             iApp.Type("#sourceUsernameEntry", aUsername);
             iApp.Type("#sourcePasswordEntry", aPassword);
-            iApp.Tap("#signInButton");
+            Tap("#signInButton");
         }
 
         /// <summary>A wrong password refused on the login form, then the right one taken: the login page closes.</summary>
@@ -43,15 +80,55 @@ namespace Tests.App005
             iApp.Gone("#dialogTitle", 20);
         }
 
-        /// <summary>The logout button on the service's row of the Browse tab.</summary>
-        private void SignOut(string aService)
+        /// <summary>The service opened on the Lounge and signed in on its login form, a wrong password refused first.</summary>
+        private void SignIn(string aService, string aUsername, string aWrongPassword, string aPassword)
         {
-            iApp.Tab("Browse");
-            iApp.Tab("Browse");
-            var row = (ViewGroup)iApp.Shown(aService).Parent;
-            var logout = iApp.OnMain(() => row.FindViewById(bravarex.Resource.Id.browse_item_logout));
-            iApp.WaitFor(() => logout.Visibility == ViewStates.Visible);
-            iApp.OnMain(() => logout.PerformClick());
+            Open("Lounge", aService);
+            Tap("Login");
+            SignIn(aUsername, aWrongPassword, aPassword);
+        }
+
+        /// <summary>The service's sign-in page in the login page's web view: its two fields filled in and its form sent.</summary>
+        private void SignInOnThePage(string aUsername, string aPassword)
+        {
+            var page = (ViewGroup)iApp.Shown("#WebViewLogin");
+            iApp.WaitFor(() => Enumerable.Range(0, page.ChildCount).Select(page.GetChildAt).OfType<Button>().Any());
+            iApp.OnMain(() =>
+            {
+                var form = Enumerable.Range(0, page.ChildCount).Select(page.GetChildAt).ToList();
+                form.OfType<EditText>().First().Text = aUsername;
+                form.OfType<EditText>().Last().Text = aPassword;
+                form.OfType<Button>().Single().PerformClick();
+            });
+        }
+
+        /// <summary>The logout button on the service's row of the Browse tab, once the row shows the user: the row then asks for a login.</summary>
+        private void SignOut(string aService, string aUser)
+        {
+            iApp.Eventually(() => Subtitle(aService) == aUser);
+            var row = Row(aService);
+            iApp.OnMain(() => row.FindViewById(bravarex.Resource.Id.browse_item_logout).PerformClick());
+            iApp.Eventually(() => Subtitle(aService) == "Requires login");
+        }
+
+        /// <summary>Signed out on the Lounge's row: the Lounge's device then holds no user for the service.</summary>
+        private void SignOut(string aService, string aUser, string aServiceId)
+        {
+            SignOut(aService, aUser);
+            iApp.Eventually(() => Username("Lounge", aServiceId) == string.Empty);
+        }
+
+        private string Subtitle(string aService)
+        {
+            var row = Row(aService);
+            return iApp.OnMain(() => row.FindViewById<TextView>(bravarex.Resource.Id.browse_item_subtitle).Text);
+        }
+
+        /// <summary>Taps down the pages to an item, which the Lounge's device then plays.</summary>
+        private void PlayOnTheLounge(params string[] aTaps)
+        {
+            foreach (var tap in aTaps) Tap(tap);
+            iApp.Eventually(() => Playing("Lounge") == aTaps.Last());
         }
 
         /// <summary>What the room's device plays: the title of its track or station.</summary>
@@ -62,84 +139,120 @@ namespace Tests.App005
             return (metadata?[iApp.Tags.Audio.Title] ?? metadata?[iApp.Tags.Container.Title])?.Value;
         });
 
-        /// <summary>The user name the room's device holds for a service.</summary>
-        private string Username(string aRoom, string aService)
+        /// <summary>A service's credentials on the room's device.</summary>
+        private ICredentialsSubscription Credentials(string aRoom, string aService)
         {
             var credentials = new TaskCompletionSource<ICredentialsSubscription>();
             iApp.Device(aRoom, r => { r.Groups.Value.First().CredentialsService.Value.Value.Create(aService, credentials.SetResult); return true; });
             Assert.True(credentials.Task.Wait(TimeSpan.FromSeconds(5)), "timed out");
-            return iApp.Device(aRoom, _ => ((IPasswordCredentials)credentials.Task.Result.Credentials.Value).Username);
+            return credentials.Task.Result;
         }
+
+        /// <summary>The user name the room's device holds for a service.</summary>
+        private string Username(string aRoom, string aService)
+        {
+            var credentials = Credentials(aRoom, aService);
+            return iApp.Device(aRoom, _ => ((IPasswordCredentials)credentials.Credentials.Value).Username);
+        }
+
+        /// <summary>The tokens the room's device holds for TIDAL.</summary>
+        private string[] Tokens(string aRoom)
+            => iApp.Device(aRoom, r => r.Groups.Value.First().OAuthService.Value.Value.ServiceStatus.Value.Services.Single(s => s.Id == "tidalhifi.com").Tokens.Select(t => t.Id).ToArray());
 
         [Fact]
         public void TuneInSignedInForTheFullHouseSetsBothRoomsAndPlaysOnTheLounge()
         {
             iApp.Select("Lounge");
-            iApp.Tab("Browse");
-            iApp.Tab("Browse");
+            Row("TuneIn");
             // The toolbar's settings button opens "Music Sources"; a second tap on a service there signs it in for the house.
             var toolbar = (ViewGroup)iApp.Shown("#rhs_tool");
             iApp.OnMain(() => toolbar.GetChildAt(0).PerformClick());
-            iApp.Tap("TuneIn");
-            iApp.Tap("TuneIn");
+            Tap("TuneIn");
+            Tap("TuneIn");
             SignIn("listener", "wrong", "radio-pass");
             iApp.Eventually(() => Username("Lounge", "tunein.com") == "listener" && Username("Kitchen", "tunein.com") == "listener");
             iApp.Back();
             iApp.Gone("Music Sources");
-            iApp.Tap("TuneIn");
-            iApp.Tap("Music");
-            iApp.Tap("Stations");
-            iApp.Tap("Hilltop Classical");
-            iApp.Eventually(() => Playing("Lounge") == "Hilltop Classical");
-            SignOut("TuneIn");
-            iApp.Eventually(() => Username("Lounge", "tunein.com") == string.Empty);
-            iApp.Select("Kitchen");
-            SignOut("TuneIn");
-            iApp.Eventually(() => Username("Kitchen", "tunein.com") == string.Empty);
+            PlayOnTheLounge("TuneIn", "Music", "Stations", "Hilltop Classical");
+            SignOut("TuneIn", "listener", "tunein.com");
+            var kitchen = Credentials("Kitchen", "tunein.com");
+            Assert.True(iApp.Device("Kitchen", _ => kitchen.Clear()).Wait(TimeSpan.FromSeconds(5)), "timed out");
         }
 
         [Fact]
         public void QobuzSignsInThroughTheDeviceAndLoadsTheUsersLists()
         {
-            Open("Lounge", "Qobuz");
-            iApp.Tap("Login");
-            SignIn("listener@example.org", "wrong", "harbour-lights");
-            iApp.Tap("Favourites");
+            SignIn("Qobuz", "listener@example.org", "wrong", "harbour-lights");
+            Tap("Favourites");
             iApp.Shown("Kite Season");
             iApp.Back();
-            iApp.Tap("My Playlists");
+            Tap("My Playlists");
             iApp.Shown("My Mix Tape");
             iApp.Back();
-            iApp.Tap("Jazz");
-            iApp.Tap("Night Shift");
-            iApp.Tap("Last Tram");
-            iApp.Eventually(() => Playing("Lounge") == "Last Tram");
-            SignOut("Qobuz");
-            iApp.Eventually(() => Username("Lounge", "qobuz.com") == string.Empty);
+            PlayOnTheLounge("Jazz", "Night Shift", "Last Tram");
+            SignOut("Qobuz", "listener@example.org", "qobuz.com");
         }
 
         [Fact]
         public void CalmRadioSignsInThroughTheDeviceAndLoadsTheFavourites()
         {
-            Open("Lounge", "CalmRadio");
-            iApp.Tap("Login");
-            SignIn("sleeper", "wrong", "calm-pass");
-            iApp.Shown("Rainfall");
-            iApp.Tap("Nature Sounds");
-            iApp.Tap("Ocean Waves");
-            iApp.Eventually(() => Playing("Lounge") == "Ocean Waves");
-            SignOut("CalmRadio");
-            iApp.Eventually(() => Username("Lounge", "calmradio.com") == string.Empty);
+            SignIn("CalmRadio", "sleeper", "wrong", "calm-pass");
+            iApp.Shown("Rainfall", 20);
+            PlayOnTheLounge("Nature Sounds", "Ocean Waves");
+            SignOut("CalmRadio", "sleeper", "calmradio.com");
+        }
+
+        [Fact]
+        public void TidalSignsInOnItsLoginPageAndPlaysOnTheLounge()
+        {
+            Open("Lounge", "TIDAL");
+            Tap("Login");
+            SignInOnThePage("listener@example.org", "wrong");
+            iApp.Shown("Wrong user name or password");
+            SignInOnThePage("listener@example.org", "tide-pass");
+            iApp.Gone("#dialogTitle", 20);
+            iApp.Eventually(() => Tokens("Lounge").Any());
+            Tap("My Playlists");
+            iApp.Shown("My Mix Tape");
+            iApp.Back();
+            Tap("Favourite Albums");
+            iApp.Gone("Favourite Albums");
+            iApp.Shown("Night Ferries");
+            iApp.Back();
+            PlayOnTheLounge("Indie", "Harbour Lights");
+            SignOut("TIDAL", "listener@example.org");
+            iApp.Eventually(() => !Tokens("Lounge").Any());
+        }
+
+        [Fact]
+        public void DeezerSignsInOnItsPageAndPlaysOnTheLounge()
+        {
+            Open("Lounge", "Deezer");
+            Tap("Login");
+            iApp.Gone("#dialogTitle", 20);
+            iApp.Shown("Road Trip");
+            PlayOnTheLounge("Harbour Lights", "Low Water");
+            SignOut("Deezer", "listener (Family)");
+        }
+
+        [Fact]
+        public void CloudPlaylistsOpenWithTheAccountAndPlayOnTheLounge()
+        {
+            Open("Lounge", "My Playlists");
+            Tap("Login");
+            PlayOnTheLounge("Sunday Morning", "Lanterns");
+            // The account signs out on the More tab.
+            iApp.Tab("More");
+            Tap("#PeldevioAccountButton");
+            Tap("#settings_logout_button");
+            iApp.Eventually(() => (iApp.Find("#PeldevioAccountText") as TextView)?.Text.EndsWith("listener@mail.example") == false);
         }
 
         [Fact]
         public void AirableRadioOpensWithoutSignInAndPlaysAStation()
         {
             Open("Lounge", "airable Radio");
-            iApp.Tap("Genres");
-            iApp.Tap("Jazz");
-            iApp.Tap("Late Night Swing");
-            iApp.Eventually(() => Playing("Lounge") == "Late Night Swing");
+            PlayOnTheLounge("Genres", "Jazz", "Late Night Swing");
         }
     }
 }

@@ -1,14 +1,20 @@
 // Stand-in of Android.Webkit: a web view that loads the page it is given over the app's HTTP handler (AndroidClientHandler)
-// and shows nothing of it; each navigation after the first, redirects included, goes to its client's ShouldOverrideUrlLoading,
-// and the client's page callbacks run on the main-thread queue.
+// and shows of it only its paragraphs and its form (each input a text field with its placeholder as hint, the form's button a
+// button whose tap posts the form); each navigation after the first, redirects included, goes to its client's
+// ShouldOverrideUrlLoading, and the client's page callbacks run on the main-thread queue.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using Android.Util;
 using Android.Views;
+using Android.Widget;
 
 namespace Android.Webkit
 {
@@ -53,8 +59,11 @@ namespace Android.Webkit
 
         public void SetWebViewClient(WebViewClient client) => iClient = client;
 
+        public void LoadUrl(string url) => Load(url, null);
+
         // A later load stops this one; a redirect the client takes, or a page that fails to load, finishes the load where it stands.
-        public void LoadUrl(string url)
+        // The first request posts the form given, if any.
+        private void Load(string url, HttpContent form)
         {
             var client = iClient ?? new WebViewClient();
             var load = ++iLoads;
@@ -63,13 +72,19 @@ namespace Android.Webkit
             Task.Run(async () =>
             {
                 var uri = new Uri(url);
+                var page = string.Empty;
                 try
                 {
                     while (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
                     {
-                        using var response = await sHttp.GetAsync(uri);
+                        using var response = form == null ? await sHttp.GetAsync(uri) : await sHttp.PostAsync(uri, form);
+                        form = null;
                         var status = (int)response.StatusCode;
-                        if (status < 300 || status >= 400 || response.Headers.Location == null) break;
+                        if (status < 300 || status >= 400 || response.Headers.Location == null)
+                        {
+                            page = response.Content.Headers.ContentType?.MediaType == "text/html" ? await response.Content.ReadAsStringAsync() : string.Empty;
+                            break;
+                        }
                         var next = new Uri(uri, response.Headers.Location);
                         var taken = new TaskCompletionSource<bool>();
                         MainThread.Post(() => taken.SetResult(load != iLoads || client.ShouldOverrideUrlLoading(this, new Request(next.ToString()))));
@@ -82,9 +97,33 @@ namespace Android.Webkit
                 {
                     if (load != iLoads) return;
                     Url = uri.ToString();
+                    Show(page);
                     client.OnPageFinished(this, Url);
                 });
             });
+        }
+
+        private void Show(string aPage)
+        {
+            RemoveAllViews();
+            var fields = new List<(string Name, EditText Field)>();
+            foreach (Match element in Regex.Matches(aPage, "<p>(.*?)</p>|<input([^>]*)>|<button[^>]*>(.*?)</button>"))
+            {
+                string Attribute(string name) => Regex.Match(element.Groups[2].Value, name + "=\"([^\"]*)\"").Groups[1].Value;
+                if (element.Groups[1].Success) AddView(new TextView(Context) { Text = WebUtility.HtmlDecode(element.Groups[1].Value) });
+                else if (element.Groups[2].Success)
+                {
+                    fields.Add((Attribute("name"), new EditText(Context) { Hint = Attribute("placeholder") }));
+                    AddView(fields.Last().Field);
+                }
+                else
+                {
+                    var button = new Button(Context) { Text = WebUtility.HtmlDecode(element.Groups[3].Value) };
+                    var action = new Uri(new Uri(Url), WebUtility.HtmlDecode(Regex.Match(aPage, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value));
+                    button.Click += (sender, e) => Load(action.ToString(), new FormUrlEncodedContent(fields.Select(f => KeyValuePair.Create(f.Name, f.Field.Text ?? string.Empty))));
+                    AddView(button);
+                }
+            }
         }
 
         public void ClearCache(bool includeDiskFiles) { }
