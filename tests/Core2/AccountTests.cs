@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net.Http;
 using System.Net.WebSockets;
@@ -71,12 +72,13 @@ namespace Tests.Core2
 
         private async Task SignIn()
         {
-            // The sign-in page the app opens: the stand-in signs the user in and redirects back with a code.
-            var page = AccountManager.CreateAuthUrl("csrf") + "&login_hint=listener@mail.example";
+            // The sign-in page the app opens: the user's email and password sign in, and the stand-in redirects back with a code.
+            var page = AccountManager.CreateAuthUrl("csrf");
             string code;
             using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
             {
-                var redirect = await browser.GetAsync(new UriBuilder(page) { Scheme = "http", Host = "127.0.0.1", Port = iServer.BaseUri.Port }.Uri);
+                var redirect = await browser.PostAsync(new UriBuilder(page) { Scheme = "http", Host = "127.0.0.1", Port = iServer.BaseUri.Port }.Uri,
+                    new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = "listener@mail.example", ["password"] = "listen-2-music" }));
                 code = AuthenticationEndpointHelper.ParseAuthRedirectForAccessCode(redirect.Headers.Location, "csrf", AccountManager.kLinnAccountRedirectUrl, true);
             }
 
@@ -104,6 +106,8 @@ namespace Tests.Core2
             Mvx.IoCProvider.TryResolve(out meldaTo.ILog appLog);
             Mvx.IoCProvider.RegisterSingleton<IStore<AppState>>(iStore);
             Mvx.IoCProvider.RegisterSingleton<meldaTo.ILog>(log);
+            var cloud = global::Devices.Cloud.Handler;
+            global::Devices.Cloud.Handler = () => new LoopbackRedirectHandler(iServer);
             using (var network = new TopologyNetwork(iThread, 100, log))
             using (var topology = new Topology1(network, log))
             using (var injector = new InjectorAll(log, false))
@@ -118,10 +122,12 @@ namespace Tests.Core2
                     && Association("1000-0002") == ECloudAssociationState.DeviceNotPresent);
                 iStore.Dispatch(new CloudAssociationAssociate("KDSM-0001"));
 
-                WaitFor(() => Association("KDSM-0001") == ECloudAssociationState.DeviceAssociatedRequestSent && !iStore.GetState().Account.CloudAssociations["KDSM-0001"].InProgress);
+                // The device joins the account's devices, and the account's list shows it.
+                WaitFor(() => Association("KDSM-0001") == ECloudAssociationState.AssociatedToCurrentUser && iServer.HasDevice("KDSM-0001"));
                 injector.RemoveWatcher(products);
                 watcher.Dispose();
             }
+            global::Devices.Cloud.Handler = cloud;
             if (appStore != null) Mvx.IoCProvider.RegisterSingleton(appStore);
             if (appLog != null) Mvx.IoCProvider.RegisterSingleton(appLog);
         }

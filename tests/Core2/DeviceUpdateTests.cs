@@ -73,8 +73,7 @@ namespace Tests.Core2
             }
         }
 
-        // The store's copy of a device's update check may miss early changes (UpdatableDeviceStatusWatcher dispatches its
-        // add out of order with them), so the update is looked for on the device that the manager watches.
+        // The update is looked for on the device that the manager watches, once the store holds the device.
         private void Update(string aMac)
         {
             WaitFor(() => On(() => iWatcher.Devices.Values.Any(d => d.MacAddress == aMac && d.SupportsUpdating.Value && d.UpdateCheckStatus.Value == EUpdateCheckStatus.UpdateAvailable)) && Device(aMac) != null);

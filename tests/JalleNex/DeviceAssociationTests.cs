@@ -43,9 +43,14 @@ namespace Tests.JalleNex
             Assert.Equal(("Kitchen", true), (Device(watcher, "MDSM-0002").Room.Value, Device(watcher, "MDSM-0002").IsConnected.Value));
 
             await Until(() => State(watcher, "KDSM-0001") == ECloudAssociationState.NotAssociated);
-            await Device(watcher, "KDSM-0001").Associate();
+            // The device joins the account's devices through the cloud.
+            var cloud = global::Devices.Cloud.Handler;
+            global::Devices.Cloud.Handler = () => new Servers.LoopbackRedirectHandler(server);
+            try { await Device(watcher, "KDSM-0001").Associate(); }
+            finally { global::Devices.Cloud.Handler = cloud; }
+            listener.CheckNow();
 
-            await Until(() => State(watcher, "KDSM-0001") == ECloudAssociationState.Associated);
+            await Until(() => State(watcher, "KDSM-0001") == ECloudAssociationState.AssociatedToCurrentUser);
         });
 
         [Fact]

@@ -47,13 +47,14 @@ namespace Tests.JalleNex
             server.Dispose();
         }
 
-        // The sign-in page in the browser: the stand-in signs the user in and redirects back with a code.
-        private async Task<RefreshTokenResponse> SignIn(string email)
+        // The sign-in page in the browser: the user's email and password sign in, and the stand-in redirects back with a code.
+        private async Task<RefreshTokenResponse> SignIn(string email, string password = "listen-2-music")
         {
             var page = AuthenticationEndpointHelper.CreateAuthEndpointUrl("https://www.vendor.example/auth/connect/authorize", "csrf", "YOUR_CLIENT_ID", kRedirect, true, Guid.NewGuid(), kScopes);
             using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
             {
-                var redirect = await browser.GetAsync(new UriBuilder(page + "&login_hint=" + email) { Scheme = "http", Host = "127.0.0.1", Port = server.BaseUri.Port }.Uri);
+                var redirect = await browser.PostAsync(new UriBuilder(page) { Scheme = "http", Host = "127.0.0.1", Port = server.BaseUri.Port }.Uri,
+                    new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = email, ["password"] = password }));
                 var code = AuthenticationEndpointHelper.ParseAuthRedirectForAccessCode(redirect.Headers.Location, "csrf", kRedirect, true);
                 return await tokenEndpoint.GetRefreshToken(code, CancellationToken.None);
             }
@@ -95,7 +96,7 @@ namespace Tests.JalleNex
         [Fact]
         public async Task TokenWithoutNeededScopesIsRefused()
         {
-            var tokens = await SignIn("staff@vendor.example");
+            var tokens = await SignIn("staff@vendor.example", "staff-only");
             authentication.Login(tokens.AccessToken, tokens.RefreshToken);
 
             await Until(() => crashReports.Reported.Count > 0);

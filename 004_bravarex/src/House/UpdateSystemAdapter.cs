@@ -13,7 +13,10 @@ namespace bravarex.House
     {
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            return new UpdateSystemCellHolder(this.LayoutInflater!.Inflate(Resource.Layout.update_cell_system, parent, false));
+            // A tap on a device's row updates that device alone.
+            var view = this.LayoutInflater!.Inflate(Resource.Layout.update_cell_system, parent, false);
+            view.SetOnClickListener(this);
+            return new UpdateSystemCellHolder(view);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

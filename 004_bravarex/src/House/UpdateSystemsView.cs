@@ -73,6 +73,7 @@ namespace bravarex.House
             if(this.adapter != null)
             {
                 this.adapter.Collection = this.ViewModel.DeviceList;
+                this.adapter.OnItemClickCommand = this.ViewModel.CommandUpdateDevice;
             }
         }
 

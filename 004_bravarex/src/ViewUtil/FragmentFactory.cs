@@ -9,6 +9,7 @@ using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Common.ViewModels.AddToPlaylist;
 using bravarex.Core.Common.ViewModels.ContentSorting;
 using bravarex.Core.Common.ViewModels.ModifyPlaylistMetadata;
+using bravarex.Core.Configuration.DeviceConfiguration.ViewModels;
 using bravarex.Core.Configuration.DeviceUpdates.ViewModels;
 using bravarex.Core.Device.ViewModels.Pins;
 using bravarex.Core.House.ViewModels;
@@ -74,6 +75,8 @@ namespace bravarex.ViewUtil
                 IUpdateDevicePolicyAcceptanceViewModel => new House.UpdateSystemsPolicyAgreementView(),
                 IDeviceUpdateViewModel => new House.UpdateSystemsView(),
                 IPinConfigurationViewModel => new Device.ConfigurePinsView(),
+                IConfigurableDeviceDetailsViewModel => new Configuration.ConfigurableDeviceDetailsView(),
+                ISourceConfigurationViewModel => new Configuration.SourceConfigurationView(),
                 INowPlayingViewModel => new NowPlaying.NowPlayingView(),
                 IOnboardingStepViewModel => new Onboarding.OnboardingStartEndView(),
                 IInformationViewModel => new Common.InformationView(),

@@ -52,12 +52,16 @@ namespace CyreTro.Os.App
             return new string(chars);
         }
 
+        /// <summary>A value of any length, encrypted in as many RSA blocks as it takes (OAEP-SHA1 takes 42 bytes of each block).</summary>
         public static byte[] RsaEncryptString(byte[] aPublicKey, string aValue)
         {
             using (var rsa = RSA.Create())
             {
                 rsa.ImportSubjectPublicKeyInfo(aPublicKey, out _);
-                return rsa.Encrypt(Encoding.UTF8.GetBytes(aValue), RSAEncryptionPadding.OaepSHA1);
+                var plain = Encoding.UTF8.GetBytes(aValue);
+                var chunk = rsa.KeySize / 8 - 42;
+                return Enumerable.Range(0, Math.Max(1, (plain.Length + chunk - 1) / chunk))
+                    .SelectMany(i => rsa.Encrypt(plain.Skip(i * chunk).Take(chunk).ToArray(), RSAEncryptionPadding.OaepSHA1)).ToArray();
             }
         }
 
@@ -66,7 +70,7 @@ namespace CyreTro.Os.App
             using (var rsa = RSA.Create())
             {
                 rsa.ImportPkcs8PrivateKey(aPrivateKey, out _);
-                return Encoding.UTF8.GetString(rsa.Decrypt(aEncrypted, RSAEncryptionPadding.OaepSHA1));
+                return Encoding.UTF8.GetString(aEncrypted.Chunk(rsa.KeySize / 8).SelectMany(b => rsa.Decrypt(b, RSAEncryptionPadding.OaepSHA1)).ToArray());
             }
         }
     }

@@ -1,4 +1,5 @@
-// Stand-in of the UPnP control point: the devices of the simulated house (house.json) are found at once; no network traffic.
+// Stand-in of the UPnP control point: the devices of the simulated house (house.json) are found at once, and a device that
+// restarts is reported removed and found again; no network traffic.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,14 +58,55 @@ namespace CyreTro.Net.ControlPoint
 
     public abstract class CpDeviceListUpnp : CpDeviceList
     {
+        private static readonly List<CpDeviceListUpnp> sLists = new List<CpDeviceListUpnp>();
         private readonly ChangeHandler iAdded;
+        private readonly ChangeHandler iRemoved;
         private readonly Dictionary<string, CpDevice> iListed = new Dictionary<string, CpDevice>();
         private bool iDisposed;
 
         protected CpDeviceListUpnp(ChangeHandler aAdded, ChangeHandler aRemoved)
         {
             iAdded = aAdded;
+            iRemoved = aRemoved;
+            lock (sLists)
+            {
+                sLists.Add(this);
+            }
             Refresh();
+        }
+
+        /// <summary>A device of the house leaves the network (as on a restart): each list that reported it reports it removed.</summary>
+        public static void Leave(string aUdn)
+        {
+            foreach (var list in Lists())
+            {
+                CpDevice device;
+                lock (list.iListed)
+                {
+                    if (list.iDisposed || !list.iListed.Remove(aUdn, out device))
+                    {
+                        continue;
+                    }
+                }
+                list.iRemoved(list, device);
+            }
+        }
+
+        /// <summary>The devices that left come back: each list reports them again.</summary>
+        public static void Return()
+        {
+            foreach (var list in Lists())
+            {
+                list.Refresh();
+            }
+        }
+
+        private static CpDeviceListUpnp[] Lists()
+        {
+            lock (sLists)
+            {
+                return sLists.ToArray();
+            }
         }
 
         protected abstract bool Matches(CpDevice aDevice);
@@ -99,12 +141,16 @@ namespace CyreTro.Net.ControlPoint
             return true;
         }
 
-        /// <summary>Stops reporting; the simulated devices never leave, so nothing is reported removed.</summary>
+        /// <summary>Stops reporting.</summary>
         public override void Dispose()
         {
             lock (iListed)
             {
                 iDisposed = true;
+            }
+            lock (sLists)
+            {
+                sLists.Remove(this);
             }
         }
     }

@@ -109,7 +109,7 @@ namespace Devices
         // IStandardRoom and the device's identity
         public string Id => Udn;
         public string Udn { get; }
-        public string Name { get; }
+        public string Name { get; set; }
         public string ProductName { get; }
         public string ModelName { get; }
         public string Location { get; }

@@ -1,11 +1,21 @@
 // Stand-in of the device services: each proxy hands the app's commands to the simulated player and reports its state.
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using CyreTro.Os.App;
 
 namespace Devices
 {
+    /// <summary>The devices' way to the vendor's cloud; the start points it at the stand-in servers.</summary>
+    public static class Cloud
+    {
+        public static Func<HttpMessageHandler> Handler { get; set; } = () => new HttpClientHandler();
+    }
+
     internal abstract class Proxy : IProxy, IDisposable
     {
         protected readonly Player iPlayer;
@@ -149,7 +159,15 @@ namespace Devices
         public Task<(bool, string)> TryGetValue(string aKey) => iPlayer.Run(() => (iPlayer.Config.TryGetValue(aKey, out var value), value));
         public Task ResetAll() => iPlayer.Run(() => iPlayer.ResetConfig());
         public Task<IEnumerable<IConfigAppKey>> GetKeys() => Task.FromResult<IEnumerable<IConfigAppKey>>(iPlayer.ConfigKeys);
-        public Task SetValue(string aKey, string aValue) => iPlayer.Run(() => iPlayer.Config[aKey] = aValue);
+        // A new room name takes a restart: the device leaves the network and comes back under that name.
+        public Task SetValue(string aKey, string aValue) => iPlayer.Run(() =>
+        {
+            iPlayer.Config[aKey] = aValue;
+            if (aKey == "Product.Room")
+            {
+                Restart.Of(iPlayer, () => iPlayer.Name = aValue);
+            }
+        });
     }
 
     internal class ProxyDebug : Proxy, IProxyDebug
@@ -167,13 +185,24 @@ namespace Devices
         public IWatchable<string> AccountId => iPlayer.CloudAccountId;
         public IWatchable<string> AssociationStatus => iPlayer.CloudAssociation;
 
-        // The device signs in to the cloud with the user's token and gets its own account id; no token, no association.
-        public Task Associate(string aToken) => iPlayer.Run(() =>
+        // The device signs in to the cloud with the user's token: it joins the user's account's devices and gets its own
+        // account id; no token, no association.
+        public async Task Associate(string aToken)
         {
             if (string.IsNullOrEmpty(aToken)) throw new InvalidOperationException("no token");
-            iPlayer.CloudAccountId.Update("device-" + iPlayer.ProductId);
-            iPlayer.CloudAssociation.Update("Associated");
-        });
+            var device = JsonSerializer.Serialize(new { serialNumber = iPlayer.ProductId, model = iPlayer.ModelName, name = iPlayer.Name, image = iPlayer.ProductImageUri });
+            using (var http = new HttpClient(Cloud.Handler()))
+            using (var request = new HttpRequestMessage(HttpMethod.Post, "https://api.vendor.example/devices") { Content = new StringContent(device, Encoding.UTF8, "application/json") })
+            {
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", aToken);
+                (await http.SendAsync(request)).EnsureSuccessStatusCode();
+            }
+            await iPlayer.Run(() =>
+            {
+                iPlayer.CloudAccountId.Update("device-" + iPlayer.ProductId);
+                iPlayer.CloudAssociation.Update("Associated");
+            });
+        }
 
         // The proof of locality: a digest of the device's product id and the challenge.
         public Task<string> GetChallengeResponse(string aChallenge)

@@ -1,5 +1,6 @@
 // Stand-in of the configurable, updatable devices: each simulated player also offers its system, product,
-// configuration, privacy and software update services; a boot to main or fallback re-reports the device.
+// configuration, privacy and software update services; a boot to main or fallback re-reports the device, and a recovery
+// or a new room name restarts it.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -129,9 +130,24 @@ namespace Devices
         public IWatchable<IJobStatus> JobStatus => iPlayer.Update.JobStatus;
 
         public Task Apply() => iPlayer.Run(() => iPlayer.Update.Start(false));
-        public Task Recover() => iPlayer.Run(() => iPlayer.Update.Start(true));
+        // A recovery reinstalls the main software, and the device restarts into it.
+        public Task Recover() => iPlayer.Run(() => { iPlayer.Update.Start(true); Restart.Of(iPlayer); });
         public Task<uint> Apply2() => iPlayer.Run(() => iPlayer.Update.Start(false));
-        public Task<uint> Recover2() => iPlayer.Run(() => iPlayer.Update.Start(true));
+        public Task<uint> Recover2() => iPlayer.Run(() => { var job = iPlayer.Update.Start(true); Restart.Of(iPlayer); return job; });
+    }
+
+    /// <summary>A device's restart: it leaves the network, and once the app has seen it go, it comes back (main software).</summary>
+    internal static class Restart
+    {
+        public static void Of(Player aPlayer, Action aWhileOff = null) => aPlayer.Network.Schedule(() =>
+        {
+            CpDeviceListUpnp.Leave(aPlayer.Udn);
+            aPlayer.Network.Schedule(() =>
+            {
+                aWhileOff?.Invoke();
+                CpDeviceListUpnp.Return();
+            });
+        });
     }
 
     internal record SoftwareStatus(ESoftwareStatus Status, UpdateInfo UpdateInfo) : ISoftwareStatus;

@@ -1,7 +1,7 @@
 // Stand-in of the vendor's product-registration service (www.vendor.example and www-sys.vendor.example):
 // POST /api/product-registrations/ answers which of the posted products still want registering (not registered,
 // not deferred) and when to check again; POST /api/product-registrations/vendor-app/register registers serial
-// numbers from a form, or defers them (maybeLater / neverAskAgain). Starts from data/product-registrations.json.
+// numbers from a form, keeping the form, or defers them (maybeLater / neverAskAgain). Starts from data/product-registrations.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +18,7 @@ namespace Servers
         private readonly HashSet<string> registered;
         private readonly HashSet<string> neverAskAgain;
         private readonly Dictionary<string, DateTime> maybeLater = new Dictionary<string, DateTime>();
+        private readonly Dictionary<string, JObject> forms = new Dictionary<string, JObject>();
         private readonly int checkInDays;
 
         public ProductRegistrationServer() : base("www.vendor.example", "www-sys.vendor.example")
@@ -33,6 +34,12 @@ namespace Servers
         public bool IsRegistered(string serialNumber)
         {
             lock (lockObj) { return registered.Contains(serialNumber); }
+        }
+
+        /// <summary>The form that registered a serial number (the owner's details and the products sent with it), or null.</summary>
+        public JObject FormOf(string serialNumber)
+        {
+            lock (lockObj) { return forms.GetValueOrDefault(serialNumber); }
         }
 
         protected override Task Handle(HttpListenerRequest request, HttpListenerResponse response)
@@ -103,7 +110,7 @@ namespace Servers
             {
                 foreach (var sn in serials)
                 {
-                    if (!deferring) registered.Add(sn);
+                    if (!deferring) { registered.Add(sn); forms[sn] = body; }
                     else if ((bool?)body["neverAskAgain"] == true) neverAskAgain.Add(sn);
                     else maybeLater[sn] = DateTime.UtcNow.AddDays(checkInDays);
                 }

@@ -51,6 +51,7 @@ namespace Start
             var servers = new StandInServer[] { new AccountServer(), new CloudPlaylistServer(), new TicketServer(), new ProductRegistrationServer(),
                 new TuneInServer(), new TidalServer(), new QobuzServer(), new AirableServer(), new CalmRadioServer(), new NewsfeedServer(), new UpdateFeedServer() };
             AndroidClientHandler.Network = () => new LoopbackRedirectHandler(servers);
+            Devices.Cloud.Handler = () => new LoopbackRedirectHandler(servers);
             ohAutoUpdate.AutoUpdate.Handler = Linn.Ticketing.TicketEndpoint.Handler = new AndroidClientHandler();
 
             Looper.PrepareMainLooper();

@@ -26,6 +26,7 @@ namespace bravarex.Settings.Application
         private Switch physicalVolumeKeysSwitch;
         private ApplicationMenuEntry layoutPreference;
         private ApplicationMenuEntry playModePreference;
+        private ApplicationMenuEntry autoLockPreference;
         private ApplicationMenuEntry appearancePreference;
         private Switch verboseImageLoggingSwitch;
         private ApplicationMenuEntry currentNetworkPreferrence;
@@ -51,6 +52,7 @@ namespace bravarex.Settings.Application
             // child fragment manager rather than as views.
             layoutPreference = (ApplicationMenuEntry)ChildFragmentManager.FindFragmentById(Resource.Id.setting_layoutPreference);
             playModePreference = (ApplicationMenuEntry)ChildFragmentManager.FindFragmentById(Resource.Id.setting_playModePreferenece);
+            autoLockPreference = (ApplicationMenuEntry)ChildFragmentManager.FindFragmentById(Resource.Id.setting_autoLockPreference);
             appearancePreference = (ApplicationMenuEntry)ChildFragmentManager.FindFragmentById(Resource.Id.setting_appearance);
             currentNetworkPreferrence = (ApplicationMenuEntry)ChildFragmentManager.FindFragmentById(Resource.Id.setting_currentNetworkPreferrence);
             preferredNetworkPreferrence = (ApplicationMenuEntry)ChildFragmentManager.FindFragmentById(Resource.Id.setting_preferredNetworkPreferrence);
@@ -72,6 +74,7 @@ namespace bravarex.Settings.Application
             
             view.FindViewById(Resource.Id.setting_layoutPreference).SetOnClickListener(this);
             view.FindViewById(Resource.Id.setting_playModePreferenece).SetOnClickListener(this);
+            view.FindViewById(Resource.Id.setting_autoLockPreference).SetOnClickListener(this);
             view.FindViewById(Resource.Id.setting_appearance).SetOnClickListener(this);
             view.FindViewById(Resource.Id.clearImageCache_setting).SetOnClickListener(this);
             view.FindViewById(Resource.Id.setting_currentNetworkPreferrence).SetOnClickListener(this);
@@ -100,6 +103,10 @@ namespace bravarex.Settings.Application
             propertyChangeHandlers.Add(
                 nameof(this.ViewModel.CurrentDefaultPlayModePreference),
                 this.UpdatePlayModePreference);
+
+            propertyChangeHandlers.Add(
+                nameof(this.ViewModel.CurrentAutoLockPreference),
+                this.UpdateAutoLockPreference);
 
             propertyChangeHandlers.Add(
                 nameof(this.ViewModel.VerboseImageLogging),
@@ -135,6 +142,9 @@ namespace bravarex.Settings.Application
                     break;
                 case Resource.Id.setting_playModePreferenece:
                     this.ViewModel.CommandSetPlayModePreference.ExecuteIfAble();
+                    break;
+                case Resource.Id.setting_autoLockPreference:
+                    this.ViewModel.CommandSetNewAutoLockPreference.ExecuteIfAble();
                     break;
                 case Resource.Id.clearImageCache_setting:
                     this.ViewModel.CommandClearImageCache.ExecuteIfAble();
@@ -219,6 +229,17 @@ namespace bravarex.Settings.Application
                 playModePreference.Option = EmptyTitleValueConverter.Convert(
                     Context, EDefaultPlayPreferenceToStringValueConverter.Convert(
                         this.ViewModel.CurrentDefaultPlayModePreference, TextProvider));
+            }
+        }
+
+        private void UpdateAutoLockPreference()
+        {
+            if (autoLockPreference != null)
+            {
+                autoLockPreference.Title = Context.GetString(Resource.String.general_autoLockPreference);
+                autoLockPreference.Option = EmptyTitleValueConverter.Convert(
+                    Context, EAutoLockPreferenceToStringValueConverter.Convert(
+                        this.ViewModel.CurrentAutoLockPreference, TextProvider));
             }
         }
 

@@ -29,11 +29,11 @@ namespace bravarex.Core.Settings.Newsfeed.ViewModels
                       {
                           try
                           {
-                              // Single throws when the id is missing or duplicated; the catch logs
-                              // the error, and articleState keeps its previous value, which is
-                              // null before the first match, so the properties below would then
-                              // throw.
-                              articleState = state.Settings.Newsfeed.NewsArticles.Single(a => a.Id == campaignId);
+                              // A campaign yields one article per matching advert, so several
+                              // articles can share the id: the first of them is shown. First throws
+                              // when the id is missing; the catch logs the error, and articleState
+                              // keeps its previous value.
+                              articleState = state.Settings.Newsfeed.NewsArticles.First(a => a.Id == campaignId);
                               // Campaign ids are treated as increasing: any id at or below the
                               // last acknowledged one counts as read. For example, if the last
                               // acknowledged id is 7, articles 5 and 7 are read and article 8 is

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using bravarex.Core.Common.ViewModels;
+using bravarex.Core.Configuration.DeviceConfiguration;
+using CyreTro.Os.App;
 using garviZo;
 using garviZo.RequestModels;
 using garviZo.ResponseModels;
@@ -30,6 +32,7 @@ namespace bravarex.Core.Settings.ProductRegistration.ViewModels
         private readonly Dictionary<string, string> values = new Dictionary<string, string>();
         private List<IRegistrationFormItem> formItems;
         private string userRegionCountryCode;
+        private IList<ProductRegistrationInfo> houseProducts = new List<ProductRegistrationInfo>();
         private string submissionMessage = string.Empty;
         private bool submissionDidError;
         private bool canSubmit;
@@ -38,7 +41,10 @@ namespace bravarex.Core.Settings.ProductRegistration.ViewModels
 
         public ObservableCollection<IRegistrationFormItem> VisibleRegistrationFormItems { get; } = new ObservableCollection<IRegistrationFormItem>();
 
-        public IList<ProductRegistrationInfo> ProductInfos => Parameters?.ProductInfos ?? new List<ProductRegistrationInfo>();
+        /// <summary>
+        /// The products the route names (those the registration prompt found), or else the products in the house.
+        /// </summary>
+        public IList<ProductRegistrationInfo> ProductInfos => Parameters?.ProductInfos is { Count: > 0 } infos ? infos : houseProducts;
 
         public string SubmissionMessage { get => submissionMessage; private set => SetProperty(ref submissionMessage, value); }
         public bool SubmissionDidError { get => submissionDidError; private set => SetProperty(ref submissionDidError, value); }
@@ -58,6 +64,17 @@ namespace bravarex.Core.Settings.ProductRegistration.ViewModels
         public override void OnInitialized()
         {
             PageTitle = textProvider.Text("ProductRegistration.Title", "Product Registration");
+            // The devices are read on the app thread, as the registration prompt reads them.
+            Mvx.IoCProvider.Resolve<IWatchableThread>().Schedule(() =>
+            {
+                var products = Mvx.IoCProvider.Resolve<IConfigurableDeviceManager>().GetAllDevices().Select(d => d.ProductInformation.Value)
+                    .Select(i => new ProductRegistrationInfo { SerialNumber = i.ProductId, ProductName = i.Name, RoomName = i.Room }).ToList();
+                InvokeOnMainThread(() =>
+                {
+                    houseProducts = products;
+                    RaisePropertyChanged(nameof(ProductInfos));
+                });
+            });
         }
 
         /// <summary>
@@ -148,7 +165,7 @@ namespace bravarex.Core.Settings.ProductRegistration.ViewModels
             bool succeeded;
             try
             {
-                (succeeded, errors) = await Mvx.IoCProvider.Resolve<ProductRegistrationClient>().SubmitRegistrationForm(model, CancellationToken.None);
+                (succeeded, errors) = await Mvx.IoCProvider.Resolve<IProductRegistrationClient>().SubmitRegistrationForm(model, CancellationToken.None);
             }
             catch (Exception e)
             {

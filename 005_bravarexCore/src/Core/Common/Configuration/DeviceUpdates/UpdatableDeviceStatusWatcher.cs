@@ -33,9 +33,9 @@ internal class UpdatableDeviceStatusWatcher : AsyncDispatchWatcher
     {
         this.device = device;
 
-        // The add is dispatched before any watcher is created, because watchers may dispatch at
-        // once and their setter actions need the entry to exist.
-        DispatchWithoutCancellation(new UpdatableDeviceAdd(device.MacAddress));
+        // The add is queued before any watcher is created, because watchers may dispatch at
+        // once and their setter actions, queued after it, need the entry to exist.
+        Dispatch(new UpdatableDeviceAdd(device.MacAddress));
 
         deviceWatcher = CreateDeviceWatcher();
         availabilityWatcher = CreateAvailabilityWatcher();
