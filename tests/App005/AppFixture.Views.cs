@@ -63,7 +63,7 @@ namespace Tests.App005
         /// <summary>The visible views, in the activity and then in the open dialogs.</summary>
         public List<View> Views() => OnMain(() => sActivity == null ? new List<View>() : Roots().SelectMany(Visible).ToList());
 
-        /// <summary>The n-th visible view that "#id[:n]" or "text[:n]" selects, or null.</summary>
+        /// <summary>The n-th visible view that "#id[:n]" or "text[:n]" (its text, or an empty field's hint) selects, or null.</summary>
         public View Find(string aSelector) => OnMain(() => FindNow(aSelector));
 
         private View FindNow(string aSelector)
@@ -72,7 +72,7 @@ namespace Tests.App005
             var colon = aSelector.LastIndexOf(':');
             if (colon > 0 && int.TryParse(aSelector.Substring(colon + 1), out var index)) (n, aSelector) = (index, aSelector.Substring(0, colon));
             var views = sActivity == null ? new List<View>() : Roots().SelectMany(Visible).ToList();
-            var match = aSelector.StartsWith("#") ? views.Where(v => IdName(v.Id) == aSelector.Substring(1)) : views.Where(v => v is TextView t && t.Text == aSelector);
+            var match = aSelector.StartsWith("#") ? views.Where(v => IdName(v.Id) == aSelector.Substring(1)) : views.Where(v => v is TextView t && (t.Text == aSelector || t.Hint == aSelector));
             return match.Skip(n).FirstOrDefault();
         }
 

@@ -1,5 +1,5 @@
 // Jobs of the started app that rest on how the Android host treats views: a tap on a queue row under the queue's header,
-// rows that are fragments of a layout, a switch tapped, and a sign-in page loaded in a web view.
+// rows that are fragments of a layout, and a switch tapped (a sign-in page in a web view: MoreViewTests).
 using Android.Views;
 using Android.Widget;
 using Xunit;
@@ -50,18 +50,5 @@ namespace Tests.App005
             iApp.Tap("#switch_analytics");
             iApp.Back();
         }
-
-        [Fact]
-        public void TheAccountSignInPageSignsInThroughTheWebView()
-        {
-            iApp.Tab("More");
-            iApp.Tap("#PeldevioAccountButton");
-            iApp.Eventually(() => SignedIn());
-            iApp.Tap("#PeldevioAccountButton");
-            iApp.Tap("#settings_logout_button");
-            iApp.Eventually(() => !SignedIn());
-        }
-
-        private bool SignedIn() => (iApp.Find("#PeldevioAccountText") as TextView)?.Text.EndsWith("listener@mail.example") == true;
     }
 }

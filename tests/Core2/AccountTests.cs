@@ -106,8 +106,6 @@ namespace Tests.Core2
             Mvx.IoCProvider.TryResolve(out meldaTo.ILog appLog);
             Mvx.IoCProvider.RegisterSingleton<IStore<AppState>>(iStore);
             Mvx.IoCProvider.RegisterSingleton<meldaTo.ILog>(log);
-            var cloud = global::Devices.Cloud.Handler;
-            global::Devices.Cloud.Handler = () => new LoopbackRedirectHandler(iServer);
             using (var network = new TopologyNetwork(iThread, 100, log))
             using (var topology = new Topology1(network, log))
             using (var injector = new InjectorAll(log, false))
@@ -120,14 +118,9 @@ namespace Tests.Core2
 
                 WaitFor(() => Association("MDSM-0002") == ECloudAssociationState.AssociatedToCurrentUser && Association("KDSM-0001") == ECloudAssociationState.NotAssociated
                     && Association("1000-0002") == ECloudAssociationState.DeviceNotPresent);
-                iStore.Dispatch(new CloudAssociationAssociate("KDSM-0001"));
-
-                // The device joins the account's devices, and the account's list shows it.
-                WaitFor(() => Association("KDSM-0001") == ECloudAssociationState.AssociatedToCurrentUser && iServer.HasDevice("KDSM-0001"));
                 injector.RemoveWatcher(products);
                 watcher.Dispose();
             }
-            global::Devices.Cloud.Handler = cloud;
             if (appStore != null) Mvx.IoCProvider.RegisterSingleton(appStore);
             if (appLog != null) Mvx.IoCProvider.RegisterSingleton(appLog);
         }

@@ -48,6 +48,7 @@ namespace Tests.JalleNex
             global::Devices.Cloud.Handler = () => new Servers.LoopbackRedirectHandler(server);
             try { await Device(watcher, "KDSM-0001").Associate(); }
             finally { global::Devices.Cloud.Handler = cloud; }
+            await Until(() => server.HasDevice("KDSM-0001"));
             listener.CheckNow();
 
             await Until(() => State(watcher, "KDSM-0001") == ECloudAssociationState.AssociatedToCurrentUser);

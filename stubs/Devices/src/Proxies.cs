@@ -185,23 +185,28 @@ namespace Devices
         public IWatchable<string> AccountId => iPlayer.CloudAccountId;
         public IWatchable<string> AssociationStatus => iPlayer.CloudAssociation;
 
-        // The device signs in to the cloud with the user's token: it joins the user's account's devices and gets its own
-        // account id; no token, no association.
-        public async Task Associate(string aToken)
+        // The device takes the user's token and goes on to sign in to the cloud with it: it joins the user's account's
+        // devices and then reports its own account id and association; no token, no association.
+        public Task Associate(string aToken)
         {
-            if (string.IsNullOrEmpty(aToken)) throw new InvalidOperationException("no token");
+            if (string.IsNullOrEmpty(aToken)) return Task.FromException(new InvalidOperationException("no token"));
             var device = JsonSerializer.Serialize(new { serialNumber = iPlayer.ProductId, model = iPlayer.ModelName, name = iPlayer.Name, image = iPlayer.ProductImageUri });
-            using (var http = new HttpClient(Cloud.Handler()))
-            using (var request = new HttpRequestMessage(HttpMethod.Post, "https://api.vendor.example/devices") { Content = new StringContent(device, Encoding.UTF8, "application/json") })
+            var http = new HttpClient(Cloud.Handler());
+            var request = new HttpRequestMessage(HttpMethod.Post, "https://api.vendor.example/devices") { Content = new StringContent(device, Encoding.UTF8, "application/json") };
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", aToken);
+            http.SendAsync(request).ContinueWith(t =>
             {
-                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", aToken);
-                (await http.SendAsync(request)).EnsureSuccessStatusCode();
-            }
-            await iPlayer.Run(() =>
-            {
-                iPlayer.CloudAccountId.Update("device-" + iPlayer.ProductId);
-                iPlayer.CloudAssociation.Update("Associated");
+                http.Dispose();
+                if (t.IsCompletedSuccessfully && t.Result.IsSuccessStatusCode)
+                {
+                    iPlayer.Run(() =>
+                    {
+                        iPlayer.CloudAccountId.Update("device-" + iPlayer.ProductId);
+                        iPlayer.CloudAssociation.Update("Associated");
+                    });
+                }
             });
+            return Task.CompletedTask;
         }
 
         // The proof of locality: a digest of the device's product id and the challenge.

@@ -130,10 +130,9 @@ namespace Devices
         public IWatchable<IJobStatus> JobStatus => iPlayer.Update.JobStatus;
 
         public Task Apply() => iPlayer.Run(() => iPlayer.Update.Start(false));
-        // A recovery reinstalls the main software, and the device restarts into it.
-        public Task Recover() => iPlayer.Run(() => { iPlayer.Update.Start(true); Restart.Of(iPlayer); });
+        public Task Recover() => iPlayer.Run(() => iPlayer.Update.Start(true));
         public Task<uint> Apply2() => iPlayer.Run(() => iPlayer.Update.Start(false));
-        public Task<uint> Recover2() => iPlayer.Run(() => { var job = iPlayer.Update.Start(true); Restart.Of(iPlayer); return job; });
+        public Task<uint> Recover2() => iPlayer.Run(() => iPlayer.Update.Start(true));
     }
 
     /// <summary>A device's restart: it leaves the network, and once the app has seen it go, it comes back (main software).</summary>
@@ -195,15 +194,21 @@ namespace Devices
             Job(new JobStatusDetails { Id = id, Status = EJobStatus.eJobStatusOpen, Outcome = EJobOutcome.eJobOutcomeNone, Message = "Updating" });
             iPlayer.Network.Schedule(() =>
             {
-                if (!iFails && !aRecover)
+                // The data's outcome is the update's; a recovery reinstalls the main software, and the device restarts into it.
+                var fails = iFails && !aRecover;
+                if (aRecover)
+                {
+                    Restart.Of(iPlayer);
+                }
+                else if (!fails)
                 {
                     iPlayer.SoftwareVersion = iUpdate.Version;
                     iUpdate = null;
                     SoftwareStatus.Update(Status());
                 }
-                ExecutorStatus.Update(new ExecutorStatus(iFails ? EExecutorStatus.Error : EExecutorStatus.Success));
-                Job(new JobStatusDetails { Id = id, Status = EJobStatus.eJobStatusClosed, Outcome = iFails ? EJobOutcome.eJobOutcomeFailure : EJobOutcome.eJobOutcomeSuccess,
-                    CloseMessage = iFails ? "Update failed" : "Update complete" });
+                ExecutorStatus.Update(new ExecutorStatus(fails ? EExecutorStatus.Error : EExecutorStatus.Success));
+                Job(new JobStatusDetails { Id = id, Status = EJobStatus.eJobStatusClosed, Outcome = fails ? EJobOutcome.eJobOutcomeFailure : EJobOutcome.eJobOutcomeSuccess,
+                    CloseMessage = fails ? "Update failed" : "Update complete" });
             });
             return id;
         }

@@ -1,14 +1,20 @@
 // Stand-in of Android.Webkit: a web view that loads the page it is given over the app's HTTP handler (AndroidClientHandler)
-// and shows nothing of it; each navigation after the first, redirects included, goes to its client's ShouldOverrideUrlLoading,
-// and the client's page callbacks run on the main-thread queue.
+// and shows of it only its form (a text for each paragraph, a field for each input and a button that posts them to the page);
+// each navigation after the first, redirects included, goes to its client's ShouldOverrideUrlLoading, and the client's page
+// callbacks run on the main-thread queue.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using Android.Util;
 using Android.Views;
+using Android.Widget;
 
 namespace Android.Webkit
 {
@@ -54,7 +60,9 @@ namespace Android.Webkit
         public void SetWebViewClient(WebViewClient client) => iClient = client;
 
         // A later load stops this one; a redirect the client takes, or a page that fails to load, finishes the load where it stands.
-        public void LoadUrl(string url)
+        public void LoadUrl(string url) => Load(url, null);
+
+        private void Load(string url, HttpContent aForm)
         {
             var client = iClient ?? new WebViewClient();
             var load = ++iLoads;
@@ -63,13 +71,19 @@ namespace Android.Webkit
             Task.Run(async () =>
             {
                 var uri = new Uri(url);
+                string page = null;
                 try
                 {
                     while (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
                     {
-                        using var response = await sHttp.GetAsync(uri);
+                        using var response = await (aForm == null ? sHttp.GetAsync(uri) : sHttp.PostAsync(uri, aForm));
+                        aForm = null;
                         var status = (int)response.StatusCode;
-                        if (status < 300 || status >= 400 || response.Headers.Location == null) break;
+                        if (status < 300 || status >= 400 || response.Headers.Location == null)
+                        {
+                            page = await response.Content.ReadAsStringAsync();
+                            break;
+                        }
                         var next = new Uri(uri, response.Headers.Location);
                         var taken = new TaskCompletionSource<bool>();
                         MainThread.Post(() => taken.SetResult(load != iLoads || client.ShouldOverrideUrlLoading(this, new Request(next.ToString()))));
@@ -82,9 +96,37 @@ namespace Android.Webkit
                 {
                     if (load != iLoads) return;
                     Url = uri.ToString();
+                    Show(page);
                     client.OnPageFinished(this, Url);
                 });
             });
+        }
+
+        private void Show(string aPage)
+        {
+            RemoveAllViews();
+            var form = Regex.Match(aPage ?? string.Empty, "<form[^>]*>(.*?)</form>", RegexOptions.Singleline);
+            var fields = new List<(string Name, TextView Field)>();
+            foreach (Match element in Regex.Matches(form.Groups[1].Value, "<p>(.*?)</p>|<input([^>]*?)/?>|<button[^>]*>(.*?)</button>"))
+            {
+                if (element.Groups[1].Success)
+                {
+                    AddView(new TextView(Context) { Text = WebUtility.HtmlDecode(element.Groups[1].Value) });
+                }
+                else if (element.Groups[2].Success)
+                {
+                    string Attribute(string aName) => WebUtility.HtmlDecode(Regex.Match(element.Groups[2].Value, aName + "=\"([^\"]*)\"").Groups[1].Value);
+                    var field = new EditText(Context) { Text = Attribute("value"), Hint = Attribute("name") };
+                    fields.Add((Attribute("name"), field));
+                    AddView(field);
+                }
+                else
+                {
+                    var button = new Button(Context) { Text = WebUtility.HtmlDecode(element.Groups[3].Value) };
+                    button.Click += (o, e) => Load(Url, new FormUrlEncodedContent(fields.Select(f => KeyValuePair.Create(f.Name, f.Field.Text))));
+                    AddView(button);
+                }
+            }
         }
 
         public void ClearCache(bool includeDiskFiles) { }

@@ -252,12 +252,27 @@ namespace Android.Widget
             void OnNothingSelected(AdapterView parent);
         }
 
+        private ArrayAdapter iAdapter;
+        private int iSelections;
+
         public IOnItemSelectedListener OnItemSelectedListener { get; set; }
-        public ArrayAdapter Adapter { get; set; }
         public string Prompt { get; set; }
+
+        // Given items, the view selects the first and tells its listener once laid out, unless another selection came first.
+        public ArrayAdapter Adapter
+        {
+            get => iAdapter;
+            set
+            {
+                iAdapter = value;
+                var selections = iSelections;
+                if (value?.Count > 0) Android.OS.MainThread.Post(() => { if (iAdapter == value && iSelections == selections) OnItemSelectedListener?.OnItemSelected(this, null, 0, 0); });
+            }
+        }
 
         public void SetSelection(int position, bool animate)
         {
+            iSelections++;
             OnItemSelectedListener?.OnItemSelected(this, null, position, position);
         }
     }

@@ -1,0 +1,221 @@
+// The More tab of the started app, through its views: the account (signed in, kept, signed out, deleted), the news,
+// product registration, the auto lock preference, app and system updates, and the recovery of a device in fallback.
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Android.Views;
+using Android.Widget;
+using bravarex.Core;
+using bravarex.Core.Settings;
+using bravarex.Core.Settings.Application;
+using CyreTro.Os.App;
+using CyreTro.Xen;
+using CyreTro.Os.JalleNex.DeviceAssociation;
+using lorbeTor.Topology.Updates;
+using MvvmCross.ViewModels;
+using Redux;
+using Servers;
+using Xunit;
+
+namespace Tests.App005
+{
+    [Collection("App")]
+    public class MoreViewTests
+    {
+        private readonly AppFixture iApp;
+
+        public MoreViewTests(AppFixture aApp) { iApp = aApp; }
+
+        private AppState State => iApp.IoC.Resolve<IStore<AppState>>().GetState();
+
+        // A stand-in server the started app's requests go to.
+        private static T Server<T>() where T : StandInServer
+            => ((StandInServer[])typeof(LoopbackRedirectHandler).GetField("servers", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(Xamarin.Android.Net.AndroidClientHandler.Network())).OfType<T>().Single();
+
+        // A simulated device as the app's updates and recovery find it, read on the network thread.
+        private T Volkano<T>(string aUdn, Func<IVolkanoDevice, T> aRead)
+        {
+            var topology = (ITopologyVolkano)typeof(bravarex.Core.App).GetField("topologyVolkano", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(iApp.IoC.Resolve<IMvxApplication>());
+            var result = default(T);
+            iApp.IoC.Resolve<IWatchableThread>().Execute(() => result = aRead(topology.Devices.Values.SingleOrDefault(d => d.Udn == aUdn)));
+            return result;
+        }
+
+        // What a second start of the app on this install reads: its settings file read afresh, with the key pair read back
+        // from the secure settings as Setup builds them.
+        private T StartedAgain<T>(Func<BravarexSettings, T> aRead)
+        {
+            var running = (evtaFen.Settings)iApp.IoC.Resolve<evtaFen.ISettings>();
+            running.Flush();
+            var keyPair = new TaskCompletionSource<IKeyPair>();
+            using var settings = new BravarexSettings((IFileSystem)typeof(evtaFen.Settings).GetField("iFileSystem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(running),
+                iApp.IoC.Resolve<meldaTo.ILog>(), keyPair.Task);
+            var host = typeof(bravarex.Setup).Assembly;
+            var encryption = Activator.CreateInstance(host.GetType("bravarex.SettingsUtil.AndroidEncryptionProvider"), Android.App.Application.Context, settings);
+            var secure = Activator.CreateInstance(host.GetType("bravarex.SettingsUtil.AndroidSecureSettings"), settings, encryption);
+            var generator = Activator.CreateInstance(host.GetType("bravarex.SettingsUtil.AndroidKeyPairGenerator"), secure);
+            keyPair.SetResult(((Task<IKeyPair>)generator.GetType().GetMethod("GetKeyPair").Invoke(generator, null)).Result);
+            return aRead(settings);
+        }
+
+        private bool SignedIn(string aEmail) => (iApp.Find("#PeldevioAccountText") as TextView)?.Text.EndsWith(aEmail) == true;
+
+        // The sign-in page's form, filled in and sent.
+        private void SignInPage(string aEmail, string aPassword)
+        {
+            iApp.Tab("More");
+            iApp.Tap("#PeldevioAccountButton");
+            iApp.Type("email", aEmail);
+            iApp.Type("password", aPassword);
+            iApp.Tap("Sign In");
+        }
+
+        // The view in the same row as the shown text.
+        private View InRow(string aText, int aId)
+        {
+            var text = iApp.Shown(aText);
+            return iApp.OnMain(() => ((View)text.Parent).FindViewById(aId));
+        }
+
+        [Fact]
+        public void AUserSignsInAddsTheLoungeIsStillSignedInWhenTheAppStartsAgainAndSignsOut()
+        {
+            SignInPage("listener@mail.example", "not-my-password");
+            iApp.Shown("The email or password is wrong.");
+            Assert.False(SignedIn("listener@mail.example"));
+            iApp.Type("password", "listen-2-music");
+            iApp.Tap("Sign In");
+            iApp.Eventually(() => SignedIn("listener@mail.example"));
+
+            iApp.Tap("#PeldevioAccountButton");
+            iApp.Tap("Add/Remove Systems");
+            iApp.Shown("KDSM-0001");
+            var add = InRow("KDSM-0001", bravarex.Resource.Id.settings_product_item);
+            iApp.OnMain(() => add.PerformClick());
+            iApp.Eventually(() => Server<AccountServer>().HasDevice("KDSM-0001"));
+            iApp.WaitFor(() => State.Account.CloudAssociations.TryGetValue("KDSM-0001", out var lounge) && lounge.DeviceState == ECloudAssociationState.AssociatedToCurrentUser);
+            iApp.Back();
+
+            var account = iApp.OnMain(() => State.Account.LinnAccount);
+            var kept = StartedAgain(s => s.Account.LinnAccount);
+            Assert.Equal((account.AccessToken, account.RefreshToken), (kept.AccessToken, kept.RefreshToken));
+            Assert.False(string.IsNullOrEmpty(kept.AccessToken));
+
+            iApp.Tap("#settings_logout_button");
+            iApp.Eventually(() => !SignedIn("listener@mail.example"));
+            Assert.True(string.IsNullOrEmpty(StartedAgain(s => s.Account.LinnAccount.AccessToken)));
+        }
+
+        [Fact]
+        public void ASignedInUserDeletesTheAccount()
+        {
+            SignInPage("leaver@mail.example", "goodbye-2-all");
+            iApp.Eventually(() => SignedIn("leaver@mail.example"));
+            iApp.Tap("#PeldevioAccountButton");
+            iApp.Tap("#settings_delete_button");
+            iApp.Type("#confirmationEditText", "delete");
+            var delete = iApp.Shown("#deleteAccountButton");
+            iApp.WaitFor(() => delete.Enabled);
+            iApp.Tap("#deleteAccountButton");
+            iApp.Eventually(() => !SignedIn("leaver@mail.example") && iApp.Find("#PeldevioAccountText") != null);
+            SignInPage("leaver@mail.example", "goodbye-2-all");
+            iApp.Shown("The email or password is wrong.");
+            iApp.Back();
+        }
+
+        [Fact]
+        public void EachNewsArticleOpens()
+        {
+            iApp.Tab("More");
+            iApp.Tap("News");
+            iApp.Shown("#label_news_item_message");
+            var articles = iApp.Views().Count(v => v.Id == bravarex.Resource.Id.label_news_item_message);
+            Assert.Equal(2, articles);
+            for (var i = 0; i < articles; i++)
+            {
+                iApp.Tap("#label_news_item_message:" + i);
+                var page = (Android.Webkit.WebView)iApp.Shown("#web_news_article");
+                iApp.WaitFor(() => page.Url?.StartsWith("https://www.vendor.example/news/") == true);
+                iApp.Back();
+            }
+            iApp.Back();
+        }
+
+        [Fact]
+        public void AProductRegistrationIsSentWithTheUsersDetailsAndTheListedProducts()
+        {
+            iApp.Tab("More");
+            iApp.Tap("Register Your Products");
+            iApp.Shown("KDSM-0001");
+            iApp.Shown("MDSM-0002");
+            iApp.Type("* Name", "Ann Listener");
+            iApp.Type("* Email", "ann@mail.example");
+            iApp.Type("* Postcode", "G1 1AA");
+            var submit = iApp.Shown("#text_button_product_registration_submit");
+            iApp.WaitFor(() => submit.Enabled);
+            iApp.Tap("#text_button_product_registration_submit");
+            iApp.Shown("Thank you, your products are registered.");
+            var form = Server<ProductRegistrationServer>().FormOf("KDSM-0001");
+            Assert.Equal(("Ann Listener", "ann@mail.example", "G1 1AA"), ((string)form["name"], (string)form["emailAddress"], (string)form["postCode"]));
+            Assert.Equal(new[] { "KDSM-0001", "MDSM-0002" }, form["serialNumbers"].Select(s => (string)s).OrderBy(s => s));
+            iApp.Back();
+        }
+
+        [Fact]
+        public void AutoLockIsSetAndKept()
+        {
+            iApp.Tab("More");
+            iApp.Tap("Application Settings");
+            iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.general_autoLockPreference));
+            iApp.Tap("Never");
+            var option = (TextView)InRow(iApp.Activity.GetString(bravarex.Resource.String.general_autoLockPreference), bravarex.Resource.Id.label_settings_item_option);
+            iApp.WaitFor(() => option.Text == "Never");
+            iApp.Eventually(() => StartedAgain(s => s.Application.AutoLockPreference) == EAutoLockPreference.Never);
+            iApp.Back();
+        }
+
+        [Fact]
+        public void AppUpdatesSayTheAppIsUpToDate()
+        {
+            iApp.Tab("More");
+            iApp.Tap("App Updates");
+            iApp.Shown(iApp.Activity.GetString(bravarex.Resource.String.app_update_up_to_date));
+            iApp.Back();
+        }
+
+        [Fact]
+        public void TheLoungeAloneIsUpdated()
+        {
+            var kitchen = Volkano("sim-kitchen", d => d.ProxyVolkano.SoftwareVersion);
+            iApp.Tab("More");
+            iApp.Tap("System Updates");
+            iApp.Tap("Lounge");
+            if (iApp.Find("#policy_update_button") != null)
+            {
+                iApp.Tap("#policy_update_button");
+            }
+            iApp.Eventually(() => Volkano("sim-lounge", d => d?.ProxyVolkano.SoftwareVersion) == "4.101.502");
+            Assert.Equal(kitchen, Volkano("sim-kitchen", d => d.ProxyVolkano.SoftwareVersion));
+            Assert.Equal(ESoftwareStatus.Updates_Available, Volkano("sim-kitchen", d => d.ProxyUpdate.SoftwareStatus.Value.Status));
+            iApp.Back();
+        }
+
+        [Fact]
+        public void ADeviceInFallbackIsNamedAndRecovered()
+        {
+            var kitchen = Volkano("sim-kitchen", d => d);
+            Assert.True(kitchen.ProxyVolkano.BootToFallback().Wait(TimeSpan.FromSeconds(5)));
+            iApp.Tab("More");
+            iApp.Tap("Device Recovery");
+            // In fallback a device has no room: its MAC address stands in for it.
+            Assert.Equal(new[] { "00:26:0f:00:00:02", "Studio DSM", "MDSM-0002" }, new[] { "#label_room", "#label_modelid", "#label_productid" }.Select(l => ((TextView)iApp.Shown(l)).Text));
+            iApp.Tap("#button_recover");
+            iApp.Eventually(() => Volkano("sim-kitchen", d => d is { IsMain: true } && d != kitchen));
+            iApp.WaitFor(() => iApp.House.RoomList.Count == 2);
+            iApp.Gone("#label_productid");
+            iApp.Back();
+        }
+    }
+}

@@ -1,0 +1,91 @@
+// A room's configuration pages in the started app, through the room's actions: its sources' names and visibility, and
+// its name, down to the simulated device's settings.
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Views;
+using Android.Widget;
+using bravarex.Core.Common;
+using CyreTro.Os.App;
+using Xunit;
+
+namespace Tests.App005
+{
+    [Collection("App")]
+    public class RoomConfigurationViewTests
+    {
+        private readonly AppFixture iApp;
+
+        public RoomConfigurationViewTests(AppFixture aApp) { iApp = aApp; }
+
+        // A setting of the room's simulated device, through its configuration service.
+        private IProxyConfigApp Config(string aRoom)
+        {
+            var proxy = new TaskCompletionSource<IProxyConfigApp>();
+            iApp.Device(aRoom, r => (IDevice)r).Create<IProxyConfigApp>(proxy.SetResult, CancellationToken.None);
+            Assert.True(proxy.Task.Wait(TimeSpan.FromSeconds(5)), "timed out");
+            return proxy.Task.Result;
+        }
+
+        // Whether the app's rooms hold the room, read on the network thread.
+        private bool Present(string aRoom)
+        {
+            var found = false;
+            iApp.IoC.Resolve<IWatchableThread>().Execute(() => found = iApp.IoC.Resolve<IStandardRoomCache>().RoomsAllList.Values.Any(r => r.Name == aRoom));
+            return found;
+        }
+
+        private static string Setting(IProxyConfigApp aConfig, string aKey) => aConfig.TryGetValue(aKey).Result.Item2;
+
+        // Opens a room's action from its row in the Rooms tab.
+        private void RoomAction(string aRoom, string aAction)
+        {
+            iApp.Tab("Rooms");
+            iApp.WaitFor(() => iApp.House.RoomList.Count == 2);
+            var name = iApp.Views().First(v => v.Id == bravarex.Resource.Id.CellRoom_RoomName && ((TextView)v).Text == aRoom);
+            iApp.OnMain(() => ((View)name.Parent).FindViewById(bravarex.Resource.Id.CellRoom_ShowActionsButton).PerformClick());
+            iApp.Tap(aAction);
+        }
+
+        // Closes the room's actions once the page saved has closed.
+        private void CloseRoomActions()
+        {
+            iApp.Gone("#configuration_save_button");
+            iApp.Shown("Configure Sources");
+            iApp.Tap("#dialogCloseButton");
+            iApp.Gone("Configure Sources");
+        }
+
+        [Fact]
+        public void TheLoungesHdmi1IsRenamedAndHidden()
+        {
+            iApp.Eventually(() => Present("Lounge"));
+            var config = Config("Lounge");
+            RoomAction("Lounge", "Configure Sources");
+            iApp.Shown("HDMI 1");
+            iApp.Type("#configuration_source_name", "Television");
+            iApp.Tap("#configuration_source_visible");
+            iApp.Tap("#configuration_save_button");
+            iApp.Eventually(() => Setting(config, "Source.HDMI 1.Name") == "Television" && Setting(config, "Source.HDMI 1.Visible") == "0");
+            CloseRoomActions();
+            Assert.True(Task.WhenAll(config.SetValue("Source.HDMI 1.Name", "HDMI 1"), config.SetValue("Source.HDMI 1.Visible", "1")).Wait(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void TheLoungeIsRenamedOnItsDeviceAndComesBackUnderItsNewName()
+        {
+            var config = Config("Lounge");
+            RoomAction("Lounge", "Rename Room");
+            iApp.Type("#configuration_room_name", "Den");
+            iApp.Tap("#configuration_save_button");
+            iApp.Shown("Den", 30);
+            Assert.Equal("Den", Setting(config, "Product.Room"));
+            CloseRoomActions();
+            Assert.True(config.SetValue("Product.Room", "Lounge").Wait(TimeSpan.FromSeconds(5)));
+            iApp.Eventually(() => Present("Lounge"));
+            iApp.WaitFor(() => iApp.House.RoomList.Count == 2);
+            iApp.Select("Lounge");
+        }
+    }
+}
