@@ -101,7 +101,7 @@ namespace Tests.BravarexCore
             Assert.True(iPins.CanPinToDevice(iRoom, station));
 
             iPins.SetPin(iRoom, 1, station, false);
-            WaitFor(() => iState.ThePins.Count == 2);
+            WaitFor(() => iState.ThePins.ElementAtOrDefault(1) != null);
             Assert.Equal("Classic Radio", Title(1));
 
             iPins.InvokePinIndex(iRoom, 1);
@@ -117,7 +117,7 @@ namespace Tests.BravarexCore
         public void SwappedPinsChangeSlots()
         {
             iPins.SetPin(iRoom, 1, Station("Classic Radio", "http://127.0.0.1/radio/classic"), false);
-            WaitFor(() => iState.ThePins.Count == 2);
+            WaitFor(() => iState.ThePins.ElementAtOrDefault(1) != null);
             var payload = new PinSwapPayload(Pin(0), Pin(1));
             Assert.True(iPins.CanSwap(iRoom, payload));
 

@@ -185,7 +185,7 @@ namespace Tests.Devices
 
                 WaitFor(() => pins.DevicePinCountSparse.Value == 2);
                 var read = new TaskCompletionSource<IMediaPreset>();
-                iThread.Execute(() => pins.SnapshotSparse.Value.Read(2, 1, CancellationToken.None, f => read.SetResult(f.Data.Single())));
+                iThread.Execute(() => pins.Snapshot.Value.Read(2, 1, CancellationToken.None, f => read.SetResult(f.Data.Single())));
                 await Result(read.Task).Play();
 
                 WaitFor(() => room.Source.Value.IsRadioSource() && info.Metadata.Value.Uri == "http://127.0.0.1/radio/classic");

@@ -74,6 +74,17 @@ namespace bravarex.Extensions
         }
 
         /**
+         * Such a RecyclerView listing the adapter's rows one under another.
+         */
+        public static RecyclerView CreateVerticalList(this Context context, RecyclerView.Adapter adapter)
+        {
+            var recycler = context.CreateRecyclerViewSupportingStateRestoration();
+            recycler.SetLayoutManager(new LinearLayoutManager(context, LinearLayoutManager.Vertical, false));
+            recycler.SetAdapter(adapter);
+            return recycler;
+        }
+
+        /**
          * Takes the app to Google Play to show a specific package.
          */
         public static void LaunchAppStorePageFor(this Context context, string packageName)

@@ -85,6 +85,7 @@ namespace bravarex.NowPlaying
             this.volumeButton.SetOnClickListener(this);
             this.exploreTextButton.SetOnClickListener(this);
             this.hintImage.SetOnClickListener(this);
+            this.artwork.SetOnClickListener(this);
 
             View discoverButton = view.FindViewById(Resource.Id.button_discover);
             discoverButton.SetOnClickListener(this);
@@ -405,6 +406,9 @@ namespace bravarex.NowPlaying
 					break;
 				case Resource.Id.btn_actions_menu:
 					this.ViewModel.CommandShowActions.ExecuteIfAble();
+					break;
+				case Resource.Id.artwork:
+					this.ViewModel.CommandShowArtworkView.ExecuteIfAble();
 					break;
                 // Tapping the hint opens Spotify if it is installed and otherwise offers to
                 // install it.

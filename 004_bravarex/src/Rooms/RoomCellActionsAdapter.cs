@@ -1,13 +1,16 @@
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
+using bravarex.Core.Device.ViewModels.Sources;
 using bravarex.Core.House.ViewModels;
 using bravarex.ViewUtil;
 
 namespace bravarex.Rooms
 {
-    // One row per room action, showing its text; a click runs OnItemClickCommand with the action.
-    internal class RoomCellActionsAdapter : PeldevioRecyclerViewAdapter<IRoomAction>
+    // One row per item, showing its text; a click runs OnItemClickCommand with the item.
+    internal abstract class TextRowAdapter<TItem> : PeldevioRecyclerViewAdapter<TItem>
     {
+        protected abstract string TextOf(TItem item);
+
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var view = LayoutInflater.Inflate(Resource.Layout.cell_settings_menuitem, parent, false);
@@ -17,7 +20,20 @@ namespace bravarex.Rooms
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
-            holder.ItemView.FindViewById<TextView>(Resource.Id.TextViewTitle).Text = GetItemAt(position)?.Text;
+            var item = GetItemAt(position);
+            holder.ItemView.FindViewById<TextView>(Resource.Id.TextViewTitle).Text = item == null ? null : TextOf(item);
         }
+    }
+
+    // One row per room action.
+    internal class RoomCellActionsAdapter : TextRowAdapter<IRoomAction>
+    {
+        protected override string TextOf(IRoomAction item) => item.Text;
+    }
+
+    // One row per source of the selected room.
+    internal class SourcesListAdapter : TextRowAdapter<ISourceViewModel>
+    {
+        protected override string TextOf(ISourceViewModel item) => item.Name;
     }
 }

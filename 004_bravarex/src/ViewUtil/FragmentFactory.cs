@@ -1,6 +1,7 @@
 // Maps view models to the fragments (pages) that show them, and names the fragment tags.
 using AndroidX.Fragment.App;
 using bravarex.Core.Account.ViewModels;
+using bravarex.Core.Artwork;
 using bravarex.Core.Browse.CloudPlaylist.ViewModels;
 using bravarex.Core.Browse.RadioPresets.ViewModels;
 using bravarex.Core.Browse.ViewModels;
@@ -9,9 +10,12 @@ using bravarex.Core.Common.ViewModels;
 using bravarex.Core.Common.ViewModels.AddToPlaylist;
 using bravarex.Core.Common.ViewModels.ContentSorting;
 using bravarex.Core.Common.ViewModels.ModifyPlaylistMetadata;
+using bravarex.Core.Common.ViewModels.PinsSelection;
+using bravarex.Core.Common.Volume;
 using bravarex.Core.Configuration.DeviceUpdates.ViewModels;
 using bravarex.Core.Device.ViewModels.Pins;
 using bravarex.Core.House.ViewModels;
+using bravarex.Core.House.ViewModels.RoomInfo;
 using bravarex.Core.NowPlaying.ViewModels;
 using bravarex.Core.Onboarding.ViewModel;
 using bravarex.Core.Queue.ViewModels;
@@ -108,6 +112,11 @@ namespace bravarex.ViewUtil
                 INewsfeedViewModel => new Settings.Newsfeed.NewsListView(),
                 IPrivacyViewModel => new Settings.Privacy.PrivacyView(),
                 IProductRegistrationViewModel => new Settings.ProductRegistration.ProductRegistrationView(),
+                IVolumeViewModel => new Common.VolumeView(),
+                IRoomSystemInfoViewModel => new Rooms.RoomSystemInfoView(),
+                IAllPinsViewModel => new Device.AllPinsView(),
+                IPinsSelectionViewModel => new Device.PinsSelectionView(),
+                IFullscreenArtworkViewmodel => new Common.FullscreenArtworkView(),
                 _ => null,
             };
         }

@@ -47,20 +47,27 @@ namespace Redux
 
         public IDisposable Subscribe(IObserver<TState> observer) => stateSubject.Subscribe(observer);
 
+        // Dispatches come from several threads; the listeners get one state at a time, in the order of the states,
+        // so none sees an older state after a newer one (a view model left with a stale state, a navigation dropped).
+        private readonly object notifyRoot = new object();
+
         private IAction InnerDispatch(IAction action)
         {
-            TState state;
-            lock (syncRoot)
+            lock (notifyRoot)
             {
-                state = lastState = reducer(lastState, action);
+                TState state;
+                lock (syncRoot)
+                {
+                    state = lastState = reducer(lastState, action);
+                }
+                ActionDispatched?.Invoke(action);
+                actionSubject.OnNext(action);
+                var args = new StateChangedEventArgs<TState>(action, state);
+                StateChanged?.Invoke(args);
+                stateChangedSubject.OnNext(args);
+                stateSubject.OnNext(state);
+                return action;
             }
-            ActionDispatched?.Invoke(action);
-            actionSubject.OnNext(action);
-            var args = new StateChangedEventArgs<TState>(action, state);
-            StateChanged?.Invoke(args);
-            stateChangedSubject.OnNext(args);
-            stateSubject.OnNext(state);
-            return action;
         }
     }
 }

@@ -100,10 +100,21 @@ namespace Devices
             Refresh();
         }
 
+        // A station carries the pin tags a pin of it is set with, so it can be pinned.
         private Entry Station(JsonElement aStation)
         {
             var uri = aStation.GetProperty("uri").GetString();
-            return new Entry(++iNextId, uri, Meta.Of(aStation.GetProperty("title").GetString(), uri, aStation.GetProperty("artwork").GetString()));
+            return new Entry(++iNextId, uri, PinMetadata("tunein", "station", uri, aStation.GetProperty("title").GetString(), aStation.GetProperty("artwork").GetString()));
+        }
+
+        private static MediaMetadata PinMetadata(string aMode, string aType, string aUri, string aTitle, string aArtworkUri)
+        {
+            var metadata = (MediaMetadata)Meta.Of(aTitle, aUri, aArtworkUri);
+            metadata.Add(Meta.Tags.Pins.Mode, aMode);
+            metadata.Add(Meta.Tags.Pins.Type, aType);
+            metadata.Add(Meta.Tags.Pins.Uri, aUri);
+            metadata.Add(Meta.Tags.Pins.Title, aTitle);
+            return metadata;
         }
 
         // IStandardRoom and the device's identity
@@ -390,11 +401,7 @@ namespace Devices
         // Pins: a sparse list of DeviceMaxCount slots.
         public void SetPin(uint aIndex, string aMode, string aType, string aUri, string aTitle, string aArtworkUri, bool aShuffle)
         {
-            var metadata = (MediaMetadata)Meta.Of(aTitle, aUri, aArtworkUri);
-            metadata.Add(Meta.Tags.Pins.Mode, aMode);
-            metadata.Add(Meta.Tags.Pins.Type, aType);
-            metadata.Add(Meta.Tags.Pins.Uri, aUri);
-            metadata.Add(Meta.Tags.Pins.Title, aTitle);
+            var metadata = PinMetadata(aMode, aType, aUri, aTitle, aArtworkUri);
             metadata.Add(Meta.Tags.Pins.Shuffle, aShuffle.ToString());
             iPins[aIndex] = new Entry(++iNextId, aUri, metadata);
         }
@@ -421,7 +428,7 @@ namespace Devices
 
         public void PlayPin(Entry aPin)
         {
-            if (aPin.Metadata[Meta.Tags.Pins.Type].Value.ToLowerInvariant() == "station")
+            if (aPin.Metadata[Meta.Tags.Pins.Type]?.Value?.ToLowerInvariant() == "station")
             {
                 PlayStation(new Entry(++iNextId, aPin.Uri, aPin.Metadata));
             }
@@ -445,6 +452,7 @@ namespace Devices
             iListeningTo = sender;
             sender.Listeners.Add(this, (uint)sender.Listeners.Values.Count());
             sender.ListenersChanged();
+            ListenersChanged();
             ZoneReceiver.Update(new ZoneReceiver(true, false, sender.ZoneSenderValue));
             Refresh();
         }
@@ -458,15 +466,19 @@ namespace Devices
                 sender.Listeners.Remove(this);
                 sender.ListenersChanged();
             }
+            ListenersChanged();
             ZoneReceiver.Update(new ZoneReceiver(ZoneReceiver.Value.Enabled, false, null));
             Refresh();
         }
 
+        /// <summary>The zone's volume controllers: the sender first (the room itself when others listen to it), then the room, then its listeners; a room alone has only its own.</summary>
         private void ListenersChanged()
         {
             var listeners = Listeners.Values.Cast<Player>().ToArray();
             HasListeners.Update(listeners.Length > 0);
-            ZoneVolumeControllers.Update(new IVolumeController[] { Volume }.Concat(listeners.Select(l => l.Volume)).ToArray());
+            var sender = iListeningTo ?? (listeners.Length > 0 ? this : null);
+            var zone = sender == null ? new IVolumeController[] { Volume } : new IVolumeController[] { sender.Volume, Volume };
+            ZoneVolumeControllers.Update(zone.Concat(listeners.Select(l => l.Volume)).ToArray());
         }
 
         private void PlaylistChanged()
@@ -511,11 +523,12 @@ namespace Devices
             {
                 RadioSnapshot.Update(new Snapshot<IMediaPreset>(iNetwork, stations));
             }
+            // The pins' snapshot has every slot, an empty one as null (the app reads slots by index); the sparse one only the set pins.
             var pins = Enumerable.Range(0, (int)PinsMax).Select(i => iPins.TryGetValue((uint)i, out var p) ? new Preset(p, (uint)i, false, false, () => Run(() => PlayPin(p))) : null).ToArray();
-            if (!Enumerable.SequenceEqual(pins.Select(Key), ReadAll((Snapshot<IMediaPreset>)PinsSnapshotSparse.Value).Select(Key)))
+            if (!Enumerable.SequenceEqual(pins.Select(Key), ReadAll((Snapshot<IMediaPreset>)PinsSnapshot.Value).Select(Key)))
             {
-                PinsSnapshotSparse.Update(new Snapshot<IMediaPreset>(iNetwork, pins));
-                PinsSnapshot.Update(new Snapshot<IMediaPreset>(iNetwork, pins.Where(p => p != null)));
+                PinsSnapshot.Update(new Snapshot<IMediaPreset>(iNetwork, pins));
+                PinsSnapshotSparse.Update(new Snapshot<IMediaPreset>(iNetwork, pins.Where(p => p != null)));
                 DevicePinCount.Update((uint)iPins.Count);
             }
             foreach (var listener in Listeners.Values.Cast<Player>())
@@ -628,7 +641,7 @@ namespace Devices
         public Task VolumeDec() => iPlayer.Run(() => iVolume.Update(iVolume.Value == 0 ? 0 : iVolume.Value - 1));
     }
 
-    /// <summary>The zone's volume controllers: the room's own, then its listeners'.</summary>
+    /// <summary>The zone's volume controllers, as the player keeps them.</summary>
     internal class ZoneVolume : IZoneVolumeControllerProvider
     {
         private readonly Player iPlayer;

@@ -113,6 +113,8 @@ namespace bravarex.Core.House.ViewModels
             pinsViewModelInternal = new PinsViewModel(this.log, this.store, thread, pinsManager ?? Mvx.IoCProvider.Resolve<IPinsManager>(), this.textProvider, NavigationService);
             pinsViewModelInternal.PropertyChanged += PinsViewModelInternalPropertyChanged;
             sourceListViewModelInternal = new SourceListViewModel(this.log, this.store, NavigationService, pinsManager ?? Mvx.IoCProvider.Resolve<IPinsManager>(), OnSourceStateChanged);
+            // The source list reports only changes of its state, so its first state is taken here.
+            OnSourceStateChanged(sourceListViewModelInternal.ViewModelState);
 
             storeWatcher = 
                 this.store.Select(state => state.House.GetCurrentHouseState())

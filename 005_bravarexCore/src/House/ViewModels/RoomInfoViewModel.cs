@@ -284,7 +284,7 @@ namespace bravarex.Core.House.ViewModels
                 // A room that is missing from its parent's listener list is shown as in standby.
                 this.Standby = listener != null ? listener.Standby != EStandby.eOff : true;
                 this.RoomName = listener?.Name;
-                UpdateGroupingInfoProperties(listener.RoomGroupingInfo);
+                if (listener != null) UpdateGroupingInfoProperties(listener.RoomGroupingInfo);
 
                 // Don't show this control within Listener VMs for Selected Room that has listeners,
                 // or media stream master and grouped media stream

@@ -304,6 +304,8 @@ namespace Android.Views
         {
             if (child.Parent != null) throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             child.Parent = this;
+            // As Android does, a child added without layout params gets the default ones (wrapped).
+            child.LayoutParameters ??= new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
             if (index < 0 || index > iChildren.Count) iChildren.Add(child); else iChildren.Insert(index, child);
             if (IsAttachedToWindow) child.DispatchAttachedToWindow();
         }

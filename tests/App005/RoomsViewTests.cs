@@ -1,0 +1,206 @@
+// The Rooms tab's pages as the user opens them: the selected room's sources, pins and grouped rooms, the volume page,
+// grouping, system info, pins (pinned, played, deleted) and the artwork full screen, down to the simulated devices.
+using System;
+using System.Linq;
+using Android.Widget;
+using CyreTro.Os.App;
+using Xunit;
+
+namespace Tests.App005
+{
+    [Collection("App")]
+    public class RoomsViewTests
+    {
+        private readonly AppFixture iApp;
+
+        public RoomsViewTests(AppFixture aApp) { iApp = aApp; }
+
+        /// <summary>No dialog open (Back closes the top one), the tab chosen, the Lounge current.</summary>
+        private void Start(string aTab)
+        {
+            for (var open = Dialogs(); open > 0; open = Dialogs())
+            {
+                Back();
+                iApp.Eventually(() => Dialogs() < open);
+            }
+            iApp.Tab(aTab);
+            iApp.Select("Lounge");
+            // The room's controls are enabled once it has reported its state.
+            Enabled("#volumeButton");
+        }
+
+        /// <summary>A tap that opens or closes a page, once the app is not navigating (it drops a navigation asked for meanwhile).</summary>
+        private void Go(string aSelector)
+        {
+            Idle();
+            iApp.Tap(aSelector);
+        }
+
+        private void Back()
+        {
+            Idle();
+            iApp.Back();
+        }
+
+        private void Idle()
+        {
+            var router = iApp.IoC.Resolve<bravarex.Core.IBravarexRouter>();
+            iApp.WaitFor(() => !router.IsNavigating);
+        }
+
+        private int Dialogs() => iApp.Views().Count(v => v.Id == bravarex.Resource.Id.fragmentContentsLayout);
+
+        /// <summary>Opens a room's actions from its card.</summary>
+        private void RoomActions(string aRoom)
+        {
+            var names = iApp.Views().Where(v => v.Id == bravarex.Resource.Id.CellRoom_RoomName).Cast<TextView>().Select(t => t.Text).ToList();
+            Go("#CellRoom_ShowActionsButton:" + names.FindIndex(n => n.StartsWith(aRoom)));
+        }
+
+        /// <summary>Reads the room's own volume controller on its simulated device.</summary>
+        private T Own<T>(string aRoom, Func<IVolumeController, T> aRead) => iApp.Device(aRoom, r =>
+        {
+            using var zone = r.CreateZoneVolumeControllerProvider();
+            return aRead(zone.VolumeControllerForRoom(r.Id));
+        });
+
+        private uint Volume(string aRoom) => Own(aRoom, c => c.Volume.Value);
+
+        /// <summary>The last view showing the text: in the top dialog when one shows it.</summary>
+        private string Last(string aText) => aText + ":" + (iApp.Texts().Count(t => t == aText) - 1);
+
+        /// <summary>Waits until the selected view is shown and enabled (a room's controls are enabled once it reports its state).</summary>
+        private void Enabled(string aSelector)
+        {
+            var view = iApp.Shown(aSelector);
+            iApp.WaitFor(() => view.Enabled);
+        }
+
+        private string Text(string aSelector)
+        {
+            var view = (TextView)iApp.Shown(aSelector);
+            return iApp.OnMain(() => view.Text);
+        }
+
+        private bool LoungePagePins(string aTitle) => iApp.Views().OfType<TextView>().Any(t => t.Id == bravarex.Resource.Id.Title && t.Text == aTitle);
+
+        [Fact]
+        public void TheLoungePageListsItsSourcesAndPinsAndATapOnASourceSelectsIt()
+        {
+            Start("Rooms");
+            iApp.Eventually(() => Text("#RoomsSelected_SourcesHeader") == "Lounge Sources");
+            iApp.Shown("Morning Jazz");
+            Go("HDMI 1");
+            iApp.WaitForDevice("Lounge", r => r.Source.Value.Name == "HDMI 1");
+            iApp.Device("Lounge", r => { r.Sources.Value.First(s => s.Name == "Playlist").Select(); return true; });
+        }
+
+        [Fact]
+        public void TheVolumePageRaisesLowersAndMutesTheLounge()
+        {
+            Start("Rooms");
+            var before = Volume("Lounge");
+            Go("#volumeButton");
+            iApp.Tap("#VolumeZoneIncrement");
+            iApp.Eventually(() => Volume("Lounge") == before + 1);
+            iApp.Tap("#VolumeZoneDecrement");
+            iApp.Eventually(() => Volume("Lounge") == before);
+            iApp.Tap("#VolumeZoneMute");
+            iApp.Eventually(() => Own("Lounge", c => c.Mute.Value));
+            iApp.Shown("Muted");
+            iApp.Tap("#VolumeZoneMute");
+            iApp.Eventually(() => !Own("Lounge", c => c.Mute.Value));
+            iApp.Gone("Muted");
+            Back();
+            iApp.Gone("#VolumeZoneIncrement");
+        }
+
+        [Fact]
+        public void GroupWithJoinsKitchenToTheLoungeWithItsOwnVolumeAndUngroupFreesIt()
+        {
+            Start("Rooms");
+            RoomActions("Lounge");
+            Go("Group With");
+            iApp.Tap("#RoomConfiguree_RoomName");
+            Go("#RoomConfiguration_ConfigureButton");
+            iApp.WaitForDevice("Lounge", r => r.ZoneSender.Value.Listeners.Values.Any(l => l.Name == "Kitchen"));
+            iApp.Gone("#RoomConfiguration_ConfigureButton");
+
+            Go("#volumeButton");
+            var zone = $"Lounge|{Volume("Lounge")}|Kitchen|{Volume("Kitchen")}";
+            iApp.Eventually(() => string.Join("|", iApp.Texts()).Contains(zone));
+            Back();
+            iApp.Gone("#VolumeZoneIncrement");
+
+            RoomActions("Lounge");
+            Go("Configure Group");
+            iApp.Tap("#RoomConfiguree_RoomName");
+            Go("Ungroup");
+            iApp.WaitForDevice("Lounge", r => !r.ZoneSender.Value.Listeners.Values.Any());
+            iApp.WaitForDevice("Kitchen", r => r.ZoneReceiver.Value.ZoneSender == null);
+            iApp.Gone("#RoomConfiguration_ConfigureButton");
+        }
+
+        [Fact]
+        public void SystemInfoShowsTheLoungesModelMacAndSoftwareVersion()
+        {
+            Start("Rooms");
+            RoomActions("Lounge");
+            Go("System Info");
+            iApp.Eventually(() => Text("#RoomSystemInfo_MacAddress") == "00:26:0f:00:00:01");
+            Assert.Equal(new[] { "Klimax DSM", "00:26:0f:00:00:01", "4.100.500" },
+                new[] { "#RoomSystemInfo_ModelName", "#RoomSystemInfo_MacAddress", "#RoomSystemInfo_SoftwareVersion" }.Select(Text));
+            Back();
+            iApp.Gone("#RoomSystemInfo_MacAddress");
+        }
+
+        [Fact]
+        public void ARadioPresetPinnedToTheLoungePlaysFromItsPageAndIsDeleted()
+        {
+            Start("Browse");
+            Go("Radio");
+            iApp.Shown("Classic Radio");
+            Go("#action_button:1");
+            Go("#Title:1");
+            iApp.Gone("Unassigned");
+            Back();
+            iApp.Gone("#action_button");
+
+            iApp.Tab("Rooms");
+            iApp.Eventually(() => LoungePagePins("Classic Radio"));
+            Go("Classic Radio");
+            iApp.WaitForDevice("Lounge", r =>
+            {
+                using var info = r.CreateInfoController();
+                return info.Metadata.Value.Metadata?[iApp.Tags.Audio.Title]?.Value == "Classic Radio";
+            });
+
+            RoomActions("Lounge");
+            Go("Configure Pins");
+            iApp.Shown("#Delete");
+            iApp.Tap(Last("Classic Radio"));
+            iApp.Tap("#Delete");
+            iApp.Eventually(() => !LoungePagePins("Classic Radio"));
+            Back();
+            iApp.Gone("#Delete");
+        }
+
+        [Fact]
+        public void ATapOnTheArtworkOpensItFullScreenAndATapClosesIt()
+        {
+            Start("Browse");
+            Go("Radio");
+            Go("Jazz FM");
+            var title = (TextView)iApp.Shown("#titleLabel");
+            iApp.WaitFor(() => title.Text == "Jazz FM");
+            Go("#titleLabel");
+            Go("#artwork");
+            Go("#FullscreenArtwork_Image");
+            iApp.Gone("#FullscreenArtwork_Image");
+            Back();
+            iApp.Gone("#artwork");
+            Back();
+            iApp.Gone("#action_button");
+        }
+    }
+}
