@@ -122,7 +122,8 @@ namespace Tests.App005
             iApp.Eventually(() => !SignedIn("leaver@mail.example") && iApp.Find("#PeldevioAccountText") != null);
             SignInPage("leaver@mail.example", "goodbye-2-all");
             iApp.Shown("The email or password is wrong.");
-            iApp.Back();
+            iApp.Tap("#dialogCloseButton");
+            iApp.Gone("Sign In");
         }
 
         [Fact]
