@@ -49,24 +49,51 @@ namespace Redux
 
         // Dispatches come from several threads; the listeners get one state at a time, in the order of the states,
         // so none sees an older state after a newer one (a view model left with a stale state, a navigation dropped).
+        // A state dispatched on another thread while one thread tells the listeners is told by that thread, so no
+        // thread waits for the listeners while another holds them (the main thread may wait for the worker in a listener).
         private readonly object notifyRoot = new object();
+        private readonly Queue<(IAction Action, TState State)> pending = new Queue<(IAction, TState)>();
 
         private IAction InnerDispatch(IAction action)
         {
-            lock (notifyRoot)
+            lock (syncRoot)
             {
-                TState state;
+                pending.Enqueue((action, lastState = reducer(lastState, action)));
+            }
+            while (Monitor.TryEnter(notifyRoot))
+            {
+                try
+                {
+                    while (TryTakePending(out var next))
+                    {
+                        ActionDispatched?.Invoke(next.Action);
+                        actionSubject.OnNext(next.Action);
+                        var args = new StateChangedEventArgs<TState>(next.Action, next.State);
+                        StateChanged?.Invoke(args);
+                        stateChangedSubject.OnNext(args);
+                        stateSubject.OnNext(next.State);
+                    }
+                }
+                finally
+                {
+                    Monitor.Exit(notifyRoot);
+                }
                 lock (syncRoot)
                 {
-                    state = lastState = reducer(lastState, action);
+                    if (pending.Count == 0)
+                    {
+                        break;
+                    }
                 }
-                ActionDispatched?.Invoke(action);
-                actionSubject.OnNext(action);
-                var args = new StateChangedEventArgs<TState>(action, state);
-                StateChanged?.Invoke(args);
-                stateChangedSubject.OnNext(args);
-                stateSubject.OnNext(state);
-                return action;
+            }
+            return action;
+        }
+
+        private bool TryTakePending(out (IAction Action, TState State) next)
+        {
+            lock (syncRoot)
+            {
+                return pending.TryDequeue(out next);
             }
         }
     }
