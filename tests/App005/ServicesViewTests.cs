@@ -88,18 +88,12 @@ namespace Tests.App005
             SignIn(aUsername, aWrongPassword, aPassword);
         }
 
-        /// <summary>The service's sign-in page in the login page's web view: its two fields filled in and its form sent.</summary>
+        /// <summary>The service's sign-in page in the login page's web view, its form filled in and sent.</summary>
         private void SignInOnThePage(string aUsername, string aPassword)
         {
-            var page = (ViewGroup)iApp.Shown("#WebViewLogin");
-            iApp.WaitFor(() => Enumerable.Range(0, page.ChildCount).Select(page.GetChildAt).OfType<Button>().Any());
-            iApp.OnMain(() =>
-            {
-                var form = Enumerable.Range(0, page.ChildCount).Select(page.GetChildAt).ToList();
-                form.OfType<EditText>().First().Text = aUsername;
-                form.OfType<EditText>().Last().Text = aPassword;
-                form.OfType<Button>().Single().PerformClick();
-            });
+            iApp.Type("username", aUsername);
+            iApp.Type("password", aPassword);
+            Tap("Log in");
         }
 
         /// <summary>The logout button on the service's row of the Browse tab, once the row shows the user: the row then asks for a login.</summary>
@@ -240,6 +234,9 @@ namespace Tests.App005
         {
             Open("Lounge", "My Playlists");
             Tap("Login");
+            iApp.Type("email", "listener@mail.example");
+            iApp.Type("password", "listen-2-music");
+            Tap("Sign In");
             PlayOnTheLounge("Sunday Morning", "Lanterns");
             // The account signs out on the More tab.
             iApp.Tab("More");

@@ -24,12 +24,6 @@ namespace Devices
         public string Status => string.Empty;
     }
 
-    /// <summary>The players' way out to the services' hosts; the start points it at the stand-in servers.</summary>
-    public static class ServiceNetwork
-    {
-        public static Func<HttpMessageHandler> Handler { get; set; } = () => new HttpClientHandler();
-    }
-
     internal record TokenState(string Id, bool IsLongLived) : ITokenState;
     internal record ServiceState(string Id, bool Visible, uint MaxNumberOfTokens, IEnumerable<ITokenState> Tokens) : IServiceState;
     internal record ServiceStatus(uint UpdateId, IEnumerable<IServiceState> Services) : IServiceStatus;
@@ -95,7 +89,7 @@ namespace Devices
             {
                 return "session-" + Guid.NewGuid().ToString("N");
             }
-            using (var client = new HttpClient(ServiceNetwork.Handler()))
+            using (var client = new HttpClient(Cloud.Handler()))
             using (var response = await client.GetAsync(signIn.Uri(iData, username, password)))
             {
                 if (!response.IsSuccessStatusCode)

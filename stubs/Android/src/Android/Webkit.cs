@@ -1,7 +1,7 @@
 // Stand-in of Android.Webkit: a web view that loads the page it is given over the app's HTTP handler (AndroidClientHandler)
-// and shows of it only its paragraphs and its form (each input a text field with its placeholder as hint, the form's button a
-// button whose tap posts the form); each navigation after the first, redirects included, goes to its client's
-// ShouldOverrideUrlLoading, and the client's page callbacks run on the main-thread queue.
+// and shows of it only its form (a text for each paragraph, a field for each input and a button that posts them to the page);
+// each navigation after the first, redirects included, goes to its client's ShouldOverrideUrlLoading, and the client's page
+// callbacks run on the main-thread queue.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,11 +59,10 @@ namespace Android.Webkit
 
         public void SetWebViewClient(WebViewClient client) => iClient = client;
 
+        // A later load stops this one; a redirect the client takes, or a page that fails to load, finishes the load where it stands.
         public void LoadUrl(string url) => Load(url, null);
 
-        // A later load stops this one; a redirect the client takes, or a page that fails to load, finishes the load where it stands.
-        // The first request posts the form given, if any.
-        private void Load(string url, HttpContent form)
+        private void Load(string url, HttpContent aForm)
         {
             var client = iClient ?? new WebViewClient();
             var load = ++iLoads;
@@ -72,17 +71,17 @@ namespace Android.Webkit
             Task.Run(async () =>
             {
                 var uri = new Uri(url);
-                var page = string.Empty;
+                string page = null;
                 try
                 {
                     while (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
                     {
-                        using var response = form == null ? await sHttp.GetAsync(uri) : await sHttp.PostAsync(uri, form);
-                        form = null;
+                        using var response = await (aForm == null ? sHttp.GetAsync(uri) : sHttp.PostAsync(uri, aForm));
+                        aForm = null;
                         var status = (int)response.StatusCode;
                         if (status < 300 || status >= 400 || response.Headers.Location == null)
                         {
-                            page = response.Content.Headers.ContentType?.MediaType == "text/html" ? await response.Content.ReadAsStringAsync() : string.Empty;
+                            page = await response.Content.ReadAsStringAsync();
                             break;
                         }
                         var next = new Uri(uri, response.Headers.Location);
@@ -106,21 +105,25 @@ namespace Android.Webkit
         private void Show(string aPage)
         {
             RemoveAllViews();
-            var fields = new List<(string Name, EditText Field)>();
-            foreach (Match element in Regex.Matches(aPage, "<p>(.*?)</p>|<input([^>]*)>|<button[^>]*>(.*?)</button>"))
+            var form = Regex.Match(aPage ?? string.Empty, "<form[^>]*>(.*?)</form>", RegexOptions.Singleline);
+            var fields = new List<(string Name, TextView Field)>();
+            foreach (Match element in Regex.Matches(form.Groups[1].Value, "<p>(.*?)</p>|<input([^>]*?)/?>|<button[^>]*>(.*?)</button>"))
             {
-                string Attribute(string name) => Regex.Match(element.Groups[2].Value, name + "=\"([^\"]*)\"").Groups[1].Value;
-                if (element.Groups[1].Success) AddView(new TextView(Context) { Text = WebUtility.HtmlDecode(element.Groups[1].Value) });
+                if (element.Groups[1].Success)
+                {
+                    AddView(new TextView(Context) { Text = WebUtility.HtmlDecode(element.Groups[1].Value) });
+                }
                 else if (element.Groups[2].Success)
                 {
-                    fields.Add((Attribute("name"), new EditText(Context) { Hint = Attribute("placeholder") }));
-                    AddView(fields.Last().Field);
+                    string Attribute(string aName) => WebUtility.HtmlDecode(Regex.Match(element.Groups[2].Value, aName + "=\"([^\"]*)\"").Groups[1].Value);
+                    var field = new EditText(Context) { Text = Attribute("value"), Hint = Attribute("name") };
+                    fields.Add((Attribute("name"), field));
+                    AddView(field);
                 }
                 else
                 {
                     var button = new Button(Context) { Text = WebUtility.HtmlDecode(element.Groups[3].Value) };
-                    var action = new Uri(new Uri(Url), WebUtility.HtmlDecode(Regex.Match(aPage, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value));
-                    button.Click += (sender, e) => Load(action.ToString(), new FormUrlEncodedContent(fields.Select(f => KeyValuePair.Create(f.Name, f.Field.Text ?? string.Empty))));
+                    button.Click += (o, e) => Load(Url, new FormUrlEncodedContent(fields.Select(f => KeyValuePair.Create(f.Name, f.Field.Text))));
                     AddView(button);
                 }
             }
