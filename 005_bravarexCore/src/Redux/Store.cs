@@ -49,51 +49,35 @@ namespace Redux
 
         // Dispatches come from several threads; the listeners get one state at a time, in the order of the states,
         // so none sees an older state after a newer one (a view model left with a stale state, a navigation dropped).
-        // A state dispatched on another thread while one thread tells the listeners is told by that thread, so no
-        // thread waits for the listeners while another holds them (the main thread may wait for the worker in a listener).
+        // Listeners run on the thread that dispatches, and some wait for another thread (the main thread for the worker):
+        // a dispatch that can't have the listeners within a moment tells them at once, so the two don't wait for each other.
+        private static readonly TimeSpan kNotifyWait = TimeSpan.FromMilliseconds(200);
         private readonly object notifyRoot = new object();
-        private readonly Queue<(IAction Action, TState State)> pending = new Queue<(IAction, TState)>();
 
         private IAction InnerDispatch(IAction action)
         {
-            lock (syncRoot)
+            var serialized = Monitor.TryEnter(notifyRoot, kNotifyWait);
+            try
             {
-                pending.Enqueue((action, lastState = reducer(lastState, action)));
-            }
-            while (Monitor.TryEnter(notifyRoot))
-            {
-                try
+                TState state;
+                lock (syncRoot)
                 {
-                    while (TryTakePending(out var next))
-                    {
-                        ActionDispatched?.Invoke(next.Action);
-                        actionSubject.OnNext(next.Action);
-                        var args = new StateChangedEventArgs<TState>(next.Action, next.State);
-                        StateChanged?.Invoke(args);
-                        stateChangedSubject.OnNext(args);
-                        stateSubject.OnNext(next.State);
-                    }
+                    state = lastState = reducer(lastState, action);
                 }
-                finally
+                ActionDispatched?.Invoke(action);
+                actionSubject.OnNext(action);
+                var args = new StateChangedEventArgs<TState>(action, state);
+                StateChanged?.Invoke(args);
+                stateChangedSubject.OnNext(args);
+                stateSubject.OnNext(state);
+                return action;
+            }
+            finally
+            {
+                if (serialized)
                 {
                     Monitor.Exit(notifyRoot);
                 }
-                lock (syncRoot)
-                {
-                    if (pending.Count == 0)
-                    {
-                        break;
-                    }
-                }
-            }
-            return action;
-        }
-
-        private bool TryTakePending(out (IAction Action, TState State) next)
-        {
-            lock (syncRoot)
-            {
-                return pending.TryDequeue(out next);
             }
         }
     }
