@@ -31,7 +31,7 @@ namespace bravarex.Browse
             base.ConfigureView(view);
 
             // Buttons that a header layout does not contain are skipped.
-            view.FindViewById<Button>(Resource.Id.sort_button)?.SetOnClickListener(host);
+            view.FindViewById<Button>(Resource.Id.sortButton)?.SetOnClickListener(host);
             view.FindViewById<ImageButton>(Resource.Id.grid_toggle_button)?.SetOnClickListener(host);
             view.FindViewById<ImageButton>(Resource.Id.show_app_bar_button)?.SetOnClickListener(host);
         }

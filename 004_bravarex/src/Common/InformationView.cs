@@ -44,9 +44,10 @@ namespace bravarex.Common
         {
             if (adapter is not null)
             {
-                // Reassigning the same view model instance does not reload the adapter, because
-                // its setter only reloads when the reference changes.
+                // The view model refills its sections in place, and the adapter's setter only
+                // reloads for a new instance, so the adapter is reloaded here.
                 adapter.ViewModel = ViewModel;
+                adapter.ReloadCollection();
             }
         }
 

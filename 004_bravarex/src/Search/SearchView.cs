@@ -1,49 +1,126 @@
 using System;
 using System.Collections.Generic;
 using Android.Views;
+using Android.Widget;
 using AndroidX.RecyclerView.Widget;
+using bravarex.Browse;
 using bravarex.Core.Search.ViewModels;
+using bravarex.Extensions;
 using bravarex.ViewUtil;
+using CyreTro.Os.App;
+using ESearchVMState = bravarex.Core.Search.ViewModels.SearchViewModel.ESearchVMState;
 
 namespace bravarex.Search
 {
-    // Search results: one row per endpoint that has matches, titled by the endpoint's page title.
-    internal class SearchView : BaseFragment<ISearchViewModel>
+    // Search: the matches of each searchable source as a section; with no term, the recent searches, each of which can be
+    // picked again or removed; the states with nothing to list show their text.
+    internal class SearchView : BaseFragment<ISearchViewModel>, View.IOnClickListener
     {
-        private SearchResultsAdapter adapter;
+        private readonly ITagManager tagManager = new TagManager();
+        private SectionedViewAdapter resultsAdapter;
+        private RecentSearchesAdapter recentAdapter;
+        private View resultsList;
+        private View recentContainer;
+        private TextView stateText;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var recycler = new RecyclerView(inflater.Context);
-            recycler.SetLayoutManager(new LinearLayoutManager(inflater.Context));
-            adapter ??= new SearchResultsAdapter();
-            recycler.SetAdapter(adapter);
-            return recycler;
+            var view = inflater.Inflate(Resource.Layout.search_view, container, false);
+            resultsAdapter ??= new SectionedViewAdapter(tagManager);
+            recentAdapter ??= new RecentSearchesAdapter();
+
+            var results = view.FindViewById<RecyclerView>(Resource.Id.search_results_list);
+            results.SetLayoutManager(new LinearLayoutManager(inflater.Context));
+            results.SetAdapter(resultsAdapter);
+            var recent = view.FindViewById<RecyclerView>(Resource.Id.search_recent_list);
+            recent.SetLayoutManager(new LinearLayoutManager(inflater.Context));
+            recent.SetAdapter(recentAdapter);
+
+            resultsList = results;
+            recentContainer = view.FindViewById(Resource.Id.search_recent_container);
+            stateText = view.FindViewById<TextView>(Resource.Id.search_state_text);
+            view.FindViewById(Resource.Id.search_recent_clear).SetOnClickListener(this);
+            return view;
         }
 
         protected override void RegisterPropertyChangeHandlers(IDictionary<string, Action> propertyChangeHandlers)
         {
+            propertyChangeHandlers.Add(nameof(ISearchViewModel.State), UpdateState);
             propertyChangeHandlers.Add(nameof(ISearchViewModel.EndpointSearchResults), UpdateResults);
+            propertyChangeHandlers.Add(nameof(ISearchViewModel.RecentSearches), UpdateRecentSearches);
+        }
+
+        public void OnClick(View v)
+        {
+            ViewModel?.RecentSearches.RemoveSearchesCommand.ExecuteIfAble();
         }
 
         private void UpdateResults()
         {
-            if (adapter != null)
+            if (resultsAdapter != null)
             {
-                adapter.Collection = ViewModel?.EndpointSearchResults;
+                resultsAdapter.Collection = ViewModel?.EndpointSearchResults;
             }
         }
 
-        private class SearchResultsAdapter : PeldevioRecyclerViewAdapter<SearchSectionMatchesViewModel>
+        private void UpdateRecentSearches()
+        {
+            if (recentAdapter != null && ViewModel != null)
+            {
+                recentAdapter.Collection = ViewModel.RecentSearches.Searches;
+                recentAdapter.OnItemClickCommand = ViewModel.RecentSearches.SelectSearchCommand;
+            }
+        }
+
+        private void UpdateState()
+        {
+            if (stateText == null || ViewModel == null)
+            {
+                return;
+            }
+
+            var state = ViewModel.State;
+            resultsList.Visibility = state == ESearchVMState.Results ? ViewStates.Visible : ViewStates.Gone;
+            recentContainer.Visibility = state == ESearchVMState.RecentSearches ? ViewStates.Visible : ViewStates.Gone;
+
+            var text = state switch
+            {
+                ESearchVMState.NoSearchableEndpoints => Resource.String.search_no_searchable_sources,
+                ESearchVMState.NoResults => Resource.String.search_no_matches,
+                ESearchVMState.NoRecentSearches => Resource.String.search_no_recent_searches,
+                _ => 0,
+            };
+            stateText.Visibility = text == 0 ? ViewStates.Gone : ViewStates.Visible;
+            stateText.Text = text == 0 ? string.Empty : Context.GetString(text);
+        }
+
+        // One row per recent search: a tap on the row searches for it again, its remove button removes it.
+        private class RecentSearchesAdapter : PeldevioRecyclerViewAdapter<IRecentSearchViewModel>
         {
             public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
             {
-                return new PeldevioRecyclerViewViewHolder(new TextView(parent.Context));
+                var view = LayoutInflater.Inflate(Resource.Layout.search_recent_item, parent, false);
+                view.SetOnClickListener(this);
+                view.FindViewById(Resource.Id.search_recent_remove).SetOnClickListener(this);
+                return new PeldevioRecyclerViewViewHolder(view);
             }
 
             public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
             {
-                ((TextView)holder.ItemView).Text = GetItemAt(position)?.PageTitle;
+                var search = GetItemAt(position);
+                holder.ItemView.FindViewById<TextView>(Resource.Id.search_recent_title).Text = search?.TitleText;
+                holder.ItemView.FindViewById<TextView>(Resource.Id.search_recent_subtitle).Text = search?.SubtitleText;
+            }
+
+            protected override void OnItemClick(int position, View view, IRecentSearchViewModel item)
+            {
+                if (view.Id == Resource.Id.search_recent_remove)
+                {
+                    item?.RemoveSearchCommand.ExecuteIfAble();
+                    return;
+                }
+
+                base.OnItemClick(position, view, item);
             }
         }
     }

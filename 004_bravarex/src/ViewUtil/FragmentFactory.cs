@@ -6,6 +6,7 @@ using bravarex.Core.Browse.RadioPresets.ViewModels;
 using bravarex.Core.Browse.ViewModels;
 using bravarex.Core.Browse.ViewModels.Endpoints;
 using bravarex.Core.Common.ViewModels;
+using bravarex.Core.Common.ViewModels.Actions;
 using bravarex.Core.Common.ViewModels.AddToPlaylist;
 using bravarex.Core.Common.ViewModels.ContentSorting;
 using bravarex.Core.Common.ViewModels.ModifyPlaylistMetadata;
@@ -77,6 +78,7 @@ namespace bravarex.ViewUtil
                 INowPlayingViewModel => new NowPlaying.NowPlayingView(),
                 IOnboardingStepViewModel => new Onboarding.OnboardingStartEndView(),
                 IInformationViewModel => new Common.InformationView(),
+                IActionsViewModel => new Common.Actions.ActionsView(),
                 IAddToPlaylistViewModel => new Common.Actions.AddToPlaylistView(),
                 IModifyPlaylistMetadataViewModel => new Common.Actions.ModifyPlaylistView(),
                 IContentSortingViewModel => new Browse.ContentSortingView(),

@@ -54,6 +54,10 @@ namespace bravarex.Core.Browse
 
         public override IMvxViewModel? GetViewModelForRouteNavigation(string fullRouteSegment, RouteSegmentDescription segmentDescription, PresentationBundleBuilder bundleBuilder)
         {
+            if (actionNavHandler.TryHandleRouteNavigation(fullRouteSegment, segmentDescription, bundleBuilder, out var actionViewModel))
+            {
+                return actionViewModel;
+            }
             if (segmentDescription.Path == kFixedTermSearchRoute)
             {
                 var query = segmentDescription.Query;

@@ -271,6 +271,12 @@ namespace bravarex.Common.Actions
             // so raise an assertion if this ever happens
             Do.DebugAssert(ViewModel.ServiceDetails.Count < 3, "Too many services. We currently only suppoty 2");
 
+            // The services are filled once the chosen items have been read; until then there is none to show.
+            if (ViewModel.ServiceDetails.Count == 0)
+            {
+                return;
+            }
+
             var service = ViewModel.ServiceDetails[0];
             var secondaryService = ViewModel.ServiceDetails.Count > 1 ? ViewModel.ServiceDetails[1] : null;
             if (service1Container != null)

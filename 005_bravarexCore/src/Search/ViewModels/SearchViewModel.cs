@@ -49,7 +49,8 @@ namespace bravarex.Core.Search.ViewModels
         public IEnumerable<ITag> MediaFilters => searchHandler.GetMediaFilters(searchScope);
         public ObservableCollection<SearchSectionMatchesViewModel> EndpointSearchResults { get; }
 
-        public IRecentSearchesViewModel RecentSearches => new RecentSearchesViewModel(searchScope, this, () => SignalStateChanged(), textProvider);
+        // One view model (and store subscription) per search scope; a new scope makes a new one.
+        public IRecentSearchesViewModel RecentSearches => recentSearches ??= new RecentSearchesViewModel(searchScope, this, () => SignalStateChanged(), textProvider);
 
         public ITag SearchTag
         {
@@ -237,6 +238,8 @@ namespace bravarex.Core.Search.ViewModels
                 if (oldEndpointsSearchableCount != newEndpointsSearchableCount)
                 {
                     searchScope = TagMap.SharedScope(searchableMediaEndpoints);
+                    recentSearches?.Dispose();
+                    recentSearches = null;
                     UpdateEndpointResults(SearchTag);
 
                     RaisePropertyChanged(() => MediaFilters);
@@ -332,8 +335,6 @@ namespace bravarex.Core.Search.ViewModels
             }
             else if (searchBarEditing)
             {
-                // RecentSearches builds a new view model on every read, so this check creates one
-                // each time.
                 nextState = RecentSearches.Searches.Any() ? ESearchVMState.RecentSearches : ESearchVMState.NoRecentSearches;
             }
             else
@@ -419,6 +420,7 @@ namespace bravarex.Core.Search.ViewModels
                 searchHandler.Dispose();
                 foreach (var vm in EndpointSearchResults) vm.Dispose();
                 typingModerator.Dispose();
+                recentSearches?.Dispose();
                 searchableMediaEndpoints = Array.Empty<MediaEndpointState>();
             }
             base.Dispose(disposing);
@@ -427,6 +429,7 @@ namespace bravarex.Core.Search.ViewModels
         private readonly ITagManager tagManager;
         private readonly ModeratorWaitUntilQuiet typingModerator;
         private ISearchHandler searchHandler;
+        private RecentSearchesViewModel recentSearches;
         private ITag searchTag;
         private string searchText = string.Empty;
         private bool isActive = false;
