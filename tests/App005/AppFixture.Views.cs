@@ -43,6 +43,11 @@ namespace Tests.App005
             {
                 if (fragment is DialogFragment dialog && dialog.Dialog != null && dialog.Dialog.IsShowing && dialog.View != null) yield return (dialog.View.Parent as View) ?? dialog.View;
             }
+            // Alert dialogs show over the dialog fragments.
+            foreach (var alert in ((List<AlertDialog>)typeof(AlertDialog).GetField("Showing", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ToList())
+            {
+                yield return (View)typeof(AlertDialog).GetProperty("Content", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(alert);
+            }
         }
 
         private static IEnumerable<View> Visible(View aView)
@@ -129,7 +134,19 @@ namespace Tests.App005
             OnMain(() => typeof(TextView).GetMethod("OnEditorAction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { Android.Views.InputMethods.ImeAction.Done }));
         }
 
-        public void Back() => OnMain(() => sActivity.OnBackPressed());
+        /// <summary>Back as Android delivers it: to the top open dialog's window first (its key listener, else it cancels), then to the activity.</summary>
+        public void Back() => OnMain(() =>
+        {
+            var dialog = sActivity is FragmentActivity activity ? Fragments(activity.SupportFragmentManager).OfType<DialogFragment>().Select(d => d.Dialog).LastOrDefault(d => d != null && d.IsShowing) : null;
+            if (dialog == null)
+            {
+                sActivity.OnBackPressed();
+                return;
+            }
+            var dispatch = typeof(Dialog).GetMethod("DispatchKey", BindingFlags.NonPublic | BindingFlags.Instance);
+            dispatch.Invoke(dialog, new object[] { new KeyEvent(KeyEventActions.Down, Keycode.Back) });
+            if (!(bool)dispatch.Invoke(dialog, new object[] { new KeyEvent(KeyEventActions.Up, Keycode.Back) })) dialog.Cancel();
+        });
 
         public void Tab(string aName)
         {

@@ -159,7 +159,7 @@ namespace Android.App
         internal event Action Dismissed;
 
         public void SetOnKeyListener(IDialogInterfaceOnKeyListener onKeyListener) => iKeyListener = onKeyListener;
-        public void Show() => IsShowing = true;
+        public virtual void Show() => IsShowing = true;
 
         public void Cancel() => Dismiss();
 
@@ -173,13 +173,39 @@ namespace Android.App
         internal bool DispatchKey(KeyEvent aEvent) => iKeyListener?.OnKey(this, aEvent.KeyCode, aEvent) ?? false;
     }
 
+    // Shown, an alert dialog has its window's views: its title, its message and a button each; a tap on a button runs its
+    // handler and dismisses the dialog.
     public class AlertDialog : Dialog
     {
-        private AlertDialog(Context aContext) : base(aContext) { }
+        // The alert dialogs shown, the last on top.
+        internal static readonly List<AlertDialog> Showing = new List<AlertDialog>();
+
+        private AlertDialog(Context aContext) : base(aContext) { Dismissed += () => Showing.Remove(this); }
 
         public string Title { get; private set; }
         public string Message { get; private set; }
         internal readonly Dictionary<int, (string, EventHandler<DialogClickEventArgs>)> Buttons = new Dictionary<int, (string, EventHandler<DialogClickEventArgs>)>();
+        internal View Content { get; private set; }
+
+        public override void Show()
+        {
+            var content = new LinearLayout(Context);
+            content.AddView(new TextView(Context) { Text = Title });
+            content.AddView(new TextView(Context) { Text = Message });
+            foreach (var (which, (text, handler)) in Buttons)
+            {
+                var button = new Button(Context) { Text = text };
+                button.Click += (sender, e) =>
+                {
+                    handler?.Invoke(this, new DialogClickEventArgs(which));
+                    Dismiss();
+                };
+                content.AddView(button);
+            }
+            Content = content;
+            Showing.Add(this);
+            base.Show();
+        }
 
         public class Builder : Java.Lang.Object
         {

@@ -275,7 +275,7 @@ namespace Android.Widget
     }
 
     // The query is typed into its text field, shown while the view is expanded: each change goes to the query listener,
-    // the keyboard's action submits it. Expanding focuses the field and tells the search-click listener; collapsing
+    // the keyboard's action submits it. Expanding, or a tap on the field, focuses it; expanding also tells the search-click listener; collapsing
     // clears the text if there is any, else asks the close listener, which may keep the view open.
     public class SearchView : LinearLayout
     {
@@ -294,6 +294,7 @@ namespace Android.Widget
             iField = new EditText(context) { Visibility = ViewStates.Gone };
             iField.TextChanged += (sender, e) => iListener?.OnQueryTextChange(iField.Text);
             iField.SetOnEditorActionListener(new Submit(this));
+            iField.Click += (sender, e) => Focus(true);
             AddView(iField);
         }
 

@@ -1,0 +1,223 @@
+// The Browse tab's item pages as the user works them: the actions behind an item, its information page, a list
+// page's sort button, search and its recent searches, and the cloud playlists reached from an item's actions.
+using System.Linq;
+using Android.Views;
+using Android.Widget;
+using Xunit;
+
+namespace Tests.App005
+{
+    [Collection("App")]
+    public class BrowseActionsViewTests
+    {
+        private readonly AppFixture iApp;
+
+        public BrowseActionsViewTests(AppFixture aApp) { iApp = aApp; }
+
+        // The Browse tab at its list of sources: no dialog open, no search shown.
+        private void BrowseRoot()
+        {
+            while (iApp.Find("#fragmentContentsLayout") != null) iApp.Back();
+            iApp.Tab("Browse");
+            iApp.Tab("Browse");
+            // While a search is shown its bar is expanded and the hint hidden.
+            if (iApp.Find("#SearchHint") == null) CloseSearch();
+            iApp.Shown("#browse_item_title", 20);
+        }
+
+        // The search bar's close button: the first press clears the term, the second closes the search.
+        private void CloseSearch()
+        {
+            var bar = (SearchView)iApp.Find("#SearchBar");
+            iApp.OnMain(() => bar.Iconified = true);
+            iApp.OnMain(() => bar.Iconified = true);
+            iApp.Shown("#SearchHint");
+        }
+
+        private TextView SearchField()
+        {
+            var bar = (ViewGroup)iApp.Shown("#SearchBar");
+            return iApp.OnMain(() => (TextView)bar.GetChildAt(0));
+        }
+
+        private void OpenMusicStore()
+        {
+            BrowseRoot();
+            iApp.Tap("Music Store");
+            iApp.Shown("Kind of Blue");
+        }
+
+        private string Subtitle(string aSource)
+        {
+            var title = iApp.Shown(aSource);
+            return iApp.OnMain(() => ((View)title.Parent).FindViewById<TextView>(bravarex.Resource.Id.browse_item_subtitle).Text);
+        }
+
+        private void SignInToQobuz()
+        {
+            BrowseRoot();
+            if (Subtitle("Qobuz") != "Requires login") return;
+            iApp.Tap("Qobuz");
+            iApp.Tap("Login");
+            iApp.Type("#sourceUsernameEntry", "listener@example.org");
+            iApp.Type("#sourcePasswordEntry", "harbour-lights");
+            iApp.Tap("#signInButton");
+            iApp.Shown("My Qobuz", 20);
+            BrowseRoot();
+        }
+
+        private void SignInToTheAccount()
+        {
+            while (iApp.Find("#fragmentContentsLayout") != null) iApp.Back();
+            iApp.Tab("More");
+            iApp.Shown("#PeldevioAccountText");
+            if (SignedIn()) return;
+            iApp.Tap("#PeldevioAccountButton");
+            iApp.Eventually(SignedIn);
+        }
+
+        private bool SignedIn() => (iApp.Find("#PeldevioAccountText") as TextView)?.Text.EndsWith("listener@mail.example") == true;
+
+        // Runs one of the actions behind an item.
+        private void Act(string aActionsButton, string aAction)
+        {
+            iApp.Tap(aActionsButton);
+            iApp.Tap(aAction);
+            iApp.Gone("#actions_section_title");
+        }
+
+        // The add-to-playlist page of the first track of the album "Blue Train", once its track is found.
+        private void AddBlueTrainToAPlaylist()
+        {
+            OpenMusicStore();
+            iApp.Tap("Blue Train");
+            iApp.Shown("Moment's Notice");
+            iApp.Tap("#ImageViewMenu:0");
+            iApp.Tap("Add to playlist");
+            iApp.Shown("Found 1 track(s)");
+        }
+
+        private string[] Playlist(string aName)
+        {
+            BrowseRoot();
+            iApp.Tap("My Playlists");
+            iApp.Tap(aName);
+            iApp.Shown("#DatumItemTitle");
+            return iApp.Views().Where(v => v.Id == bravarex.Resource.Id.DatumItemTitle).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToArray();
+        }
+
+        [Fact]
+        public void AnAlbumsActionsPlayItNowNextAndLaterOnTheLounge()
+        {
+            iApp.Select("Lounge");
+            iApp.Fill("Lounge");
+            OpenMusicStore();
+            Act("#list_item_actions:0", "Play Now");
+            iApp.Eventually(() => iApp.Titles("Lounge").SequenceEqual(new[] { "Blue Train", "Moment's Notice" }));
+            Act("#list_item_actions:1", "Play Next");
+            iApp.Eventually(() => iApp.Titles("Lounge").SequenceEqual(new[] { "Blue Train", "So What", "Freddie Freeloader", "Blue in Green", "Moment's Notice" }));
+            Act("#list_item_actions:0", "Play Later");
+            iApp.Eventually(() => iApp.Titles("Lounge").Skip(5).SequenceEqual(new[] { "Blue Train", "Moment's Notice" }));
+        }
+
+        [Fact]
+        public void ATracksInformationPageListsItsTitleArtistAndDuration()
+        {
+            OpenMusicStore();
+            iApp.Tap("Blue Train");
+            iApp.Tap("#ImageViewMenu:0");
+            iApp.Tap("Track information");
+            var list = (ViewGroup)iApp.Shown("#InformationList");
+            iApp.Shown("#InformationItemText");
+            var texts = iApp.OnMain(() => Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(bravarex.Resource.Id.InformationItemText).Text).ToArray());
+            Assert.Contains("Blue Train", texts);
+            Assert.Contains("John Coltrane", texts);
+            Assert.Contains("10:43", texts);
+            iApp.Back();
+            iApp.Gone("#InformationList");
+        }
+
+        [Fact]
+        public void ASortablePageIsResortedFromItsSortButton()
+        {
+            SignInToQobuz();
+            iApp.Tap("Qobuz");
+            iApp.Tap("Blue Hours");
+            iApp.Shown("Slow Dawn");
+            iApp.Tap("#list_item_actions:0");
+            iApp.Tap("View artist");
+            iApp.Shown("Top Tracks");
+            iApp.Back();
+            iApp.Gone("#actions_section_title");
+            iApp.Tap("#ViewMoreButton:0");
+            iApp.Shown("Last Tram");
+            iApp.Tap("#sortButton");
+            iApp.Tap("Track name");
+            var sorted = new[] { "Blue Hours (Radio Edit)", "Coda", "Last Tram", "Night Shift", "Slow Dawn" };
+            iApp.Eventually(() => iApp.Texts().Where(sorted.Contains).SequenceEqual(sorted));
+        }
+
+        [Fact]
+        public void ASearchListsItsMatchesBySectionAndIsKeptUnderRecentSearches()
+        {
+            SignInToQobuz();
+            BrowseRoot();
+            iApp.Tap("#SearchHint");
+            var field = SearchField();
+            iApp.OnMain(() => field.Text = "Blue");
+            iApp.Enter("Blue");
+            Assert.Equal("Qobuz", ((TextView)iApp.Shown("#SectionHeader", 20)).Text);
+            iApp.Tap("Blue Hours");
+            iApp.Shown("Slow Dawn");
+            iApp.Back();
+
+            // The term cleared (an empty one searches nothing): the matches go and the recent searches show.
+            iApp.Tap("Blue");
+            iApp.OnMain(() => field.Text = string.Empty);
+            iApp.Gone("#SectionHeader");
+            Assert.Equal("Blue Hours", ((TextView)iApp.Shown("#search_recent_title")).Text);
+            iApp.Tap("#search_recent_remove");
+            iApp.Gone("#search_recent_title");
+            iApp.Shown(iApp.Activity.GetString(bravarex.Resource.String.search_no_recent_searches));
+            CloseSearch();
+        }
+
+        [Fact]
+        public void ATrackIsAddedToAnExistingCloudPlaylist()
+        {
+            SignInToTheAccount();
+            AddBlueTrainToAPlaylist();
+            iApp.Tap("Sunday Morning");
+            iApp.Gone("#service_1_name");
+            iApp.Eventually(() => Playlist("Sunday Morning").Contains("Blue Train"));
+        }
+
+        [Fact]
+        public void ANewCloudPlaylistIsCreatedWithATrackThenRenamedAndDeleted()
+        {
+            SignInToTheAccount();
+            AddBlueTrainToAPlaylist();
+            iApp.Tap("New Playlist");
+            var create = iApp.Shown("#create_new_button");
+            Assert.False(iApp.OnMain(() => create.Enabled));
+            iApp.Type("#new_playlist_name", "Late Trains");
+            Assert.True(iApp.OnMain(() => create.Enabled));
+            iApp.Tap("#create_new_button");
+            iApp.Gone("#service_1_name");
+            iApp.Eventually(() => Playlist("Late Trains").SequenceEqual(new[] { "Blue Train" }));
+
+            // Edit mode on the list of playlists: a row's name is edited in place, its delete button asks first.
+            iApp.Back();
+            iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.cloudplaylist_header_edit));
+            iApp.Type("Late Trains", "Night Trains");
+            iApp.Enter("Night Trains");
+            iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.macos_videofull_edit));
+            iApp.Shown("Night Trains");
+            iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.recent_searches_edit));
+            var rows = iApp.Views().Where(v => v.Id == bravarex.Resource.Id.playlist_edit).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToList();
+            iApp.Tap("#playlist_delete:" + rows.IndexOf("Night Trains"));
+            iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.cloudplaylist_delete_dialog_yes));
+            iApp.Gone("Night Trains");
+        }
+    }
+}
