@@ -256,6 +256,10 @@ namespace Android.Views
         public void SetWillNotDraw(bool willNotDraw) { }
         public virtual void ClearFocus() { }
 
+        // What a view keeps while its fragment's view is made again (Android saves it by the view's id); most keep nothing.
+        internal virtual object SaveState() => null;
+        internal virtual void RestoreState(object aState) { }
+
         internal virtual void DispatchAttachedToWindow()
         {
             IsAttachedToWindow = true;

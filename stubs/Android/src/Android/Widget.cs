@@ -276,7 +276,8 @@ namespace Android.Widget
 
     // The query is typed into its text field, shown while the view is expanded: each change goes to the query listener,
     // the keyboard's action submits it. Expanding, or a tap on the field, focuses it; expanding also tells the search-click listener; collapsing
-    // clears the text if there is any, else asks the close listener, which may keep the view open.
+    // clears the text if there is any, else asks the close listener, which may keep the view open. Whether it is expanded
+    // and its query are kept while its fragment's view is made again.
     public class SearchView : LinearLayout
     {
         private readonly EditText iField;
@@ -348,6 +349,16 @@ namespace Android.Widget
         }
 
         public override void ClearFocus() => Focus(false);
+
+        internal override object SaveState() => (iIconified, Query);
+
+        internal override void RestoreState(object aState)
+        {
+            var (iconified, query) = ((bool, string))aState;
+            iIconified = iconified;
+            iField.Visibility = iconified ? ViewStates.Gone : ViewStates.Visible;
+            iField.Text = query;
+        }
 
         private void Focus(bool aFocused)
         {

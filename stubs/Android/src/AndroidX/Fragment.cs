@@ -18,6 +18,7 @@ namespace AndroidX.Fragment.App
         internal ViewGroup LayoutFrame;
         internal bool Removed;
         private FragmentManager iChildren;
+        private Dictionary<int, object> iViewState;
 
         public string Tag { get; internal set; }
         public int Id => ContainerId;
@@ -70,6 +71,7 @@ namespace AndroidX.Fragment.App
                 {
                     AttachView(container, View);
                     OnViewCreated(View, null);
+                    if (iViewState != null) Walk(View, v => { if (iViewState.TryGetValue(v.Id, out var state)) v.RestoreState(state); });
                 }
                 State = 2;
                 iChildren?.DispatchState(2);
@@ -101,6 +103,9 @@ namespace AndroidX.Fragment.App
             if (State > 1 && aTarget <= 1)
             {
                 iChildren?.DispatchState(1);
+                // As Android does, the states of the views are kept by their ids until the view is made again.
+                iViewState = new Dictionary<int, object>();
+                Walk(View, v => { if (v.Id != View.NoId && v.SaveState() is object state) iViewState[v.Id] = state; });
                 OnDestroyView();
                 DetachView(View);
                 View = null;
@@ -113,6 +118,14 @@ namespace AndroidX.Fragment.App
                 OnDetach();
                 State = 0;
             }
+        }
+
+        // A view and every view below it.
+        private static void Walk(View aView, Action<View> aVisit)
+        {
+            if (aView == null) return;
+            aVisit(aView);
+            if (aView is ViewGroup group) for (var i = 0; i < group.ChildCount; i++) Walk(group.GetChildAt(i), aVisit);
         }
 
         internal virtual void AttachView(ViewGroup aContainer, View aView) => aContainer?.AddView(aView);
@@ -178,10 +191,11 @@ namespace AndroidX.Fragment.App
             => (iActivity != null ? iActivity.FindViewById(aId) : iParent.View?.FindViewById(aId)) as ViewGroup;
 
         // A <fragment> element of a layout: the fragment joins at once and, as AndroidX does, gets its view during the
-        // inflation, into the element's frame.
+        // inflation, into the element's frame; when its host's view is made again, the element gets the fragment it made before.
         internal void AddFromLayout(Type aType, ViewGroup aFrame)
         {
-            var fragment = (Fragment)Activator.CreateInstance(aType);
+            var fragment = iFragments.FirstOrDefault(f => f.LayoutFrame != null && f.ContainerId == aFrame.Id && f.View == null && f.GetType() == aType)
+                           ?? (Fragment)Activator.CreateInstance(aType);
             fragment.ContainerId = aFrame.Id;
             fragment.LayoutFrame = aFrame;
             Add(fragment);
