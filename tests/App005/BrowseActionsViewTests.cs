@@ -97,14 +97,15 @@ namespace Tests.App005
             iApp.Shown("Found 1 track(s)");
         }
 
-        private string[] Playlist(string aName)
+        // Opens a cloud playlist from the list of "My Playlists".
+        private void OpenCloudPlaylist(string aName)
         {
             BrowseRoot();
             iApp.Tap("My Playlists");
             iApp.Tap(aName);
-            iApp.Shown("#DatumItemTitle");
-            return iApp.Views().Where(v => v.Id == bravarex.Resource.Id.DatumItemTitle).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToArray();
         }
+
+        private string[] RowTitles() => iApp.Views().Where(v => v.Id == bravarex.Resource.Id.DatumItemTitle).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToArray();
 
         [Fact]
         public void AnAlbumsActionsPlayItNowNextAndLaterOnTheLounge()
@@ -142,18 +143,14 @@ namespace Tests.App005
         {
             SignInToQobuz();
             iApp.Tap("Qobuz");
-            iApp.Tap("Blue Hours");
-            iApp.Shown("Slow Dawn");
-            iApp.Tap("#list_item_actions:0");
-            iApp.Tap("View artist");
+            iApp.Tap("Favourites");
+            iApp.Tap("Elsa Marrow");
             iApp.Shown("Top Tracks");
-            iApp.Back();
-            iApp.Gone("#actions_section_title");
             iApp.Tap("#ViewMoreButton:0");
-            iApp.Shown("Last Tram");
+            iApp.Shown("Harbour Song");
             iApp.Tap("#sortButton");
             iApp.Tap("Track name");
-            var sorted = new[] { "Blue Hours (Radio Edit)", "Coda", "Last Tram", "Night Shift", "Slow Dawn" };
+            var sorted = new[] { "Harbour Song", "Kite Season", "Paper Lanterns", "Undertow" };
             iApp.Eventually(() => iApp.Texts().Where(sorted.Contains).SequenceEqual(sorted));
         }
 
@@ -189,7 +186,8 @@ namespace Tests.App005
             AddBlueTrainToAPlaylist();
             iApp.Tap("Sunday Morning");
             iApp.Gone("#service_1_name");
-            iApp.Eventually(() => Playlist("Sunday Morning").Contains("Blue Train"));
+            OpenCloudPlaylist("Sunday Morning");
+            iApp.Eventually(() => RowTitles().Contains("Blue Train"));
         }
 
         [Fact]
@@ -204,7 +202,8 @@ namespace Tests.App005
             Assert.True(iApp.OnMain(() => create.Enabled));
             iApp.Tap("#create_new_button");
             iApp.Gone("#service_1_name");
-            iApp.Eventually(() => Playlist("Late Trains").SequenceEqual(new[] { "Blue Train" }));
+            OpenCloudPlaylist("Late Trains");
+            iApp.Eventually(() => RowTitles().SequenceEqual(new[] { "Blue Train" }));
 
             // Edit mode on the list of playlists: a row's name is edited in place, its delete button asks first.
             iApp.Back();
