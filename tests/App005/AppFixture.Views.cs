@@ -94,13 +94,14 @@ namespace Tests.App005
 
         public void Gone(string aSelector, int aSeconds = 10) => WaitFor(() => FindNow(aSelector) == null, aSeconds);
 
-        /// <summary>Taps the selected view once it is shown: the first view from it up to the root that takes a click.</summary>
+        /// <summary>Taps the selected view once it is shown: the first view from it up to the root that takes a click.
+        /// The view is found again at the tap, as a list may have laid its rows out afresh meanwhile.</summary>
         public void Tap(string aSelector)
         {
             var view = Shown(aSelector);
             Assert.True(OnMain(() =>
             {
-                for (var v = view; v != null; v = v.Parent as View)
+                for (var v = FindNow(aSelector) ?? view; v != null; v = v.Parent as View)
                 {
                     if (v.PerformClick()) return true;
                 }

@@ -14,10 +14,18 @@ namespace Tests.App005
 
         public BrowseActionsViewTests(AppFixture aApp) { iApp = aApp; }
 
+        // A tap or back press that navigates, once the app has done navigating (it drops a navigation asked for meanwhile).
+        private void Go(string aSelector = null)
+        {
+            var router = iApp.IoC.Resolve<bravarex.Core.IBravarexRouter>();
+            iApp.WaitFor(() => !router.IsNavigating);
+            if (aSelector == null) iApp.Back(); else iApp.Tap(aSelector);
+        }
+
         // The Browse tab at its list of sources: no dialog open, no search shown.
         private void BrowseRoot()
         {
-            while (iApp.Find("#fragmentContentsLayout") != null) iApp.Back();
+            while (iApp.Find("#fragmentContentsLayout") != null) Go();
             iApp.Tab("Browse");
             iApp.Tab("Browse");
             // While a search is shown its bar is expanded and the hint hidden.
@@ -43,7 +51,7 @@ namespace Tests.App005
         private void OpenMusicStore()
         {
             BrowseRoot();
-            iApp.Tap("Music Store");
+            Go("Music Store");
             iApp.Shown("Kind of Blue");
         }
 
@@ -57,22 +65,22 @@ namespace Tests.App005
         {
             BrowseRoot();
             if (Subtitle("Qobuz") != "Requires login") return;
-            iApp.Tap("Qobuz");
-            iApp.Tap("Login");
+            Go("Qobuz");
+            Go("Login");
             iApp.Type("#sourceUsernameEntry", "listener@example.org");
             iApp.Type("#sourcePasswordEntry", "harbour-lights");
-            iApp.Tap("#signInButton");
+            Go("#signInButton");
             iApp.Shown("My Qobuz", 20);
             BrowseRoot();
         }
 
         private void SignInToTheAccount()
         {
-            while (iApp.Find("#fragmentContentsLayout") != null) iApp.Back();
+            while (iApp.Find("#fragmentContentsLayout") != null) Go();
             iApp.Tab("More");
             iApp.Shown("#PeldevioAccountText");
             if (SignedIn()) return;
-            iApp.Tap("#PeldevioAccountButton");
+            Go("#PeldevioAccountButton");
             iApp.Eventually(SignedIn);
         }
 
@@ -81,8 +89,8 @@ namespace Tests.App005
         // Runs one of the actions behind an item.
         private void Act(string aActionsButton, string aAction)
         {
-            iApp.Tap(aActionsButton);
-            iApp.Tap(aAction);
+            Go(aActionsButton);
+            Go(aAction);
             iApp.Gone("#actions_section_title");
         }
 
@@ -90,10 +98,10 @@ namespace Tests.App005
         private void AddBlueTrainToAPlaylist()
         {
             OpenMusicStore();
-            iApp.Tap("Blue Train");
+            Go("Blue Train");
             iApp.Shown("Moment's Notice");
-            iApp.Tap("#ImageViewMenu:0");
-            iApp.Tap("Add to playlist");
+            Go("#ImageViewMenu:0");
+            Go("Add to playlist");
             iApp.Shown("Found 1 track(s)");
         }
 
@@ -101,8 +109,8 @@ namespace Tests.App005
         private void OpenCloudPlaylist(string aName)
         {
             BrowseRoot();
-            iApp.Tap("My Playlists");
-            iApp.Tap(aName);
+            Go("My Playlists");
+            Go(aName);
         }
 
         private string[] RowTitles() => iApp.Views().Where(v => v.Id == bravarex.Resource.Id.DatumItemTitle).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToArray();
@@ -125,16 +133,16 @@ namespace Tests.App005
         public void ATracksInformationPageListsItsTitleArtistAndDuration()
         {
             OpenMusicStore();
-            iApp.Tap("Blue Train");
-            iApp.Tap("#ImageViewMenu:0");
-            iApp.Tap("Track information");
+            Go("Blue Train");
+            Go("#ImageViewMenu:0");
+            Go("Track information");
             var list = (ViewGroup)iApp.Shown("#InformationList");
             iApp.Shown("#InformationItemText");
             var texts = iApp.OnMain(() => Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(bravarex.Resource.Id.InformationItemText).Text).ToArray());
             Assert.Contains("Blue Train", texts);
             Assert.Contains("John Coltrane", texts);
             Assert.Contains("10:43", texts);
-            iApp.Back();
+            Go();
             iApp.Gone("#InformationList");
         }
 
@@ -142,14 +150,14 @@ namespace Tests.App005
         public void ASortablePageIsResortedFromItsSortButton()
         {
             SignInToQobuz();
-            iApp.Tap("Qobuz");
-            iApp.Tap("Favourites");
-            iApp.Tap("Elsa Marrow");
+            Go("Qobuz");
+            Go("Favourites");
+            Go("Elsa Marrow");
             iApp.Shown("Top Tracks");
-            iApp.Tap("#ViewMoreButton:0");
+            Go("#ViewMoreButton:0");
             iApp.Shown("Harbour Song");
-            iApp.Tap("#sortButton");
-            iApp.Tap("Track name");
+            Go("#sortButton");
+            Go("Track name");
             var sorted = new[] { "Harbour Song", "Kite Season", "Paper Lanterns", "Undertow" };
             iApp.Eventually(() => iApp.Texts().Where(sorted.Contains).SequenceEqual(sorted));
         }
@@ -159,21 +167,21 @@ namespace Tests.App005
         {
             SignInToQobuz();
             BrowseRoot();
-            iApp.Tap("#SearchHint");
+            Go("#SearchHint");
             var field = SearchField();
             iApp.OnMain(() => field.Text = "Blue");
             iApp.Enter("Blue");
             Assert.Equal("Qobuz", ((TextView)iApp.Shown("#SectionHeader", 20)).Text);
-            iApp.Tap("Blue Hours");
+            Go("Blue Hours");
             iApp.Shown("Slow Dawn");
-            iApp.Back();
+            Go();
 
             // The term cleared (an empty one searches nothing): the matches go and the recent searches show.
-            iApp.Tap("Blue");
+            Go("Blue");
             iApp.OnMain(() => field.Text = string.Empty);
             iApp.Gone("#SectionHeader");
             Assert.Equal("Blue Hours", ((TextView)iApp.Shown("#search_recent_title")).Text);
-            iApp.Tap("#search_recent_remove");
+            Go("#search_recent_remove");
             iApp.Gone("#search_recent_title");
             iApp.Shown(iApp.Activity.GetString(bravarex.Resource.String.search_no_recent_searches));
             CloseSearch();
@@ -184,7 +192,7 @@ namespace Tests.App005
         {
             SignInToTheAccount();
             AddBlueTrainToAPlaylist();
-            iApp.Tap("Sunday Morning");
+            Go("Sunday Morning");
             iApp.Gone("#service_1_name");
             OpenCloudPlaylist("Sunday Morning");
             iApp.Eventually(() => RowTitles().Contains("Blue Train"));
@@ -195,27 +203,27 @@ namespace Tests.App005
         {
             SignInToTheAccount();
             AddBlueTrainToAPlaylist();
-            iApp.Tap("New Playlist");
+            Go("New Playlist");
             var create = iApp.Shown("#create_new_button");
             Assert.False(iApp.OnMain(() => create.Enabled));
             iApp.Type("#new_playlist_name", "Late Trains");
             Assert.True(iApp.OnMain(() => create.Enabled));
-            iApp.Tap("#create_new_button");
+            Go("#create_new_button");
             iApp.Gone("#service_1_name");
             OpenCloudPlaylist("Late Trains");
             iApp.Eventually(() => RowTitles().SequenceEqual(new[] { "Blue Train" }));
 
             // Edit mode on the list of playlists: a row's name is edited in place, its delete button asks first.
-            iApp.Back();
-            iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.cloudplaylist_header_edit));
+            Go();
+            Go(iApp.Activity.GetString(bravarex.Resource.String.cloudplaylist_header_edit));
             iApp.Type("Late Trains", "Night Trains");
             iApp.Enter("Night Trains");
-            iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.macos_videofull_edit));
+            Go(iApp.Activity.GetString(bravarex.Resource.String.macos_videofull_edit));
             iApp.Shown("Night Trains");
-            iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.recent_searches_edit));
+            Go(iApp.Activity.GetString(bravarex.Resource.String.recent_searches_edit));
             var rows = iApp.Views().Where(v => v.Id == bravarex.Resource.Id.playlist_edit).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToList();
-            iApp.Tap("#playlist_delete:" + rows.IndexOf("Night Trains"));
-            iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.cloudplaylist_delete_dialog_yes));
+            Go("#playlist_delete:" + rows.IndexOf("Night Trains"));
+            Go(iApp.Activity.GetString(bravarex.Resource.String.cloudplaylist_delete_dialog_yes));
             iApp.Gone("Night Trains");
         }
     }
