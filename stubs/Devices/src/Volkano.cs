@@ -1,5 +1,6 @@
 // Stand-in of the configurable, updatable devices: each simulated player also offers its system, product,
-// configuration, privacy and software update services; a boot to main or fallback re-reports the device.
+// configuration, privacy and software update services; a boot to main or fallback re-reports the device, and a recovery
+// or a new room name restarts it.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -134,6 +135,20 @@ namespace Devices
         public Task<uint> Recover2() => iPlayer.Run(() => iPlayer.Update.Start(true));
     }
 
+    /// <summary>A device's restart: it leaves the network, and once the app has seen it go, it comes back (main software).</summary>
+    internal static class Restart
+    {
+        public static void Of(Player aPlayer, Action aWhileOff = null) => aPlayer.Network.Schedule(() =>
+        {
+            CpDeviceListUpnp.Leave(aPlayer.Udn);
+            aPlayer.Network.Schedule(() =>
+            {
+                aWhileOff?.Invoke();
+                CpDeviceListUpnp.Return();
+            });
+        });
+    }
+
     internal record SoftwareStatus(ESoftwareStatus Status, UpdateInfo UpdateInfo) : ISoftwareStatus;
     internal record ExecutorStatus(EExecutorStatus Status) : IExecutorStatus;
     internal record JobStatus(IEnumerable<JobStatusDetails> Jobs) : IJobStatus;
@@ -179,15 +194,21 @@ namespace Devices
             Job(new JobStatusDetails { Id = id, Status = EJobStatus.eJobStatusOpen, Outcome = EJobOutcome.eJobOutcomeNone, Message = "Updating" });
             iPlayer.Network.Schedule(() =>
             {
-                if (!iFails && !aRecover)
+                // The data's outcome is the update's; a recovery reinstalls the main software, and the device restarts into it.
+                var fails = iFails && !aRecover;
+                if (aRecover)
+                {
+                    Restart.Of(iPlayer);
+                }
+                else if (!fails)
                 {
                     iPlayer.SoftwareVersion = iUpdate.Version;
                     iUpdate = null;
                     SoftwareStatus.Update(Status());
                 }
-                ExecutorStatus.Update(new ExecutorStatus(iFails ? EExecutorStatus.Error : EExecutorStatus.Success));
-                Job(new JobStatusDetails { Id = id, Status = EJobStatus.eJobStatusClosed, Outcome = iFails ? EJobOutcome.eJobOutcomeFailure : EJobOutcome.eJobOutcomeSuccess,
-                    CloseMessage = iFails ? "Update failed" : "Update complete" });
+                ExecutorStatus.Update(new ExecutorStatus(fails ? EExecutorStatus.Error : EExecutorStatus.Success));
+                Job(new JobStatusDetails { Id = id, Status = EJobStatus.eJobStatusClosed, Outcome = fails ? EJobOutcome.eJobOutcomeFailure : EJobOutcome.eJobOutcomeSuccess,
+                    CloseMessage = fails ? "Update failed" : "Update complete" });
             });
             return id;
         }
