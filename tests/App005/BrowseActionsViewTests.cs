@@ -81,6 +81,9 @@ namespace Tests.App005
             iApp.Shown("#PeldevioAccountText");
             if (SignedIn()) return;
             Go("#PeldevioAccountButton");
+            iApp.Type("email", "listener@mail.example");
+            iApp.Type("password", "listen-2-music");
+            Go("Sign In");
             iApp.Eventually(SignedIn);
         }
 
