@@ -1,0 +1,233 @@
+// The Browse tab's item pages as the user works them: the actions behind an item, its information page, a list
+// page's sort button, search and its recent searches, and the cloud playlists reached from an item's actions.
+using System.Linq;
+using Android.Views;
+using Android.Widget;
+using Xunit;
+
+namespace Tests.App005
+{
+    [Collection("App")]
+    public class BrowseActionsViewTests
+    {
+        private readonly AppFixture iApp;
+
+        public BrowseActionsViewTests(AppFixture aApp) { iApp = aApp; }
+
+        // A tap or back press that navigates, once the app has done navigating (it drops a navigation asked for meanwhile).
+        private void Go(string aSelector = null)
+        {
+            var router = iApp.IoC.Resolve<bravarex.Core.IBravarexRouter>();
+            iApp.WaitFor(() => !router.IsNavigating);
+            if (aSelector == null) iApp.Back(); else iApp.Tap(aSelector);
+        }
+
+        // The Browse tab at its list of sources: no dialog open, no search shown.
+        private void BrowseRoot()
+        {
+            while (iApp.Find("#fragmentContentsLayout") != null) Go();
+            iApp.Tab("Browse");
+            iApp.Tab("Browse");
+            // While a search is shown its bar is expanded and the hint hidden.
+            if (iApp.Find("#SearchHint") == null) CloseSearch();
+            iApp.Shown("#browse_item_title", 20);
+        }
+
+        // The search bar's close button: the first press clears the term, the second closes the search.
+        private void CloseSearch()
+        {
+            var bar = (SearchView)iApp.Find("#SearchBar");
+            iApp.OnMain(() => bar.Iconified = true);
+            iApp.OnMain(() => bar.Iconified = true);
+            iApp.Shown("#SearchHint");
+        }
+
+        private TextView SearchField()
+        {
+            var bar = (ViewGroup)iApp.Shown("#SearchBar");
+            return iApp.OnMain(() => (TextView)bar.GetChildAt(0));
+        }
+
+        private void OpenMusicStore()
+        {
+            BrowseRoot();
+            Go("Music Store");
+            iApp.Shown("Kind of Blue");
+        }
+
+        private string Subtitle(string aSource)
+        {
+            var title = iApp.Shown(aSource);
+            return iApp.OnMain(() => ((View)title.Parent).FindViewById<TextView>(bravarex.Resource.Id.browse_item_subtitle).Text);
+        }
+
+        private void SignInToQobuz()
+        {
+            BrowseRoot();
+            if (Subtitle("Qobuz") != "Requires login") return;
+            Go("Qobuz");
+            Go("Login");
+            iApp.Type("#sourceUsernameEntry", "listener@example.org");
+            iApp.Type("#sourcePasswordEntry", "harbour-lights");
+            Go("#signInButton");
+            iApp.Shown("My Qobuz", 20);
+            BrowseRoot();
+        }
+
+        private void SignInToTheAccount()
+        {
+            while (iApp.Find("#fragmentContentsLayout") != null) Go();
+            iApp.Tab("More");
+            iApp.Shown("#PeldevioAccountText");
+            if (SignedIn()) return;
+            Go("#PeldevioAccountButton");
+            iApp.Type("email", "listener@mail.example");
+            iApp.Type("password", "listen-2-music");
+            Go("Sign In");
+            iApp.Eventually(SignedIn);
+        }
+
+        private bool SignedIn() => (iApp.Find("#PeldevioAccountText") as TextView)?.Text.EndsWith("listener@mail.example") == true;
+
+        // Runs one of the actions behind an item.
+        private void Act(string aActionsButton, string aAction)
+        {
+            Go(aActionsButton);
+            Go(aAction);
+            iApp.Gone("#actions_section_title");
+        }
+
+        // The add-to-playlist page of the first track of the album "Blue Train", once its track is found.
+        private void AddBlueTrainToAPlaylist()
+        {
+            OpenMusicStore();
+            Go("Blue Train");
+            iApp.Shown("Moment's Notice");
+            Go("#ImageViewMenu:0");
+            Go("Add to playlist");
+            iApp.Shown("Found 1 track(s)");
+        }
+
+        // Opens a cloud playlist from the list of "My Playlists".
+        private void OpenCloudPlaylist(string aName)
+        {
+            BrowseRoot();
+            Go("My Playlists");
+            Go(aName);
+        }
+
+        private string[] RowTitles() => iApp.Views().Where(v => v.Id == bravarex.Resource.Id.DatumItemTitle).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToArray();
+
+        [Fact]
+        public void AnAlbumsActionsPlayItNowNextAndLaterOnTheLounge()
+        {
+            iApp.Select("Lounge");
+            iApp.Fill("Lounge");
+            OpenMusicStore();
+            Act("#list_item_actions:0", "Play Now");
+            iApp.Eventually(() => iApp.Titles("Lounge").SequenceEqual(new[] { "Blue Train", "Moment's Notice" }));
+            Act("#list_item_actions:1", "Play Next");
+            iApp.Eventually(() => iApp.Titles("Lounge").SequenceEqual(new[] { "Blue Train", "So What", "Freddie Freeloader", "Blue in Green", "Moment's Notice" }));
+            Act("#list_item_actions:0", "Play Later");
+            iApp.Eventually(() => iApp.Titles("Lounge").Skip(5).SequenceEqual(new[] { "Blue Train", "Moment's Notice" }));
+        }
+
+        [Fact]
+        public void ATracksInformationPageListsItsTitleArtistAndDuration()
+        {
+            OpenMusicStore();
+            Go("Blue Train");
+            Go("#ImageViewMenu:0");
+            Go("Track information");
+            var list = (ViewGroup)iApp.Shown("#InformationList");
+            iApp.Shown("#InformationItemText");
+            var texts = iApp.OnMain(() => Enumerable.Range(0, list.ChildCount).Select(i => list.GetChildAt(i).FindViewById<TextView>(bravarex.Resource.Id.InformationItemText).Text).ToArray());
+            Assert.Contains("Blue Train", texts);
+            Assert.Contains("John Coltrane", texts);
+            Assert.Contains("10:43", texts);
+            Go();
+            iApp.Gone("#InformationList");
+        }
+
+        [Fact]
+        public void ASortablePageIsResortedFromItsSortButton()
+        {
+            SignInToQobuz();
+            Go("Qobuz");
+            Go("Favourites");
+            Go("Elsa Marrow");
+            iApp.Shown("Top Tracks");
+            Go("#ViewMoreButton:0");
+            iApp.Shown("Harbour Song");
+            Go("#sortButton");
+            Go("Track name");
+            var sorted = new[] { "Harbour Song", "Kite Season", "Paper Lanterns", "Undertow" };
+            iApp.Eventually(() => iApp.Texts().Where(sorted.Contains).SequenceEqual(sorted));
+        }
+
+        [Fact]
+        public void ASearchListsItsMatchesBySectionAndIsKeptUnderRecentSearches()
+        {
+            SignInToQobuz();
+            BrowseRoot();
+            Go("#SearchHint");
+            var field = SearchField();
+            iApp.OnMain(() => field.Text = "Blue");
+            iApp.Enter("Blue");
+            Assert.Equal("Qobuz", ((TextView)iApp.Shown("#SectionHeader", 20)).Text);
+            Go("Blue Hours");
+            iApp.Shown("Slow Dawn");
+            Go();
+
+            // The term cleared (an empty one searches nothing): the matches go and the recent searches show.
+            Go("Blue");
+            iApp.OnMain(() => field.Text = string.Empty);
+            iApp.Gone("#SectionHeader");
+            Assert.Equal("Blue Hours", ((TextView)iApp.Shown("#search_recent_title")).Text);
+            Go("#search_recent_remove");
+            iApp.Gone("#search_recent_title");
+            iApp.Shown(iApp.Activity.GetString(bravarex.Resource.String.search_no_recent_searches));
+            CloseSearch();
+        }
+
+        [Fact]
+        public void ATrackIsAddedToAnExistingCloudPlaylist()
+        {
+            SignInToTheAccount();
+            AddBlueTrainToAPlaylist();
+            Go("Sunday Morning");
+            iApp.Gone("#service_1_name");
+            OpenCloudPlaylist("Sunday Morning");
+            iApp.Eventually(() => RowTitles().Contains("Blue Train"));
+        }
+
+        [Fact]
+        public void ANewCloudPlaylistIsCreatedWithATrackThenRenamedAndDeleted()
+        {
+            SignInToTheAccount();
+            AddBlueTrainToAPlaylist();
+            Go("New Playlist");
+            var create = iApp.Shown("#create_new_button");
+            Assert.False(iApp.OnMain(() => create.Enabled));
+            iApp.Type("#new_playlist_name", "Late Trains");
+            Assert.True(iApp.OnMain(() => create.Enabled));
+            Go("#create_new_button");
+            iApp.Gone("#service_1_name");
+            OpenCloudPlaylist("Late Trains");
+            iApp.Eventually(() => RowTitles().SequenceEqual(new[] { "Blue Train" }));
+
+            // Edit mode on the list of playlists: a row's name is edited in place, its delete button asks first.
+            Go();
+            Go(iApp.Activity.GetString(bravarex.Resource.String.cloudplaylist_header_edit));
+            iApp.Type("Late Trains", "Night Trains");
+            iApp.Enter("Night Trains");
+            Go(iApp.Activity.GetString(bravarex.Resource.String.macos_videofull_edit));
+            iApp.Shown("Night Trains");
+            Go(iApp.Activity.GetString(bravarex.Resource.String.recent_searches_edit));
+            var rows = iApp.Views().Where(v => v.Id == bravarex.Resource.Id.playlist_edit).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToList();
+            Go("#playlist_delete:" + rows.IndexOf("Night Trains"));
+            Go(iApp.Activity.GetString(bravarex.Resource.String.cloudplaylist_delete_dialog_yes));
+            iApp.Gone("Night Trains");
+        }
+    }
+}
