@@ -40,7 +40,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
 
         public override bool CanFavourite(IMediaDatum datum)
         {
-            var type = browseTreeSupport.Supports(datum) ? GetTypeFromDatum(datum) : null;
+            var type = browseTreeSupport.Supports(datum) || IsPlayedTrack(datum) ? GetTypeFromDatum(datum) : null;
             return type != null && collections.ContainsKey(type);
         }
 
@@ -51,11 +51,24 @@ namespace CyreTro.Qobuz.MediaEndpoint
 
         protected override string GetIdFromDatum(IMediaDatum datum)
         {
-            return browseTreeSupport.GetKeyId(datum);
+            return IsPlayedTrack(datum) ? datum[tagManager.Browse.Id].Value : browseTreeSupport.GetKeyId(datum);
+        }
+
+        /// <summary>
+        /// A track played on a room comes back from the device as its metadata, without the datum's id: the track id
+        /// that the datum factory wrote with it (Browse.Id) and its play uri name it.
+        /// </summary>
+        private bool IsPlayedTrack(IMediaDatum datum)
+        {
+            return !browseTreeSupport.Supports(datum) && datum[tagManager.Browse.Id] != null && (datum[tagManager.Audio.Uri]?.Value.StartsWith("qobuz://track?") ?? false);
         }
 
         protected override ITag GetTypeFromDatum(IMediaDatum datum)
         {
+            if (IsPlayedTrack(datum))
+            {
+                return tagManager.Audio.Track;
+            }
             switch (browseTreeSupport.GetDatumType(datum))
             {
                 case EDatumType.Album: return tagManager.Audio.Album;

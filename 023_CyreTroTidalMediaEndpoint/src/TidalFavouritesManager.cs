@@ -41,7 +41,7 @@ namespace CyreTro.Tidal.MediaEndpoint
 
         public override bool CanFavourite(IMediaDatum datum)
         {
-            if (!browseTreeSupport.Supports(datum))
+            if (!browseTreeSupport.Supports(datum) && !IsPlayedTrack(datum))
             {
                 return false;
             }
@@ -56,11 +56,24 @@ namespace CyreTro.Tidal.MediaEndpoint
 
         protected override string GetIdFromDatum(IMediaDatum datum)
         {
-            return browseTreeSupport.GetKeyId(datum);
+            return IsPlayedTrack(datum) ? datum[tagManager.Browse.Id].Value : browseTreeSupport.GetKeyId(datum);
+        }
+
+        /// <summary>
+        /// A track played on a room comes back from the device as its metadata, without the datum's id: the track id
+        /// that the datum factory wrote with it (Browse.Id) and its play uri name it.
+        /// </summary>
+        private bool IsPlayedTrack(IMediaDatum datum)
+        {
+            return !browseTreeSupport.Supports(datum) && datum[tagManager.Browse.Id] != null && (datum[tagManager.Audio.Uri]?.Value.StartsWith("tidal://track?") ?? false);
         }
 
         protected override ITag GetTypeFromDatum(IMediaDatum datum)
         {
+            if (IsPlayedTrack(datum))
+            {
+                return tagManager.Audio.Track;
+            }
             switch (browseTreeSupport.GetDatumType(datum))
             {
                 case EDatumType.Album: return tagManager.Audio.Album;

@@ -11,7 +11,7 @@ namespace bravarex.Extensions
         {
             if(button != null)
             {
-                button.SetText(isEditting ? Resource.String.macos_videofull_edit : Resource.String.recent_searches_edit);
+                button.SetText(isEditting ? Resource.String.action_Done : Resource.String.action_Edit);
             }
         }
 
@@ -19,8 +19,8 @@ namespace bravarex.Extensions
         {
             if(button != null)
             {
-                // The label names the next action: Cancel when not everything is selected.
-                button.SetText(everythingSelected ? Resource.String.macos_videofull_select_all : Resource.String.cancel);
+                // The label names the next action: Deselect All once everything is selected.
+                button.SetText(everythingSelected ? Resource.String.action_Deselect_All : Resource.String.action_Select_All);
             }
         }
     }

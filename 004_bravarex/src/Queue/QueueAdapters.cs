@@ -48,7 +48,7 @@ internal class QueueContentAdapter : PeldevioRecyclerViewAdapter<IQueueItem>
         {
             base.OnItemClick(position, view, item);
         }
-        else if (item.Selected)
+        else if (ParentViewModel?.IsItemSelected(item) ?? false)
         {
             ParentViewModel?.CommandDeselectQueueItem.Execute(item);
         }
@@ -88,23 +88,11 @@ internal class QueueDetailsHeaderAdapter : RecyclerView.Adapter
     }
 }
 
-// Reorders the queue through the view's delegate, and moves the row when the delegate accepts.
-internal class QueueReorderHandler : PeldevioReorderHandler
+// Moves the rows while dragging and asks the view's delegate for one reorder, from the first to the last
+// position, when the drag stops.
+internal class QueueReorderHandler : SnapshotBackedReorderHandler<IQueueItem>
 {
-    private readonly QueueContentAdapter adapter;
-
-    public QueueReorderHandler(ReorderCallback reorderCallback, QueueContentAdapter adapter) : base(reorderCallback)
+    public QueueReorderHandler(ReorderCallback reorderCallback, QueueContentAdapter adapter) : base(reorderCallback, adapter)
     {
-        this.adapter = adapter;
-    }
-
-    public override bool OnItemMoved(int oldPosition, int newPosition)
-    {
-        var moved = base.OnItemMoved(oldPosition, newPosition);
-        if (moved)
-        {
-            adapter.MoveItem(oldPosition, newPosition);
-        }
-        return moved;
     }
 }

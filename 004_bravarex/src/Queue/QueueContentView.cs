@@ -31,6 +31,8 @@ internal class QueueContentView : BaseFragment<IQueueViewModel>, View.IOnClickLi
     private ImageButton? repeatButton;
     private ColorStateList? buttonEnabledTint;
     private ColorStateList? buttonDisabledTint;
+
+    protected override string PageTitle => ViewModel?.PageTitle ?? string.Empty;
     
     public override View OnCreateView(
         LayoutInflater inflater,

@@ -75,7 +75,7 @@ namespace AndroidX.RecyclerView.Widget
             for (var i = 0; i < adapter.ItemCount; i++)
             {
                 var holder = adapter.Create(this, i);
-                holder.BindingAdapterPosition = holder.AbsoluteAdapterPosition = i;
+                holder.AbsoluteAdapterPosition = i;
                 iHolders.Add(holder);
                 AddView(holder.ItemView);
             }
@@ -117,6 +117,7 @@ namespace AndroidX.RecyclerView.Widget
                 var type = GetItemViewType(aPosition);
                 var holder = OnCreateViewHolder(aParent, type);
                 holder.ItemViewType = type;
+                holder.BindingAdapterPosition = aPosition;
                 OnBindViewHolder(holder, aPosition);
                 return holder;
             }

@@ -10,6 +10,7 @@ using System.Reactive.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using bravarex.Core.Navigation;
+using bravarex.Core.Browse.ViewModels.MediaEndpointCells;
 
 namespace bravarex.Core.Browse.RadioPresets.ViewModels
 {
@@ -113,6 +114,8 @@ namespace bravarex.Core.Browse.RadioPresets.ViewModels
         {
             SourceName = presetState.ConfiguredSourceName;
             ProviderName = presetState.PresetProviderName;
+            // The page is titled as the Browse cell that opens it.
+            PageTitle = string.IsNullOrEmpty(SourceName) ? RadioPresetsCellViewModel.kDefaultName : SourceName;
 
             // Snapshot taken now so the diff compares against the collection as it stood when this
             // state arrived.
