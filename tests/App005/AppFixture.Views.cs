@@ -116,6 +116,19 @@ namespace Tests.App005
             }), "nothing long-clickable at " + aSelector);
         }
 
+        /// <summary>Drags the list row that holds the selected view by n rows (up when negative) and drops it.</summary>
+        public void Drag(string aSelector, int aRows)
+        {
+            var view = Shown(aSelector);
+            Assert.True(OnMain(() =>
+            {
+                var recycler = (AndroidX.RecyclerView.Widget.RecyclerView)null;
+                for (var v = view; v != null && recycler == null; v = v.Parent as View) recycler = v as AndroidX.RecyclerView.Widget.RecyclerView;
+                var helper = recycler == null ? null : typeof(AndroidX.RecyclerView.Widget.RecyclerView).GetProperty("TouchHelper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(recycler);
+                return helper != null && (bool)helper.GetType().GetMethod("Drag", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(helper, new object[] { recycler.FindContainingViewHolder(view), aRows });
+            }), "nothing draggable at " + aSelector);
+        }
+
         public void Type(string aSelector, string aText)
         {
             var view = (TextView)Shown(aSelector);

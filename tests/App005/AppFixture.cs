@@ -121,18 +121,27 @@ namespace Tests.App005
         }
 
         /// <summary>Fills a room's playlist on the device itself, as another control point would.</summary>
-        public void Fill(string aName, params string[] aTitles)
+        public void Fill(string aName, params string[] aTitles) => FillWith(aName, aTitles.Select(title => Track(title)).ToArray());
+
+        /// <summary>A track's metadata: its title, a uri made from it unless given, and the other tags given.</summary>
+        public MediaMetadata Track(string aTitle, string aUri = null, params (ITag Tag, string Value)[] aTags)
+        {
+            var metadata = new MediaMetadata();
+            metadata.Add(Tags.Audio.Title, aTitle);
+            metadata.Add(Tags.Audio.Uri, aUri ?? "http://127.0.0.1/music/" + aTitle + ".flac");
+            foreach (var (tag, value) in aTags) metadata.Add(tag, value);
+            return metadata;
+        }
+
+        public void FillWith(string aName, params IMediaMetadata[] aTracks)
         {
             var playlist = Playlist(aName);
             Task task = null;
             IoC.Resolve<IWatchableThread>().Execute(() => task = playlist.DeleteAll());
-            foreach (var title in aTitles)
+            foreach (var track in aTracks)
             {
                 Assert.True(task.Wait(TimeSpan.FromSeconds(5)), "timed out");
-                var metadata = new MediaMetadata();
-                metadata.Add(Tags.Audio.Title, title);
-                metadata.Add(Tags.Audio.Uri, "http://127.0.0.1/music/" + title + ".flac");
-                IoC.Resolve<IWatchableThread>().Execute(() => task = playlist.InsertEnd("http://127.0.0.1/music/" + title + ".flac", metadata, false));
+                IoC.Resolve<IWatchableThread>().Execute(() => task = playlist.InsertEnd(track[Tags.Audio.Uri].Value, track, false));
             }
             Assert.True(task.Wait(TimeSpan.FromSeconds(5)), "timed out");
         }

@@ -56,6 +56,11 @@ namespace AndroidX.RecyclerView.Widget
 
         public int GetChildAdapterPosition(View child) => GetChildViewHolder(child)?.BindingAdapterPosition ?? NoPosition;
 
+        internal ViewHolder HolderAt(int aPosition) => aPosition >= 0 && aPosition < iHolders.Count ? iHolders[aPosition] : null;
+
+        /// <summary>The touch helper attached to this view, which turns a user's drag of a row into its callbacks.</summary>
+        internal ItemTouchHelper TouchHelper { get; set; }
+
         internal void Changed() => Rebuild();
 
         private void Clear()
@@ -226,7 +231,32 @@ namespace AndroidX.RecyclerView.Widget
 
         public RecyclerView AttachedTo { get; private set; }
 
-        public void AttachToRecyclerView(RecyclerView recyclerView) => AttachedTo = recyclerView;
+        public void AttachToRecyclerView(RecyclerView recyclerView)
+        {
+            if (AttachedTo != null) AttachedTo.TouchHelper = null;
+            AttachedTo = recyclerView;
+            if (recyclerView != null) recyclerView.TouchHelper = this;
+        }
+
+        /// <summary>
+        /// A user's drag: a long press picks the row up if the callback lets it move that way, each row passed over
+        /// (down, or up when aRows is negative) is a move, the release drops it. False if the row can't be dragged.
+        /// </summary>
+        internal bool Drag(RecyclerView.ViewHolder aHolder, int aRows)
+        {
+            var step = Math.Sign(aRows);
+            if (((iCallback.GetMovementFlags(AttachedTo, aHolder) >> 16) & (step < 0 ? Up : Down)) == 0) return false;
+            iCallback.OnSelectedChanged(aHolder, ActionStateDrag);
+            var position = aHolder.AbsoluteAdapterPosition;
+            for (var i = 0; i < Math.Abs(aRows); i++)
+            {
+                var target = AttachedTo.HolderAt(position + step);
+                if (target == null || !iCallback.OnMove(AttachedTo, AttachedTo.HolderAt(position), target)) break;
+                position += step;
+            }
+            iCallback.OnSelectedChanged(null, ActionStateIdle);
+            return true;
+        }
 
         public abstract class Callback : Java.Lang.Object
         {

@@ -1,0 +1,120 @@
+// The Queue tab of the started app, as the user edits it: select and delete, drag a track, favourite a service's track.
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Widget;
+using bravarex.Core.Queue;
+using CyreTro.Os.App;
+using StreamingService;
+using Xunit;
+
+namespace Tests.App005
+{
+    [Collection("App")]
+    public class QueueViewTests
+    {
+        private readonly AppFixture iApp;
+
+        public QueueViewTests(AppFixture aApp) { iApp = aApp; }
+
+        private string Text(int aId) => iApp.OnMain(() => iApp.Activity.GetString(aId));
+
+        private IMediaMetadata[] Album(params string[] aTitles)
+            => aTitles.Select(t => iApp.Track(t, null, (iApp.Tags.Audio.Album, "Kind of Blue"), (iApp.Tags.Audio.Artist, "Miles Davis"))).ToArray();
+
+        private IQueueItem Row(string aTitle) => iApp.OnMain(() => iApp.Queue.QueueItems.Last(i => i[iApp.Tags.Audio.Title].Value == aTitle));
+
+        // The Lounge's queue out of edit mode, once it shows the tracks put on the device.
+        private void Show(params IMediaMetadata[] aTracks)
+        {
+            iApp.Select("Lounge");
+            iApp.FillWith("Lounge", aTracks);
+            iApp.Tab("Queue");
+            if (iApp.Find(Text(bravarex.Resource.String.action_Done)) != null)
+            {
+                Done();
+                iApp.Shown(Text(bravarex.Resource.String.action_Edit));
+            }
+            var (queue, titles) = (iApp.Queue, aTracks.Select(t => t[iApp.Tags.Audio.Title].Value).ToArray());
+            iApp.WaitFor(() => queue.QueueItems.Where(i => i is not IQueueItemHeader).Select(i => i[iApp.Tags.Audio.Title].Value).SequenceEqual(titles));
+        }
+
+        private void Edit()
+        {
+            iApp.Tap(Text(bravarex.Resource.String.action_Edit));
+            iApp.Shown(Text(bravarex.Resource.String.action_Done));
+        }
+
+        private void Done() => iApp.Tap(Text(bravarex.Resource.String.action_Done));
+
+        [Fact]
+        public void TheQueueTabIsTitledQueue()
+        {
+            var title = (TextView)iApp.Shown("#tvTitle");
+            iApp.Tab("Rooms");
+            iApp.WaitFor(() => title.Text == "Rooms");
+            iApp.Tab("Queue");
+            iApp.WaitFor(() => title.Text == "Queue");
+        }
+
+        [Fact]
+        public void SelectingThePlayingTrackAndAnotherAndDeletingThemLeavesTheRestOnTheDevice()
+        {
+            Show(Album("So What", "Freddie Freeloader", "Blue in Green"));
+            var queue = iApp.Queue;
+            iApp.Tap("Blue in Green");
+            iApp.WaitFor(() => queue.QueueItems.Any(i => i.Selected && i[iApp.Tags.Audio.Title].Value == "Blue in Green"));
+            Edit();
+            // The album's header row comes first, titled as its first track.
+            iApp.Tap("Blue in Green");
+            iApp.Tap("So What:1");
+            iApp.Tap("Freddie Freeloader");
+            iApp.Tap("Freddie Freeloader");
+            var (playing, other) = (Row("Blue in Green"), Row("Freddie Freeloader"));
+            iApp.WaitFor(() => queue.SelectedCount == 2 && queue.IsItemSelected(playing) && !queue.IsItemSelected(other));
+            iApp.Tap("#cta_delete");
+            iApp.Eventually(() => iApp.Titles("Lounge").SequenceEqual(new[] { "Freddie Freeloader" }));
+            Done();
+        }
+
+        [Fact]
+        public void AFastTwoRowDragMovesTheTrackOnce()
+        {
+            Show(Album("So What", "Freddie Freeloader", "Blue in Green", "All Blues"));
+            Edit();
+            iApp.Drag("So What:1", 2);
+            iApp.Eventually(() => iApp.Titles("Lounge").SequenceEqual(new[] { "Freddie Freeloader", "Blue in Green", "So What", "All Blues" }));
+            Done();
+        }
+
+        [Fact]
+        public void AQueuedQobuzTrackCanBeFavourited()
+        {
+            var credentials = new TaskCompletionSource<ICredentialsSubscription>();
+            iApp.Device("Lounge", r => r.Groups.Value.First().CredentialsService.Value.Value).Create("qobuz.com", credentials.SetResult);
+            Assert.True(credentials.Task.Wait(TimeSpan.FromSeconds(5)), "timed out");
+            var qobuz = (ICredentialsServiceSubscription)credentials.Task.Result;
+            Assert.True(qobuz.Set("listener@example.org", "harbour-lights").Wait(TimeSpan.FromSeconds(5)), "timed out");
+            try
+            {
+                // As the app writes a Qobuz track: its play uri and the track's id. Once signed in, the app has read the
+                // user's favourites (among them track 30007); a favourite made while it reads would show only at the next read.
+                IMediaMetadata QobuzTrack(string aTitle, string aId) => iApp.Track(aTitle, "qobuz://track?version=2&trackId=" + aId, (iApp.Tags.Browse.Id, aId));
+                iApp.Eventually(() => iApp.IoC.Resolve<IMediaEndpointFavouritesManager>().IsFavourited(QobuzTrack("Kite Season", "30007")));
+                Show(QobuzTrack("Night Shift", "30004"));
+                Edit();
+                iApp.Tap("Night Shift");
+                iApp.Shown("Favourite (1)", 20);
+                iApp.Tap("#cta_favourite");
+                iApp.Shown("Unfavourite (1)", 20);
+                iApp.Tap("#cta_favourite");
+                iApp.Shown("Favourite (1)", 20);
+                Done();
+            }
+            finally
+            {
+                Assert.True(qobuz.Clear().Wait(TimeSpan.FromSeconds(5)), "timed out");
+            }
+        }
+    }
+}
