@@ -63,6 +63,13 @@ namespace AndroidX.RecyclerView.Widget
 
         internal void Changed() => Rebuild();
 
+        // Attached, the view lays out its rows afresh, as Android's first layout pass after the view is created.
+        internal override void DispatchAttachedToWindow()
+        {
+            if (CurrentAdapter != null) Rebuild();
+            base.DispatchAttachedToWindow();
+        }
+
         private void Clear()
         {
             foreach (var holder in iHolders)
