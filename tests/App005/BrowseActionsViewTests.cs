@@ -174,7 +174,7 @@ namespace Tests.App005
             var field = SearchField();
             iApp.OnMain(() => field.Text = "Blue");
             iApp.Enter("Blue");
-            Assert.Equal("Qobuz", ((TextView)iApp.Shown("#SectionHeader", 20)).Text);
+            Assert.Equal(bravarex.Resource.Id.SectionHeader, iApp.Shown("Qobuz", 20).Id);
             Go("Blue Hours");
             iApp.Shown("Slow Dawn");
             Go();
