@@ -109,6 +109,14 @@ namespace Tests.App005
             }), "nothing clickable at " + aSelector);
         }
 
+        /// <summary>A tap, or back with no selector, once the app has done navigating (it drops a navigation asked for meanwhile).</summary>
+        public void Go(string aSelector = null)
+        {
+            var router = IoC.Resolve<bravarex.Core.IBravarexRouter>();
+            WaitFor(() => !router.IsNavigating);
+            if (aSelector == null) Back(); else Tap(aSelector);
+        }
+
         public void LongTap(string aSelector)
         {
             var view = Shown(aSelector);

@@ -577,7 +577,7 @@ namespace bravarex.Browse
 			return recycler;
 		}
 
-		protected override string PageTitle => ViewModel.PageTitle;
+		protected override string PageTitle => ViewModel?.PageTitle;
 
 		protected override void RegisterPropertyChangeHandlers(IDictionary<string, Action> propertyChangeHandlers)
 		{
@@ -621,7 +621,7 @@ namespace bravarex.Browse
 			MoveToState(ViewModel.EndpointViewModelState);
 		}
 
-		protected override string PageTitle => ViewModel.PageTitle;
+		protected override string PageTitle => ViewModel?.PageTitle;
 	}
 
 	/// <summary>

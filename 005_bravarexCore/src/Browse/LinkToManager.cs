@@ -9,8 +9,8 @@ namespace bravarex.Core.Browse
 {
     /// <summary>
     /// Follows the album and artist ids a streaming service puts on its items: fetches the linked
-    /// item from its endpoint and opens it. From the queue or now playing it opens in the Browse
-    /// tab.
+    /// item from its endpoint and opens it, in place of the open actions. From the queue or now
+    /// playing it opens in the Browse tab.
     /// </summary>
     internal class LinkToManager : ILinkToManager, IDisposable
     {
@@ -75,7 +75,11 @@ namespace bravarex.Core.Browse
                 }
                 else
                 {
-                    navigationService.NavigateInto(sourceHandler, navigationInformation);
+                    // From an item's actions (or its information page): the actions close, then the page opens on the tab.
+                    navigationService.StartMultiNavigation()
+                        .ClearOpenActions(sourceHandler)
+                        .NavigateInto(sourceHandler, navigationInformation)
+                        .Complete();
                 }
                 return true;
             }

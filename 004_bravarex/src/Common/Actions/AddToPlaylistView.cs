@@ -400,6 +400,7 @@ namespace bravarex.Common.Actions
             {
                 loginContainer.Visibility = currentService.ViewModelState == EServiceViewModelState.NeedsLogin ?
                                                                              ViewStates.Visible : ViewStates.Gone;
+                loginContainer.FindViewById<Button>(Resource.Id.login_button).Text = currentService.NeedsLoginButtonText;
             }
 
             // Start animations

@@ -159,9 +159,9 @@ namespace bravarex.Core.Search.ViewModels
                 OnSearchStateChanged(state.SearchText, state.SearchTag);
             });
 
-            // The endpoint list is signalled exactly once, from the constructor; this depends on
-            // the view model's endpoint fields being set up before the handler is built.
-            searchHost.SignalSearchableEndpointsChanged([endpointId]);
+            // The endpoint is signalled now and on each MediaEndpointCache change, as its entry
+            // (whether it supports search) may come or change later, e.g. once signed in.
+            endpointCacheWatcher = store.Select(s => s.Browse.MediaEndpointCache).DistinctUntilChanged().Subscribe(_ => searchHost.SignalSearchableEndpointsChanged([endpointId]));
         }
 
         public IReadOnlyList<ITag> GetMediaFilters(IEnumerable<ITag> scopeTags)
@@ -264,6 +264,7 @@ namespace bravarex.Core.Search.ViewModels
         public void Dispose()
         {
             storeSubscription.Dispose();
+            endpointCacheWatcher.Dispose();
             if (resultsViewModel != null)
             {
                 resultsViewModel.PropertyChanged -= OnResultsViewModelPropertyChanged;
@@ -275,6 +276,7 @@ namespace bravarex.Core.Search.ViewModels
         private readonly ISearchHost searchHost;
         private readonly ITagManager tagManager;
         private readonly IDisposable storeSubscription;
+        private readonly IDisposable endpointCacheWatcher;
         private ISearchSectionMatchesViewModel? resultsViewModel;
     }
 

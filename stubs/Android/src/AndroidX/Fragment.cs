@@ -242,7 +242,8 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Op(() =>
         {
             fragment.ContainerId = containerViewId;
-            fragment.Tag = tag;
+            // As AndroidX does, a fragment added again without a tag (a replace) keeps its tag.
+            if (tag != null) fragment.Tag = tag;
             iManager.Add(fragment);
         });
 
