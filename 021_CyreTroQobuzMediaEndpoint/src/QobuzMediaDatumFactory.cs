@@ -327,7 +327,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             {
                 if (Enum.TryParse(parentDatum[tagManager.Playlist.PlaylistType]?.Value, out EPlaylistType playlistType))
                 {
-                    if (playlistType == EPlaylistType.UserOwnedPlaylist)
+                    if (playlistType == EPlaylistType.User)
                     {
                         mediaDatum.AddPlaylistRemoveFromSupport(parentDatum[tagManager.Browse.Id]?.Value);
                     }
@@ -493,7 +493,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
             // Playlists owned by the service's own account are marked external. All others,
             // including ones with no owner, count as user owned. This type later decides whether
             // tracks can be removed.
-            container.AddPlaylistTypeTag(playlist.PlaylistOwner?.Id == kPlaylistOwnerIdQobuz ? EPlaylistType.ExtPlaylist : EPlaylistType.UserOwnedPlaylist);
+            container.AddPlaylistTypeTag(playlist.PlaylistOwner?.Id == kPlaylistOwnerIdQobuz ? EPlaylistType.ExtPlaylist : EPlaylistType.User);
             container.AddBrowseIDTag(playlist.Id);
             var values = new List<string>();
             // Only one artwork URL is kept. It is taken from the first non-empty source in this

@@ -198,11 +198,11 @@ namespace CyreTro.Tidal.MediaEndpoint
             }
 
             // Any parent with a parseable playlist type suppresses the normal track and disc
-            // numbers. Only saved playlists then add the playlist position and
+            // numbers. Only the user's playlists then add the playlist position and
             // remove-from-playlist support. Managed playlists add no number at all.
             if (Enum.TryParse<EPlaylistType>(parentDatum?[tagManager.Playlist.PlaylistType]?.Value, out EPlaylistType playlistType))
             {
-                if (playlistType == EPlaylistType.Saved)
+                if (playlistType == EPlaylistType.User)
                 {
                     datum.AddTrackNumberTag(track.OriginalIndex.ToString());
 
@@ -422,9 +422,9 @@ namespace CyreTro.Tidal.MediaEndpoint
 
             datum.Add(tagManager.Playlist.Title, playlist.Title);
             datum.Add(tagManager.Audio.Description, playlist.Description);
-            // Only the "USER" type counts as saved, so it gets track positions and removal. Every
+            // Only the "USER" type counts as the user's, so it gets track positions and removal. Every
             // other type is managed.
-            datum.AddPlaylistTypeTag((playlist.Type == "USER") ? EPlaylistType.Saved : EPlaylistType.Managed);
+            datum.AddPlaylistTypeTag((playlist.Type == "USER") ? EPlaylistType.User : EPlaylistType.Managed);
             datum.AddBrowseIDTag(playlist.Uuid);
             if (playlist.HasArtwork)
             {

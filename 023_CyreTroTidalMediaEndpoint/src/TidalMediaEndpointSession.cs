@@ -230,6 +230,13 @@ namespace CyreTro.Tidal.MediaEndpoint
             {
                 CreateSnapshot<IMix>(() => iClient.GetUserMixes(aToken), m => iFactory.CreateMix(aDatum, m), new ITag[0], aToken, aCallback);
             }
+            else if (root == ETidalBrowseRoot.favourites.ToString() && level2 == null)
+            {
+                // A favourites page is sectioned (the app's navigation shows a favourites datum by sections): its one
+                // section holds the favourites of its kind.
+                CreateSnapshot<IMediaDatum>(() => Fixed(new List<IMediaDatum> { iFactory.CreateContainer(aDatum, kLevel2, level1, aDatum[iTagManager.Container.Title].Value, null, aDatum.Type.ToArray()) }),
+                    d => d, new ITag[0], aToken, aCallback);
+            }
             else if (root == ETidalBrowseRoot.favourites.ToString())
             {
                 BrowseFavourites(aDatum, (EDatumType)Enum.Parse(typeof(EDatumType), level1), aToken, aCallback);

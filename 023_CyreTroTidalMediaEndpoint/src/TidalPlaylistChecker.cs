@@ -7,7 +7,7 @@ namespace CyreTro.Tidal.MediaEndpoint
 {
     /// <summary>
     /// Tells which playlist actions the service allows for an item: tracks can be added, positions of the user's own
-    /// (saved) playlists removed, and those playlists renamed and deleted.
+    /// playlists removed, and those playlists renamed and deleted.
     /// </summary>
     public class TidalPlaylistChecker : IMediaEndpointPlaylistsChecker
     {
@@ -43,7 +43,7 @@ namespace CyreTro.Tidal.MediaEndpoint
 
         private bool IsUserPlaylist(IMediaMetadata metadata)
         {
-            return metadata[tagManager.Playlist.PlaylistType]?.Value == EPlaylistType.Saved.ToString();
+            return metadata[tagManager.Playlist.PlaylistType]?.Value == EPlaylistType.User.ToString();
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Tests.App005
         public BrowseActionsViewTests(AppFixture aApp) { iApp = aApp; }
 
         // A tap or back press that navigates, once the app has done navigating (it drops a navigation asked for meanwhile).
-        private void Go(string aSelector = null)
+        internal void Go(string aSelector = null)
         {
             var router = iApp.IoC.Resolve<bravarex.Core.IBravarexRouter>();
             iApp.WaitFor(() => !router.IsNavigating);
@@ -23,7 +23,7 @@ namespace Tests.App005
         }
 
         // The Browse tab at its list of sources: no dialog open, no search shown.
-        private void BrowseRoot()
+        internal void BrowseRoot()
         {
             while (iApp.Find("#fragmentContentsLayout") != null) Go();
             iApp.Tab("Browse");
@@ -55,13 +55,13 @@ namespace Tests.App005
             iApp.Shown("Kind of Blue");
         }
 
-        private string Subtitle(string aSource)
+        internal string Subtitle(string aSource)
         {
             var title = iApp.Shown(aSource);
             return iApp.OnMain(() => ((View)title.Parent).FindViewById<TextView>(bravarex.Resource.Id.browse_item_subtitle).Text);
         }
 
-        private void SignInToQobuz()
+        internal void SignInToQobuz()
         {
             BrowseRoot();
             if (Subtitle("Qobuz") != "Requires login") return;
@@ -116,7 +116,7 @@ namespace Tests.App005
             Go(aName);
         }
 
-        private string[] RowTitles() => iApp.Views().Where(v => v.Id == bravarex.Resource.Id.DatumItemTitle).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToArray();
+        internal string[] RowTitles() => iApp.Views().Where(v => v.Id == bravarex.Resource.Id.DatumItemTitle).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToArray();
 
         [Fact]
         public void AnAlbumsActionsPlayItNowNextAndLaterOnTheLounge()

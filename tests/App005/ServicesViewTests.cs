@@ -89,7 +89,7 @@ namespace Tests.App005
         }
 
         /// <summary>The service's sign-in page in the login page's web view, its form filled in and sent.</summary>
-        private void SignInOnThePage(string aUsername, string aPassword)
+        internal void SignInOnThePage(string aUsername, string aPassword)
         {
             iApp.Type("username", aUsername);
             iApp.Type("password", aPassword);
@@ -97,7 +97,7 @@ namespace Tests.App005
         }
 
         /// <summary>The logout button on the service's row of the Browse tab, once the row shows the user: the row then asks for a login.</summary>
-        private void SignOut(string aService, string aUser)
+        internal void SignOut(string aService, string aUser)
         {
             iApp.Eventually(() => Subtitle(aService) == aUser);
             var row = Row(aService);

@@ -119,7 +119,8 @@ namespace Tests.Tidal
             endpoint.ToggleFavourited(track, true, () => done.SetResult(true));
             Wait(done.Task);
 
-            var favourites = Browse(Named(List(tags.Browse.Favourites), "FavouriteTracks"));
+            // The favourite tracks page has one section, which holds the tracks.
+            var favourites = Browse(Assert.Single(Browse(Named(List(tags.Browse.Favourites), "FavouriteTracks"))));
             Assert.Contains("Slipway", favourites.Select(t => t[tags.Audio.Title].Value));
         }
 

@@ -1,7 +1,7 @@
 // Stand-in of the Qobuz catalogue API (www.qobuz.com/api.json/0.2/), answered from data/qobuz.json: user/login (login and
 // MD5 of the password), genres, featured albums, playlists and artists (by genre), albums, artists and the lists of
 // their page, playlists and their tracks, catalogue search and most-popular, the signed-in user's favourites (and their
-// ids), playlists (create, add tracks, delete, subscribe) and purchases, and track file URLs. Every request needs an
+// ids), playlists (create, add tracks, rename, delete, subscribe) and purchases, and track file URLs. Every request needs an
 // app_id; the user's calls need a user_auth_token the stand-in issued (401 otherwise). ExpireTokens refuses every
 // token issued so far.
 using System;
@@ -138,11 +138,14 @@ namespace Servers
                     Edit((JArray)created["tracks"], q["track_ids"], true);
                     return Playlist((string)created["id"]);
                 case "playlist/addTracks":
+                case "playlist/update":
                 case "playlist/delete":
                     var playlist = Find("playlists", q["playlist_id"]);
                     if (!playlist["owner"]["id"].Equals(data["user"]["id"])) return new JObject { ["code"] = 403, ["message"] = "Not the owner of the playlist" };
                     if (method == "playlist/delete") playlist.Remove();
+                    else if (method == "playlist/update") foreach (var field in new[] { "name", "description" }.Where(f => q[f] != null)) playlist[field] = q[field];
                     else foreach (var id in q["track_ids"].Split(',')) ((JArray)playlist["tracks"]).Add(long.Parse(id));
+                    playlist["updated_at"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                     return new JObject { ["status"] = "success" };
                 case "purchase/getUserPurchases":
                     var bought = Ids(data["purchases"][q["type"] ?? ""]).Select(id => Item(q["type"], id)).ToList();

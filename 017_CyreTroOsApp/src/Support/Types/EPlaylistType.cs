@@ -6,10 +6,8 @@ namespace CyreTro.Os.App.Support.Types
         Generic,
         User,
         UserPlaylist,
-        UserOwnedPlaylist,
         Official,
         ExtPlaylist,
-        Managed,
-        Saved
+        Managed
     }
 }

@@ -1,0 +1,97 @@
+// A streaming service's own lists of the user ("My Playlists" of Qobuz and TIDAL) as the user works them: sorted from the
+// list's sort button, a playlist renamed through its details, and TIDAL's favourite tracks.
+using System;
+using System.Linq;
+using Xunit;
+
+namespace Tests.App005
+{
+    [Collection("App")]
+    public class UserPlaylistsViewTests
+    {
+        private readonly AppFixture iApp;
+        private readonly BrowseActionsViewTests iBrowse;
+        private readonly ServicesViewTests iServices;
+
+        public UserPlaylistsViewTests(AppFixture aApp)
+        {
+            iApp = aApp;
+            iBrowse = new BrowseActionsViewTests(aApp);
+            iServices = new ServicesViewTests(aApp);
+        }
+
+        private void SignInToTidal()
+        {
+            iBrowse.BrowseRoot();
+            if (iBrowse.Subtitle("TIDAL") != "Requires login") return;
+            iBrowse.Go("TIDAL");
+            iBrowse.Go("Login");
+            iServices.SignInOnThePage("listener@example.org", "tide-pass");
+            iApp.Gone("#dialogTitle", 20);
+        }
+
+        // The service's "My Playlists" page of the signed-in user, once it shows the playlist.
+        private void OpenMyPlaylists(string aService, string aPlaylist)
+        {
+            iBrowse.BrowseRoot();
+            iBrowse.Go(aService);
+            iBrowse.Go("My Playlists");
+            iApp.Eventually(() => iBrowse.RowTitles().Contains(aPlaylist));
+        }
+
+        // Renamed through the playlist's actions and its details page; the list, opened again, is read afresh from the service.
+        private void Rename(string aService, string aName, string aNewName)
+        {
+            OpenMyPlaylists(aService, aName);
+            iBrowse.Go("#list_item_actions:" + Array.IndexOf(iBrowse.RowTitles(), aName));
+            iBrowse.Go("Modify playlist details");
+            iApp.Type("#metadata_name_input", aNewName);
+            iBrowse.Go("#modify_update_button");
+            iApp.Gone("#metadata_name_input");
+            iBrowse.Go();
+            iBrowse.Go("My Playlists");
+            iApp.Eventually(() => iBrowse.RowTitles().Contains(aNewName) && !iBrowse.RowTitles().Contains(aName));
+        }
+
+        [Fact]
+        public void QobuzMyPlaylistsIsResortedByNameFromItsSortButton()
+        {
+            iBrowse.SignInToQobuz();
+            OpenMyPlaylists("Qobuz", "Dock Walks");
+            iApp.Eventually(() => iBrowse.RowTitles().Length == 3);
+            Assert.False(iBrowse.RowTitles().SequenceEqual(iBrowse.RowTitles().Order()));
+            iBrowse.Go("#sortButton");
+            iBrowse.Go("Playlist name");
+            iApp.Eventually(() => iBrowse.RowTitles() is var rows && rows.Length == 3 && rows.SequenceEqual(rows.Order()));
+            iServices.SignOut("Qobuz", "listener@example.org");
+        }
+
+        [Fact]
+        public void AQobuzPlaylistIsRenamedThroughItsDetails()
+        {
+            iBrowse.SignInToQobuz();
+            Rename("Qobuz", "Rainy Sundays", "Rainy Mondays");
+            iServices.SignOut("Qobuz", "listener@example.org");
+        }
+
+        [Fact]
+        public void ATidalPlaylistIsRenamedThroughItsDetails()
+        {
+            SignInToTidal();
+            Rename("TIDAL", "Rainy Sundays", "Rainy Mondays");
+            iServices.SignOut("TIDAL", "listener@example.org");
+        }
+
+        [Fact]
+        public void TidalFavouriteTracksListsTheUsersTracks()
+        {
+            SignInToTidal();
+            iBrowse.BrowseRoot();
+            iBrowse.Go("TIDAL");
+            iBrowse.Go("Favourite Tracks");
+            iApp.Gone("Favourite Albums");
+            iApp.Shown("Last Ferry Home");
+            iServices.SignOut("TIDAL", "listener@example.org");
+        }
+    }
+}
