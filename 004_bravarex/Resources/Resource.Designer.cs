@@ -189,7 +189,7 @@ public class ResourceConstant {
         public const int InformationItemText=0x7f0a00b3;
         public const int InformationList=0x7f0a00b4;
         public const int InformationViewImage=0x7f0a00b5;
-        public const int LabelHeaderBadge=0x7f0a005b;
+        public const int LabelHeaderBadge=0x7f0a005c;
         public const int List=0x7f0a0064;
         public const int ListTracks=0x7f0a01ac;
         public const int MediaprovidertabLoadingLabel=0x7f0a006f;
@@ -277,7 +277,7 @@ public class ResourceConstant {
         public const int TextViewHeaderSubtitle=0x7f0a01ae;
         public const int TextViewHeaderTitle=0x7f0a01af;
         public const int TextViewSubtitle=0x7f0a0059;
-        public const int TextViewTitle=0x7f0a005c;
+        public const int TextViewTitle=0x7f0a005b;
         public const int ThirdOption=0x7f0a0119;
         public const int Title=0x7f0a0060;
         public const int ViewMoreButton=0x7f0a00d2;

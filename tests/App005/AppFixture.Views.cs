@@ -8,8 +8,10 @@ using Android.App;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
+using bravarex.Core;
 using Google.Android.Material.BottomNavigation;
 using Google.Android.Material.Navigation;
+using Redux;
 using Xunit;
 
 namespace Tests.App005
@@ -94,12 +96,26 @@ namespace Tests.App005
 
         public void Gone(string aSelector, int aSeconds = 10) => WaitFor(() => FindNow(aSelector) == null, aSeconds);
 
-        /// <summary>Taps the selected view once it is shown: the first view from it up to the root that takes a click.
+        /// <summary>Runs work on the main thread once the app has done navigating: it drops a navigation asked for while another runs.</summary>
+        private T WhenIdle<T>(Func<T> aWork)
+        {
+            var router = IoC.Resolve<IBravarexRouter>();
+            var result = default(T);
+            WaitFor(() =>
+            {
+                if (router.IsNavigating) return false;
+                result = aWork();
+                return true;
+            });
+            return result;
+        }
+
+        /// <summary>Taps the selected view once it is shown and the app has done navigating: the first view from it up to the root that takes a click.
         /// The view is found again at the tap, as a list may have laid its rows out afresh meanwhile.</summary>
         public void Tap(string aSelector)
         {
             var view = Shown(aSelector);
-            Assert.True(OnMain(() =>
+            Assert.True(WhenIdle(() =>
             {
                 for (var v = FindNow(aSelector) ?? view; v != null; v = v.Parent as View)
                 {
@@ -109,18 +125,10 @@ namespace Tests.App005
             }), "nothing clickable at " + aSelector);
         }
 
-        /// <summary>A tap, or back with no selector, once the app has done navigating (it drops a navigation asked for meanwhile).</summary>
-        public void Go(string aSelector = null)
-        {
-            var router = IoC.Resolve<bravarex.Core.IBravarexRouter>();
-            WaitFor(() => !router.IsNavigating);
-            if (aSelector == null) Back(); else Tap(aSelector);
-        }
-
         public void LongTap(string aSelector)
         {
             var view = Shown(aSelector);
-            Assert.True(OnMain(() =>
+            Assert.True(WhenIdle(() =>
             {
                 for (var v = view; v != null; v = v.Parent as View)
                 {
@@ -157,23 +165,120 @@ namespace Tests.App005
         }
 
         /// <summary>Back as Android delivers it: to the top open dialog's window first (its key listener, else it cancels), then to the activity.</summary>
-        public void Back() => OnMain(() =>
+        public void Back() => WhenIdle(() =>
         {
             var dialog = sActivity is FragmentActivity activity ? Fragments(activity.SupportFragmentManager).OfType<DialogFragment>().Select(d => d.Dialog).LastOrDefault(d => d != null && d.IsShowing) : null;
             if (dialog == null)
             {
                 sActivity.OnBackPressed();
-                return;
+                return true;
             }
             var dispatch = typeof(Dialog).GetMethod("DispatchKey", BindingFlags.NonPublic | BindingFlags.Instance);
             dispatch.Invoke(dialog, new object[] { new KeyEvent(KeyEventActions.Down, Keycode.Back) });
             if (!(bool)dispatch.Invoke(dialog, new object[] { new KeyEvent(KeyEventActions.Up, Keycode.Back) })) dialog.Cancel();
+            return true;
         });
+
+        /// <summary>A tap, or with no selector a back press.</summary>
+        public void Go(string aSelector = null)
+        {
+            if (aSelector == null) Back(); else Tap(aSelector);
+        }
+
+        /// <summary>
+        /// Waits until the app's store has had no action for a moment: work in the background (a sign-in that ends) starts
+        /// navigations of its own, which a tap's navigation would meet.
+        /// </summary>
+        public void Settle()
+        {
+            var quiet = System.Diagnostics.Stopwatch.StartNew();
+            using (IoC.Resolve<IStore<AppState>>().WhenActionDispatched.Subscribe(_ => { lock (quiet) quiet.Restart(); }))
+            {
+                Eventually(() => { lock (quiet) return quiet.Elapsed > TimeSpan.FromMilliseconds(300); });
+            }
+        }
+
+        public int Dialogs() => Views().Count(v => v.Id == bravarex.Resource.Id.fragmentContentsLayout);
+
+        /// <summary>The known state a test starts from: each open dialog closed with Back, then the tab chosen.</summary>
+        public void Home(string aTab)
+        {
+            for (var open = Dialogs(); open > 0; open = Dialogs())
+            {
+                Back();
+                Eventually(() => Dialogs() < open);
+            }
+            Tab(aTab);
+        }
+
+        /// <summary>The account's sign-in page (a web view's form) filled in and sent.</summary>
+        public void SignInForm(string aEmail, string aPassword)
+        {
+            Type("email", aEmail);
+            Type("password", aPassword);
+            Go("Sign In");
+        }
+
+        public bool SignedIn(string aEmail) => (Find("#PeldevioAccountText") as TextView)?.Text.EndsWith(aEmail) == true;
+
+        /// <summary>A service's login form filled in and sent.</summary>
+        public void SignInToService(string aUsername, string aPassword)
+        {
+            Type("#sourceUsernameEntry", aUsername);
+            Type("#sourcePasswordEntry", aPassword);
+            Go("#signInButton");
+        }
+
+        /// <summary>A source's row on the Browse tab's list of sources, the tab picked twice to get there if it isn't shown.</summary>
+        public View SourceRow(string aSource)
+        {
+            View Find() => (View)Views().FirstOrDefault(v => v.Id == bravarex.Resource.Id.browse_item_title && ((TextView)v).Text == aSource)?.Parent;
+            if (Find() == null)
+            {
+                Settle();
+                Tab("Browse");
+                Tab("Browse");
+                Eventually(() => Find() != null);
+            }
+            return Find();
+        }
+
+        /// <summary>The subtitle of a source's row: its user, or that it requires a login.</summary>
+        public string Subtitle(string aSource)
+        {
+            var row = SourceRow(aSource);
+            return OnMain(() => row.FindViewById<TextView>(bravarex.Resource.Id.browse_item_subtitle).Text);
+        }
+
+        /// <summary>Opens a room's actions from its card on the Rooms tab.</summary>
+        public void RoomActions(string aRoom)
+        {
+            var names = Views().Where(v => v.Id == bravarex.Resource.Id.CellRoom_RoomName).Cast<TextView>().Select(t => t.Text).ToList();
+            Tap("#CellRoom_ShowActionsButton:" + names.FindIndex(n => n.StartsWith(aRoom)));
+        }
+
+        /// <summary>The logout button on a source's row, once the row shows the user: the row then asks for a login.</summary>
+        public void SignOutOf(string aSource, string aUser)
+        {
+            Eventually(() => Subtitle(aSource) == aUser);
+            var row = SourceRow(aSource);
+            OnMain(() => row.FindViewById(bravarex.Resource.Id.browse_item_logout).PerformClick());
+            Eventually(() => Subtitle(aSource) == "Requires login");
+        }
+
+        /// <summary>The account signed out on the More tab.</summary>
+        public void SignOutOfTheAccount(string aEmail)
+        {
+            Home("More");
+            Tap("#PeldevioAccountButton");
+            Tap("#settings_logout_button");
+            Eventually(() => !SignedIn(aEmail));
+        }
 
         public void Tab(string aName)
         {
             var bar = (BottomNavigationView)Shown("#navigation");
-            Assert.True(OnMain(() =>
+            Assert.True(WhenIdle(() =>
             {
                 var item = bar.Menu.FindItem(bravarex.Navigation.TabHelpers.TabIndexToResourceIdLookup[bravarex.Navigation.TabHelpers.TabKeyToIndexLookup[aName]]);
                 return (bool)typeof(NavigationBarView).GetMethod("Select", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { item });

@@ -2,6 +2,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.OS;
@@ -95,6 +96,15 @@ namespace Tests.App005
         {
             var result = default(T);
             IoC.Resolve<IWatchableThread>().Execute(() => result = aRead(IoC.Resolve<IStandardRoomCache>().RoomsAllList.Values.Single(r => r.Name == aName)));
+            return result;
+        }
+
+        /// <summary>A simulated device as the app's updates and recovery find it, read on the network thread.</summary>
+        public T Volkano<T>(string aUdn, Func<IVolkanoDevice, T> aRead)
+        {
+            var topology = (ITopologyVolkano)typeof(bravarex.Core.App).GetField("topologyVolkano", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(IoC.Resolve<MvvmCross.ViewModels.IMvxApplication>());
+            var result = default(T);
+            IoC.Resolve<IWatchableThread>().Execute(() => result = aRead(topology.Devices.Values.SingleOrDefault(d => d.Udn == aUdn)));
             return result;
         }
 

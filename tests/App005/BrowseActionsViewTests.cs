@@ -14,19 +14,12 @@ namespace Tests.App005
 
         public BrowseActionsViewTests(AppFixture aApp) { iApp = aApp; }
 
-        // A tap or back press that navigates, once the app has done navigating (it drops a navigation asked for meanwhile).
-        internal void Go(string aSelector = null)
-        {
-            var router = iApp.IoC.Resolve<bravarex.Core.IBravarexRouter>();
-            iApp.WaitFor(() => !router.IsNavigating);
-            if (aSelector == null) iApp.Back(); else iApp.Tap(aSelector);
-        }
+        private void Go(string aSelector = null) => iApp.Go(aSelector);
 
         // The Browse tab at its list of sources: no dialog open, no search shown.
         internal void BrowseRoot()
         {
-            while (iApp.Find("#fragmentContentsLayout") != null) Go();
-            iApp.Tab("Browse");
+            iApp.Home("Browse");
             iApp.Tab("Browse");
             // While a search is shown its bar is expanded and the hint hidden.
             if (iApp.Find("#SearchHint") == null) CloseSearch();
@@ -55,39 +48,28 @@ namespace Tests.App005
             iApp.Shown("Kind of Blue");
         }
 
-        internal string Subtitle(string aSource)
-        {
-            var title = iApp.Shown(aSource);
-            return iApp.OnMain(() => ((View)title.Parent).FindViewById<TextView>(bravarex.Resource.Id.browse_item_subtitle).Text);
-        }
-
         internal void SignInToQobuz()
         {
             BrowseRoot();
-            if (Subtitle("Qobuz") != "Requires login") return;
+            // The row says "Logging in" and the like until the service has settled (a sign-out may still be under way).
+            iApp.Eventually(() => iApp.Subtitle("Qobuz") is "Requires login" or "listener@example.org");
+            if (iApp.Subtitle("Qobuz") != "Requires login") return;
             Go("Qobuz");
             Go("Login");
-            iApp.Type("#sourceUsernameEntry", "listener@example.org");
-            iApp.Type("#sourcePasswordEntry", "harbour-lights");
-            Go("#signInButton");
+            iApp.SignInToService("listener@example.org", "harbour-lights");
             iApp.Shown("My Qobuz", 20);
             BrowseRoot();
         }
 
         private void SignInToTheAccount()
         {
-            while (iApp.Find("#fragmentContentsLayout") != null) Go();
-            iApp.Tab("More");
+            iApp.Home("More");
             iApp.Shown("#PeldevioAccountText");
-            if (SignedIn()) return;
+            if (iApp.SignedIn("listener@mail.example")) return;
             Go("#PeldevioAccountButton");
-            iApp.Type("email", "listener@mail.example");
-            iApp.Type("password", "listen-2-music");
-            Go("Sign In");
-            iApp.Eventually(SignedIn);
+            iApp.SignInForm("listener@mail.example", "listen-2-music");
+            iApp.Eventually(() => iApp.SignedIn("listener@mail.example"));
         }
-
-        private bool SignedIn() => (iApp.Find("#PeldevioAccountText") as TextView)?.Text.EndsWith("listener@mail.example") == true;
 
         // Runs one of the actions behind an item.
         private void Act(string aActionsButton, string aAction)
@@ -97,13 +79,19 @@ namespace Tests.App005
             iApp.Gone("#actions_section_title");
         }
 
-        // The add-to-playlist page of the first track of the album "Blue Train", once its track is found.
-        private void AddBlueTrainToAPlaylist()
+        // The actions of the first track of the album "Blue Train", once its tracks are read (a row's actions before then are the album's).
+        private void BlueTrainsFirstTrackActions()
         {
             OpenMusicStore();
             Go("Blue Train");
             iApp.Shown("Moment's Notice");
             Go("#ImageViewMenu:0");
+        }
+
+        // The add-to-playlist page of the first track of the album "Blue Train".
+        private void AddBlueTrainToAPlaylist()
+        {
+            BlueTrainsFirstTrackActions();
             Go("Add to playlist");
             iApp.Shown("Found 1 track(s)");
         }
@@ -135,9 +123,7 @@ namespace Tests.App005
         [Fact]
         public void ATracksInformationPageListsItsTitleArtistAndDuration()
         {
-            OpenMusicStore();
-            Go("Blue Train");
-            Go("#ImageViewMenu:0");
+            BlueTrainsFirstTrackActions();
             Go("Track information");
             var list = (ViewGroup)iApp.Shown("#InformationList");
             iApp.Shown("#InformationItemText");
@@ -163,6 +149,7 @@ namespace Tests.App005
             Go("Track name");
             var sorted = new[] { "Harbour Song", "Kite Season", "Paper Lanterns", "Undertow" };
             iApp.Eventually(() => iApp.Texts().Where(sorted.Contains).SequenceEqual(sorted));
+            iApp.SignOutOf("Qobuz", "listener@example.org");
         }
 
         [Fact]
@@ -188,6 +175,7 @@ namespace Tests.App005
             iApp.Gone("#search_recent_title");
             iApp.Shown(iApp.Activity.GetString(bravarex.Resource.String.search_no_recent_searches));
             CloseSearch();
+            iApp.SignOutOf("Qobuz", "listener@example.org");
         }
 
         [Fact]
@@ -199,6 +187,7 @@ namespace Tests.App005
             iApp.Gone("#service_1_name");
             OpenCloudPlaylist("Sunday Morning");
             iApp.Eventually(() => RowTitles().Contains("Blue Train"));
+            iApp.SignOutOfTheAccount("listener@mail.example");
         }
 
         [Fact]
@@ -228,6 +217,7 @@ namespace Tests.App005
             Go("#playlist_delete:" + rows.IndexOf("Night Trains"));
             Go(iApp.Activity.GetString(bravarex.Resource.String.cloudplaylist_delete_dialog_yes));
             iApp.Gone("Night Trains");
+            iApp.SignOutOfTheAccount("listener@mail.example");
         }
     }
 }

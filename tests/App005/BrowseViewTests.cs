@@ -29,7 +29,7 @@ namespace Tests.App005
         [Fact]
         public void TheSourcesAreListedInTheirGroupsAndOneSwitchesOffAndOnAgain()
         {
-            iApp.Tab("Browse");
+            iApp.Home("Browse");
             // A second pick of the tab returns it to its list of sources.
             iApp.Tab("Browse");
             iApp.Shown("Music Store", 20);

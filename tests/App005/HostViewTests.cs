@@ -19,7 +19,7 @@ namespace Tests.App005
             iApp.Select("Lounge");
             iApp.Fill("Lounge", "Lazy Bird", "Locomotion");
             var playlist = iApp.Playlist("Lounge");
-            iApp.Tab("Queue");
+            iApp.Home("Queue");
             iApp.Tap("Locomotion");
             iApp.WaitForDevice("Lounge", _ => playlist.InfoCurrentIndex.Value == 1 && playlist.TransportState.Value == "Playing");
         }
@@ -27,7 +27,7 @@ namespace Tests.App005
         [Fact]
         public void TheApplicationSettingsRowsShowTheirTitlesAndValues()
         {
-            iApp.Tab("More");
+            iApp.Home("More");
             iApp.Tap("Application Settings");
             var title = iApp.Shown(iApp.Activity.GetString(bravarex.Resource.String.general_playModePreference));
             var value = iApp.OnMain(() => ((View)title.Parent).FindViewById<TextView>(bravarex.Resource.Id.label_settings_item_option).Text);
@@ -38,7 +38,7 @@ namespace Tests.App005
         [Fact]
         public void APrivacySwitchChangesWhenTapped()
         {
-            iApp.Tab("More");
+            iApp.Home("More");
             iApp.Tap("Privacy Settings");
             var analytics = (Switch)iApp.Shown("#switch_analytics");
             var was = iApp.OnMain(() => analytics.Checked);

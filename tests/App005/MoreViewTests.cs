@@ -13,7 +13,6 @@ using CyreTro.Os.App;
 using CyreTro.Xen;
 using CyreTro.Os.JalleNex.DeviceAssociation;
 using lorbeTor.Topology.Updates;
-using MvvmCross.ViewModels;
 using Redux;
 using Servers;
 using Xunit;
@@ -34,15 +33,6 @@ namespace Tests.App005
             => ((StandInServer[])typeof(LoopbackRedirectHandler).GetField("servers", BindingFlags.NonPublic | BindingFlags.Instance)
                 .GetValue(Xamarin.Android.Net.AndroidClientHandler.Network())).OfType<T>().Single();
 
-        // A simulated device as the app's updates and recovery find it, read on the network thread.
-        private T Volkano<T>(string aUdn, Func<IVolkanoDevice, T> aRead)
-        {
-            var topology = (ITopologyVolkano)typeof(bravarex.Core.App).GetField("topologyVolkano", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(iApp.IoC.Resolve<IMvxApplication>());
-            var result = default(T);
-            iApp.IoC.Resolve<IWatchableThread>().Execute(() => result = aRead(topology.Devices.Values.SingleOrDefault(d => d.Udn == aUdn)));
-            return result;
-        }
-
         // What a second start of the app on this install reads: its settings file read afresh, with the key pair read back
         // from the secure settings as Setup builds them.
         private T StartedAgain<T>(Func<BravarexSettings, T> aRead)
@@ -60,16 +50,12 @@ namespace Tests.App005
             return aRead(settings);
         }
 
-        private bool SignedIn(string aEmail) => (iApp.Find("#PeldevioAccountText") as TextView)?.Text.EndsWith(aEmail) == true;
-
         // The sign-in page's form, filled in and sent.
         private void SignInPage(string aEmail, string aPassword)
         {
-            iApp.Tab("More");
+            iApp.Home("More");
             iApp.Tap("#PeldevioAccountButton");
-            iApp.Type("email", aEmail);
-            iApp.Type("password", aPassword);
-            iApp.Tap("Sign In");
+            iApp.SignInForm(aEmail, aPassword);
         }
 
         // The view in the same row as the shown text.
@@ -84,10 +70,10 @@ namespace Tests.App005
         {
             SignInPage("listener@mail.example", "not-my-password");
             iApp.Shown("The email or password is wrong.");
-            Assert.False(SignedIn("listener@mail.example"));
+            Assert.False(iApp.SignedIn("listener@mail.example"));
             iApp.Type("password", "listen-2-music");
             iApp.Tap("Sign In");
-            iApp.Eventually(() => SignedIn("listener@mail.example"));
+            iApp.Eventually(() => iApp.SignedIn("listener@mail.example"));
 
             iApp.Tap("#PeldevioAccountButton");
             iApp.Tap("Add/Remove Systems");
@@ -104,7 +90,7 @@ namespace Tests.App005
             Assert.False(string.IsNullOrEmpty(kept.AccessToken));
 
             iApp.Tap("#settings_logout_button");
-            iApp.Eventually(() => !SignedIn("listener@mail.example"));
+            iApp.Eventually(() => !iApp.SignedIn("listener@mail.example"));
             Assert.True(string.IsNullOrEmpty(StartedAgain(s => s.Account.LinnAccount.AccessToken)));
         }
 
@@ -112,14 +98,14 @@ namespace Tests.App005
         public void ASignedInUserDeletesTheAccount()
         {
             SignInPage("leaver@mail.example", "goodbye-2-all");
-            iApp.Eventually(() => SignedIn("leaver@mail.example"));
+            iApp.Eventually(() => iApp.SignedIn("leaver@mail.example"));
             iApp.Tap("#PeldevioAccountButton");
             iApp.Tap("#settings_delete_button");
             iApp.Type("#confirmationEditText", "delete");
             var delete = iApp.Shown("#deleteAccountButton");
             iApp.WaitFor(() => delete.Enabled);
             iApp.Tap("#deleteAccountButton");
-            iApp.Eventually(() => !SignedIn("leaver@mail.example") && iApp.Find("#PeldevioAccountText") != null);
+            iApp.Eventually(() => !iApp.SignedIn("leaver@mail.example") && iApp.Find("#PeldevioAccountText") != null);
             SignInPage("leaver@mail.example", "goodbye-2-all");
             iApp.Shown("The email or password is wrong.");
             iApp.Tap("#dialogCloseButton");
@@ -129,7 +115,7 @@ namespace Tests.App005
         [Fact]
         public void EachNewsArticleOpens()
         {
-            iApp.Tab("More");
+            iApp.Home("More");
             iApp.Tap("News");
             iApp.Shown("#label_news_item_message");
             var articles = iApp.Views().Count(v => v.Id == bravarex.Resource.Id.label_news_item_message);
@@ -147,7 +133,7 @@ namespace Tests.App005
         [Fact]
         public void AProductRegistrationIsSentWithTheUsersDetailsAndTheListedProducts()
         {
-            iApp.Tab("More");
+            iApp.Home("More");
             iApp.Tap("Register Your Products");
             iApp.Shown("KDSM-0001");
             iApp.Shown("MDSM-0002");
@@ -167,7 +153,7 @@ namespace Tests.App005
         [Fact]
         public void AutoLockIsSetAndKept()
         {
-            iApp.Tab("More");
+            iApp.Home("More");
             iApp.Tap("Application Settings");
             iApp.Tap(iApp.Activity.GetString(bravarex.Resource.String.general_autoLockPreference));
             iApp.Tap("Never");
@@ -180,7 +166,7 @@ namespace Tests.App005
         [Fact]
         public void AppUpdatesSayTheAppIsUpToDate()
         {
-            iApp.Tab("More");
+            iApp.Home("More");
             iApp.Tap("App Updates");
             iApp.Shown(iApp.Activity.GetString(bravarex.Resource.String.app_update_up_to_date));
             iApp.Back();
@@ -189,31 +175,31 @@ namespace Tests.App005
         [Fact]
         public void TheLoungeAloneIsUpdated()
         {
-            var kitchen = Volkano("sim-kitchen", d => d.ProxyVolkano.SoftwareVersion);
-            iApp.Tab("More");
+            var kitchen = iApp.Volkano("sim-kitchen", d => d.ProxyVolkano.SoftwareVersion);
+            iApp.Home("More");
             iApp.Tap("System Updates");
             iApp.Tap("Lounge");
             if (iApp.Find("#policy_update_button") != null)
             {
                 iApp.Tap("#policy_update_button");
             }
-            iApp.Eventually(() => Volkano("sim-lounge", d => d?.ProxyVolkano.SoftwareVersion) == "4.101.502");
-            Assert.Equal(kitchen, Volkano("sim-kitchen", d => d.ProxyVolkano.SoftwareVersion));
-            Assert.Equal(ESoftwareStatus.Updates_Available, Volkano("sim-kitchen", d => d.ProxyUpdate.SoftwareStatus.Value.Status));
+            iApp.Eventually(() => iApp.Volkano("sim-lounge", d => d?.ProxyVolkano.SoftwareVersion) == "4.101.502");
+            Assert.Equal(kitchen, iApp.Volkano("sim-kitchen", d => d.ProxyVolkano.SoftwareVersion));
+            Assert.Equal(ESoftwareStatus.Updates_Available, iApp.Volkano("sim-kitchen", d => d.ProxyUpdate.SoftwareStatus.Value.Status));
             iApp.Back();
         }
 
         [Fact]
         public void ADeviceInFallbackIsNamedAndRecovered()
         {
-            var kitchen = Volkano("sim-kitchen", d => d);
+            var kitchen = iApp.Volkano("sim-kitchen", d => d);
             Assert.True(kitchen.ProxyVolkano.BootToFallback().Wait(TimeSpan.FromSeconds(5)));
-            iApp.Tab("More");
+            iApp.Home("More");
             iApp.Tap("Device Recovery");
             // In fallback a device has no room: its MAC address stands in for it.
             Assert.Equal(new[] { "00:26:0f:00:00:02", "Studio DSM", "MDSM-0002" }, new[] { "#label_room", "#label_modelid", "#label_productid" }.Select(l => ((TextView)iApp.Shown(l)).Text));
             iApp.Tap("#button_recover");
-            iApp.Eventually(() => Volkano("sim-kitchen", d => d is { IsMain: true } && d != kitchen));
+            iApp.Eventually(() => iApp.Volkano("sim-kitchen", d => d is { IsMain: true } && d != kitchen));
             iApp.WaitFor(() => iApp.House.RoomList.Count == 2);
             iApp.Gone("#label_productid");
             iApp.Back();

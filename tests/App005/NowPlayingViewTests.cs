@@ -15,7 +15,7 @@ namespace Tests.App005
         [Fact]
         public void ATapOnTheMiniPlayerOpensNowPlayingOfTheTrackPlaying()
         {
-            iApp.Tab("Queue");
+            iApp.Home("Queue");
             iApp.Select("Lounge");
             iApp.Fill("Lounge", "Blue Train", "Moment's Notice");
             // Another control point starts the room playing.

@@ -29,7 +29,7 @@ namespace Tests.App005
         {
             iApp.Select("Lounge");
             iApp.FillWith("Lounge", aTracks);
-            iApp.Tab("Queue");
+            iApp.Home("Queue");
             if (iApp.Find(Text(bravarex.Resource.String.action_Done)) != null)
             {
                 Done();
@@ -51,7 +51,7 @@ namespace Tests.App005
         public void TheQueueTabIsTitledQueue()
         {
             var title = (TextView)iApp.Shown("#tvTitle");
-            iApp.Tab("Rooms");
+            iApp.Home("Rooms");
             iApp.WaitFor(() => title.Text == "Rooms");
             iApp.Tab("Queue");
             iApp.WaitFor(() => title.Text == "Queue");

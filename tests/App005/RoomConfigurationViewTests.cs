@@ -41,12 +41,14 @@ namespace Tests.App005
         // Opens a room's action from its row in the Rooms tab.
         private void RoomAction(string aRoom, string aAction)
         {
-            iApp.Tab("Rooms");
+            iApp.Home("Rooms");
             iApp.WaitFor(() => iApp.House.RoomList.Count == 2);
-            var name = iApp.Views().First(v => v.Id == bravarex.Resource.Id.CellRoom_RoomName && ((TextView)v).Text == aRoom);
-            iApp.OnMain(() => ((View)name.Parent).FindViewById(bravarex.Resource.Id.CellRoom_ShowActionsButton).PerformClick());
+            iApp.RoomActions(aRoom);
             iApp.Tap(aAction);
         }
+
+        // Waits for a field of the page to hold the device's value: the page fills its fields as it reads the device, over what was typed.
+        private void Filled(string aField, string aValue) => iApp.Eventually(() => (iApp.Find(aField) as TextView)?.Text == aValue);
 
         // Closes the room's actions once the page saved has closed.
         private void CloseRoomActions()
@@ -63,7 +65,9 @@ namespace Tests.App005
             iApp.Eventually(() => Present("Lounge"));
             var config = Config("Lounge");
             RoomAction("Lounge", "Configure Sources");
-            iApp.Shown("HDMI 1");
+            var visible = (Switch)iApp.Shown("#configuration_source_visible");
+            Filled("#configuration_source_name", "HDMI 1");
+            iApp.WaitFor(() => visible.Checked);
             iApp.Type("#configuration_source_name", "Television");
             iApp.Tap("#configuration_source_visible");
             iApp.Tap("#configuration_save_button");
@@ -77,6 +81,7 @@ namespace Tests.App005
         {
             var config = Config("Lounge");
             RoomAction("Lounge", "Rename Room");
+            Filled("#configuration_room_name", "Lounge");
             iApp.Type("#configuration_room_name", "Den");
             iApp.Tap("#configuration_save_button");
             iApp.Shown("Den", 30);

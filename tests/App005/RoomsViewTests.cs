@@ -15,47 +15,18 @@ namespace Tests.App005
 
         public RoomsViewTests(AppFixture aApp) { iApp = aApp; }
 
-        /// <summary>No dialog open (Back closes the top one), the tab chosen, the Lounge current.</summary>
+        /// <summary>No dialog open, the tab chosen, the Lounge current.</summary>
         private void Start(string aTab)
         {
-            for (var open = Dialogs(); open > 0; open = Dialogs())
-            {
-                Back();
-                iApp.Eventually(() => Dialogs() < open);
-            }
-            iApp.Tab(aTab);
+            iApp.Home(aTab);
             iApp.Select("Lounge");
             // The room's controls are enabled once it has reported its state.
             Enabled("#volumeButton");
         }
 
-        /// <summary>A tap that opens or closes a page, once the app is not navigating (it drops a navigation asked for meanwhile).</summary>
-        private void Go(string aSelector)
-        {
-            Idle();
-            iApp.Tap(aSelector);
-        }
+        private void Go(string aSelector) => iApp.Tap(aSelector);
 
-        private void Back()
-        {
-            Idle();
-            iApp.Back();
-        }
-
-        private void Idle()
-        {
-            var router = iApp.IoC.Resolve<bravarex.Core.IBravarexRouter>();
-            iApp.WaitFor(() => !router.IsNavigating);
-        }
-
-        private int Dialogs() => iApp.Views().Count(v => v.Id == bravarex.Resource.Id.fragmentContentsLayout);
-
-        /// <summary>Opens a room's actions from its card.</summary>
-        private void RoomActions(string aRoom)
-        {
-            var names = iApp.Views().Where(v => v.Id == bravarex.Resource.Id.CellRoom_RoomName).Cast<TextView>().Select(t => t.Text).ToList();
-            Go("#CellRoom_ShowActionsButton:" + names.FindIndex(n => n.StartsWith(aRoom)));
-        }
+        private void Back() => iApp.Back();
 
         /// <summary>Reads the room's own volume controller on its simulated device.</summary>
         private T Own<T>(string aRoom, Func<IVolumeController, T> aRead) => iApp.Device(aRoom, r =>
@@ -119,7 +90,7 @@ namespace Tests.App005
         public void GroupWithJoinsKitchenToTheLoungeWithItsOwnVolumeAndUngroupFreesIt()
         {
             Start("Rooms");
-            RoomActions("Lounge");
+            iApp.RoomActions("Lounge");
             Go("Group With");
             iApp.Tap("#RoomConfiguree_RoomName");
             Go("#RoomConfiguration_ConfigureButton");
@@ -132,7 +103,7 @@ namespace Tests.App005
             Back();
             iApp.Gone("#VolumeZoneIncrement");
 
-            RoomActions("Lounge");
+            iApp.RoomActions("Lounge");
             Go("Configure Group");
             iApp.Tap("#RoomConfiguree_RoomName");
             Go("Ungroup");
@@ -145,10 +116,11 @@ namespace Tests.App005
         public void SystemInfoShowsTheLoungesModelMacAndSoftwareVersion()
         {
             Start("Rooms");
-            RoomActions("Lounge");
+            iApp.RoomActions("Lounge");
             Go("System Info");
             iApp.Eventually(() => Text("#RoomSystemInfo_MacAddress") == "00:26:0f:00:00:01");
-            Assert.Equal(new[] { "Klimax DSM", "00:26:0f:00:00:01", "4.100.500" },
+            // The version the Lounge runs (More's system updates may have updated it).
+            Assert.Equal(new[] { "Klimax DSM", "00:26:0f:00:00:01", iApp.Volkano("sim-lounge", d => d.ProxyVolkano.SoftwareVersion) },
                 new[] { "#RoomSystemInfo_ModelName", "#RoomSystemInfo_MacAddress", "#RoomSystemInfo_SoftwareVersion" }.Select(Text));
             Back();
             iApp.Gone("#RoomSystemInfo_MacAddress");
@@ -175,7 +147,7 @@ namespace Tests.App005
                 return info.Metadata.Value.Metadata?[iApp.Tags.Audio.Title]?.Value == "Classic Radio";
             });
 
-            RoomActions("Lounge");
+            iApp.RoomActions("Lounge");
             Go("Configure Pins");
             iApp.Shown("#Delete");
             iApp.Tap(Last("Classic Radio"));

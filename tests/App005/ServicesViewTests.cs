@@ -1,15 +1,10 @@
 // The streaming services of the started app's Browse tab as the user meets them: sign in (a wrong password refused), browse
 // two levels down, play on the Lounge, the user's own lists, and sign out, down to the simulated devices.
 using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Android.Views;
-using Android.Widget;
-using bravarex.Core;
 using CyreTro.Os.App;
-using Redux;
 using Xunit;
 
 namespace Tests.App005
@@ -21,54 +16,26 @@ namespace Tests.App005
 
         public ServicesViewTests(AppFixture aApp) { iApp = aApp; }
 
-        /// <summary>
-        /// Waits until the app's store has had no action for a moment: the app drops a navigation that comes while one that
-        /// work in the background started is under way.
-        /// </summary>
-        private void Settle()
-        {
-            var quiet = Stopwatch.StartNew();
-            using (iApp.IoC.Resolve<IStore<AppState>>().WhenActionDispatched.Subscribe(_ => { lock (quiet) quiet.Restart(); }))
-            {
-                iApp.Eventually(() => { lock (quiet) return quiet.Elapsed > TimeSpan.FromMilliseconds(300); });
-            }
-        }
-
         private void Tap(string aSelector)
         {
-            Settle();
-            iApp.Tap(aSelector);
+            iApp.Settle();
+            iApp.Go(aSelector);
         }
 
         /// <summary>The Browse tab's list of sources for the room, and a tap on a service there.</summary>
         private void Open(string aRoom, string aService)
         {
             iApp.Select(aRoom);
-            var row = Row(aService);
-            Settle();
+            var row = iApp.SourceRow(aService);
+            iApp.Settle();
             iApp.OnMain(() => row.PerformClick());
-        }
-
-        /// <summary>The service's row on the Browse tab's list of sources, the tab picked twice to get there if it isn't shown.</summary>
-        private View Row(string aService)
-        {
-            View Find() => (View)iApp.Views().FirstOrDefault(v => v.Id == bravarex.Resource.Id.browse_item_title && ((TextView)v).Text == aService)?.Parent;
-            if (Find() == null)
-            {
-                Settle();
-                iApp.Tab("Browse");
-                iApp.Tab("Browse");
-                iApp.Eventually(() => Find() != null);
-            }
-            return Find();
         }
 
         /// <summary>The login form of the service's page, filled in and sent.</summary>
         private void SignIn(string aUsername, string aPassword)
         {
-            iApp.Type("#sourceUsernameEntry", aUsername);
-            iApp.Type("#sourcePasswordEntry", aPassword);
-            Tap("#signInButton");
+            iApp.Settle();
+            iApp.SignInToService(aUsername, aPassword);
         }
 
         /// <summary>A wrong password refused on the login form, then the right one taken: the login page closes.</summary>
@@ -96,26 +63,11 @@ namespace Tests.App005
             Tap("Log in");
         }
 
-        /// <summary>The logout button on the service's row of the Browse tab, once the row shows the user: the row then asks for a login.</summary>
-        internal void SignOut(string aService, string aUser)
-        {
-            iApp.Eventually(() => Subtitle(aService) == aUser);
-            var row = Row(aService);
-            iApp.OnMain(() => row.FindViewById(bravarex.Resource.Id.browse_item_logout).PerformClick());
-            iApp.Eventually(() => Subtitle(aService) == "Requires login");
-        }
-
         /// <summary>Signed out on the Lounge's row: the Lounge's device then holds no user for the service.</summary>
         private void SignOut(string aService, string aUser, string aServiceId)
         {
-            SignOut(aService, aUser);
+            iApp.SignOutOf(aService, aUser);
             iApp.Eventually(() => Username("Lounge", aServiceId) == string.Empty);
-        }
-
-        private string Subtitle(string aService)
-        {
-            var row = Row(aService);
-            return iApp.OnMain(() => row.FindViewById<TextView>(bravarex.Resource.Id.browse_item_subtitle).Text);
         }
 
         /// <summary>Taps down the pages to an item, which the Lounge's device then plays.</summary>
@@ -157,7 +109,7 @@ namespace Tests.App005
         public void TuneInSignedInForTheFullHouseSetsBothRoomsAndPlaysOnTheLounge()
         {
             iApp.Select("Lounge");
-            Row("TuneIn");
+            iApp.SourceRow("TuneIn");
             // The toolbar's settings button opens "Music Sources"; a second tap on a service there signs it in for the house.
             var toolbar = (ViewGroup)iApp.Shown("#rhs_tool");
             iApp.OnMain(() => toolbar.GetChildAt(0).PerformClick());
@@ -214,7 +166,7 @@ namespace Tests.App005
             iApp.Shown("Night Ferries");
             iApp.Back();
             PlayOnTheLounge("Indie", "Harbour Lights");
-            SignOut("TIDAL", "listener@example.org");
+            iApp.SignOutOf("TIDAL", "listener@example.org");
             iApp.Eventually(() => !Tokens("Lounge").Any());
         }
 
@@ -226,7 +178,7 @@ namespace Tests.App005
             iApp.Gone("#dialogTitle", 20);
             iApp.Shown("Road Trip");
             PlayOnTheLounge("Harbour Lights", "Low Water");
-            SignOut("Deezer", "listener (Family)");
+            iApp.SignOutOf("Deezer", "listener (Family)");
         }
 
         [Fact]
@@ -234,15 +186,9 @@ namespace Tests.App005
         {
             Open("Lounge", "My Playlists");
             Tap("Login");
-            iApp.Type("email", "listener@mail.example");
-            iApp.Type("password", "listen-2-music");
-            Tap("Sign In");
+            iApp.SignInForm("listener@mail.example", "listen-2-music");
             PlayOnTheLounge("Sunday Morning", "Lanterns");
-            // The account signs out on the More tab.
-            iApp.Tab("More");
-            Tap("#PeldevioAccountButton");
-            Tap("#settings_logout_button");
-            iApp.Eventually(() => (iApp.Find("#PeldevioAccountText") as TextView)?.Text.EndsWith("listener@mail.example") == false);
+            iApp.SignOutOfTheAccount("listener@mail.example");
         }
 
         [Fact]

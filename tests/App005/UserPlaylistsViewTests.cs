@@ -23,9 +23,11 @@ namespace Tests.App005
         private void SignInToTidal()
         {
             iBrowse.BrowseRoot();
-            if (iBrowse.Subtitle("TIDAL") != "Requires login") return;
-            iBrowse.Go("TIDAL");
-            iBrowse.Go("Login");
+            // The row says "Logging in" and the like until the service has settled.
+            iApp.Eventually(() => iApp.Subtitle("TIDAL") is "Requires login" or "listener@example.org");
+            if (iApp.Subtitle("TIDAL") != "Requires login") return;
+            iApp.Go("TIDAL");
+            iApp.Go("Login");
             iServices.SignInOnThePage("listener@example.org", "tide-pass");
             iApp.Gone("#dialogTitle", 20);
         }
@@ -34,8 +36,8 @@ namespace Tests.App005
         private void OpenMyPlaylists(string aService, string aPlaylist)
         {
             iBrowse.BrowseRoot();
-            iBrowse.Go(aService);
-            iBrowse.Go("My Playlists");
+            iApp.Go(aService);
+            iApp.Go("My Playlists");
             iApp.Eventually(() => iBrowse.RowTitles().Contains(aPlaylist));
         }
 
@@ -43,13 +45,13 @@ namespace Tests.App005
         private void Rename(string aService, string aName, string aNewName)
         {
             OpenMyPlaylists(aService, aName);
-            iBrowse.Go("#list_item_actions:" + Array.IndexOf(iBrowse.RowTitles(), aName));
-            iBrowse.Go("Modify playlist details");
+            iApp.Go("#list_item_actions:" + Array.IndexOf(iBrowse.RowTitles(), aName));
+            iApp.Go("Modify playlist details");
             iApp.Type("#metadata_name_input", aNewName);
-            iBrowse.Go("#modify_update_button");
+            iApp.Go("#modify_update_button");
             iApp.Gone("#metadata_name_input");
-            iBrowse.Go();
-            iBrowse.Go("My Playlists");
+            iApp.Go();
+            iApp.Go("My Playlists");
             iApp.Eventually(() => iBrowse.RowTitles().Contains(aNewName) && !iBrowse.RowTitles().Contains(aName));
         }
 
@@ -60,10 +62,10 @@ namespace Tests.App005
             OpenMyPlaylists("Qobuz", "Dock Walks");
             iApp.Eventually(() => iBrowse.RowTitles().Length == 3);
             Assert.False(iBrowse.RowTitles().SequenceEqual(iBrowse.RowTitles().Order()));
-            iBrowse.Go("#sortButton");
-            iBrowse.Go("Playlist name");
+            iApp.Go("#sortButton");
+            iApp.Go("Playlist name");
             iApp.Eventually(() => iBrowse.RowTitles() is var rows && rows.Length == 3 && rows.SequenceEqual(rows.Order()));
-            iServices.SignOut("Qobuz", "listener@example.org");
+            iApp.SignOutOf("Qobuz", "listener@example.org");
         }
 
         [Fact]
@@ -71,7 +73,7 @@ namespace Tests.App005
         {
             iBrowse.SignInToQobuz();
             Rename("Qobuz", "Rainy Sundays", "Rainy Mondays");
-            iServices.SignOut("Qobuz", "listener@example.org");
+            iApp.SignOutOf("Qobuz", "listener@example.org");
         }
 
         [Fact]
@@ -79,7 +81,7 @@ namespace Tests.App005
         {
             SignInToTidal();
             Rename("TIDAL", "Rainy Sundays", "Rainy Mondays");
-            iServices.SignOut("TIDAL", "listener@example.org");
+            iApp.SignOutOf("TIDAL", "listener@example.org");
         }
 
         [Fact]
@@ -87,11 +89,11 @@ namespace Tests.App005
         {
             SignInToTidal();
             iBrowse.BrowseRoot();
-            iBrowse.Go("TIDAL");
-            iBrowse.Go("Favourite Tracks");
+            iApp.Go("TIDAL");
+            iApp.Go("Favourite Tracks");
             iApp.Gone("Favourite Albums");
             iApp.Shown("Last Ferry Home");
-            iServices.SignOut("TIDAL", "listener@example.org");
+            iApp.SignOutOf("TIDAL", "listener@example.org");
         }
     }
 }

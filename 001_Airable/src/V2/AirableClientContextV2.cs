@@ -41,7 +41,13 @@ namespace Airable.V2
                 return;
             }
 
-            ClientInstance.UpdateClientState(ProcessServiceResponse(refreshTask.Result));
+            // A reply that starts a refresh (Refreshing) leaves the state to it: the refresh sets Refreshing before it asks, and its
+            // outcome may already be in.
+            var state = ProcessServiceResponse(refreshTask.Result);
+            if (state != EAirableServiceState.Refreshing)
+            {
+                ClientInstance.UpdateClientState(state);
+            }
         }
 
         public virtual Task<string> GetOAuthLoginUrl()
