@@ -161,10 +161,13 @@ namespace Tests.App005
             Tap("My Playlists");
             iApp.Shown("My Mix Tape");
             iApp.Back();
+            // The service's page, whose sections ("New Albums" among them) list "Night Ferries" too.
+            iApp.Shown("New Albums");
             Tap("Favourite Albums");
-            iApp.Gone("Favourite Albums");
+            iApp.Gone("New Albums");
             iApp.Shown("Night Ferries");
             iApp.Back();
+            iApp.Shown("New Albums");
             PlayOnTheLounge("Indie", "Harbour Lights");
             iApp.SignOutOf("TIDAL", "listener@example.org");
             iApp.Eventually(() => !Tokens("Lounge").Any());

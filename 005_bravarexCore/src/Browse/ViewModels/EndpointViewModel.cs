@@ -1199,11 +1199,12 @@ namespace bravarex.Core.Browse.ViewModels
 
                 // The watcher is detached from the possibly shared controller before it is
                 // disposed, so the controller does not keep pushing snapshots into a disposed
-                // watcher.
+                // watcher. It is disposed on the watchable thread, where it takes its snapshots, so
+                // none is half taken when it goes.
                 if (snapshotWatcher != null)
                 {
                     dataController?.RemoveWatcher(snapshotWatcher);
-                    snapshotWatcher.Dispose();
+                    watchableThread.Schedule(snapshotWatcher.Dispose);
                     snapshotWatcher = null;
                 }
 
