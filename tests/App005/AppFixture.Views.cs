@@ -250,6 +250,14 @@ namespace Tests.App005
             return OnMain(() => row.FindViewById<TextView>(bravarex.Resource.Id.browse_item_subtitle).Text);
         }
 
+        /// <summary>Whether a source's row asks for a login, once the service has settled on that or on the user (the row
+        /// says "Logging in" and the like meanwhile, a sign-out may still be under way).</summary>
+        public bool RequiresLogin(string aSource, string aUser)
+        {
+            Eventually(() => Subtitle(aSource) == "Requires login" || Subtitle(aSource) == aUser);
+            return Subtitle(aSource) == "Requires login";
+        }
+
         /// <summary>Opens a room's actions from its card on the Rooms tab.</summary>
         public void RoomActions(string aRoom)
         {

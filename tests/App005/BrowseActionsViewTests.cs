@@ -51,9 +51,7 @@ namespace Tests.App005
         internal void SignInToQobuz()
         {
             BrowseRoot();
-            // The row says "Logging in" and the like until the service has settled (a sign-out may still be under way).
-            iApp.Eventually(() => iApp.Subtitle("Qobuz") is "Requires login" or "listener@example.org");
-            if (iApp.Subtitle("Qobuz") != "Requires login") return;
+            if (!iApp.RequiresLogin("Qobuz", "listener@example.org")) return;
             Go("Qobuz");
             Go("Login");
             iApp.SignInToService("listener@example.org", "harbour-lights");

@@ -23,9 +23,7 @@ namespace Tests.App005
         private void SignInToTidal()
         {
             iBrowse.BrowseRoot();
-            // The row says "Logging in" and the like until the service has settled.
-            iApp.Eventually(() => iApp.Subtitle("TIDAL") is "Requires login" or "listener@example.org");
-            if (iApp.Subtitle("TIDAL") != "Requires login") return;
+            if (!iApp.RequiresLogin("TIDAL", "listener@example.org")) return;
             iApp.Go("TIDAL");
             iApp.Go("Login");
             iServices.SignInOnThePage("listener@example.org", "tide-pass");

@@ -22,31 +22,19 @@ namespace Tests.App005
         // The tab at its first page, no dialog open.
         private void TabRoot(string aTab, string aShown)
         {
-            while (iApp.Find("#fragmentContentsLayout") != null) iApp.Go();
-            iApp.Tab(aTab);
+            iApp.Home(aTab);
             iApp.Tab(aTab);
             iApp.Shown(aShown, 20);
-        }
-
-        private View QobuzRow() => (View)iApp.Shown("Qobuz", 20).Parent;
-
-        private string QobuzSubtitle()
-        {
-            var row = QobuzRow();
-            return iApp.OnMain(() => row.FindViewById<TextView>(bravarex.Resource.Id.browse_item_subtitle).Text);
         }
 
         // Qobuz's page opened signed out, then signed in on that page; the test signs out with Done.
         private void SignInOnQobuzsPage()
         {
             TabRoot("Browse", "#browse_item_title");
-            iApp.Eventually(() => QobuzSubtitle() is "Requires login" or "listener@example.org");
-            if (QobuzSubtitle() != "Requires login") SignOutOfQobuz();
+            if (!iApp.RequiresLogin("Qobuz", "listener@example.org")) SignOutOfQobuz();
             iApp.Go("Qobuz");
             iApp.Go("Login");
-            iApp.Type("#sourceUsernameEntry", "listener@example.org");
-            iApp.Type("#sourcePasswordEntry", "harbour-lights");
-            iApp.Go("#signInButton");
+            iApp.SignInToService("listener@example.org", "harbour-lights");
             iApp.Gone("#signInButton", 20);
             iApp.Shown("My Qobuz", 20);
         }
@@ -54,10 +42,7 @@ namespace Tests.App005
         private void SignOutOfQobuz()
         {
             TabRoot("Browse", "#browse_item_title");
-            iApp.Eventually(() => QobuzSubtitle() == "listener@example.org");
-            var row = QobuzRow();
-            iApp.OnMain(() => row.FindViewById(bravarex.Resource.Id.browse_item_logout).PerformClick());
-            iApp.Eventually(() => QobuzSubtitle() == "Requires login");
+            iApp.SignOutOf("Qobuz", "listener@example.org");
         }
 
         [Fact]
@@ -101,8 +86,7 @@ namespace Tests.App005
         private void Rename(string aRoom, string aName)
         {
             TabRoot("Rooms", "#CellRoom_RoomName");
-            var names = iApp.Views().Where(v => v.Id == bravarex.Resource.Id.CellRoom_RoomName).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToList();
-            iApp.Go("#CellRoom_ShowActionsButton:" + names.IndexOf(aRoom));
+            iApp.RoomActions(aRoom);
             iApp.Go("Rename Room");
             iApp.Type("#configuration_room_name", aName);
             // The page's state changes twice: to waiting for the room, and back once it is found.

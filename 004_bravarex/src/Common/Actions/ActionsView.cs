@@ -23,11 +23,8 @@ namespace bravarex.Common.Actions
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var recycler = Context.CreateRecyclerViewSupportingStateRestoration();
             adapter ??= new ActionsAdapter();
-            recycler.SetLayoutManager(new LinearLayoutManager(Context, LinearLayoutManager.Vertical, false));
-            recycler.SetAdapter(adapter);
-            return recycler;
+            return Context.CreateVerticalList(adapter);
         }
 
         protected override void RegisterPropertyChangeHandlers(IDictionary<string, Action> propertyChangeHandlers)
