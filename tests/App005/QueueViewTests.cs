@@ -1,4 +1,5 @@
-// The Queue tab of the started app, as the user edits it: select and delete, drag a track, favourite a service's track.
+// The Queue tab of the started app, as the user edits it: select and delete, drag a track, favourite a service's track;
+// a row's actions, the selection shown, Play on an empty queue.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -85,6 +86,46 @@ namespace Tests.App005
             iApp.Drag("So What:1", 2);
             iApp.Eventually(() => iApp.Titles("Lounge").SequenceEqual(new[] { "Freddie Freeloader", "Blue in Green", "So What", "All Blues" }));
             Done();
+        }
+
+        [Fact]
+        public void ARowsMenuOpensItsActionsAndPlayNowPlaysItOnTheLounge()
+        {
+            Show(Album("So What", "Freddie Freeloader"));
+            var playlist = iApp.Playlist("Lounge");
+            // The album's header row comes first: the third row's menu is Freddie Freeloader's.
+            iApp.Tap("#ImageViewMenu:2");
+            iApp.Tap("Play Now");
+            iApp.WaitForDevice("Lounge", _ => playlist.InfoCurrentIndex.Value == 1 && playlist.TransportState.Value == "Playing");
+        }
+
+        private bool ShownSelected(string aTitle)
+        {
+            var title = iApp.Shown(aTitle);
+            return iApp.OnMain(() => ((Android.Views.View)title.Parent).Activated);
+        }
+
+        [Fact]
+        public void InEditModeATappedRowShowsItIsSelectedAndASecondTapClearsIt()
+        {
+            Show(Album("So What", "Freddie Freeloader"));
+            Edit();
+            iApp.Tap("Freddie Freeloader");
+            iApp.Eventually(() => ShownSelected("Freddie Freeloader") && !ShownSelected("So What:1"));
+            iApp.Tap("Freddie Freeloader");
+            iApp.Eventually(() => !ShownSelected("Freddie Freeloader"));
+            Done();
+        }
+
+        [Fact]
+        public void PlayWithAnEmptyQueueLeavesTheLoungeStopped()
+        {
+            Show();
+            iApp.Device("Lounge", r => { r.Sources.Value.First(s => s.Name == "Playlist").Select(); return true; });
+            var playlist = iApp.Playlist("Lounge");
+            iApp.Tap("#btnPlayPauseStop");
+            iApp.Settle();
+            Assert.Equal("Stopped", iApp.Device("Lounge", _ => playlist.TransportState.Value));
         }
 
         [Fact]

@@ -4,18 +4,21 @@ using AndroidX.RecyclerView.Widget;
 using bravarex.Core.Queue;
 using bravarex.Core.Queue.ViewModels;
 using bravarex.Core.ValueConverters.MediaMetadata;
+using bravarex.Extensions;
 using bravarex.ViewUtil;
 using CyreTro.Os.App;
 
 namespace bravarex.Queue;
 
-// The queue's rows: title and subtitle of each item. A click plays the item, or in edit mode
-// selects or deselects it.
+// The queue's rows: title and subtitle of each item, and in edit mode whether it is selected. A click
+// plays the item, or in edit mode selects or deselects it; the menu button opens the item's actions.
 internal class QueueContentAdapter : PeldevioRecyclerViewAdapter<IQueueItem>
 {
     private bool editMode;
 
     public IQueueViewModel? ParentViewModel { get; set; }
+
+    public MvvmCross.Commands.IMvxCommand<IMediaPreset>? OnItemActionsPressCommand { get; set; }
 
     public bool EditMode
     {
@@ -31,6 +34,7 @@ internal class QueueContentAdapter : PeldevioRecyclerViewAdapter<IQueueItem>
     {
         var view = LayoutInflater.Inflate(Resource.Layout.cell_track, parent, false)!;
         view.SetOnClickListener(this);
+        view.FindViewById(Resource.Id.ImageViewMenu)!.SetOnClickListener(this);
         return new PeldevioRecyclerViewViewHolder(view);
     }
 
@@ -40,15 +44,24 @@ internal class QueueContentAdapter : PeldevioRecyclerViewAdapter<IQueueItem>
         var view = holder.ItemView;
         view.FindViewById<TextView>(Resource.Id.DatumItemTitle)!.Text = MediaMetadataTitleValueConverter.Convert(item);
         view.FindViewById<TextView>(Resource.Id.DatumItemSubtitle)!.Text = MediaMetadataSubtitleValueConverter.Convert(item, item is IQueueItemHeader);
+        view.Activated = editMode && (ParentViewModel?.IsItemSelected(item) ?? false);
     }
 
     protected override void OnItemClick(int position, View view, IQueueItem item)
     {
+        if (view.Id == Resource.Id.ImageViewMenu)
+        {
+            OnItemActionsPressCommand?.ExecuteIfAble<IMediaPreset>(item);
+            return;
+        }
+
         if (!editMode)
         {
             base.OnItemClick(position, view, item);
+            return;
         }
-        else if (ParentViewModel?.IsItemSelected(item) ?? false)
+
+        if (ParentViewModel?.IsItemSelected(item) ?? false)
         {
             ParentViewModel?.CommandDeselectQueueItem.Execute(item);
         }
@@ -56,6 +69,9 @@ internal class QueueContentAdapter : PeldevioRecyclerViewAdapter<IQueueItem>
         {
             ParentViewModel?.CommandSelectQueueItem.Execute(item);
         }
+
+        // A header's selection takes its tracks with it, so every row is rebound to show the selection.
+        NotifyItemRangeChanged(0, ItemCount);
     }
 }
 

@@ -280,6 +280,7 @@ internal class QueueContentView : BaseFragment<IQueueViewModel>, View.IOnClickLi
             adapter.Collection = ViewModel!.QueueItems;
             adapter.ParentViewModel = ViewModel;
             adapter.OnItemClickCommand = ViewModel.CommandPlayPreset;
+            adapter.OnItemActionsPressCommand = ViewModel.CommandShowActions;
         }
     }
 

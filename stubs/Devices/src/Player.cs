@@ -387,6 +387,11 @@ namespace Devices
                 }
                 Select(SourceOf(aSourceType));
             }
+            // With nothing to play, the device stays stopped.
+            if (aSourceType == SourceExtensions.kSourceTypePlaylist ? iTracks.Count == 0 : aSourceType == SourceExtensions.kSourceTypeRadio && iChannel == null)
+            {
+                aState = TransportState.kStopped;
+            }
             aTransport.Update(aState);
             PlaylistChanged();
         }

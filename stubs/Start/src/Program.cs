@@ -49,7 +49,7 @@ namespace Start
             Essentials.Install();
             Zeroconf.ZeroconfResolver.LoopbackOnly = true;
             var servers = new StandInServer[] { new AccountServer(), new CloudPlaylistServer(), new TicketServer(), new ProductRegistrationServer(),
-                new TuneInServer(), new TidalServer(), new QobuzServer(), new AirableServer(), new CalmRadioServer(), new NewsfeedServer(), new UpdateFeedServer() };
+                new TuneInServer(), new TidalServer(), new QobuzServer(), new AirableServer(), new CalmRadioServer(), new NewsfeedServer(), new UpdateFeedServer(), new ArtworkServer() };
             AndroidClientHandler.Network = () => new LoopbackRedirectHandler(servers);
             Devices.Cloud.Handler = () => new LoopbackRedirectHandler(servers);
             ohAutoUpdate.AutoUpdate.Handler = Linn.Ticketing.TicketEndpoint.Handler = new AndroidClientHandler();

@@ -1,5 +1,7 @@
-// Stand-in of Android.Graphics (+Drawables), Android.Renderscripts, Android.Animation and Android.Provider: plain value holders; nothing is drawn.
+// Stand-in of Android.Graphics (+Drawables), Android.Renderscripts, Android.Animation and Android.Provider: plain value holders; nothing is drawn
+// (a decoded image keeps its size).
 using System;
+using System.Buffers.Binary;
 using Android.Content;
 
 namespace Android.Graphics
@@ -41,6 +43,19 @@ namespace Android.Graphics
         public Bitmap(int width, int height) { Width = width; Height = height; }
         public int Width { get; }
         public int Height { get; }
+    }
+
+    public static class BitmapFactory
+    {
+        private static readonly byte[] kPngSignature = { 137, 80, 78, 71, 13, 10, 26, 10 };
+
+        // A PNG's size, read from its header (IHDR); data that is no PNG decodes to null, as Android answers for data it can't decode.
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
+        {
+            var png = data.AsSpan(offset, length);
+            if (length < 24 || !png.StartsWith(kPngSignature) || !png.Slice(12, 4).SequenceEqual("IHDR"u8)) return null;
+            return new Bitmap(BinaryPrimitives.ReadInt32BigEndian(png.Slice(16)), BinaryPrimitives.ReadInt32BigEndian(png.Slice(20)));
+        }
     }
 
     [Flags]

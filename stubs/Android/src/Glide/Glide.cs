@@ -1,5 +1,5 @@
-// Stand-in of Bumptech.Glide: loads an image from its URI (http(s) or file) off the main thread and sets it on the
-// ImageView on the main-thread queue; placeholder, error image, listener and transformation as requested.
+// Stand-in of Bumptech.Glide: loads an image from its URI (http(s) or file) off the main thread, decodes it and sets it
+// on the ImageView on the main-thread queue; placeholder, error image, listener and transformation as requested.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,13 +31,18 @@ namespace Bumptech.Glide
 
     public class RequestManager : Java.Lang.Object
     {
-        internal static readonly ConditionalWeakTable<ImageView, RequestBuilder> Pending = new ConditionalWeakTable<ImageView, RequestBuilder>();
+        // Each view's last request, kept once loaded: a clear puts the request's placeholder back, as Glide does.
+        internal static readonly ConditionalWeakTable<ImageView, RequestBuilder> Requests = new ConditionalWeakTable<ImageView, RequestBuilder>();
 
         public RequestBuilder Load(string @string) => new RequestBuilder(@string);
 
         public void Clear(View view)
         {
-            if (view is ImageView image) Pending.Remove(image);
+            if (view is ImageView image && Requests.TryGetValue(image, out var request))
+            {
+                Requests.Remove(image);
+                image.SetImageResource(request.iPlaceholder);
+            }
         }
     }
 
@@ -46,7 +51,7 @@ namespace Bumptech.Glide
         private static readonly HttpClient sClient = new HttpClient(new Xamarin.Android.Net.AndroidClientHandler());
         private readonly string iUri;
         private IRequestListener iListener;
-        private int iPlaceholder;
+        internal int iPlaceholder;
         private int iError;
 
         internal RequestBuilder(string aUri) { iUri = aUri; }
@@ -58,29 +63,21 @@ namespace Bumptech.Glide
 
         public void Into(ImageView view)
         {
-            RequestManager.Pending.AddOrUpdate(view, this);
+            RequestManager.Requests.AddOrUpdate(view, this);
             view.SetImageResource(iPlaceholder);
             Task.Run(async () =>
             {
-                try
-                {
-                    var uri = new Uri(iUri);
-                    _ = uri.IsFile ? await File.ReadAllBytesAsync(uri.LocalPath) : await sClient.GetByteArrayAsync(uri);
-                    return (Exception)null;
-                }
-                catch (Exception e)
-                {
-                    return e;
-                }
+                var uri = new Uri(iUri);
+                var data = uri.IsFile ? await File.ReadAllBytesAsync(uri.LocalPath) : await sClient.GetByteArrayAsync(uri);
+                return BitmapFactory.DecodeByteArray(data, 0, data.Length) ?? throw new GlideException("no image at " + iUri, new List<Exception>());
             }).ContinueWith(t => MainThread.Post(() =>
             {
-                if (!RequestManager.Pending.TryGetValue(view, out var pending) || pending != this) return;
-                RequestManager.Pending.Remove(view);
-                if (t.Result == null)
+                if (!RequestManager.Requests.TryGetValue(view, out var request) || request != this) return;
+                if (t.IsCompletedSuccessfully)
                 {
-                    if (iListener?.OnResourceReady(null, new Java.Lang.String(iUri), null, Load.DataSource.Remote, true) != true) view.SetImageBitmap(new Bitmap(0, 0));
+                    if (iListener?.OnResourceReady(t.Result, new Java.Lang.String(iUri), null, Load.DataSource.Remote, true) != true) view.SetImageBitmap(t.Result);
                 }
-                else if (iListener?.OnLoadFailed(new GlideException(t.Result.Message, new List<Exception> { t.Result }), new Java.Lang.String(iUri), null, true) != true)
+                else if (iListener?.OnLoadFailed(new GlideException(t.Exception.InnerException.Message, new List<Exception> { t.Exception.InnerException }), new Java.Lang.String(iUri), null, true) != true)
                 {
                     view.SetImageResource(iError);
                 }
