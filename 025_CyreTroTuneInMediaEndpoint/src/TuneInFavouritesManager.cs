@@ -28,7 +28,6 @@ namespace CyreTro.TuneIn.MediaEndpoint
             iClient = aClient;
             iBrowseTreeSupport = aBrowseTreeSupport;
             iFolderProvider = new FolderProvider(aWatchableThread, aTagManager, aClient);
-            Refresh();
         }
 
         public IObservable<IEnumerable<ITag>> WhenFavouritesChange { get { return iFavouritesChanged; } }
@@ -72,7 +71,10 @@ namespace CyreTro.TuneIn.MediaEndpoint
             await Refresh();
         }
 
-        private async Task Refresh()
+        /// <summary>
+        /// Reads the presets of the session's user; the endpoint calls it once it has the user name.
+        /// </summary>
+        internal async Task Refresh()
         {
             var presets = await (await iClient.UserPresets(iClient.CancellationToken)).ReadChunked(kChunkSize, iClient.CancellationToken);
             lock (iLock)

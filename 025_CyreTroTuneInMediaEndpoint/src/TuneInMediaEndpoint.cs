@@ -22,7 +22,7 @@ namespace CyreTro.TuneIn.MediaEndpoint
         private readonly TuneInClient iClient;
         private readonly ILog iLog;
         private readonly TuneInMediaDatumFactory iDatumFactory;
-        private readonly ITuneInFavouritesManager iFavourites;
+        private readonly TuneInFavouritesManager iFavourites;
         private readonly IDisposable iFavouritesSubscription;
 
         public TuneInMediaEndpoint(ITagManager aTagManager, IWatchableThread aWatchableThread, TuneInClient aClient, ILog aLog)
@@ -133,7 +133,12 @@ namespace CyreTro.TuneIn.MediaEndpoint
         public string Username
         {
             get { return iClient.Session.Username; }
-            set { iClient.Session.Username = value; }
+            set
+            {
+                iClient.Session.Username = value;
+                // The presets are the user's: they are read once the user is known.
+                iFavourites.Refresh().ContinueWith(t => iLog.Write("TuneIn: failed to read the presets {0}\n", t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
+            }
         }
 
         public string Password { set { iClient.Session.Password = value; } }

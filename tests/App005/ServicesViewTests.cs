@@ -78,11 +78,13 @@ namespace Tests.App005
         }
 
         /// <summary>What the room's device plays: the title of its track or station.</summary>
-        private string Playing(string aRoom) => iApp.Device(aRoom, r =>
+        private string Playing(string aRoom) => Info(aRoom, i => (i.Metadata?[iApp.Tags.Audio.Title] ?? i.Metadata?[iApp.Tags.Container.Title])?.Value);
+
+        /// <summary>What the room's device reports of the item it plays.</summary>
+        private T Info<T>(string aRoom, Func<IInfoMetadata, T> aRead) => iApp.Device(aRoom, r =>
         {
             using var info = r.CreateInfoController();
-            var metadata = info.Metadata.Value.Metadata;
-            return (metadata?[iApp.Tags.Audio.Title] ?? metadata?[iApp.Tags.Container.Title])?.Value;
+            return aRead(info.Metadata.Value);
         });
 
         /// <summary>A service's credentials on the room's device.</summary>
@@ -140,11 +142,12 @@ namespace Tests.App005
         }
 
         [Fact]
-        public void CalmRadioSignsInThroughTheDeviceAndLoadsTheFavourites()
+        public void CalmRadioSignsInThroughTheDeviceLoadsTheFavouritesAndPlaysAMembersPaidStream()
         {
             SignIn("CalmRadio", "sleeper", "wrong", "calm-pass");
             iApp.Shown("Rainfall", 20);
-            PlayOnTheLounge("Nature Sounds", "Ocean Waves");
+            PlayOnTheLounge("Nature Sounds", "Rainfall");
+            Assert.EndsWith("/vip/rainfall-320.mp3", Uri.UnescapeDataString(Info("Lounge", i => i.Uri)));
             SignOut("CalmRadio", "sleeper", "calmradio.com");
         }
 
@@ -192,6 +195,76 @@ namespace Tests.App005
             iApp.SignInForm("listener@mail.example", "listen-2-music");
             PlayOnTheLounge("Sunday Morning", "Lanterns");
             iApp.SignOutOfTheAccount("listener@mail.example");
+        }
+
+        [Fact]
+        public void TuneInFavouriteAsksForThePasswordAndAPresetReadsUnfavourite()
+        {
+            Open("Lounge", "TuneIn");
+            Tap("Login");
+            SignIn("listener", "radio-pass");
+            Tap("Music");
+            Tap("Stations");
+            // Hilltop Classical, the second row, is one of the user's presets.
+            Tap("#list_item_actions:1");
+            iApp.Shown("Unfavourite");
+            iApp.Back();
+            Tap("#list_item_actions:0");
+            Tap("Favourite");
+            iApp.Type("#actions_login_password", "wrong");
+            Tap("#actions_login_button");
+            iApp.Shown("Invalid password");
+            iApp.Type("#actions_login_password", "radio-pass");
+            Tap("#actions_login_button");
+            iApp.Gone("#actions_login_button");
+            Tap("#list_item_actions:0");
+            Tap("Unfavourite");
+            iApp.Gone("#actions_section_title");
+            SignOut("TuneIn", "listener", "tunein.com");
+        }
+
+        [Fact]
+        public void ASignInFormWithAnEmptyPasswordKeepsItsButtonDisabled()
+        {
+            Open("Lounge", "Qobuz");
+            Tap("Login");
+            iApp.Type("#sourceUsernameEntry", "listener@example.org");
+            var button = iApp.Shown("#signInButton");
+            Assert.False(iApp.OnMain(() => button.Enabled));
+            iApp.Type("#sourcePasswordEntry", "harbour-lights");
+            Assert.True(iApp.OnMain(() => button.Enabled));
+            iApp.Home("Browse");
+        }
+
+        [Fact]
+        public void ADeezerAlbumIsFavouritedAndThenListedInMyAlbums()
+        {
+            Open("Lounge", "Deezer");
+            Tap("Login");
+            iApp.Shown("Slow Current", 20);
+            // The actions of the fourth item on the page: Slow Current, under New Releases.
+            Tap("#action_button:3");
+            Tap("Favourite");
+            iApp.Gone("#actions_section_title");
+            // Opened afresh, the service's page lists the album under My Albums too.
+            iApp.Back();
+            Open("Lounge", "Deezer");
+            iApp.Eventually(() => iApp.Texts().Count(t => t == "Slow Current") == 2);
+            Tap("#action_button:1");
+            Tap("Unfavourite");
+            iApp.Gone("#actions_section_title");
+            iApp.SignOutOf("Deezer", "listener (Family)");
+        }
+
+        [Fact]
+        public void WithTheKitchenSelectedEachServiceRowSettles()
+        {
+            iApp.Select("Kitchen");
+            foreach (var service in new[] { "TuneIn", "CalmRadio", "Deezer", "Qobuz", "TIDAL" })
+            {
+                Assert.True(iApp.RequiresLogin(service, null));
+            }
+            iApp.Select("Lounge");
         }
 
         [Fact]

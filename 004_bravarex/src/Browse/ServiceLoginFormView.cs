@@ -18,6 +18,7 @@ namespace bravarex.Browse
     class ServiceLoginFormView : BaseFragment<IServiceLoginViewModel>, View.IOnClickListener
     {
         private Button? skipButton = null;
+        private View? signInButton = null;
         private TextView? errorMessage = null;
         private EditText? usernameEntry = null;
         private EditText? passwordEntry = null;
@@ -31,7 +32,8 @@ namespace bravarex.Browse
             passwordEntry = view.FindViewById<EditText>(Resource.Id.sourcePasswordEntry);
             skipButton.SetOnClickListener(this);
 
-            view.FindViewById(Resource.Id.signInButton).SetOnClickListener(this);
+            signInButton = view.FindViewById(Resource.Id.signInButton);
+            signInButton.SetOnClickListener(this);
             // Handlers are added here and again in OnAttach; if a fragment is attached again after
             // its views exist, each edit can reach the view model more than once.
             usernameEntry.TextChanged += UsernameEntry_TextChanged;
@@ -79,8 +81,8 @@ namespace bravarex.Browse
             propertyChangeHandlers.Add("ErrorMessage", () => UpdateErrorMessage());
             propertyChangeHandlers.Add("ShowErrorMessage", () => UpdateErrorMessage());
             propertyChangeHandlers.Add("ShowSetupLater", () => UpdateSkipButton());
-            propertyChangeHandlers.Add("Username", () => UpdateUsername());
-            propertyChangeHandlers.Add("Password", () => UpdatePassword());
+            propertyChangeHandlers.Add("Username", () => { UpdateUsername(); UpdateSignInButton(); });
+            propertyChangeHandlers.Add("Password", () => { UpdatePassword(); UpdateSignInButton(); });
         }
 
         public void OnClick(View v)
@@ -129,6 +131,15 @@ namespace bravarex.Browse
             if (skipButton != null)
             {
                 skipButton.Visibility = ViewModel.ShowSetupLater ? ViewStates.Visible : ViewStates.Gone;
+            }
+        }
+
+        private void UpdateSignInButton()
+        {
+            // The button follows its command, which takes both a username and a password.
+            if (signInButton != null)
+            {
+                signInButton.Enabled = ViewModel.CommandLogin.CanExecute();
             }
         }
 

@@ -1,7 +1,8 @@
 // Stand-in of a player's credentials and OAuth services: per service of house.json "credentials" the username and
-// password the app hands over (the device then reports itself logged in with the service's data from house.json, it checks
-// nothing at once; its login signs in to the service as a device does and hands out the service's session), and per
-// service of "oauth" the tokens the app sets, reported in the service status.
+// password the app hands over (the device then reports itself logged in with the service's data from house.json, or for
+// CalmRadio with what the service answered its sign-in for that user; its login signs in to the service as a device does
+// and hands out the service's session), and per service of "oauth" the tokens the app sets, reported in the service
+// status. A service the device lacks is answered too: each of its actions fails, as a device's action does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,13 +38,9 @@ namespace Devices
             iServices = aServices.EnumerateObject().ToDictionary(s => s.Name, s => new CredentialsSubscription(aPlayer, s.Name, s.Value.GetString()));
         }
 
-        /// <summary>A service the device does not know is never answered.</summary>
         public void Create(string aServiceId, Action<ICredentialsSubscription> aCallback) => iPlayer.Network.Schedule(() =>
         {
-            if (iServices.TryGetValue(aServiceId, out var subscription))
-            {
-                aCallback(subscription);
-            }
+            aCallback(iServices.TryGetValue(aServiceId, out var subscription) ? subscription : new CredentialsSubscription(iPlayer, aServiceId, null));
         });
     }
 
@@ -57,6 +54,8 @@ namespace Devices
                 + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(password))).ToLowerInvariant(), "user_auth_token"),
             ["calmradio.com"] = ((data, user, password) => $"https://api.calmradio.com/get_token?username={Uri.EscapeDataString(user)}&password={Uri.EscapeDataString(password)}", "token"),
         };
+        /// <summary>The services whose data on the device is their sign-in's answer for the user (CalmRadio's names the membership).</summary>
+        private static readonly HashSet<string> kDataFromSignIn = new() { "calmradio.com" };
         private readonly Player iPlayer;
         private readonly string iServiceId;
         private readonly string iData;
@@ -75,8 +74,17 @@ namespace Devices
         public ECredentialsType Type => ECredentialsType.Password;
         public IWatchable<ICredentials> Credentials => iCredentials;
 
-        public Task Set(string aUsername, string aPassword) => Update(aUsername, aPassword, iData);
-        public Task Clear() => Update(string.Empty, string.Empty, string.Empty);
+        public async Task Set(string aUsername, string aPassword)
+        {
+            AssertHasService();
+            await Update(aUsername, aPassword, kDataFromSignIn.Contains(iServiceId) ? await SignIn(aUsername, aPassword) : iData);
+        }
+
+        public async Task Clear()
+        {
+            AssertHasService();
+            await Update(string.Empty, string.Empty, string.Empty);
+        }
 
         /// <summary>
         /// The session of the login: the one the service issues for the user name and password, or one of the device's own
@@ -84,21 +92,15 @@ namespace Devices
         /// </summary>
         public async Task<string> Login()
         {
+            AssertHasService();
             var (username, password) = await iPlayer.Run(() => iPassword == string.Empty ? throw new ProxyError(800, "Not logged in") : (iUsername, iPassword));
             if (!kSignIns.TryGetValue(iServiceId, out var signIn))
             {
                 return "session-" + Guid.NewGuid().ToString("N");
             }
-            using (var client = new HttpClient(Cloud.Handler()))
-            using (var response = await client.GetAsync(signIn.Uri(iData, username, password)))
-            {
-                if (!response.IsSuccessStatusCode)
-                {
-                    throw new ProxyError(802, "Login refused by " + iServiceId);
-                }
-                return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty(signIn.Session).GetString();
-            }
+            return JsonDocument.Parse(await SignIn(username, password)).RootElement.GetProperty(signIn.Session).GetString();
         }
+
         public Task<string> ReLogin() => Login();
         public void Dispose() { }
 
@@ -107,6 +109,29 @@ namespace Devices
             (iUsername, iPassword) = (aUsername, aPassword);
             iCredentials.Update(new PasswordCredentials(aUsername, aData));
         });
+
+        /// <summary>The service's answer to the device's sign-in with the user name and password.</summary>
+        private async Task<string> SignIn(string aUsername, string aPassword)
+        {
+            using (var client = new HttpClient(Cloud.Handler()))
+            using (var response = await client.GetAsync(kSignIns[iServiceId].Uri(iData, aUsername, aPassword)))
+            {
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new ProxyError(802, "Login refused by " + iServiceId);
+                }
+                return await response.Content.ReadAsStringAsync();
+            }
+        }
+
+        /// <summary>An action on a service the device lacks (it has no data for it) fails.</summary>
+        private void AssertHasService()
+        {
+            if (iData == null)
+            {
+                throw new ProxyError(801, "Unknown service " + iServiceId);
+            }
+        }
     }
 
     internal class ProxyOAuth : Proxy, IProxyOAuth

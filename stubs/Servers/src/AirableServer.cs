@@ -3,7 +3,8 @@
 // it gets the authentication error object; a path with no object gets a not-found error object; radios/search
 // lists the stations whose title holds q. V2, Deezer: /deezer is the service object (sign-in actions, account,
 // search form, root menu); sign-in is a plain stand-in (deezer/login -> oauth/start -> oauth/authorize, which signs
-// in and redirects to the return URL), deezer/logout signs out; a track's playlists form and its insert.
+// in and redirects to the return URL), deezer/logout signs out; a track's playlists form and its insert; an album's
+// favourite action, which toggles it in My Albums.
 // Errors are answered as error objects with status 200, as the API does.
 using System;
 using System.IO;
@@ -120,6 +121,18 @@ namespace Servers
                         new JObject { ["name"] = "playlist", ["type"] = "select", ["title"] = "Playlist", ["options"] = options }),
                 }, path, false);
             }
+            if (parts.Length == 4 && parts[1] == "album" && parts[3] == "favourite" && objects["deezer/album/" + parts[2]] != null)
+            {
+                // The action's URL toggles: the album joins My Albums, or leaves it when it is there.
+                var album = "deezer/album/" + parts[2];
+                var favourites = (JArray)objects["deezer/albums"]["content"]["entries"];
+                var held = favourites.FirstOrDefault(e => (string)e == album);
+                if (held == null)
+                    favourites.Add(album);
+                else
+                    held.Remove();
+                return new JObject { ["id"] = Id("deezer", "action", held == null ? "collection-insert" : "collection-remove"), ["status"] = "success" };
+            }
             if (parts.Length == 5 && parts[1] == "track" && parts[4] == "insert")
             {
                 var track = "deezer/track/" + parts[2];
@@ -150,6 +163,9 @@ namespace Servers
         {
             if (o["url"] == null)
                 o["url"] = path;
+            // A favourite album offers its collection action as a removal.
+            if (o["actions"]?["collection"]?["actions"] is JObject collection && collection.Properties().FirstOrDefault() is JProperty action)
+                action.Replace(new JProperty(((JArray)objects["deezer/albums"]["content"]["entries"]).Any(e => (string)e == path) ? "remove" : "insert", action.Value));
             if (!withContent)
                 o.Remove("content");
             else if (o["content"]?["entries"] is JArray entries)

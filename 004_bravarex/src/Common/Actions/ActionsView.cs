@@ -15,21 +15,74 @@ using bravarex.ViewUtil;
 namespace bravarex.Common.Actions
 {
     /// <summary>
-    /// Lists the actions for the chosen items, section by section; a tap on an action runs it.
+    /// Lists the actions for the chosen items, section by section; a tap on an action runs it. An action
+    /// that needs the service's password shows the password form in the list's place.
     /// </summary>
-    internal class ActionsView : BaseFragment<IActionsViewModel>, IDialogDisplayedContent
+    internal class ActionsView : BaseFragment<IActionsViewModel>, IDialogDisplayedContent, View.IOnClickListener
     {
         private ActionsAdapter adapter;
+        private View actionsList;
+        private View loginForm;
+        private EditText passwordEntry;
+        private TextView loginError;
+        private Button loginButton;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             adapter ??= new ActionsAdapter();
-            return Context.CreateVerticalList(adapter);
+            var view = (ViewGroup)inflater.Inflate(Resource.Layout.actions_view, container, false);
+            actionsList = Context.CreateVerticalList(adapter);
+            view.AddView(actionsList, 0);
+            loginForm = view.FindViewById(Resource.Id.actions_login);
+            passwordEntry = view.FindViewById<EditText>(Resource.Id.actions_login_password);
+            loginError = view.FindViewById<TextView>(Resource.Id.actions_login_error);
+            loginButton = view.FindViewById<Button>(Resource.Id.actions_login_button);
+            loginButton.SetOnClickListener(this);
+            passwordEntry.TextChanged += (sender, e) =>
+            {
+                if (ViewModel != null)
+                {
+                    ViewModel.Password = passwordEntry.Text;
+                }
+            };
+            return view;
         }
 
         protected override void RegisterPropertyChangeHandlers(IDictionary<string, Action> propertyChangeHandlers)
         {
             propertyChangeHandlers.Add(nameof(IActionsViewModel.NewSections), UpdateSections);
+            propertyChangeHandlers.Add(nameof(IActionsViewModel.ViewModelState), UpdateLoginForm);
+            propertyChangeHandlers.Add(nameof(IActionsViewModel.ErrorMessage), UpdateLoginForm);
+            propertyChangeHandlers.Add(nameof(IActionsViewModel.CommandLogin), UpdateLoginForm);
+            propertyChangeHandlers.Add(nameof(IActionsViewModel.Password), UpdatePassword);
+        }
+
+        public void OnClick(View v)
+        {
+            ViewModel?.CommandLogin.ExecuteIfAble();
+        }
+
+        private void UpdateLoginForm()
+        {
+            if (loginForm != null)
+            {
+                var login = ViewModel.ViewModelState == EActionsViewModelState.LoginForm || ViewModel.ViewModelState == EActionsViewModelState.LoggingIn;
+                loginForm.Visibility = login ? ViewStates.Visible : ViewStates.Gone;
+                actionsList.Visibility = login ? ViewStates.Gone : ViewStates.Visible;
+                loginError.Text = ViewModel.ErrorMessage;
+                loginError.Visibility = string.IsNullOrEmpty(ViewModel.ErrorMessage) ? ViewStates.Gone : ViewStates.Visible;
+                // The button follows its command, which takes a password and no login under way.
+                loginButton.Enabled = ViewModel.CommandLogin.CanExecute();
+            }
+        }
+
+        private void UpdatePassword()
+        {
+            // Only a differing value is written: setting the text raises TextChanged, which writes it back.
+            if (passwordEntry != null && passwordEntry.Text != (ViewModel.Password ?? string.Empty))
+            {
+                passwordEntry.Text = ViewModel.Password;
+            }
         }
 
         private void UpdateSections()
