@@ -54,9 +54,9 @@ namespace Tests.App005
         private void CloseRoomActions()
         {
             iApp.Gone("#configuration_save_button");
-            iApp.Shown("Configure Sources");
+            iApp.Shown("System Info");
             iApp.Tap("#dialogCloseButton");
-            iApp.Gone("Configure Sources");
+            iApp.Gone("System Info");
         }
 
         [Fact]
@@ -73,7 +73,28 @@ namespace Tests.App005
             iApp.Tap("#configuration_save_button");
             iApp.Eventually(() => Setting(config, "Source.HDMI 1.Name") == "Television" && Setting(config, "Source.HDMI 1.Visible") == "0");
             CloseRoomActions();
+            iApp.Select("Lounge");
+            iApp.Shown("All of this room's sources are hidden");
+            Assert.DoesNotContain(iApp.Texts(), t => t == "HDMI 1" || t == "Television");
             Assert.True(Task.WhenAll(config.SetValue("Source.HDMI 1.Name", "HDMI 1"), config.SetValue("Source.HDMI 1.Visible", "1")).Wait(TimeSpan.FromSeconds(5)));
+            iApp.Shown("HDMI 1");
+        }
+
+        [Fact]
+        public void AFactoryResetFromSystemInfoBringsTheKitchenBackUnderItsOwnSettings()
+        {
+            var config = Config("Kitchen");
+            Assert.True(config.SetValue("Product.Room", "Pantry").Wait(TimeSpan.FromSeconds(5)));
+            iApp.Eventually(() => Present("Pantry"));
+            RoomAction("Pantry", "System Info");
+            // Five taps acknowledge the reset, the sixth asks for it.
+            for (var i = 0; i <= 5; i++)
+            {
+                iApp.Tap("#RoomSystemInfo_FactoryResetButton");
+            }
+            iApp.Shown("Kitchen", 30);
+            Assert.Equal("Kitchen", Setting(config, "Product.Room"));
+            iApp.WaitFor(() => iApp.House.RoomList.Count == 2);
         }
 
         [Fact]

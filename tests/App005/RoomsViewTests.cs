@@ -2,6 +2,8 @@
 // grouping, system info, pins (pinned, played, deleted) and the artwork full screen, down to the simulated devices.
 using System;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.Widget;
 using CyreTro.Os.App;
 using Xunit;
@@ -141,6 +143,8 @@ namespace Tests.App005
             iApp.Tab("Rooms");
             iApp.Eventually(() => LoungePagePins("Classic Radio"));
             Go("Classic Radio");
+            // The notice waits its turn behind the ones shown before it.
+            iApp.Shown("Playing \"Classic Radio\"", 60);
             iApp.WaitForDevice("Lounge", r =>
             {
                 using var info = r.CreateInfoController();
@@ -155,6 +159,71 @@ namespace Tests.App005
             iApp.Eventually(() => !LoungePagePins("Classic Radio"));
             Back();
             iApp.Gone("#Delete");
+        }
+
+        [Fact]
+        public void APresetPinnedOntoAnOccupiedSlotIsReplacedOnceTheUserSaysSo()
+        {
+            Start("Browse");
+            Go("Radio");
+            iApp.Shown("Classic Radio");
+            Go("#action_button:1");
+            iApp.Shown("Choose a Pin");
+            Go("Morning Jazz");
+            iApp.Shown("Replace \"Morning Jazz\" with \"Classic Radio\"?");
+            Go("Replace");
+            iApp.Gone("Choose a Pin");
+            Back();
+            iApp.Gone("#action_button");
+            iApp.Tab("Rooms");
+            iApp.Eventually(() => LoungePagePins("Classic Radio") && !LoungePagePins("Morning Jazz"));
+
+            // The Lounge's first pin as house.json has it.
+            var pins = new TaskCompletionSource<IProxyPins>();
+            iApp.Device("Lounge", r => (IDevice)r).Create<IProxyPins>(pins.SetResult, CancellationToken.None);
+            Assert.True(pins.Task.Wait(TimeSpan.FromSeconds(5)));
+            iApp.IoC.Resolve<IWatchableThread>().Execute(() => pins.Task.Result.Set(0, "tunein", "station", "http://127.0.0.1/radio/jazz", "Morning Jazz", null, false, null));
+            iApp.Eventually(() => LoungePagePins("Morning Jazz"));
+        }
+
+        [Fact]
+        public void SelectingTheKitchenAfterTheLoungeShowsItsOwnSourcesAndPinsWithTheirState()
+        {
+            Start("Rooms");
+            iApp.Shown("HDMI 1");
+            Go("Kitchen");
+            iApp.Shown("This room has no external sources");
+            iApp.Shown("This room doesn't take pins");
+            iApp.Gone("HDMI 1");
+        }
+
+        [Fact]
+        public void GroupWithFromTheKitchenOffersNothingToGroupAsItCantSend()
+        {
+            Start("Rooms");
+            iApp.RoomActions("Kitchen");
+            Go("Group With");
+            var configure = iApp.Shown("#RoomConfiguration_ConfigureButton");
+            Assert.False(iApp.OnMain(() => configure.Enabled));
+            iApp.Gone("#RoomConfiguree_RoomName");
+            Go("#dialogCloseButton");
+            iApp.Gone("#RoomConfiguration_ConfigureButton");
+        }
+
+        [Fact]
+        public void ViewAllRoomsListsBothRoomsAndPutsThemAllIntoStandby()
+        {
+            Start("Rooms");
+            iApp.Device("Kitchen", r => { r.SetStandby(false); return true; });
+            Go("View All Rooms");
+            iApp.Shown("Put All Rooms into Standby");
+            iApp.Eventually(() => iApp.Views().OfType<TextView>().Where(t => t.Id == bravarex.Resource.Id.CellRoom_RoomName).Select(t => t.Text).SequenceEqual(new[] { "Kitchen", "Lounge" }));
+            Go("Put All Rooms into Standby");
+            iApp.WaitForDevice("Lounge", r => r.Standby.Value == EStandby.eOn);
+            iApp.WaitForDevice("Kitchen", r => r.Standby.Value == EStandby.eOn);
+            iApp.Device("Lounge", r => { r.SetStandby(false); return true; });
+            Back();
+            iApp.Gone("Put All Rooms into Standby");
         }
 
         [Fact]

@@ -137,6 +137,20 @@ namespace Tests.BravarexCore
         }
 
         [Fact]
+        public void PinsHandedOnFromTwoThreadsAtOnceAreListedOnce()
+        {
+            for (var i = 0; i < 100; i++)
+            {
+                var pins = new PinCollection(new PinsComparer(), this, iThread.Schedule, () => false);
+                using var start = new Barrier(2);
+                var threads = Enumerable.Range(0, 2).Select(_ => new Thread(() => { start.SignalAndWait(); pins.UpdateCollection(iRoom, iState.ThePins); })).ToList();
+                threads.ForEach(t => t.Start());
+                threads.ForEach(t => t.Join());
+                Assert.Equal(new[] { "Morning Jazz" }, On(() => pins.Select(p => p.Title).ToArray()));
+            }
+        }
+
+        [Fact]
         public void InvokingAnEmptySlotReportsAnError()
         {
             iPins.InvokePinIndex(iRoom, 5);

@@ -142,6 +142,7 @@ namespace bravarex.Rooms
       propertyChangeHandlers.Add("HeaderText", UpdateHeaderText);
       propertyChangeHandlers.Add("ConfigureButtonText", UpdateConfigureButton);
       propertyChangeHandlers.Add("SelectAllButtonText", UpdateSelectAllButton);
+      propertyChangeHandlers.Add("SenderEnabled", UpdateSenderEnabled);
     }
 
 
@@ -186,6 +187,19 @@ namespace bravarex.Rooms
     }
 
 
+    private void UpdateSenderEnabled()
+    {
+      // A room that can't send has no rooms to choose and nothing to apply.
+      if (configureButton != null)
+      {
+        configureButton.Enabled = ViewModel.SenderEnabled;
+        groupingList.Visibility = ViewModel.SenderEnabled ? ViewStates.Visible : ViewStates.Gone;
+      }
+
+      RefreshDialogButton?.Invoke();
+    }
+
+
     private void UpdateSelectAllButton()
     {
       // The dialog host supplies this callback; the select-all title is re-read through
@@ -203,7 +217,7 @@ namespace bravarex.Rooms
     public bool DialogButtonVisible => true;
 
 
-    public bool DialogButtonEnabled => true;
+    public bool DialogButtonEnabled => ViewModel?.SenderEnabled == true;
 
 
     public string DialogButtonTitle => ViewModel?.SelectAllButtonText;

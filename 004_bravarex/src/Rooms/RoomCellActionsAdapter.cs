@@ -2,6 +2,7 @@ using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using bravarex.Core.Device.ViewModels.Sources;
 using bravarex.Core.House.ViewModels;
+using bravarex.Extensions;
 using bravarex.ViewUtil;
 
 namespace bravarex.Rooms
@@ -31,9 +32,22 @@ namespace bravarex.Rooms
         protected override string TextOf(IRoomAction item) => item.Text;
     }
 
-    // One row per source of the selected room.
-    internal class SourcesListAdapter : TextRowAdapter<ISourceViewModel>
+    // One row per source of the selected room; a long press pins the source.
+    internal class SourcesListAdapter : TextRowAdapter<ISourceViewModel>, View.IOnLongClickListener
     {
         protected override string TextOf(ISourceViewModel item) => item.Name;
+
+        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
+        {
+            var holder = base.OnCreateViewHolder(parent, viewType);
+            holder.ItemView.SetOnLongClickListener(this);
+            return holder;
+        }
+
+        public bool OnLongClick(View v)
+        {
+            var holder = ParentRecyclerView?.FindContainingViewHolder(v);
+            return holder != null && GetItemAt(holder.BindingAdapterPosition)?.CommandPin.ExecuteIfAble() == true;
+        }
     }
 }

@@ -9,16 +9,34 @@ namespace bravarex.Rooms
 {
     /// <summary>
     /// A room's system information, shown in a dialog: its product image, name, model, MAC address,
-    /// product id and software version.
+    /// product id and software version, and its factory reset: the button is tapped as many times as
+    /// the reset asks to be acknowledged, then once more to reset.
     /// </summary>
-    internal class RoomSystemInfoView : BaseFragment<IRoomSystemInfoViewModel>, IDialogDisplayedContent
+    internal class RoomSystemInfoView : BaseFragment<IRoomSystemInfoViewModel>, IDialogDisplayedContent, View.IOnClickListener
     {
         private View content;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             content = inflater.Inflate(Resource.Layout.view_room_system_info, container, false);
+            content.FindViewById(Resource.Id.RoomSystemInfo_FactoryResetButton).SetOnClickListener(this);
             return content;
+        }
+
+        public void OnClick(View v)
+        {
+            if (!ViewModel.CommandAcknowledgeFactoryReset.ExecuteIfAble())
+            {
+                ViewModel.CommandFactoryReset.ExecuteIfAble();
+            }
+        }
+
+        private void UpdateFactoryReset()
+        {
+            var remaining = ViewModel.RemainingFactoryResetAcknowledges;
+            Show(Resource.Id.RoomSystemInfo_FactoryResetButton, remaining > 0
+                ? string.Format(Context.GetString(Resource.String.room_factory_reset_acknowledge), remaining)
+                : Context.GetString(Resource.String.room_factory_reset));
         }
 
         protected override void RegisterPropertyChangeHandlers(IDictionary<string, Action> propertyChangeHandlers)
@@ -29,6 +47,7 @@ namespace bravarex.Rooms
             propertyChangeHandlers.Add(nameof(IRoomSystemInfoViewModel.ProductId), () => Show(Resource.Id.RoomSystemInfo_ProductId, ViewModel.ProductId));
             propertyChangeHandlers.Add(nameof(IRoomSystemInfoViewModel.DavaarVersion), () => Show(Resource.Id.RoomSystemInfo_SoftwareVersion, ViewModel.DavaarVersion));
             propertyChangeHandlers.Add(nameof(IRoomSystemInfoViewModel.ProductImageUri), UpdateProductImage);
+            propertyChangeHandlers.Add(nameof(IRoomSystemInfoViewModel.RemainingFactoryResetAcknowledges), UpdateFactoryReset);
         }
 
         private void Show(int id, string text)

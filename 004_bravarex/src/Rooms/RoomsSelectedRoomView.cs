@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
+using bravarex.Core.Device.ViewModels.Pins;
 using bravarex.Core.Device.ViewModels.Sources;
 using bravarex.Core.House.ViewModels;
 using bravarex.Device;
@@ -11,24 +12,34 @@ using bravarex.Extensions;
 namespace bravarex.Rooms
 {
     /// <summary>
-    /// Page shown when a room is selected: the rooms grouped with it, its sources (a tap plays one)
-    /// and pins (a tap plays one), and the button to all pins.
+    /// Page shown when a room is selected: the rooms grouped with it, its sources (a tap plays one,
+    /// a long press pins one) and pins (a tap plays one), each with the text of its state, and the
+    /// button to all pins.
     /// </summary>
     internal class RoomsSelectedRoomView : bravarex.ViewUtil.BaseFragment<IRoomsViewModel>, View.IOnClickListener
     {
         private TextView sourcesHeader;
+        private TextView sourcesMessage;
+        private View configureSourcesButton;
         private TextView pinsHeader;
+        private TextView pinsMessage;
+        private View reportIssueButton;
         private GroupListAdapter groupAdapter;
         private SourcesListAdapter sourcesAdapter;
         private PinsListAdapter pinsAdapter;
-        // The source list is a view model of its own; its Sources changes are followed here.
+        // The source list and the pins are view models of their own; their changes are followed here.
         private ISourceListViewModel sourceList;
+        private IPinsViewModel pins;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var view = inflater.Inflate(Resource.Layout.view_rooms_selected_room, container, false);
             sourcesHeader = view.FindViewById<TextView>(Resource.Id.RoomsSelected_SourcesHeader);
+            sourcesMessage = view.FindViewById<TextView>(Resource.Id.RoomsSelected_SourcesMessage);
+            configureSourcesButton = view.FindViewById(Resource.Id.RoomsSelected_ConfigureSourcesButton);
             pinsHeader = view.FindViewById<TextView>(Resource.Id.RoomsSelected_PinsHeader);
+            pinsMessage = view.FindViewById<TextView>(Resource.Id.RoomsSelected_PinsMessage);
+            reportIssueButton = view.FindViewById(Resource.Id.RoomsSelected_ReportIssueButton);
 
             // The adapters are kept across view recreation, like the lists of the other pages.
             groupAdapter ??= new GroupListAdapter();
@@ -38,6 +49,8 @@ namespace bravarex.Rooms
             SetUpList(view.FindViewById<RecyclerView>(Resource.Id.RoomsSelected_Sources), sourcesAdapter);
             SetUpList(view.FindViewById<RecyclerView>(Resource.Id.RoomsSelected_Pins), pinsAdapter);
             view.FindViewById(Resource.Id.RoomsSelected_AllPinsButton).SetOnClickListener(this);
+            configureSourcesButton.SetOnClickListener(this);
+            reportIssueButton.SetOnClickListener(this);
             return view;
         }
 
@@ -60,35 +73,56 @@ namespace bravarex.Rooms
         protected override void OnViewModelSet()
         {
             base.OnViewModelSet();
-            FollowSourceList(ViewModel?.SourceListViewModel);
+            Follow(ViewModel?.SourceListViewModel, ViewModel?.PinsViewModel);
         }
 
         public override void OnDestroy()
         {
-            FollowSourceList(null);
+            Follow(null, null);
             base.OnDestroy();
         }
 
-        private void FollowSourceList(ISourceListViewModel incoming)
+        private void Follow(ISourceListViewModel incomingSources, IPinsViewModel incomingPins)
         {
             if (sourceList != null)
             {
-                sourceList.PropertyChanged -= OnSourceListPropertyChanged;
+                sourceList.PropertyChanged -= OnPartPropertyChanged;
             }
 
-            sourceList = incoming;
+            if (pins != null)
+            {
+                pins.PropertyChanged -= OnPartPropertyChanged;
+            }
+
+            sourceList = incomingSources;
+            pins = incomingPins;
 
             if (sourceList != null)
             {
-                sourceList.PropertyChanged += OnSourceListPropertyChanged;
+                sourceList.PropertyChanged += OnPartPropertyChanged;
+            }
+
+            if (pins != null)
+            {
+                pins.PropertyChanged += OnPartPropertyChanged;
             }
         }
 
-        private void OnSourceListPropertyChanged(object sender, PropertyChangedEventArgs e)
+        // The source list empties its sources with a change of its state alone, so both are followed.
+        private void OnPartPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(ISourceListViewModel.Sources) && View != null && ViewModel != null)
+            if (View == null || ViewModel == null)
+            {
+                return;
+            }
+
+            if (sender is ISourceListViewModel && (e.PropertyName == nameof(ISourceListViewModel.Sources) || e.PropertyName == nameof(ISourceListViewModel.ViewModelState)))
             {
                 UpdateSources();
+            }
+            else if (sender is IPinsViewModel && e.PropertyName == nameof(IPinsViewModel.ViewModelState))
+            {
+                UpdatePinsState();
             }
         }
 
@@ -121,8 +155,17 @@ namespace bravarex.Rooms
         {
             if (sourcesAdapter != null)
             {
+                var state = ViewModel.SourceListViewModel.ViewModelState;
                 sourcesAdapter.OnItemClickCommand = ViewModel.SourceListViewModel.CommandPlaySource;
                 sourcesAdapter.Collection = ViewModel.SourceListViewModel.Sources;
+                // A room whose sources are all hidden offers their configuration.
+                Show(sourcesMessage, state switch
+                {
+                    ESourceListViewModelState.NoExternal => Context.GetString(Resource.String.rooms_sources_none),
+                    ESourceListViewModelState.AllInvisible => Context.GetString(Resource.String.rooms_sources_hidden),
+                    _ => null,
+                });
+                configureSourcesButton.Visibility = state == ESourceListViewModelState.AllInvisible ? ViewStates.Visible : ViewStates.Gone;
             }
         }
 
@@ -132,7 +175,33 @@ namespace bravarex.Rooms
             {
                 pinsAdapter.OnItemClickCommand = ViewModel.PinsViewModel.CommandPlayPin;
                 pinsAdapter.Collection = ViewModel.PinsViewModel.PinCollection;
+                UpdatePinsState();
             }
+        }
+
+        private void UpdatePinsState()
+        {
+            if (pinsMessage != null)
+            {
+                var state = ViewModel.PinsViewModel.ViewModelState;
+                // A room whose pins can't be read offers to report it.
+                Show(pinsMessage, state switch
+                {
+                    EPinsViewModelState.Waiting => Context.GetString(Resource.String.progress_connecting_to_speaker),
+                    EPinsViewModelState.Unsupported => Context.GetString(Resource.String.rooms_pins_unsupported),
+                    EPinsViewModelState.Empty => Context.GetString(Resource.String.rooms_pins_none),
+                    EPinsViewModelState.Error => Context.GetString(Resource.String.connect_to_speaker_error),
+                    _ => null,
+                });
+                reportIssueButton.Visibility = state == EPinsViewModelState.Error ? ViewStates.Visible : ViewStates.Gone;
+            }
+        }
+
+        // A label with no text is hidden.
+        private static void Show(TextView label, string text)
+        {
+            label.Text = text;
+            label.Visibility = string.IsNullOrEmpty(text) ? ViewStates.Gone : ViewStates.Visible;
         }
 
         public void OnClick(View v)
@@ -140,6 +209,14 @@ namespace bravarex.Rooms
             if (v.Id == Resource.Id.RoomsSelected_AllPinsButton)
             {
                 ViewModel?.CommandViewAllPins.ExecuteIfAble();
+            }
+            else if (v.Id == Resource.Id.RoomsSelected_ConfigureSourcesButton)
+            {
+                ViewModel?.SourceListViewModel.CommandConfigureSources.ExecuteIfAble();
+            }
+            else if (v.Id == Resource.Id.RoomsSelected_ReportIssueButton)
+            {
+                ViewModel?.PinsViewModel.CommandReportIssue.ExecuteIfAble();
             }
         }
     }

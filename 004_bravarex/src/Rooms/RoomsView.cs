@@ -27,6 +27,7 @@ namespace bravarex.Rooms
     , Android.Views.View.IOnClickListener
   {
     private Android.Views.View multiSystemHeader;
+    private Button allRoomsStandbyButton;
     private RoomsListAdapter roomListAdapter;
     private ImageButton refreshButton;
     private Google.Android.Material.ProgressIndicator.CircularProgressIndicator refreshSpinner;
@@ -52,6 +53,8 @@ namespace bravarex.Rooms
       roomsList.SetLayoutManager(new LinearLayoutManager(Context, LinearLayoutManager.Horizontal, false));
       Button viewAllRoomsButton = view.FindViewById<Button>(Resource.Id.Rooms_ViewAllRoomsButton);
       viewAllRoomsButton.SetOnClickListener(this);
+      allRoomsStandbyButton = view.FindViewById<Button>(Resource.Id.Rooms_AllRoomsStandbyButton);
+      allRoomsStandbyButton.SetOnClickListener(this);
 
       NestedScrollView scrollView = view.FindViewById<NestedScrollView>(Resource.Id.Rooms_ScrollContent);
       scrollView.ConfigureNowPlayingBarPadding();
@@ -135,6 +138,18 @@ namespace bravarex.Rooms
       propertyChangeHandlers.Add("RoomList", UpdateAdapter);
       propertyChangeHandlers.Add("SingleRoomHouse", UpdateMultiSystem);
       propertyChangeHandlers.Add("IsRefreshing", UpdateRefreshButton);
+      propertyChangeHandlers.Add("AllRoomsStandbySliderText", UpdateAllRoomsStandby);
+    }
+
+
+    // Only the page of all rooms puts them all into standby.
+    private void UpdateAllRoomsStandby()
+    {
+      if (allRoomsStandbyButton != null)
+      {
+        allRoomsStandbyButton.Visibility = ViewModel is IAllRoomsViewModel ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone;
+        allRoomsStandbyButton.Text = (ViewModel as IAllRoomsViewModel)?.AllRoomsStandbySliderText;
+      }
     }
 
 
@@ -190,6 +205,11 @@ namespace bravarex.Rooms
         case Resource.Id.Rooms_ViewAllRoomsButton:
           {
             ViewModel.CommandViewAllRooms.ExecuteIfAble();
+            break;
+          }
+        case Resource.Id.Rooms_AllRoomsStandbyButton:
+          {
+            (ViewModel as IAllRoomsViewModel)?.CommandAllRoomsStandby.ExecuteIfAble();
             break;
           }
         default:

@@ -14,6 +14,7 @@ internal class PinCollection : ObservableItemCollection<IPin>, IDisposable
   private readonly Action<Action> mainThreadDispatcher;
   private readonly ILocalisedTextProvider textProvider;
   private readonly IEqualityComparer<IPin> pinsComparer;
+  private readonly object updateLock = new object();
   private bool disposed;
   private IReadOnlyList<IPin> currentPins;
 
@@ -43,35 +44,41 @@ internal class PinCollection : ObservableItemCollection<IPin>, IDisposable
 
   public Task<bool> UpdateCollection(string roomId, IEnumerable<IMediaPreset> pinsFromStore)
   {
-    var oldPins = currentPins;
-    var newPins = WrapPins(roomId, pinsFromStore);
-    // The new list is stored at once, before the main-thread update runs, so a later empty-pin
-    // toggle rebuilds from the newest presets.
-    currentPins = newPins;
-
-    var shouldIncludeEmptyPins = includeEmptyPinsFunc.Invoke();
-    // Both lists are filtered by the same setting so the detected positions match what is
-    // currently shown.
-    var oldPinsToCompare = !shouldIncludeEmptyPins
-      ? oldPins.Where(p => p.IsAssigned).ToList()
-      : oldPins;
-    var newPinsToCompare = !shouldIncludeEmptyPins
-      ? newPins.Where(p => p.IsAssigned).ToList()
-      : newPins;
-    var cts = new TaskCompletionSource<bool>();
-    mainThreadDispatcher.Invoke(() =>
+    // States come from more than one thread (a room's pins and the rooms added): each update is
+    // worked out from the one before it and handed to the main thread in the same order, so no
+    // two compare with the same old list and add its pins twice.
+    lock (updateLock)
     {
-      // This runs on the main thread after any earlier Dispose; the caller's task ends as
-      // cancelled instead of touching the collection.
-      if (disposed)
-      {
-        cts.TrySetCanceled();
-        return;
-      }
+      var oldPins = currentPins;
+      var newPins = WrapPins(roomId, pinsFromStore);
+      // The new list is stored at once, before the main-thread update runs, so a later empty-pin
+      // toggle rebuilds from the newest presets.
+      currentPins = newPins;
 
-      PerformCollectionUpdates(cts, oldPinsToCompare, newPinsToCompare);
-    });
-    return cts.Task;
+      var shouldIncludeEmptyPins = includeEmptyPinsFunc.Invoke();
+      // Both lists are filtered by the same setting so the detected positions match what is
+      // currently shown.
+      var oldPinsToCompare = !shouldIncludeEmptyPins
+        ? oldPins.Where(p => p.IsAssigned).ToList()
+        : oldPins;
+      var newPinsToCompare = !shouldIncludeEmptyPins
+        ? newPins.Where(p => p.IsAssigned).ToList()
+        : newPins;
+      var cts = new TaskCompletionSource<bool>();
+      mainThreadDispatcher.Invoke(() =>
+      {
+        // This runs on the main thread after any earlier Dispose; the caller's task ends as
+        // cancelled instead of touching the collection.
+        if (disposed)
+        {
+          cts.TrySetCanceled();
+          return;
+        }
+
+        PerformCollectionUpdates(cts, oldPinsToCompare, newPinsToCompare);
+      });
+      return cts.Task;
+    }
   }
 
   private IReadOnlyList<IPin> WrapPins(string roomId, IEnumerable<IMediaPreset> pins)

@@ -195,8 +195,10 @@ internal partial class PinsManager : IPinsManager, IOrderedWatcher<IStandardRoom
         }
 
         // The tracking callback goes to the controller rather than being called here, so only the
-        // controller decides whether and with which pin a play event is recorded.
-        pinsController.InvokePinAtIndex(index, TrackPinPlayEvent).ContinueWith(t =>
+        // controller decides whether and with which pin a play event is recorded; the pin it plays
+        // is kept for the notice.
+        IMediaPreset played = null;
+        pinsController.InvokePinAtIndex(index, pin => { played = pin; TrackPinPlayEvent(pin); }).ContinueWith(t =>
         {
             // IsFaulted is checked before Result, because reading Result on a faulted task
             // rethrows its AggregateException.
@@ -225,7 +227,7 @@ internal partial class PinsManager : IPinsManager, IOrderedWatcher<IStandardRoom
             }
 
             if (success) {
-                ShowSuccessNotification("Pin.Invoke.Success");
+                ShowNotificationText(GetInvokeSuccessText(played), ENotificationPriority.Info);
             } else {
                 ShowFailureNotification("Pin.Invoke.Error");
             }
@@ -263,7 +265,7 @@ internal partial class PinsManager : IPinsManager, IOrderedWatcher<IStandardRoom
                     return;
                 }
 
-                ShowSuccessNotification(GetInvokeSuccessText(pin));
+                ShowNotificationText(GetInvokeSuccessText(pin), ENotificationPriority.Info);
             },
             managerTokenSource.Token,
             TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.ExecuteSynchronously,
@@ -454,13 +456,16 @@ internal partial class PinsManager : IPinsManager, IOrderedWatcher<IStandardRoom
     public void ShowSuccessNotification(string messageLocalisationkey) =>
         ShowNotification(messageLocalisationkey, ENotificationPriority.Info);
 
-    private void ShowNotification(string messageLocalisationKey, ENotificationPriority notificationPriority) {
+    private void ShowNotification(string messageLocalisationKey, ENotificationPriority notificationPriority) =>
+        ShowNotificationText(textProvider.Text(messageLocalisationKey, string.Empty), notificationPriority);
+
+    private void ShowNotificationText(string text, ENotificationPriority notificationPriority) {
         // The store is handed over as a delegate, so the builder reads whatever store is current
         // when it needs one.
         var notification =
             new NotificationBuilder(
                     this,
-                    textProvider.Text(messageLocalisationKey, string.Empty),
+                    text,
                     () => store,
                     notificationPriority,
                     ENotificationOptions.None)

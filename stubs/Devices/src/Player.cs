@@ -21,6 +21,8 @@ namespace Devices
         private readonly List<Entry> iStations;
         private readonly Dictionary<uint, Entry> iPins = new Dictionary<uint, Entry>();
         private readonly Dictionary<string, string> iConfigDefaults;
+        private readonly Group iGroup;
+        private readonly (string SystemName, string Type, bool Visible)[] iSources;
         private uint iNextId;
         private Entry iChannel;
         private Player iListeningTo;
@@ -48,11 +50,10 @@ namespace Devices
                 .Concat(data.TryGetProperty("attributes", out var attributes) ? attributes.EnumerateArray().Select(a => a.GetString()) : new string[0]).ToArray();
             iGrouping = new ZoneGroupingHelper(aNetwork, this, aLog);
 
-            var group = new Group(this, data);
-            uint index = 0;
-            var sources = data.GetProperty("sources").EnumerateArray()
-                .Select(s => (ITopologySource)new Source(index++, s.GetProperty("name").GetString(), s.GetProperty("type").GetString(),
-                    !s.TryGetProperty("visible", out var v) || v.GetBoolean(), this, group)).ToArray();
+            iGroup = new Group(this, data);
+            iSources = data.GetProperty("sources").EnumerateArray()
+                .Select(s => (s.GetProperty("name").GetString(), s.GetProperty("type").GetString(), !s.TryGetProperty("visible", out var v) || v.GetBoolean())).ToArray();
+            var sources = ConfiguredSources();
             iStations = data.GetProperty("radio").EnumerateArray().Select(s => Station(s)).ToList();
             foreach (var pin in data.GetProperty("pins").EnumerateArray())
             {
@@ -61,7 +62,7 @@ namespace Devices
 
             Sources = new Watchable<IEnumerable<ITopologySource>>(aNetwork, "Sources", sources);
             Source = new Watchable<ITopologySource>(aNetwork, "Source", sources[0]);
-            Groups = new Watchable<IEnumerable<ITopologyGroup>>(aNetwork, "Groups", new[] { group });
+            Groups = new Watchable<IEnumerable<ITopologyGroup>>(aNetwork, "Groups", new[] { iGroup });
             Standby = new Watchable<EStandby>(aNetwork, "Standby", data.GetProperty("standby").GetBoolean() ? EStandby.eOn : EStandby.eOff);
             Listeners = new WatchableOrdered<IStandardRoom>(aNetwork);
             HasListeners = new Watchable<bool>(aNetwork, "HasListeners", false);
@@ -312,6 +313,19 @@ namespace Devices
             }
         }
 
+        // A source's name and visibility are its settings "Source.<system name>.Name" and ".Visible" where it has them.
+        private ITopologySource[] ConfiguredSources() => iSources.Select((s, i) => (ITopologySource)new Source((uint)i,
+            Config.TryGetValue("Source." + s.SystemName + ".Name", out var name) ? name : s.SystemName, s.SystemName, s.Type,
+            Config.TryGetValue("Source." + s.SystemName + ".Visible", out var visible) ? visible != "0" : s.Visible, this, iGroup)).ToArray();
+
+        /// <summary>The sources listed again as the settings now name and show them.</summary>
+        public void SourcesFollowConfig()
+        {
+            var sources = ConfiguredSources();
+            Sources.Update(sources);
+            Source.Update(sources[Source.Value.Index]);
+        }
+
         public int IndexOf(IMediaPresetIdentifier aId) => aId == null ? -1 : iTracks.FindIndex(t => t.Id.ToString() == aId.Id);
         public int CurrentIndex => iTracks.FindIndex(t => t.Id == PlaylistId.Value);
 
@@ -552,10 +566,11 @@ namespace Devices
     {
         private readonly Player iPlayer;
 
-        public Source(uint aIndex, string aName, string aType, bool aVisible, Player aPlayer, ITopologyGroup aGroup)
+        public Source(uint aIndex, string aName, string aSystemName, string aType, bool aVisible, Player aPlayer, ITopologyGroup aGroup)
         {
             Index = aIndex;
             Name = aName;
+            SystemName = aSystemName;
             Type = aType;
             Visible = aVisible;
             iPlayer = aPlayer;
@@ -565,7 +580,7 @@ namespace Devices
         public uint Index { get; }
         public string Name { get; }
         public string Type { get; }
-        public string SystemName => Name;
+        public string SystemName { get; }
         public bool Visible { get; }
         public IDevice Device => iPlayer;
         public ITopologyGroup Group { get; }

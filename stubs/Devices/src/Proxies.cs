@@ -157,15 +157,29 @@ namespace Devices
         public ProxyConfigApp(Player aPlayer) : base(aPlayer) { }
 
         public Task<(bool, string)> TryGetValue(string aKey) => iPlayer.Run(() => (iPlayer.Config.TryGetValue(aKey, out var value), value));
-        public Task ResetAll() => iPlayer.Run(() => iPlayer.ResetConfig());
+        // A factory reset puts the settings back to the device's own and restarts it under them.
+        public Task ResetAll() => iPlayer.Run(() =>
+        {
+            iPlayer.ResetConfig();
+            Restart.Of(iPlayer, () =>
+            {
+                iPlayer.Name = iPlayer.Config["Product.Room"];
+                iPlayer.SourcesFollowConfig();
+            });
+        });
         public Task<IEnumerable<IConfigAppKey>> GetKeys() => Task.FromResult<IEnumerable<IConfigAppKey>>(iPlayer.ConfigKeys);
-        // A new room name takes a restart: the device leaves the network and comes back under that name.
+        // A new room name takes a restart: the device leaves the network and comes back under that name; a source's
+        // name or visibility changes its sources at once.
         public Task SetValue(string aKey, string aValue) => iPlayer.Run(() =>
         {
             iPlayer.Config[aKey] = aValue;
             if (aKey == "Product.Room")
             {
                 Restart.Of(iPlayer, () => iPlayer.Name = aValue);
+            }
+            else if (aKey.StartsWith("Source."))
+            {
+                iPlayer.SourcesFollowConfig();
             }
         });
     }

@@ -98,11 +98,11 @@ namespace bravarex.Core.House.ViewModels
         }
 
         /// <summary>
-        /// Apply stays enabled when nothing is selected but something was grouped at the start, so
-        /// that everything can be ungrouped. It throws if it is read before the first store update
-        /// has set the initial selection.
+        /// Only a room that can send can group others with it. Apply stays enabled when nothing is
+        /// selected but something was grouped at the start, so that everything can be ungrouped. It
+        /// throws if it is read before the first store update has set the initial selection.
         /// </summary>
-        public bool CanApply => SelectedRooms.Count() > 0 || initialSelectedRoomsInternal!.Count() > 0;
+        public bool CanApply => SenderEnabled && (SelectedRooms.Count() > 0 || initialSelectedRoomsInternal!.Count() > 0);
 
         public bool IsConfiguring
         {
@@ -117,7 +117,14 @@ namespace bravarex.Core.House.ViewModels
         public bool SenderEnabled
         {
             get => senderAvailable;
-            private set => SetProperty(ref senderAvailable, value);
+            private set
+            {
+                if (SetProperty(ref senderAvailable, value))
+                {
+                    RaisePropertyChanged(nameof(CanApply));
+                    CommandConfigure.RaiseCanExecuteChanged();
+                }
+            }
         }
 
         public bool HasRoomsAvailable

@@ -95,8 +95,14 @@ namespace bravarex.Core.House.ViewModels
 
             vmState = new ViewModelStateComponent<EHouseViewModelState>(EHouseViewModelState.WaitingForRoom, OnViewModelStateChanged);
             // The room list marshals its collection changes to the main thread through
-            // InvokeOnMainThread and builds each entry through RoomViewModelFactory.
-            roomList = new RoomListCollection((stdRoomCache ?? Mvx.IoCProvider.Resolve<IStandardRoomCache>()).RoomsList, a => InvokeOnMainThread(a), RoomViewModelFactory);
+            // InvokeOnMainThread and builds each entry through RoomViewModelFactory. It fills in after
+            // the house state that listed the rooms, so each of its changes works out SingleRoomHouse
+            // again.
+            roomList = new RoomListCollection((stdRoomCache ?? Mvx.IoCProvider.Resolve<IStandardRoomCache>()).RoomsList, a => InvokeOnMainThread(() =>
+            {
+                a();
+                SingleRoomHouse = roomList.Count <= 1;
+            }), RoomViewModelFactory);
             masterRoomViewModel = RoomInfoViewModel.ForMasterRoom(this.log, this.store, this.textProvider);
             currentRoomViewModel = RoomInfoViewModel.ForCurrentRoom(this.log, this.store, this.textProvider);
             // This starts as an empty array so bindings see a non-null list before the first

@@ -24,7 +24,8 @@ namespace bravarex.Core.House.ViewModels
         string SelectAllButtonText { get; }
 
         /// <summary>
-        /// False when the selection would not change the grouping or while IsConfiguring is true.
+        /// False when the room can't send (SenderEnabled), when the selection would not change the
+        /// grouping or while IsConfiguring is true.
         /// </summary>
         bool CanApply { get; }
 

@@ -218,11 +218,15 @@ namespace Android.App
             public Builder SetMessage(string message) { iDialog.Message = message; return this; }
             public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-1, textId, handler);
             public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(-2, textId, handler);
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-1, text, handler);
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(-2, text, handler);
             public AlertDialog Create() => iDialog;
 
-            private Builder Button(int aWhich, int aTextId, EventHandler<DialogClickEventArgs> aHandler)
+            private Builder Button(int aWhich, int aTextId, EventHandler<DialogClickEventArgs> aHandler) => Button(aWhich, iDialog.Context.GetString(aTextId), aHandler);
+
+            private Builder Button(int aWhich, string aText, EventHandler<DialogClickEventArgs> aHandler)
             {
-                iDialog.Buttons[aWhich] = (iDialog.Context.GetString(aTextId), aHandler);
+                iDialog.Buttons[aWhich] = (aText, aHandler);
                 return this;
             }
         }

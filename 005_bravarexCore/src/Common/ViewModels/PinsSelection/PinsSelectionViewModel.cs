@@ -165,6 +165,7 @@ namespace bravarex.Core.Common.ViewModels.PinsSelection
                                                 .Subscribe(OnAvailablePinControllersChanged);
 
             CommandCloseOpenActions = new MvxCommand(() => NavigationService.ClearOpenActions(SourceHandler));
+            PageTitle = textProvider.Text("Pin.Selection.Header", "Choose a Pin");
         }
 
         public override void OnInitialized()

@@ -51,7 +51,8 @@ namespace bravarex.Core.Device.ViewModels.Sources
             CommandPlaySource = new MvxCommand<ISourceViewModel>(
                                 (source) => this.store.Dispatch(new SourcePlay(source.RoomId, source.Id)));
 
-            CommandConfigureSources = new MvxCommand(() => this.navigationService.NavigateInto("Rooms", "configure-sources"));
+            // The sources configured are the selected room's device's.
+            CommandConfigureSources = new MvxCommand(() => this.navigationService.NavigateInto("Rooms", $"configure-sources?device-udn={this.store.GetState().SelectedRoom.Id}"));
         }
 
         #region ISourceListViewModel

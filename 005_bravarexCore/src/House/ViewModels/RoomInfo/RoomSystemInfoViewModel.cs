@@ -113,15 +113,13 @@ public class RoomSystemInfoViewModel : BravarexViewModelBase<RoomSystemInfoViewM
     #region Command Implementations
 
     /// <summary>
-    /// Resets the device for the current room taken from the store, not for the udn the page was
-    /// opened with.
+    /// Resets the device of the room the page shows, which need not be the current room.
     /// </summary>
     private void DoFactoryResetDevice()
     {
-        CurrentRoomUdn = store.GetState().House.CurrentRoom;
+        CurrentRoomUdn = Parameters.SystemUdn;
 
-        // With no current room there is nothing to reset, so the user only sees the failure
-        // notice.
+        // With no room there is nothing to reset, so the user only sees the failure notice.
         if (string.IsNullOrEmpty(CurrentRoomUdn))
         {
             ShowResetFailureNotification();
