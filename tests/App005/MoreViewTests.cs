@@ -125,15 +125,18 @@ namespace Tests.App005
                 iApp.Tap("#label_news_item_message:" + i);
                 var page = (Android.Webkit.WebView)iApp.Shown("#web_news_article");
                 iApp.WaitFor(() => page.Url?.StartsWith("https://www.vendor.example/news/") == true);
+                iApp.Shown("Update it from the app's System Updates page.");
                 iApp.Back();
             }
             iApp.Back();
         }
 
         [Fact]
-        public void AProductRegistrationIsSentWithTheUsersDetailsAndTheListedProducts()
+        public void AProductRegistrationIsSentWithTheUsersDetailsTheListedProductsAndThePhonesCountry()
         {
             iApp.Home("More");
+            var locale = iApp.OnMain(() => System.Globalization.CultureInfo.CurrentUICulture);
+            iApp.OnMain(() => System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("en-GB"));
             iApp.Tap("Register Your Products");
             iApp.Shown("KDSM-0001");
             iApp.Shown("MDSM-0002");
@@ -147,6 +150,8 @@ namespace Tests.App005
             var form = Server<ProductRegistrationServer>().FormOf("KDSM-0001");
             Assert.Equal(("Ann Listener", "ann@mail.example", "G1 1AA"), ((string)form["name"], (string)form["emailAddress"], (string)form["postCode"]));
             Assert.Equal(new[] { "KDSM-0001", "MDSM-0002" }, form["serialNumbers"].Select(s => (string)s).OrderBy(s => s));
+            Assert.Equal("GBR", (string)form["country"]);
+            iApp.OnMain(() => System.Globalization.CultureInfo.CurrentUICulture = locale);
             iApp.Back();
         }
 
@@ -203,6 +208,110 @@ namespace Tests.App005
             iApp.WaitFor(() => iApp.House.RoomList.Count == 2);
             iApp.Gone("#label_productid");
             iApp.Back();
+        }
+
+        [Fact]
+        public void EachApplicationSettingsRowOpensItsPageAndItsChoiceIsKept()
+        {
+            iApp.Home("More");
+            iApp.Tap("Application Settings");
+            foreach (var (row, choice, kept) in new (string, string, Func<bravarex.Core.Settings.Store.IApplicationSettings, bool>)[]
+            {
+                ("Media Server Layout", "Manual", s => s.UpnpLayoutPreference == EAdaptiveLayoutPreference.Manual),
+                ("Default Play Mode", "Play From Here", s => s.DefaultPlayModePreference == EDefaultPlayModePreference.PlayFromHere),
+                ("Appearance", "Dark", s => s.AppAppearancePreference == EAppAppearancePreference.Dark),
+            })
+            {
+                var option = (TextView)InRow(row, bravarex.Resource.Id.label_settings_item_option);
+                var was = iApp.OnMain(() => option.Text);
+                iApp.Tap(row);
+                iApp.Tap(choice);
+                option = (TextView)InRow(row, bravarex.Resource.Id.label_settings_item_option);
+                iApp.WaitFor(() => option.Text == choice);
+                iApp.Eventually(() => StartedAgain(s => kept(s.Application)));
+                // As it was, for the other tests.
+                iApp.Tap(row);
+                iApp.Tap(was);
+                iApp.Shown(row);
+            }
+            foreach (var network in new[] { "Current Network", "Preferred Network" })
+            {
+                iApp.Tap(network);
+                iApp.Shown("#settings_network_name");
+                iApp.Back();
+            }
+            iApp.Back();
+        }
+
+        [Fact]
+        public void AnInvalidContactEmailShowsItsMessageAndNoTicketIsSent()
+        {
+            var tickets = Server<TicketServer>().Tickets.Count;
+            iApp.Home("More");
+            iApp.Tap("Contact Brightwave");
+            iApp.Type("First Name", "Ann");
+            iApp.Type("Last Name", "Listener");
+            iApp.Type("Email", "ann-at-mail");
+            iApp.Type("Comment", "The music stops.");
+            iApp.Tap("Send");
+            var email = (EditText)iApp.Shown("#EmailText");
+            Assert.Equal(("ann-at-mail", "Not valid"), iApp.OnMain(() => (email.Text, email.Error)));
+            iApp.Settle();
+            Assert.Equal(tickets, Server<TicketServer>().Tickets.Count);
+            iApp.Back();
+        }
+
+        [Fact]
+        public void ThePrivacySwitchTurnedOffIsInTheSettingsFile()
+        {
+            iApp.Home("More");
+            iApp.Tap("Privacy Settings");
+            var analytics = (Switch)iApp.Shown("#switch_analytics");
+            iApp.WaitFor(() => analytics.Checked);
+            iApp.Tap("#switch_analytics");
+            iApp.Eventually(() => !StartedAgain(s => s.Application.SendAnalytics));
+            iApp.Tap("#switch_analytics");
+            iApp.Eventually(() => StartedAgain(s => s.Application.SendAnalytics));
+            iApp.Back();
+        }
+
+        [Fact]
+        public void EveryControlOnTheMorePagesShowsItsWords()
+        {
+            iApp.Home("More");
+            foreach (var page in new[] { null, "Application Settings", "Contact Brightwave", "Privacy Settings", "App Updates", "About", "Register Your Products" })
+            {
+                if (page != null) iApp.Tap(page);
+                iApp.Settle();
+                Assert.Empty(iApp.Views().Where(v => v is Button b && string.IsNullOrEmpty(b.Text) || v is EditText e && string.IsNullOrEmpty(e.Text + e.Hint))
+                    .Select(v => page + ": " + v.GetType().Name + " " + v.Id));
+                if (page != null) iApp.Back();
+            }
+        }
+
+        [Fact]
+        public void TheLoungeIsAddedRemovedAndAddedAgain()
+        {
+            SignInPage("listener@mail.example", "listen-2-music");
+            iApp.Eventually(() => iApp.SignedIn("listener@mail.example"));
+            iApp.Tap("#PeldevioAccountButton");
+            iApp.Tap("Add/Remove Systems");
+            void Tap(bool aAdded)
+            {
+                var row = InRow("KDSM-0001", bravarex.Resource.Id.settings_product_item);
+                iApp.OnMain(() => row.PerformClick());
+                iApp.Eventually(() => Server<AccountServer>().HasDevice("KDSM-0001") == aAdded);
+                iApp.WaitFor(() => State.Account.CloudAssociations.TryGetValue("KDSM-0001", out var lounge)
+                    && lounge.DeviceState == (aAdded ? ECloudAssociationState.AssociatedToCurrentUser : ECloudAssociationState.NotAssociated));
+            }
+            // From the Lounge not added, and back to that for the other tests.
+            if (Server<AccountServer>().HasDevice("KDSM-0001")) Tap(false);
+            Tap(true);
+            Tap(false);
+            Tap(true);
+            Tap(false);
+            iApp.Back();
+            iApp.SignOutOfTheAccount("listener@mail.example");
         }
     }
 }

@@ -15,7 +15,16 @@ namespace Tests.JalleNex
     /// <summary>The products of the simulated house joined with the account's devices, as CloudAssociationListWatcher builds them.</summary>
     public partial class JalleNexTests
     {
+        // The devices go to this test's cloud.
         private async Task WithAssociations(Func<AssociatedDevicesSocketListener, AssociatedDevicesWatcher, Task> aTest)
+        {
+            var cloud = global::Devices.Cloud.Handler;
+            global::Devices.Cloud.Handler = () => new Servers.LoopbackRedirectHandler(server);
+            try { await WithDevices(aTest); }
+            finally { global::Devices.Cloud.Handler = cloud; }
+        }
+
+        private async Task WithDevices(Func<AssociatedDevicesSocketListener, AssociatedDevicesWatcher, Task> aTest)
         {
             using (var network = new TopologyNetwork(thread, 100, log))
             using (var topology = new Topology1(network, log))
@@ -44,10 +53,7 @@ namespace Tests.JalleNex
 
             await Until(() => State(watcher, "KDSM-0001") == ECloudAssociationState.NotAssociated);
             // The device joins the account's devices through the cloud.
-            var cloud = global::Devices.Cloud.Handler;
-            global::Devices.Cloud.Handler = () => new Servers.LoopbackRedirectHandler(server);
-            try { await Device(watcher, "KDSM-0001").Associate(); }
-            finally { global::Devices.Cloud.Handler = cloud; }
+            await Device(watcher, "KDSM-0001").Associate();
             await Until(() => server.HasDevice("KDSM-0001"));
             listener.CheckNow();
 
@@ -61,7 +67,8 @@ namespace Tests.JalleNex
             listener.CheckNow();
 
             Assert.False(server.HasDevice("MDSM-0002"));
-            await Until(() => State(watcher, "MDSM-0002") == ECloudAssociationState.Associated);
+            // The device is told by the cloud.
+            await Until(() => State(watcher, "MDSM-0002") == ECloudAssociationState.NotAssociated);
         });
 
         [Fact]

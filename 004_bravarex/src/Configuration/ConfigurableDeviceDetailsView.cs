@@ -19,6 +19,7 @@ namespace bravarex.Configuration
         private EditText roomName;
         private TextView stateMessage;
         private View retryButton;
+        private View saveButton;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -30,7 +31,8 @@ namespace bravarex.Configuration
 
             roomName.AddTextChangedListener(this);
             retryButton.SetOnClickListener(this);
-            view.FindViewById(Resource.Id.configuration_save_button).SetOnClickListener(this);
+            saveButton = view.FindViewById(Resource.Id.configuration_save_button);
+            saveButton.SetOnClickListener(this);
 
             return view;
         }
@@ -40,6 +42,8 @@ namespace bravarex.Configuration
             propertyChangeHandlers.Add(nameof(ViewModel.NewRoomName), UpdateRoomName);
             propertyChangeHandlers.Add(nameof(ViewModel.ViewModelState), UpdateState);
             propertyChangeHandlers.Add(nameof(ViewModel.StateMessage), UpdateState);
+            propertyChangeHandlers.Add(nameof(ViewModel.IsRoomNameValid), UpdateValidity);
+            propertyChangeHandlers.Add(nameof(ViewModel.HasRoomNameChanged), UpdateValidity);
         }
 
         public void OnClick(View v)
@@ -69,6 +73,17 @@ namespace bravarex.Configuration
             {
                 stateMessage.Text = ViewModel.StateMessage;
                 retryButton.Visibility = ViewModel.ViewModelState == EConfigurableDeviceDetailsViewModelState.Error ? ViewStates.Visible : ViewStates.Gone;
+            }
+            UpdateValidity();
+        }
+
+        // Save is offered only when the view model would save; a name of the wrong length says what is needed.
+        private void UpdateValidity()
+        {
+            if (roomName != null)
+            {
+                saveButton.Enabled = ViewModel.CommandSave.CanExecute();
+                roomName.Error = ViewModel.IsRoomNameValid ? null : string.Format(GetString(Resource.String.configuration_name_length), ViewModel.MinimumRoomNameLength, ViewModel.MaximumRoomNameLength);
             }
         }
 

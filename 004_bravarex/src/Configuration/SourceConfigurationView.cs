@@ -19,6 +19,7 @@ namespace bravarex.Configuration
     {
         private SourceAdapter adapter;
         private TextView stateMessage;
+        private View saveButton;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -31,10 +32,27 @@ namespace bravarex.Configuration
             list.SetAdapter(adapter);
 
             stateMessage = view.FindViewById<TextView>(Resource.Id.configuration_state_message);
-            view.FindViewById(Resource.Id.configuration_save_button).SetOnClickListener(this);
+            saveButton = view.FindViewById(Resource.Id.configuration_save_button);
+            saveButton.SetOnClickListener(this);
 
             return view;
         }
+
+        // Save is offered only when the view model would save: its command tells when a source's edit changes that.
+        public override void OnViewCreated(View view, Bundle savedInstanceState)
+        {
+            base.OnViewCreated(view, savedInstanceState);
+            ViewModel.CommandSave.CanExecuteChanged += UpdateSaveButton;
+            UpdateSaveButton(null, EventArgs.Empty);
+        }
+
+        public override void OnDestroyView()
+        {
+            ViewModel.CommandSave.CanExecuteChanged -= UpdateSaveButton;
+            base.OnDestroyView();
+        }
+
+        private void UpdateSaveButton(object sender, EventArgs e) => saveButton.Enabled = ViewModel.CommandSave.CanExecute();
 
         protected override void RegisterPropertyChangeHandlers(IDictionary<string, Action> propertyChangeHandlers)
         {
@@ -100,6 +118,16 @@ namespace bravarex.Configuration
             {
                 propertyChangeHandlers.Add(nameof(IConfigurableSourceViewModel.NewName), UpdateName);
                 propertyChangeHandlers.Add(nameof(IConfigurableSourceViewModel.NewVisibility), UpdateVisibility);
+                propertyChangeHandlers.Add(nameof(IConfigurableSourceViewModel.IsNameValid), UpdateValidity);
+            }
+
+            // A name of the wrong length says what is needed.
+            private void UpdateValidity()
+            {
+                if (name != null)
+                {
+                    name.Error = ViewModel.IsNameValid ? null : string.Format(name.Context.GetString(Resource.String.configuration_name_length), ViewModel.MinimumRoomNameLength, ViewModel.MaximumRoomNameLength);
+                }
             }
 
             private void UpdateName()

@@ -32,6 +32,9 @@ namespace bravarex.Settings {
             settingsMenuList.HasFixedSize = true;
 
             rootView.FindViewById(Resource.Id.PeldevioAccountButton).SetOnClickListener(this);
+            // The layout is the account page's too: its log out and delete buttons belong there.
+            rootView.FindViewById(Resource.Id.settings_logout_button).Visibility = ViewStates.Gone;
+            rootView.FindViewById(Resource.Id.settings_delete_button).Visibility = ViewStates.Gone;
 
             return rootView;
         }

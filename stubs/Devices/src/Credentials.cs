@@ -89,7 +89,7 @@ namespace Devices
             {
                 return "session-" + Guid.NewGuid().ToString("N");
             }
-            using (var client = new HttpClient(Cloud.Handler()))
+            using (var client = new HttpClient(Cloud.Create()))
             using (var response = await client.GetAsync(signIn.Uri(iData, username, password)))
             {
                 if (!response.IsSuccessStatusCode)

@@ -184,6 +184,42 @@ namespace Devices
         // The cloud service: the device's own account id and its association, kept while the app runs.
         public Watchable<string> CloudAccountId { get; }
         public Watchable<string> CloudAssociation { get; }
+        // Changes the device made to its association itself (an answer about it asked before one is out of date).
+        public int CloudChanges { get; set; }
+        private CancellationTokenSource iCloudFollowing;
+
+        /// <summary>
+        /// Once an app uses its cloud service, the device holds the association the cloud holds, as a device signed in to the
+        /// cloud is told of it: it asks the cloud (Cloud.Handler, when the start has set it) twice a second.
+        /// </summary>
+        public void FollowCloud()
+        {
+            if (iCloudFollowing != null || Cloud.Handler == null) return;
+            var following = iCloudFollowing = new CancellationTokenSource();
+            var http = new System.Net.Http.HttpClient(Cloud.Handler());
+            Task.Run(async () =>
+            {
+                while (!following.IsCancellationRequested)
+                {
+                    var changes = CloudChanges;
+                    try
+                    {
+                        using var reply = JsonDocument.Parse(await http.GetStringAsync("https://api.vendor.example/associations/devices/ds/" + ProductId, following.Token));
+                        var associated = reply.RootElement.GetProperty("associated").GetBoolean();
+                        await Run(() =>
+                        {
+                            if (changes != CloudChanges || (CloudAssociation.Value == "Associated") == associated) return;
+                            CloudAccountId.Update(associated ? "device-" + ProductId : string.Empty);
+                            CloudAssociation.Update(associated ? "Associated" : "NotAssociated");
+                        });
+                        await Task.Delay(500, following.Token);
+                    }
+                    catch (Exception) when (following.IsCancellationRequested) { }
+                    catch (Exception e) { iLog.Write("Simulated device {0} can't reach the cloud: {1}\n", Udn, e.Message); following.Cancel(); }
+                }
+                http.Dispose();
+            });
+        }
         public uint TracksMax => 1000;
 
         public IStandardRoomController CreateController() => new StandardRoomController(this, iLog);
@@ -543,6 +579,7 @@ namespace Devices
 
         public void Dispose()
         {
+            iCloudFollowing?.Cancel();
             iNetwork.Execute(() => Disconnect());
             iGrouping.Dispose();
         }

@@ -13,7 +13,10 @@ namespace Devices
     /// <summary>The devices' way to the vendor's cloud and the streaming services; the start points it at the stand-in servers.</summary>
     public static class Cloud
     {
-        public static Func<HttpMessageHandler> Handler { get; set; } = () => new HttpClientHandler();
+        public static Func<HttpMessageHandler> Handler { get; set; }
+
+        // Unset, the devices' requests go out as they are.
+        internal static HttpMessageHandler Create() => Handler?.Invoke() ?? new HttpClientHandler();
     }
 
     internal abstract class Proxy : IProxy, IDisposable
@@ -180,7 +183,7 @@ namespace Devices
 
     internal class ProxyCloud : Proxy, IProxyCloud
     {
-        public ProxyCloud(Player aPlayer) : base(aPlayer) { }
+        public ProxyCloud(Player aPlayer) : base(aPlayer) { aPlayer.FollowCloud(); }
 
         public IWatchable<string> AccountId => iPlayer.CloudAccountId;
         public IWatchable<string> AssociationStatus => iPlayer.CloudAssociation;
@@ -191,7 +194,7 @@ namespace Devices
         {
             if (string.IsNullOrEmpty(aToken)) return Task.FromException(new InvalidOperationException("no token"));
             var device = JsonSerializer.Serialize(new { serialNumber = iPlayer.ProductId, model = iPlayer.ModelName, name = iPlayer.Name, image = iPlayer.ProductImageUri });
-            var http = new HttpClient(Cloud.Handler());
+            var http = new HttpClient(Cloud.Create());
             var request = new HttpRequestMessage(HttpMethod.Post, "https://api.vendor.example/devices") { Content = new StringContent(device, Encoding.UTF8, "application/json") };
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", aToken);
             http.SendAsync(request).ContinueWith(t =>
@@ -201,6 +204,7 @@ namespace Devices
                 {
                     iPlayer.Run(() =>
                     {
+                        iPlayer.CloudChanges++;
                         iPlayer.CloudAccountId.Update("device-" + iPlayer.ProductId);
                         iPlayer.CloudAssociation.Update("Associated");
                     });

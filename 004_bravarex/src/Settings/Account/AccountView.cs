@@ -37,6 +37,8 @@ namespace bravarex.Settings.Account
             
             view.FindViewById(Resource.Id.settings_logout_button).SetOnClickListener(this);
             view.FindViewById(Resource.Id.settings_delete_button).SetOnClickListener(this);
+            // The layout is the More page's too: its account row belongs there.
+            view.FindViewById(Resource.Id.PeldevioAccountButton).Visibility = ViewStates.Gone;
             
             return view;
         }

@@ -22,9 +22,11 @@ namespace bravarex.Settings.ProductRegistration {
             spinnerAdapter = null;
             spinnerAdapter = new ArrayAdapter(ItemView.Context, Resource.Layout.supporting_spinner_prompt, Resource.Id.SpinnerText, (System.Collections.IList)item.Options);
             spinner.Adapter = spinnerAdapter;
-            // IndexOf gives -1 when Value is not an option. Position 0 is the spinner's default,
-            // so only indexes above 0 need an explicit selection, set without animation.
-            int preSelectedItemIndex = item.Options.IndexOf(item.Value);
+            // Value holds what an option maps to (a country's code for its name), so the option is
+            // found through the mappings. IndexOf gives -1 when Value is not an option. Position 0
+            // is the spinner's default, so only indexes above 0 need an explicit selection, set
+            // without animation.
+            int preSelectedItemIndex = item.Options.FindIndex(o => (item.Mappings?.GetValueOrDefault(o) ?? o) == item.Value);
             if(preSelectedItemIndex > 0) {
                 spinner.SetSelection(preSelectedItemIndex, false);
             }

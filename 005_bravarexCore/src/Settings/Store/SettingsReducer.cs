@@ -621,6 +621,7 @@ namespace bravarex.Core.Settings.Store
         {
             fallbackSettings.RootOnReselect = state.RootOnReselect;
             fallbackSettings.SendCrashReports = state.SendCrashReports;
+            fallbackSettings.SendAnalytics = state.SendAnalytics;
             fallbackSettings.PreferredSubnet = state.PreferredSubnet;
             fallbackSettings.AutoLockPreference = state.AutoLockPreference;
             fallbackSettings.UpnpLayoutPreference = state.UpnpLayoutPreference;

@@ -355,7 +355,7 @@ namespace Android.Views
     {
     }
 
-    // Builds views from layout XML: each element becomes the view class it names, given its id and text;
+    // Builds views from layout XML: each element becomes the view class it names, given its id, text and hint;
     // a <fragment> element is added to the activity's fragment manager in a frame with the element's id.
     public class LayoutInflater : Java.Lang.Object
     {
@@ -399,6 +399,8 @@ namespace Android.Views
             {
                 var value = attrs.Get("text");
                 if (value != null) text.Text = ResourceTable.Resolve(value) ?? value;
+                var hint = attrs.Get("hint");
+                if (hint != null) text.Hint = ResourceTable.Resolve(hint) ?? hint;
             }
             if (view is ViewGroup group)
             {

@@ -1,5 +1,5 @@
 // Stand-in of Android.Webkit: a web view that loads the page it is given over the app's HTTP handler (AndroidClientHandler)
-// and shows of it only its form (a text for each paragraph, a field for each input and a button that posts them to the page);
+// and shows of it its paragraphs and its form (a text for each paragraph, a field for each input and a button that posts them to the page);
 // each navigation after the first, redirects included, goes to its client's ShouldOverrideUrlLoading, and the client's page
 // callbacks run on the main-thread queue.
 using System;
@@ -105,9 +105,8 @@ namespace Android.Webkit
         private void Show(string aPage)
         {
             RemoveAllViews();
-            var form = Regex.Match(aPage ?? string.Empty, "<form[^>]*>(.*?)</form>", RegexOptions.Singleline);
             var fields = new List<(string Name, TextView Field)>();
-            foreach (Match element in Regex.Matches(form.Groups[1].Value, "<p>(.*?)</p>|<input([^>]*?)/?>|<button[^>]*>(.*?)</button>"))
+            foreach (Match element in Regex.Matches(aPage ?? string.Empty, "<p>(.*?)</p>|<input([^>]*?)/?>|<button[^>]*>(.*?)</button>", RegexOptions.Singleline))
             {
                 if (element.Groups[1].Success)
                 {

@@ -170,6 +170,7 @@ namespace AndroidX.Fragment.App
     public class FragmentManager : Java.Lang.Object
     {
         private readonly List<Fragment> iFragments = new List<Fragment>();
+        private readonly List<FragmentTransaction> iPending = new List<FragmentTransaction>();
         private readonly FragmentActivity iActivity;
         private readonly Fragment iParent;
         private int iState;
@@ -222,12 +223,37 @@ namespace AndroidX.Fragment.App
 
         internal int Target(Fragment aFragment) => aFragment.Removed ? 0 : aFragment.IsDetached ? Math.Min(iState, 1) : iState;
 
-        // A fragment of a layout keeps its view until the host goes down.
+        // As AndroidX does, a host's move to another state runs the transactions committed meanwhile once its fragments have moved.
         internal void DispatchState(int aState)
+        {
+            MoveFragments(aState);
+            ExecPendingActions();
+        }
+
+        // A fragment of a layout keeps its view until the host goes down.
+        internal void MoveFragments(int aState)
         {
             var falling = aState < iState;
             iState = aState;
             foreach (var fragment in iFragments.ToList()) fragment.MoveTo(fragment.LayoutFrame != null && !falling ? Math.Max(Target(fragment), fragment.State) : Target(fragment));
+        }
+
+        // A commit waits for the main thread, or for an earlier move of the host (an activity's start, say), which runs it,
+        // with the others committed before it, in order.
+        internal void Enqueue(FragmentTransaction aTransaction)
+        {
+            iPending.Add(aTransaction);
+            if (iPending.Count == 1) MainThread.Post(ExecPendingActions);
+        }
+
+        private void ExecPendingActions()
+        {
+            while (iPending.Count > 0)
+            {
+                var transaction = iPending[0];
+                iPending.RemoveAt(0);
+                transaction.Execute();
+            }
         }
     }
 
@@ -260,10 +286,12 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction Attach(Fragment fragment) => Op(() => fragment.IsDetached = false);
         public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
 
-        // Commit runs the transaction on the main-thread queue; CommitNow runs it here.
+        // Commit leaves the transaction to its manager, which runs it later on the main thread (FindFragmentByTag doesn't see
+        // its fragments till then); CommitNow runs it here, and no other.
         public int Commit()
         {
-            MainThread.Post(CommitNow);
+            Committed();
+            iManager.Enqueue(this);
             return 0;
         }
 
@@ -271,10 +299,20 @@ namespace AndroidX.Fragment.App
 
         public void CommitNow()
         {
+            Committed();
+            Execute();
+        }
+
+        private void Committed()
+        {
             if (iCommitted) throw new Java.Lang.IllegalStateException("commit already called");
             iCommitted = true;
+        }
+
+        internal void Execute()
+        {
             foreach (var op in iOps) op();
-            iManager.DispatchState(iManager.HostState);
+            iManager.MoveFragments(iManager.HostState);
         }
 
         private FragmentTransaction Op(Action aOp)

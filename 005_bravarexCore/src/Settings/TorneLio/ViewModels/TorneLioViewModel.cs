@@ -349,10 +349,14 @@ namespace bravarex.Core.Settings.TorneLio.ViewModels
             // the current prefix length.
             SetEntrypoint(state.Settings.TorneLio.MessagePrefix);
 
-            SetForename(state.Settings.TorneLio.Forename, false);
-            SetSurname(state.Settings.TorneLio.Surname, false);
-            SetEmail(state.Settings.TorneLio.Email, false);
-            SetComment(state.Settings.TorneLio.Comment, false);
+            // A field follows the store only where the store's value changed: an invalid value is
+            // never written to the store, so it stays on screen when another field is dispatched.
+            var previous = torneLioState;
+            torneLioState = state.Settings.TorneLio;
+            if (previous?.Forename != torneLioState.Forename) SetForename(torneLioState.Forename, false);
+            if (previous?.Surname != torneLioState.Surname) SetSurname(torneLioState.Surname, false);
+            if (previous?.Email != torneLioState.Email) SetEmail(torneLioState.Email, false);
+            if (previous?.Comment != torneLioState.Comment) SetComment(torneLioState.Comment, false);
 
             var nextState = CalculateViewModelState(state);
             viewModelState.MoveToState(nextState, null, false);
@@ -559,5 +563,6 @@ namespace bravarex.Core.Settings.TorneLio.ViewModels
         private bool available;
         private string version;
         private IReadOnlyList<string> notes;
+        private TorneLioState torneLioState;
     }
 }
