@@ -82,7 +82,13 @@ namespace Tests.App005
             var config = Config("Lounge");
             RoomAction("Lounge", "Rename Room");
             Filled("#configuration_room_name", "Lounge");
+            // An empty name is refused: Save is off, and the field says what a name takes.
+            var name = (EditText)iApp.Shown("#configuration_room_name");
+            var save = iApp.Shown("#configuration_save_button");
+            iApp.Type("#configuration_room_name", "");
+            iApp.WaitFor(() => !save.Enabled && name.Error != null);
             iApp.Type("#configuration_room_name", "Den");
+            iApp.WaitFor(() => save.Enabled && name.Error == null);
             iApp.Tap("#configuration_save_button");
             iApp.Shown("Den", 30);
             Assert.Equal("Den", Setting(config, "Product.Room"));
