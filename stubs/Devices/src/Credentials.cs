@@ -113,7 +113,7 @@ namespace Devices
         /// <summary>The service's answer to the device's sign-in with the user name and password.</summary>
         private async Task<string> SignIn(string aUsername, string aPassword)
         {
-            using (var client = new HttpClient(Cloud.Handler()))
+            using (var client = new HttpClient(Cloud.Create()))
             using (var response = await client.GetAsync(kSignIns[iServiceId].Uri(iData, aUsername, aPassword)))
             {
                 if (!response.IsSuccessStatusCode)
