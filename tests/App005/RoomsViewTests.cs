@@ -143,8 +143,8 @@ namespace Tests.App005
             iApp.Tab("Rooms");
             iApp.Eventually(() => LoungePagePins("Classic Radio"));
             Go("Classic Radio");
-            // The notice waits its turn behind the ones shown before it.
-            iApp.Shown("Playing \"Classic Radio\"", 60);
+            // The notice waits its turn behind those the earlier tests left queued, each shown for its while.
+            iApp.Shown("Playing \"Classic Radio\"", 150);
             iApp.WaitForDevice("Lounge", r =>
             {
                 using var info = r.CreateInfoController();
