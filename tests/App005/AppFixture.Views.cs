@@ -292,5 +292,8 @@ namespace Tests.App005
                 return (bool)typeof(NavigationBarView).GetMethod("Select", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { item });
             }), "tab " + aName + " refused");
         }
+
+        /// <summary>The toolbar's title.</summary>
+        public string Title() => OnMain(() => ((TextView)FindNow("#tvTitle")).Text);
     }
 }

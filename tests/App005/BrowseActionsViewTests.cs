@@ -27,7 +27,7 @@ namespace Tests.App005
         }
 
         // The search bar's close button: the first press clears the term, the second closes the search.
-        private void CloseSearch()
+        internal void CloseSearch()
         {
             var bar = (SearchView)iApp.Find("#SearchBar");
             iApp.OnMain(() => bar.Iconified = true);
@@ -35,7 +35,7 @@ namespace Tests.App005
             iApp.Shown("#SearchHint");
         }
 
-        private TextView SearchField()
+        internal TextView SearchField()
         {
             var bar = (ViewGroup)iApp.Shown("#SearchBar");
             return iApp.OnMain(() => (TextView)bar.GetChildAt(0));
@@ -59,7 +59,7 @@ namespace Tests.App005
             BrowseRoot();
         }
 
-        private void SignInToTheAccount()
+        internal void SignInToTheAccount()
         {
             iApp.Home("More");
             iApp.Shown("#PeldevioAccountText");
@@ -95,7 +95,7 @@ namespace Tests.App005
         }
 
         // Opens a cloud playlist from the list of "My Playlists".
-        private void OpenCloudPlaylist(string aName)
+        internal void OpenCloudPlaylist(string aName)
         {
             BrowseRoot();
             Go("My Playlists");

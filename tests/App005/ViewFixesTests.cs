@@ -1,6 +1,6 @@
 // Jobs through the views that broke on their way between pages: an album opened from a track's actions, a search inside
 // a service's page signed in on that page, the Rooms tab once the selected room is back on the network, and the
-// add-to-playlist page's login button.
+// add-to-playlist page's login button, which opens the account's sign-in page.
 using System.ComponentModel;
 using System.Linq;
 using Android.Views;
@@ -114,7 +114,7 @@ namespace Tests.App005
         }
 
         [Fact]
-        public void TheAddToPlaylistLoginButtonSaysLogin()
+        public void TheAddToPlaylistLoginButtonOpensTheSignInPage()
         {
             TabRoot("More", "#PeldevioAccountText");
             if (((TextView)iApp.Find("#PeldevioAccountText")).Text != "Not logged in")
@@ -129,8 +129,11 @@ namespace Tests.App005
             iApp.Go("#ImageViewMenu:0");
             iApp.Go("Add to playlist");
             Assert.Equal("Login", ((TextView)iApp.Shown("#login_button")).Text);
-            iApp.Go("#dialogCloseButton");
+            iApp.Go("#login_button");
             iApp.Gone("#login_button");
+            iApp.Shown("Sign In");
+            iApp.Go("#dialogCloseButton");
+            iApp.Gone("Sign In");
         }
     }
 }

@@ -432,6 +432,9 @@ namespace bravarex.Browse
 			}
 		}
 
+		// The list of sources and the search below it show the tab's own title.
+		protected override string PageTitle => ViewModel?.PageTitle;
+
 		protected override void SetupToolbar(LinearLayout lhs, LinearLayout rhs)
 		{
 			configureButton = Context.CreateIconToolbarButton(Resource.Drawable.ic_settings_24dp);

@@ -5,6 +5,7 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using bravarex.Browse;
 using bravarex.Core.Search.ViewModels;
+using bravarex.Core.ValueConverters;
 using bravarex.Extensions;
 using bravarex.ViewUtil;
 using CyreTro.Os.App;
@@ -12,8 +13,9 @@ using ESearchVMState = bravarex.Core.Search.ViewModels.SearchViewModel.ESearchVM
 
 namespace bravarex.Search
 {
-    // Search: the matches of each searchable source as a section; with no term, the recent searches, each of which can be
-    // picked again or removed; the states with nothing to list show their text.
+    // Search: the filters of the searchable sources, the chosen one marked, a tap choosing another; the matches of each
+    // searchable source as a section; with no term, the recent searches, each of which can be picked again or removed; the
+    // states with nothing to list show their text.
     internal class SearchView : BaseFragment<ISearchViewModel>, View.IOnClickListener
     {
         private readonly ITagManager tagManager = new TagManager();
@@ -22,6 +24,7 @@ namespace bravarex.Search
         private View resultsList;
         private View recentContainer;
         private TextView stateText;
+        private ViewGroup filters;
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -39,6 +42,7 @@ namespace bravarex.Search
             resultsList = results;
             recentContainer = view.FindViewById(Resource.Id.search_recent_container);
             stateText = view.FindViewById<TextView>(Resource.Id.search_state_text);
+            filters = view.FindViewById<ViewGroup>(Resource.Id.search_filters);
             view.FindViewById(Resource.Id.search_recent_clear).SetOnClickListener(this);
             return view;
         }
@@ -48,11 +52,32 @@ namespace bravarex.Search
             propertyChangeHandlers.Add(nameof(ISearchViewModel.State), UpdateState);
             propertyChangeHandlers.Add(nameof(ISearchViewModel.EndpointSearchResults), UpdateResults);
             propertyChangeHandlers.Add(nameof(ISearchViewModel.RecentSearches), UpdateRecentSearches);
+            propertyChangeHandlers.Add(nameof(ISearchViewModel.MediaFilters), UpdateFilters);
+            propertyChangeHandlers.Add(nameof(ISearchViewModel.SearchTag), UpdateFilters);
         }
 
         public void OnClick(View v)
         {
             ViewModel?.RecentSearches.RemoveSearchesCommand.ExecuteIfAble();
+        }
+
+        // One button a filter, named after its tag; the search's tag is the one marked.
+        private void UpdateFilters()
+        {
+            if (filters == null || ViewModel == null)
+            {
+                return;
+            }
+
+            filters.RemoveAllViews();
+            foreach (var tag in ViewModel.MediaFilters)
+            {
+                var button = (TextView)LayoutInflater.FromContext(Context).Inflate(Resource.Layout.search_filter_item, filters, false);
+                button.Text = TagNameValueConverter.Convert(tag, TextProvider);
+                button.Activated = tag == ViewModel.SearchTag;
+                button.Click += (sender, args) => ViewModel?.SelectSearchTagCommand.ExecuteIfAble(tag);
+                filters.AddView(button);
+            }
         }
 
         private void UpdateResults()

@@ -4,6 +4,7 @@ using bravarex.Core.Account.ViewModels;
 using bravarex.Core.Artwork;
 using bravarex.Core.Browse.CloudPlaylist.ViewModels;
 using bravarex.Core.Browse.RadioPresets.ViewModels;
+using bravarex.Core.Browse.Spotify;
 using bravarex.Core.Browse.ViewModels;
 using bravarex.Core.Browse.ViewModels.Endpoints;
 using bravarex.Core.Common.ViewModels;
@@ -37,13 +38,14 @@ namespace bravarex.ViewUtil
 {
     internal static class FragmentFactory
     {
-        // One root fragment tag per tab, in tab index order; the tab view models are registered under them.
+        // One root fragment tag per tab, in tab index order; the tab view models are registered under them. They differ from
+        // the tab keys, which name the dialogs of the modals a tab's handler opens (in the same fragment manager).
         public static readonly string[] kTabRootTags =
         {
-            TabHelpers.TabIndexToKeyLookup[TabHelpers.kTabRoomsIndex],
-            TabHelpers.TabIndexToKeyLookup[TabHelpers.kTabBrowseIndex],
-            TabHelpers.TabIndexToKeyLookup[TabHelpers.kTabQueueIndex],
-            TabHelpers.TabIndexToKeyLookup[TabHelpers.kTabMoreIndex],
+            TabHelpers.TabIndexToKeyLookup[TabHelpers.kTabRoomsIndex] + "Root",
+            TabHelpers.TabIndexToKeyLookup[TabHelpers.kTabBrowseIndex] + "Root",
+            TabHelpers.TabIndexToKeyLookup[TabHelpers.kTabQueueIndex] + "Root",
+            TabHelpers.TabIndexToKeyLookup[TabHelpers.kTabMoreIndex] + "Root",
         };
 
         private static readonly ConditionalWeakTable<IBravarexViewModel, string> iTags = new();
@@ -51,7 +53,8 @@ namespace bravarex.ViewUtil
 
         public static Fragment CreateRootFragment(string tag)
         {
-            if (!TabHelpers.TabKeyToIndexLookup.TryGetValue(tag, out var index))
+            var index = Array.IndexOf(kTabRootTags, tag);
+            if (index < 0)
             {
                 return new ColouredFragment();
             }
@@ -92,6 +95,7 @@ namespace bravarex.ViewUtil
                 IAddMediaEndpointViewModel => new Browse.AddMediaEndpointView(),
                 IServiceLoginViewModel => new Browse.ServiceLoginView(),
                 IRadioPresetsViewModel => new Browse.RadioPresetsView(),
+                ISpotifyConnectInfoViewModel => new Browse.SpotifyConnectView(),
                 IArtistViewModel => new Browse.ArtistView(),
                 ISectionedViewModel => new Browse.SectionedView(),
                 IFixedSearchTermEndpointViewModel => new Browse.FixedSearchTermEndpointView(),

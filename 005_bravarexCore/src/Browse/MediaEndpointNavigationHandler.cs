@@ -6,13 +6,14 @@ using bravarex.Core.Navigation;
 using bravarex.Core.Presentation;
 using bravarex.Core.ValueConverters.MediaMetadata;
 using CyreTro.Os.App;
+using CyreTro.Os.App.Support.Types;
 using MvvmCross.ViewModels;
 
 namespace bravarex.Core.Browse
 {
     /// <summary>
-    /// Base of the handlers of one media endpoint's browse routes: actions and sorting sheets, a plain table for
-    /// anything browsable, the "more" pages and the fixed-term search.
+    /// Base of the handlers of one media endpoint's browse routes: actions and sorting sheets, a track list for a user's
+    /// playlist, a plain table for anything else browsable, the "more" pages and the fixed-term search.
     /// </summary>
     internal abstract class MediaEndpointNavigationHandler : NavigationHandlerBase
     {
@@ -87,6 +88,13 @@ namespace bravarex.Core.Browse
                 return base.GetViewModelForMetadataNavigation(fullRouteSegment, segmentDescription, navigationInfo, bundleBuilder);
             }
             bundleBuilder.SetMediaEndpoint(HandlerKey);
+            // A user's own playlist opens as a track list, whose edit mode moves and removes its tracks.
+            if (navigationInfo.Datum[tagManager.Playlist.PlaylistType]?.Value == EPlaylistType.User.ToString())
+            {
+                var trackList = new TrackListViewModel();
+                trackList.Prepare(new TrackListViewModelParams(HandlerKey, fullRouteSegment, navigationInfo.MediaEndpointId, navigationInfo.Datum, true, false));
+                return trackList;
+            }
             var title = MediaMetadataTitleValueConverter.Convert(navigationInfo.Datum, tagManager);
             var table = new TableViewModel();
             table.Prepare(new BrowseTableViewModelParams(HandlerKey, fullRouteSegment, navigationInfo.MediaEndpointId, title, navigationInfo.Datum));

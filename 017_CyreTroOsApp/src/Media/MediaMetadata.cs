@@ -33,6 +33,12 @@ namespace CyreTro.Os.App
             Add(tag, new MediaValue(value, split));
         }
 
+        public void Replace(ITag aTag, string aValue)
+        {
+            iEntries.RemoveAll(e => e.Key == aTag);
+            Add(aTag, aValue);
+        }
+
         public IMediaValue this[ITag aTag]
         {
             get
@@ -87,6 +93,12 @@ namespace CyreTro.Os.App
         public void Add(ITag aTag, string aValue, bool aSplit)
         {
             metadata.Add(aTag, aValue, aSplit);
+        }
+
+        /// <summary>The tag's values given up for the one value: a state that has changed, where adding keeps the old.</summary>
+        public void Replace(ITag aTag, string aValue)
+        {
+            metadata.Replace(aTag, aValue);
         }
     }
 

@@ -1,9 +1,9 @@
 // Stand-in of the Qobuz catalogue API (www.qobuz.com/api.json/0.2/), answered from data/qobuz.json: user/login (login and
 // MD5 of the password), genres, featured albums, playlists and artists (by genre), albums, artists and the lists of
 // their page, playlists and their tracks, catalogue search and most-popular, the signed-in user's favourites (and their
-// ids), playlists (create, add tracks, rename, delete, subscribe) and purchases, and track file URLs. Every request needs an
-// app_id; the user's calls need a user_auth_token the stand-in issued (401 otherwise). ExpireTokens refuses every
-// token issued so far.
+// ids), playlists (create, add, move and remove tracks, rename, delete, subscribe) and purchases, and track file URLs.
+// Every request needs an app_id; the user's calls need a user_auth_token the stand-in issued (401 otherwise).
+// ExpireTokens refuses every token issued so far.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -140,10 +140,13 @@ namespace Servers
                 case "playlist/addTracks":
                 case "playlist/update":
                 case "playlist/delete":
+                case "playlist/deleteTracks":
+                case "playlist/updateTracksPosition":
                     var playlist = Find("playlists", q["playlist_id"]);
                     if (!playlist["owner"]["id"].Equals(data["user"]["id"])) return new JObject { ["code"] = 403, ["message"] = "Not the owner of the playlist" };
                     if (method == "playlist/delete") playlist.Remove();
                     else if (method == "playlist/update") foreach (var field in new[] { "name", "description" }.Where(f => q[f] != null)) playlist[field] = q[field];
+                    else if (method != "playlist/addTracks") Move((JArray)playlist["tracks"], q["playlist_id"], q["playlist_track_ids"], method == "playlist/deleteTracks" ? null : int.Parse(q["insert_before"]));
                     else foreach (var id in q["track_ids"].Split(',')) ((JArray)playlist["tracks"]).Add(long.Parse(id));
                     playlist["updated_at"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                     return new JObject { ["status"] = "success" };
@@ -278,6 +281,17 @@ namespace Servers
                 list.Where(e => (string)e == id).ToList().ForEach(e => e.Remove());
                 if (add) list.Add(id);
             }
+        }
+
+        // The entries that playlist_track_ids names (the playlist's id and the entry's place, as Playlist gives them) taken out
+        // and, with insert_before (a place counted from 1 in the playlist as it was), put back before that place.
+        private static void Move(JArray tracks, string playlistId, string entryIds, int? insertBefore)
+        {
+            var places = entryIds.Split(',').Select(e => int.Parse(e.Substring(playlistId.Length))).ToHashSet();
+            var moved = tracks.Where((_, i) => places.Contains(i)).ToList();
+            var at = Enumerable.Range(0, (insertBefore ?? 1) - 1).Count(i => !places.Contains(i));
+            moved.ForEach(t => t.Remove());
+            if (insertBefore != null) for (var i = 0; i < moved.Count; i++) tracks.Insert(Math.Min(at + i, tracks.Count), moved[i]);
         }
 
         private static JObject With(JObject target, JObject fields)

@@ -202,11 +202,7 @@ namespace bravarex.Core.Browse.ViewModels
 
         public override void OnInitialized()
         {
-            var endpointsCache = store.GetState().Browse.MediaEndpointCache;
-            endpointsCache.TryGetValue(MediaEndpointId, out var mediaEndpointState);
-            var name = mediaEndpointState?.Name ?? String.Empty;
-            
-            this.PageTitle = name;
+            UpdatePageTitle();
             this.PageSubtitle = Parameters.Title;
 
             problemSolutionsViewModel = new ProblemSolutionsViewModel(this, store, log, Mvx.IoCProvider.Resolve<ILocalisedTextProvider>());
@@ -770,10 +766,22 @@ namespace bravarex.Core.Browse.ViewModels
 
             if (isPresent)
             {
+                // A service signed in on its own page has no cache entry yet when the page is made.
+                UpdatePageTitle();
                 Do.Assert(endpoint.Id == MediaEndpointId,
                           "EndpointViewModel has been given an endpoint that doesn't match the ID from the parameters...");
                 Hint = endpoint.Artwork;
             }
+        }
+
+        // The title is the name of the endpoint's cache entry.
+        private void UpdatePageTitle()
+        {
+            var endpointsCache = store.GetState().Browse.MediaEndpointCache;
+            endpointsCache.TryGetValue(MediaEndpointId, out var mediaEndpointState);
+            var name = mediaEndpointState?.Name ?? String.Empty;
+            
+            this.PageTitle = name;
         }
 
         /// <summary>

@@ -201,8 +201,9 @@ internal class VirtualSnapshot<T> : IUpdateableVirtualSnapshot<T>
         // Don't try to read empty snapshots...
         if (currentlyRead == 0)
         {
-            // Nothing was read from the start, so there is nothing to compare and no event is
-            // raised.
+            // Nothing was read from the start, so there is nothing to compare. A fetch the list
+            // asked for went with the old reader, so the list is told to read afresh.
+            RaiseCollectionChangedSafe(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             return;
         }
         

@@ -257,6 +257,9 @@ namespace jalteZo.Helpers
                     success = returnedPlaylistSummary != null;
                     playlistDatum = factory.CreatePlaylistSummaryMediaDatum(parent: null, playlistSummary: returnedPlaylistSummary);
                     (container as MediaDatum).Add(tagManager.Playlist.Version, returnedPlaylistSummary.VersionId.ToString());
+                    // The playlist's page shows the count and duration of its container.
+                    (container as MediaDatum).Replace(tagManager.Playlist.Tracks, returnedPlaylistSummary.TotalItems.ToString());
+                    (container as MediaDatum).Replace(tagManager.Playlist.Duration, returnedPlaylistSummary.TotalDuration.ToString());
                     triggerNewSnapshotCallback();
                 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using CyreTro.CloudPlaylist.Models;
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
@@ -47,7 +48,9 @@ namespace CyreTro.CloudPlaylist.MediaEndpoint
             return datum;
         }
 
-        // A track keyed by its place in the playlist (Playlist.Index), which removing and moving send back.
+        // A track keyed by its place in the playlist (Playlist.Index), which removing and moving send back. It carries the
+        // playlist's version (the last one the playlist datum was given), so a page tells the tracks of a changed playlist
+        // from those it holds at the same places.
         public IMediaDatum CreateGroupedPlayableItemMediaDatum(IMediaDatum playlist, IGroupedPlayableItem groupedPlayableItem)
         {
             var item = groupedPlayableItem.PlayableItem;
@@ -56,6 +59,7 @@ namespace CyreTro.CloudPlaylist.MediaEndpoint
             {
                 datum.Add(tagManager.Playlist.Index, groupedPlayableItem.Index.Value.ToString());
             }
+            Add(datum, tagManager.Playlist.Version, playlist[tagManager.Playlist.Version]?.Values.LastOrDefault());
             Add(datum, tagManager.Audio.Grouping, groupedPlayableItem.GroupId);
 
             datum.Add(tagManager.Audio.Type, ((int)item.Type).ToString());
