@@ -84,7 +84,7 @@ namespace Tests.App005
             var clock = Stopwatch.StartNew();
             while (!OnMain(aCondition))
             {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(aSeconds), "timed out");
+                if (clock.Elapsed > TimeSpan.FromSeconds(aSeconds)) Assert.Fail("timed out; shown: " + string.Join(" | ", Texts()));
                 Thread.Sleep(20);
             }
         }

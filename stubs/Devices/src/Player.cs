@@ -213,10 +213,11 @@ namespace Devices
                             CloudAccountId.Update(associated ? "device-" + ProductId : string.Empty);
                             CloudAssociation.Update(associated ? "Associated" : "NotAssociated");
                         });
-                        await Task.Delay(500, following.Token);
                     }
-                    catch (Exception) when (following.IsCancellationRequested) { }
-                    catch (Exception e) { iLog.Write("Simulated device {0} can't reach the cloud: {1}\n", Udn, e.Message); following.Cancel(); }
+                    catch (Exception) when (following.IsCancellationRequested) { break; }
+                    // A device goes on asking: a question that fails (its connection reset, say) is asked again at the next turn.
+                    catch (Exception e) { iLog.Write("Simulated device {0} can't reach the cloud: {1}\n", Udn, e.Message); }
+                    await Task.Delay(500, following.Token).ContinueWith(_ => { });
                 }
                 http.Dispose();
             });

@@ -2,6 +2,7 @@
 // network as this handler is set up. Setting: Network, set by the host, makes the handler each request passes first
 // (e.g. one that sends the hosts the app names to stand-in servers on this machine); unset, requests go straight out.
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,7 +15,18 @@ namespace Xamarin.Android.Net
 
         private HttpMessageInvoker iNetwork;
 
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        // As the platform's client does, a request whose connection fails before the answer (a kept-alive one that the server
+        // has just closed) is sent once more, on a new connection, where its body can be sent again.
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            try { return await Send(request, cancellationToken); }
+            catch (HttpRequestException e) when (e.InnerException is IOException && request.Content is null or ByteArrayContent)
+            {
+                return await Send(request, cancellationToken);
+            }
+        }
+
+        private Task<HttpResponseMessage> Send(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             if (Network == null) return base.SendAsync(request, cancellationToken);
             LazyInitializer.EnsureInitialized(ref iNetwork, () =>
