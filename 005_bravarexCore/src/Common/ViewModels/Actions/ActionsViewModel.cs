@@ -266,14 +266,18 @@ public class ActionsViewModel : BravarexViewModelBase<IActionsViewModelParams>, 
 
         var datums = fetchTask.Result;
 
-        // Each section gets the endpoint id before the datums, since its actions depend on it.
-        foreach (var sectionCreator in actionSections)
+        // The sections change on the main thread, where the page reads them (a load comes on each room change).
+        InvokeOnMainThread(() =>
         {
-            sectionCreator.UpdateMediaEndpointId(MediaEndpointId);
-            sectionCreator.UpdateActionsFor(datums);
-        }
+            // Each section gets the endpoint id before the datums, since its actions depend on it.
+            foreach (var sectionCreator in actionSections)
+            {
+                sectionCreator.UpdateMediaEndpointId(MediaEndpointId);
+                sectionCreator.UpdateActionsFor(datums);
+            }
 
-        UpdateVisibleActions();
+            UpdateVisibleActions();
+        });
     }
 
     private void UpdateItemsWithPresets(Task<IEnumerable<IMediaPreset>> fetchTask)
@@ -305,13 +309,16 @@ public class ActionsViewModel : BravarexViewModelBase<IActionsViewModelParams>, 
         // use the preset's endpoint.
         MediaEndpointId = sniffedMediaEndpointId;
 
-        foreach (var sectionBuilder in actionSections)
+        InvokeOnMainThread(() =>
         {
-            sectionBuilder.UpdateMediaEndpointId(sniffedMediaEndpointId);
-            sectionBuilder.UpdateActionsFor(PresetSource, preset);
-        }
+            foreach (var sectionBuilder in actionSections)
+            {
+                sectionBuilder.UpdateMediaEndpointId(sniffedMediaEndpointId);
+                sectionBuilder.UpdateActionsFor(PresetSource, preset);
+            }
 
-        UpdateVisibleActions();
+            UpdateVisibleActions();
+        });
     }
 
     private void UpdateVisibleActions()
