@@ -139,7 +139,8 @@ namespace bravarex.Device
             {
                 EPinConfigurationViewModelState.Waiting => Context.GetString(Resource.String.progress_connecting_to_speaker),
                 EPinConfigurationViewModelState.Error => Context.GetString(Resource.String.connect_to_speaker_error),
-                EPinConfigurationViewModelState.Unsupported => Context.GetString(Resource.String.device_please_switch_on),
+                EPinConfigurationViewModelState.Unsupported => Context.GetString(Resource.String.rooms_pins_unsupported),
+                EPinConfigurationViewModelState.Empty => Context.GetString(Resource.String.rooms_pins_none),
                 _ => string.Empty,
             };
 

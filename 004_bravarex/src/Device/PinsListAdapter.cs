@@ -1,12 +1,13 @@
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using bravarex.Core.Pins;
+using bravarex.Extensions;
 using bravarex.ViewUtil;
 
 namespace bravarex.Device
 {
     /// <summary>
-    /// One row per pin slot: its number and title, "Unassigned" for an empty slot; a click runs
+    /// One row per pin slot: its artwork, number and title, "Unassigned" for an empty slot; a click runs
     /// OnItemClickCommand with the pin.
     /// </summary>
     internal class PinsListAdapter : PeldevioRecyclerViewAdapter<IPin>
@@ -27,6 +28,8 @@ namespace bravarex.Device
             {
                 view.FindViewById<TextView>(Resource.Id.Index).Text = item.UIIndex.ToString();
                 view.FindViewById<TextView>(Resource.Id.Title).Text = item.IsAssigned ? item.Title : view.Context.GetString(Resource.String.unassigned);
+                // An empty slot, or a pin whose artwork can't be loaded, shows the blank tile.
+                view.FindViewById<ImageView>(Resource.Id.Artwork).SetNewImagePath(item.IsAssigned ? item.ArtworkUri : null, false, Resource.Drawable.pins_blank_tile, Resource.Drawable.pins_blank_tile);
             }
         }
     }

@@ -185,20 +185,23 @@ namespace bravarex.Rooms
             {
                 var state = ViewModel.PinsViewModel.ViewModelState;
                 // A room whose pins can't be read offers to report it.
-                Show(pinsMessage, state switch
-                {
-                    EPinsViewModelState.Waiting => Context.GetString(Resource.String.progress_connecting_to_speaker),
-                    EPinsViewModelState.Unsupported => Context.GetString(Resource.String.rooms_pins_unsupported),
-                    EPinsViewModelState.Empty => Context.GetString(Resource.String.rooms_pins_none),
-                    EPinsViewModelState.Error => Context.GetString(Resource.String.connect_to_speaker_error),
-                    _ => null,
-                });
+                Show(pinsMessage, PinsStateText(Context, state));
                 reportIssueButton.Visibility = state == EPinsViewModelState.Error ? ViewStates.Visible : ViewStates.Gone;
             }
         }
 
+        // The text of the pins' state, shown on each page that lists them; none while pins are shown.
+        internal static string PinsStateText(Android.Content.Context context, EPinsViewModelState state) => state switch
+        {
+            EPinsViewModelState.Waiting => context.GetString(Resource.String.progress_connecting_to_speaker),
+            EPinsViewModelState.Unsupported => context.GetString(Resource.String.rooms_pins_unsupported),
+            EPinsViewModelState.Empty => context.GetString(Resource.String.rooms_pins_none),
+            EPinsViewModelState.Error => context.GetString(Resource.String.connect_to_speaker_error),
+            _ => null,
+        };
+
         // A label with no text is hidden.
-        private static void Show(TextView label, string text)
+        internal static void Show(TextView label, string text)
         {
             label.Text = text;
             label.Visibility = string.IsNullOrEmpty(text) ? ViewStates.Gone : ViewStates.Visible;
