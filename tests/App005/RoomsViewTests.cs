@@ -243,5 +243,29 @@ namespace Tests.App005
             Back();
             iApp.Gone("#action_button");
         }
+
+        [Fact]
+        public void ASourcePinnedByALongPressSelectsItsSourceWhenPlayedFromTheRoomsPage()
+        {
+            Start("Rooms");
+            iApp.Device("Lounge", r => { r.Sources.Value.First(s => s.Name == "Playlist").Select(); return true; });
+            // A source can be pinned once the room's pins are read.
+            iApp.Shown("Morning Jazz");
+            iApp.LongTap("HDMI 1");
+            Go("Unassigned");
+            iApp.Gone("Choose a Pin");
+            iApp.Eventually(() => LoungePagePins("HDMI 1"));
+            Go(Last("HDMI 1"));
+            iApp.WaitForDevice("Lounge", r => r.Source.Value.Name == "HDMI 1");
+
+            iApp.RoomActions("Lounge");
+            Go("Configure Pins");
+            iApp.Tap(Last("HDMI 1"));
+            iApp.Tap("#Delete");
+            iApp.Eventually(() => !LoungePagePins("HDMI 1"));
+            Back();
+            iApp.Gone("#Delete");
+            iApp.Device("Lounge", r => { r.Sources.Value.First(s => s.Name == "Playlist").Select(); return true; });
+        }
     }
 }

@@ -485,7 +485,13 @@ namespace Devices
 
         public void PlayPin(Entry aPin)
         {
-            if (aPin.Metadata[Meta.Tags.Pins.Type]?.Value?.ToLowerInvariant() == "station")
+            // A source pin's uri names the source by its system name: source://invocable?udn=UDN&id=SYSTEMNAME&version=1.
+            if (aPin.Metadata[Meta.Tags.Pins.Mode]?.Value == "source")
+            {
+                var id = aPin.Uri.Substring(aPin.Uri.IndexOf('?') + 1).Split('&').Select(p => p.Split('=', 2)).FirstOrDefault(p => p[0] == "id")?[1];
+                Select(Sources.Value.First(s => s.SystemName == id));
+            }
+            else if (aPin.Metadata[Meta.Tags.Pins.Type]?.Value?.ToLowerInvariant() == "station")
             {
                 PlayStation(new Entry(++iNextId, aPin.Uri, aPin.Metadata));
             }
