@@ -2,6 +2,7 @@
 // its name, down to the simulated device's settings.
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Views;
@@ -57,6 +58,49 @@ namespace Tests.App005
             iApp.Shown("System Info");
             iApp.Tap("#dialogCloseButton");
             iApp.Gone("System Info");
+        }
+
+        // The titles of a room's pin slots on its simulated device ("" for an empty slot).
+        private string[] Pins(string aRoom)
+        {
+            var proxy = new TaskCompletionSource<IProxyPins>();
+            iApp.Device(aRoom, r => (IDevice)r).Create<IProxyPins>(proxy.SetResult, CancellationToken.None);
+            Assert.True(proxy.Task.Wait(TimeSpan.FromSeconds(5)), "timed out");
+            var read = new TaskCompletionSource<string[]>();
+            iApp.IoC.Resolve<IWatchableThread>().Execute(() => proxy.Task.Result.Snapshot.Value.Read(0, proxy.Task.Result.Snapshot.Value.Total, CancellationToken.None,
+                f => read.SetResult(f.Data.Select(p => p?[iApp.Tags.Audio.Title].Value ?? "").ToArray())));
+            Assert.True(read.Task.Wait(TimeSpan.FromSeconds(5)), "timed out");
+            return read.Task.Result;
+        }
+
+        // The last view showing the text: in the top dialog when one shows it.
+        private string Last(string aText) => aText + ":" + (iApp.Texts().Count(t => t == aText) - 1);
+
+        // The finger of a drag lifted over the selected view (the host's drag and drop); what the slot there answered.
+        private bool Drop(string aSelector)
+        {
+            var view = iApp.Shown(aSelector);
+            return iApp.OnMain(() => (bool)typeof(View).GetMethod("Drop", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { view }));
+        }
+
+        [Fact]
+        public void ALoungePinIsMovedByALongPressAndADropOnAnotherSlot()
+        {
+            RoomAction("Lounge", "Configure Pins");
+            iApp.Shown("#Delete");
+            iApp.LongTap(Last("Morning Jazz"));
+            Assert.True(Drop(Last("6")));
+            iApp.Eventually(() => Pins("Lounge")[0] == "" && Pins("Lounge")[5] == "Morning Jazz");
+            iApp.Eventually(() => string.Join("|", iApp.Texts()).Contains("1|Unassigned"));
+            // A drop on the slot it came from changes nothing.
+            iApp.LongTap(Last("Morning Jazz"));
+            Assert.False(Drop(Last("Morning Jazz")));
+            Assert.Equal("Morning Jazz", Pins("Lounge")[5]);
+            iApp.LongTap(Last("Morning Jazz"));
+            Assert.True(Drop(Last("1")));
+            iApp.Eventually(() => Pins("Lounge")[0] == "Morning Jazz" && Pins("Lounge")[5] == "");
+            iApp.Back();
+            CloseRoomActions();
         }
 
         [Fact]

@@ -240,8 +240,32 @@ namespace Android.Views
 
         internal bool DispatchDrag(DragEvent aEvent) => iDragListener?.OnDrag(this, aEvent) ?? false;
 
+        // The drag and drop under way (its drop, carrying the local state), from StartDragAndDrop until the finger lifts.
+        private static DragEvent sDrop;
+
         public bool StartDragAndDrop(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags)
-            => IsAttachedToWindow;
+        {
+            if (IsAttachedToWindow) sDrop = new DragEvent(DragAction.Drop, myLocalState, 0, 0);
+            return IsAttachedToWindow;
+        }
+
+        // The finger of the drag lifted over the target: as Android does, the drop goes to the drag listener of the view there
+        // (the target or the nearest view holding it that has one), then the end to each view of the window with a listener.
+        // What the drop's listener answered; false with no drag under way.
+        internal static bool Drop(View target)
+        {
+            var drop = sDrop;
+            sDrop = null;
+            if (drop == null) return false;
+            var listening = InWindow(target.RootView).Where(v => v.iDragListener != null).ToList();
+            var view = target;
+            while (view != null && view.iDragListener == null) view = view.Parent as View;
+            var taken = view != null && view.DispatchDrag(drop);
+            foreach (var v in listening) v.DispatchDrag(new DragEvent(DragAction.Ended, drop.LocalState, 0, 0));
+            return taken;
+        }
+
+        private static IEnumerable<View> InWindow(View aView) => aView is ViewGroup g ? g.Children.SelectMany(InWindow).Prepend(aView) : new[] { aView };
 
         public void SetPadding(int left, int top, int right, int bottom)
         {
