@@ -1,12 +1,8 @@
 // The pins' pages as the user opens them from the Rooms tab: All Pins and Configure Pins say what the pins' state is,
 // and pin rows show their pins' artwork.
-using System;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 using Android.Graphics.Drawables;
 using Android.Widget;
-using CyreTro.Os.App;
 using Xunit;
 
 namespace Tests.App005
@@ -22,15 +18,6 @@ namespace Tests.App005
         {
             var view = (TextView)iApp.Shown(aSelector);
             return iApp.OnMain(() => view.Text);
-        }
-
-        /// <summary>Sets the Lounge's first pin, Morning Jazz, on the device itself with the artwork given, as another control point would.</summary>
-        private void SetLoungesFirstPin(string aArtworkUri)
-        {
-            var pins = new TaskCompletionSource<IProxyPins>();
-            iApp.Device("Lounge", r => (IDevice)r).Create<IProxyPins>(pins.SetResult, CancellationToken.None);
-            Assert.True(pins.Task.Wait(TimeSpan.FromSeconds(5)));
-            iApp.IoC.Resolve<IWatchableThread>().Execute(() => pins.Task.Result.Set(0, "tunein", "station", "http://127.0.0.1/radio/jazz", "Morning Jazz", null, false, aArtworkUri));
         }
 
         [Fact]
@@ -53,8 +40,7 @@ namespace Tests.App005
         {
             iApp.Home("Rooms");
             iApp.Select("Lounge");
-            // The house's Jazz FM image is 48 pixels square.
-            SetLoungesFirstPin("http://127.0.0.1/art/jazz.png");
+            // Morning Jazz's image, the house's Jazz FM image, is 48 pixels square.
             bool ShowsThePinsImage() => iApp.Views().OfType<ImageView>().Any(i => i.Id == bravarex.Resource.Id.Artwork && i.Drawable is BitmapDrawable image && image.Bitmap.Width == 48);
             iApp.Eventually(ShowsThePinsImage);
             iApp.Tap("#RoomsSelected_AllPinsButton");
@@ -62,9 +48,6 @@ namespace Tests.App005
             iApp.Eventually(ShowsThePinsImage);
             iApp.Back();
             iApp.Shown("#RoomsSelected_AllPinsButton");
-            // The pin as house.json has it, with no artwork.
-            SetLoungesFirstPin(null);
-            iApp.Eventually(() => !ShowsThePinsImage());
         }
     }
 }

@@ -125,6 +125,30 @@ namespace Tests.App005
         }
 
         [Fact]
+        public void TheKitchensAnalog1IsRenamedOnItsDeviceButNotToAnEmptyName()
+        {
+            iApp.Eventually(() => Present("Kitchen"));
+            var config = Config("Kitchen");
+            RoomAction("Kitchen", "Configure Sources");
+            Filled("#configuration_source_name", "Analog 1");
+            var name = (EditText)iApp.Shown("#configuration_source_name");
+            var save = iApp.Shown("#configuration_save_button");
+            iApp.Type("#configuration_source_name", "Turntable");
+            iApp.WaitFor(() => save.Enabled);
+            iApp.Type("#configuration_source_name", "");
+            iApp.WaitFor(() => !save.Enabled && name.Error != null);
+            iApp.Type("#configuration_source_name", "Turntable");
+            iApp.WaitFor(() => save.Enabled);
+            iApp.Tap("#configuration_save_button");
+            iApp.Eventually(() => Setting(config, "Source.Analog 1.Name") == "Turntable");
+            CloseRoomActions();
+            iApp.Select("Kitchen");
+            iApp.Shown("Turntable");
+            Assert.True(config.SetValue("Source.Analog 1.Name", "Analog 1").Wait(TimeSpan.FromSeconds(5)));
+            iApp.Shown("Analog 1");
+        }
+
+        [Fact]
         public void AFactoryResetFromSystemInfoBringsTheKitchenBackUnderItsOwnSettings()
         {
             var config = Config("Kitchen");

@@ -182,7 +182,7 @@ namespace Tests.App005
             var pins = new TaskCompletionSource<IProxyPins>();
             iApp.Device("Lounge", r => (IDevice)r).Create<IProxyPins>(pins.SetResult, CancellationToken.None);
             Assert.True(pins.Task.Wait(TimeSpan.FromSeconds(5)));
-            iApp.IoC.Resolve<IWatchableThread>().Execute(() => pins.Task.Result.Set(0, "tunein", "station", "http://127.0.0.1/radio/jazz", "Morning Jazz", null, false, null));
+            iApp.IoC.Resolve<IWatchableThread>().Execute(() => pins.Task.Result.Set(0, "tunein", "station", "http://127.0.0.1/radio/jazz", "Morning Jazz", null, false, "http://127.0.0.1/art/jazz.png"));
             iApp.Eventually(() => LoungePagePins("Morning Jazz"));
         }
 
@@ -192,7 +192,7 @@ namespace Tests.App005
             Start("Rooms");
             iApp.Shown("HDMI 1");
             Go("Kitchen");
-            iApp.Shown("This room has no external sources");
+            iApp.Shown("Analog 1");
             iApp.Shown("This room doesn't take pins");
             iApp.Gone("HDMI 1");
         }

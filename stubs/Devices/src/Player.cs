@@ -57,7 +57,7 @@ namespace Devices
             iStations = data.GetProperty("radio").EnumerateArray().Select(s => Station(s)).ToList();
             foreach (var pin in data.GetProperty("pins").EnumerateArray())
             {
-                SetPin((uint)iPins.Count, pin.GetProperty("mode").GetString(), pin.GetProperty("type").GetString(), pin.GetProperty("uri").GetString(), pin.GetProperty("title").GetString(), null, false);
+                SetPin((uint)iPins.Count, pin.GetProperty("mode").GetString(), pin.GetProperty("type").GetString(), pin.GetProperty("uri").GetString(), pin.GetProperty("title").GetString(), pin.TryGetProperty("artwork", out var artwork) ? artwork.GetString() : null, false);
             }
 
             Sources = new Watchable<IEnumerable<ITopologySource>>(aNetwork, "Sources", sources);
