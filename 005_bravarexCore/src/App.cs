@@ -267,6 +267,9 @@ namespace bravarex.Core
 
             ConstructPinsManager(thread, textProvider, notificationManager, logger.AppLog);
             ConstructQueueManager(thread, logger.AppLog);
+            // The account manager reports a refused sign-in to the crash reporter, so crash
+            // reporting is set up before it.
+            ConfigureCrashReporting(networkInfo, exceptionFormatter, cryptographyUtility, frameworkRuntime, settings, logger, httpClientFactory, enableSentry);
             ConstructAccountAndCloudAssociationManager(thread, logger.AppLog, beta);
             ConstructTorneLio(frameworkRuntime, networkInfo, logger, settings);
             // The store needs roomsManager, queueManager, settingsManager, accountManager and
@@ -396,11 +399,6 @@ namespace bravarex.Core
             {
                 ConstructNewsFeedManager(thread, logger.AppLog, this.httpClientFactory);
             }
-
-            // replayWriter was created in ConstructAndConfigureStore, so crash reporting must be
-            // set up after the store. The account manager was built earlier and received
-            // crashReport while it was still null.
-            ConfigureCrashReporting(networkInfo, exceptionFormatter, cryptographyUtility, frameworkRuntime, settings, logger, replayWriter, httpClientFactory, enableSentry);
 
             // Both backend toggles share a single TopologyVolkano. EnsureTopologyVolkanoExists
             // creates it only once, whichever block runs first.
@@ -1097,7 +1095,6 @@ namespace bravarex.Core
             IFrameworkRuntime frameworkRuntime, 
             Settings.Application.BravarexSettings settings,
             Logger logger,
-            IReplayFileWriter replayFileWriter,
             IHttpClientFactory httpClientFactory,
             bool enableSentry = true
             )
@@ -1133,14 +1130,14 @@ namespace bravarex.Core
                 logger.AppLog, () => logger.AppLogText, quality, networkInfo, systemInfo, fileSystem, exceptionFormatter, cryptographyUtility, frameworkRuntime);
 
             // The additional logs are read lazily, so each crash report carries the current logs
-            // rather than the ones from startup.
+            // rather than the ones from startup; the replay writer is made with the store, after this.
             crashReport.AdditionalLogs = () =>
             {
                 return new Dictionary<string, string>
                 {
                     {"ohNet", logger.NetLogText},
                     {"settings", settings.ToJson},
-                    {"replay",  replayFileWriter.GetText()}
+                    {"replay",  replayWriter.GetText()}
                 };
             };
 

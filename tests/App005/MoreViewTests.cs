@@ -1,8 +1,10 @@
 // The More tab of the started app, through its views: the account (signed in, kept, signed out, deleted), the news,
-// product registration, the auto lock preference, app and system updates, and the recovery of a device in fallback.
+// product registration, the auto lock preference, app and system updates, the recovery of a device in fallback (its page
+// titled), and a refused access token renewed at the start.
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.Views;
 using Android.Widget;
@@ -311,6 +313,42 @@ namespace Tests.App005
             Tap(true);
             Tap(false);
             iApp.Back();
+            iApp.SignOutOfTheAccount("listener@mail.example");
+        }
+
+        [Fact]
+        public void SystemRecoveryShowsItsTitle()
+        {
+            Assert.True(iApp.Volkano("sim-kitchen", d => d).ProxyVolkano.BootToFallback().Wait(TimeSpan.FromSeconds(5)));
+            iApp.Home("More");
+            iApp.Tap("Device Recovery");
+            iApp.Shown("#button_recover");
+            iApp.Eventually(() => iApp.Title() == "System Recovery");
+            iApp.Back();
+            // The Kitchen back in its main software, for the other tests.
+            Assert.True(iApp.Volkano("sim-kitchen", d => d).ProxyVolkano.BootToMain().Wait(TimeSpan.FromSeconds(5)));
+            iApp.WaitFor(() => iApp.House.RoomList.Count == 2);
+        }
+
+        // A start whose stored access token the account service refuses (it expired): the app's account manager reports
+        // that to the app's crash reporter and renews the token with the refresh token, and the user stays signed in.
+        [Fact]
+        public void AnAccessTokenRefusedAtTheStartIsRenewedWithTheRefreshToken()
+        {
+            var accounts = Server<AccountServer>();
+            var lifetime = accounts.AccessTokenLifetime;
+            accounts.AccessTokenLifetime = TimeSpan.FromSeconds(3);
+            try
+            {
+                SignInPage("listener@mail.example", "listen-2-music");
+                iApp.Eventually(() => iApp.SignedIn("listener@mail.example"));
+            }
+            finally { accounts.AccessTokenLifetime = lifetime; }
+            var stored = iApp.OnMain(() => State.Account.LinnAccount);
+            Thread.Sleep(TimeSpan.FromSeconds(4));
+            iApp.OnMain(() => iApp.IoC.Resolve<IStore<AppState>>().Dispatch(new bravarex.Core.Account.Store.LinnAccountLoginOnStartup()));
+            iApp.Eventually(() => iApp.OnMain(() => State.Account.LinnAccount.RefreshToken) != stored.RefreshToken && iApp.SignedIn("listener@mail.example"));
+            Assert.Contains("InvalidTokenException", iApp.IoC.Resolve<linnCrashReport.Interfaces.ICrashReport>().TryGetLastCrashReportData().Result);
             iApp.SignOutOfTheAccount("listener@mail.example");
         }
     }

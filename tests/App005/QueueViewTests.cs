@@ -1,8 +1,10 @@
 // The Queue tab of the started app, as the user edits it: select and delete, drag a track, favourite a service's track;
-// a row's actions, the selection shown, Play on an empty queue.
+// a row's actions, the selection shown, each row's artwork, Play on an empty queue.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Graphics.Drawables;
+using Android.Views;
 using Android.Widget;
 using bravarex.Core.Queue;
 using CyreTro.Os.App;
@@ -115,6 +117,21 @@ namespace Tests.App005
             iApp.Tap("Freddie Freeloader");
             iApp.Eventually(() => !ShownSelected("Freddie Freeloader"));
             Done();
+        }
+
+        [Fact]
+        public void EachRowShowsItsItemsArtworkAndARowWithoutArtworkThePlaceholder()
+        {
+            // The house's image of Kind of Blue is 72 pixels square; the placeholder is a drawable of the app's resources.
+            Show(iApp.Track("So What", null, (iApp.Tags.Audio.Artwork, "http://127.0.0.1/art/kob.png")), iApp.Track("Moment's Notice"));
+            ImageView Artwork(string aTitle)
+            {
+                var title = iApp.Shown(aTitle);
+                return iApp.OnMain(() => ((View)title.Parent).FindViewById<ImageView>(bravarex.Resource.Id.DatumItemArtwork));
+            }
+            var (artwork, none) = (Artwork("So What"), Artwork("Moment's Notice"));
+            iApp.WaitFor(() => artwork.Drawable is BitmapDrawable image && image.Bitmap.Width == 72);
+            iApp.WaitFor(() => none.Drawable is { } placeholder && placeholder is not BitmapDrawable);
         }
 
         [Fact]

@@ -36,6 +36,8 @@ namespace bravarex.House
             return view;
         }
 
+        protected override string PageTitle => ViewModel?.PageTitle;
+
         protected override void RegisterPropertyChangeHandlers(global::System.Collections.Generic.IDictionary<string, Action> propertyChangeHandlers)
         {
             propertyChangeHandlers.Add($"{nameof(IDeviceRecoveryViewModel.DevicesInFallbackObservableCollection)}", UpdateSystemList);

@@ -10,8 +10,9 @@ using CyreTro.Os.App;
 
 namespace bravarex.Queue;
 
-// The queue's rows: title and subtitle of each item, and in edit mode whether it is selected. A click
-// plays the item, or in edit mode selects or deselects it; the menu button opens the item's actions.
+// The queue's rows: title, subtitle and artwork of each item (the album placeholder without one), and in edit mode
+// whether it is selected. A click plays the item, or in edit mode selects or deselects it; the menu button opens the
+// item's actions.
 internal class QueueContentAdapter : PeldevioRecyclerViewAdapter<IQueueItem>
 {
     private bool editMode;
@@ -44,6 +45,8 @@ internal class QueueContentAdapter : PeldevioRecyclerViewAdapter<IQueueItem>
         var view = holder.ItemView;
         view.FindViewById<TextView>(Resource.Id.DatumItemTitle)!.Text = MediaMetadataTitleValueConverter.Convert(item);
         view.FindViewById<TextView>(Resource.Id.DatumItemSubtitle)!.Text = MediaMetadataSubtitleValueConverter.Convert(item, item is IQueueItemHeader);
+        view.FindViewById<ImageView>(Resource.Id.DatumItemArtwork)!.SetNewImagePath(MediaMetadataArtworkValueConverter.Convert(item, EDesiredArtworkQuality.Default, true),
+            false, Resource.Drawable.ui_icon_defaultalbum_24dp, Resource.Drawable.ui_icon_defaultalbum_24dp);
         view.Activated = editMode && (ParentViewModel?.IsItemSelected(item) ?? false);
     }
 
