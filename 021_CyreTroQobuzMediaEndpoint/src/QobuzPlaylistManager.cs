@@ -150,7 +150,16 @@ namespace CyreTro.Qobuz.MediaEndpoint
             var trackIds = itemsToRemove.Select(item => item[tagManager.Playlist.Track]?.Value).Where(item => !string.IsNullOrEmpty(item)).ToList();
             var token = cancellationTokenSource.Token;
 
-            return client.RemoveTracksFromPlaylist(playlistId, trackIds, token).ContinueWith(t => { observableWhenPlaylistChanged.OnNext(null); return (IPlaylistRemoveResponse)new PlaylistGenericResponse(t.Result); }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default); ;
+            return client.RemoveTracksFromPlaylist(playlistId, trackIds, token).ContinueWith(t =>
+            {
+                // The playlist's page shows the count of the playlist's datum, which loses the tracks removed.
+                if (t.Result && int.TryParse(playlist[tagManager.Audio.Tracks]?.Value, out var count))
+                {
+                    (playlist as MediaDatum)?.Replace(tagManager.Audio.Tracks, (count - trackIds.Count).ToString());
+                }
+                observableWhenPlaylistChanged.OnNext(null);
+                return (IPlaylistRemoveResponse)new PlaylistGenericResponse(t.Result);
+            }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default); ;
         }
 
         private IReadOnlyList<IMediaDatum> GenerateAvailablePlaylistList(IEnumerable<IPlaylist> playlists)

@@ -236,6 +236,11 @@ namespace CyreTro.Tidal.MediaEndpoint
                     .ContinueWith(t => client.RemovePlaylistTracks(t.Result.Uuid, t.Result.ETag, (uint)indexesToRemove[0], 1, cancellationToken),
                         cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default).Unwrap()
                     .ContinueWith<IPlaylistRemoveResponse>(t => {
+                        // The playlist's page shows the count of the playlist's datum, which loses the track removed.
+                        if (t.Result && int.TryParse(playlist[tagManager.Audio.Tracks]?.Value, out var count))
+                        {
+                            (playlist as MediaDatum)?.Replace(tagManager.Audio.Tracks, (count - 1).ToString());
+                        }
                         observablePlaylistsChanged.OnNext(null);
                         return new PlaylistGenericResponse(t.Result); 
                     }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);

@@ -1,5 +1,5 @@
 // A streaming service's own lists of the user ("My Playlists" of Qobuz and TIDAL) as the user works them: sorted from the
-// list's sort button, a playlist renamed through its details, and TIDAL's favourite tracks.
+// list's sort button, a playlist renamed through its details, TIDAL's favourite tracks, and a playlist's count after a removal.
 using System;
 using System.Linq;
 using Xunit;
@@ -92,6 +92,33 @@ namespace Tests.App005
             iApp.Gone("Favourite Albums");
             iApp.Shown("Last Ferry Home");
             iApp.SignOutOf("TIDAL", "listener@example.org");
+        }
+
+        // The user's playlist "Rainy Sundays" (renamed "Rainy Mondays" by another test) of two tracks: a track removed in edit
+        // mode, the header counts one at once.
+        private void RemoveATrackFromRainySundays(string aService)
+        {
+            iBrowse.BrowseRoot();
+            iApp.Go(aService);
+            iApp.Go("My Playlists");
+            iApp.Eventually(() => iBrowse.RowTitles().Any(t => t.StartsWith("Rainy")));
+            iApp.Go(iBrowse.RowTitles().First(t => t.StartsWith("Rainy")));
+            iApp.Shown("2 Tracks");
+            iApp.Eventually(() => iBrowse.RowTitles().Length == 2);
+            iApp.Go(iApp.Activity.GetString(bravarex.Resource.String.common_toolbar_button_edit));
+            iApp.Go("#ImageViewMenu:1");
+            iApp.Go("Remove from playlist");
+            iApp.Shown("1 Tracks");
+            iApp.SignOutOf(aService, "listener@example.org");
+        }
+
+        [Fact]
+        public void AQobuzAndATidalPlaylistsCountFollowsATrackRemoved()
+        {
+            iBrowse.SignInToQobuz();
+            RemoveATrackFromRainySundays("Qobuz");
+            SignInToTidal();
+            RemoveATrackFromRainySundays("TIDAL");
         }
     }
 }
