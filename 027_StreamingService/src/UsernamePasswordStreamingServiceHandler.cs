@@ -28,7 +28,7 @@ namespace StreamingService
 
         /// <summary>
         /// The state of the login being made, for as long as the credentials it began with stand: LoggingIn while the
-        /// password is verified, InvalidDetails once it is refused.
+        /// password is verified, InvalidDetails once it is refused, LoginError once the device refuses the login.
         /// </summary>
         private readonly BehaviorSubject<Tuple<IPasswordCredentials, EUsernamePasswordLoginState>> loginAttempt =
             new BehaviorSubject<Tuple<IPasswordCredentials, EUsernamePasswordLoginState>>(null);
@@ -91,7 +91,8 @@ namespace StreamingService
         }
 
         /// <summary>
-        /// Verified first unless told not to; a refused password ends in InvalidDetails and is not handed on.
+        /// Verified first unless told not to; a refused password ends in InvalidDetails and is not handed on, a login the
+        /// device refuses in LoginError.
         /// </summary>
         public async Task<bool> Login(string username, string password, bool verifyFirst = true)
         {
@@ -106,7 +107,15 @@ namespace StreamingService
                     return false;
                 }
             }
-            await target.Set(username, password);
+            try
+            {
+                await target.Set(username, password);
+            }
+            catch
+            {
+                loginAttempt.OnNext(Tuple.Create(seen, EUsernamePasswordLoginState.LoginError));
+                throw;
+            }
             await onSuccessfulLogin(username);
             return true;
         }

@@ -273,5 +273,27 @@ namespace Tests.App005
             Open("Lounge", "airable Radio");
             PlayOnTheLounge("Genres", "Jazz", "Late Night Swing");
         }
+
+        [Fact]
+        public void OnTheKitchenASignInItsDeviceRefusesSaysItFailedAndTuneInSignsIn()
+        {
+            // The Kitchen's device has no Qobuz and no CalmRadio.
+            foreach (var (service, user, password) in new[] { ("Qobuz", "listener@example.org", "harbour-lights"), ("CalmRadio", "sleeper", "calm-pass") })
+            {
+                Open("Kitchen", service);
+                Tap("Login");
+                SignIn(user, password);
+                iApp.Shown("Login Error", 20);
+                iApp.Home("Browse");
+                Assert.StartsWith("Login error", iApp.Subtitle(service));
+            }
+            Open("Kitchen", "TuneIn");
+            Tap("Login");
+            SignIn("listener", "radio-pass");
+            iApp.Gone("#dialogTitle", 20);
+            iApp.SignOutOf("TuneIn", "listener");
+            iApp.Eventually(() => Username("Kitchen", "tunein.com") == string.Empty);
+            iApp.Select("Lounge");
+        }
     }
 }
