@@ -816,6 +816,7 @@ public class ResourceConstant {
         public const int search_recent_searches=0x7f040040;
         public const int search_recent_searches_clear=0x7f040041;
         public const int search_x=0x7f040042;
+        public const int service_login_setup_later=0x7f040080;
         public const int settings_connected_devices=0x7f040043;
         public const int settings_delete_account=0x7f04007c;
         public const int settings_delete_account_confirmation=0x7f04007d;

@@ -107,16 +107,22 @@ namespace Tests.App005
         private string[] Tokens(string aRoom)
             => iApp.Device(aRoom, r => r.Groups.Value.First().OAuthService.Value.Value.ServiceStatus.Value.Services.Single(s => s.Id == "tidalhifi.com").Tokens.Select(t => t.Id).ToArray());
 
+        /// <summary>The service's sign-in form for the house: the toolbar's settings button opens "Music Sources", where a second
+        /// tap on the service signs it in for the house.</summary>
+        private void OpenTheFullHouseForm(string aService)
+        {
+            iApp.Select("Lounge");
+            iApp.SourceRow(aService);
+            var toolbar = (ViewGroup)iApp.Shown("#rhs_tool");
+            iApp.OnMain(() => toolbar.GetChildAt(0).PerformClick());
+            Tap(aService);
+            Tap(aService);
+        }
+
         [Fact]
         public void TuneInSignedInForTheFullHouseSetsBothRoomsAndPlaysOnTheLounge()
         {
-            iApp.Select("Lounge");
-            iApp.SourceRow("TuneIn");
-            // The toolbar's settings button opens "Music Sources"; a second tap on a service there signs it in for the house.
-            var toolbar = (ViewGroup)iApp.Shown("#rhs_tool");
-            iApp.OnMain(() => toolbar.GetChildAt(0).PerformClick());
-            Tap("TuneIn");
-            Tap("TuneIn");
+            OpenTheFullHouseForm("TuneIn");
             SignIn("listener", "wrong", "radio-pass");
             iApp.Eventually(() => Username("Lounge", "tunein.com") == "listener" && Username("Kitchen", "tunein.com") == "listener");
             iApp.Back();
@@ -294,6 +300,18 @@ namespace Tests.App005
             iApp.SignOutOf("TuneIn", "listener");
             iApp.Eventually(() => Username("Kitchen", "tunein.com") == string.Empty);
             iApp.Select("Lounge");
+        }
+
+        [Fact]
+        public void TheFullHouseSignInFormSetsTheServiceUpLater()
+        {
+            OpenTheFullHouseForm("TuneIn");
+            Tap("Set Up Later");
+            iApp.Gone("#dialogTitle");
+            iApp.Back();
+            iApp.Gone("Music Sources");
+            // Switched off by the first tap, the service is on the Browse tab again, still asking for a login.
+            Assert.True(iApp.RequiresLogin("TuneIn", null));
         }
     }
 }
