@@ -3,6 +3,8 @@
 using System.Linq;
 using Android.Views;
 using Android.Widget;
+using bravarex.Core.Common.ViewModels.Actions;
+using CyreTro.Os.App;
 using Xunit;
 
 namespace Tests.App005
@@ -100,6 +102,16 @@ namespace Tests.App005
             BrowseRoot();
             Go("My Playlists");
             Go(aName);
+        }
+
+        // The Kitchen's device taken into or out of standby, as another controller does: the room's cached state changes.
+        private void ToggleKitchenStandby()
+        {
+            var standby = iApp.Device("Kitchen", r => r.Standby.Value == EStandby.eOn) ? EStandby.eOff : EStandby.eOn;
+            iApp.Device("Kitchen", r => { r.SetStandby(standby == EStandby.eOn); return true; });
+            var kitchen = iApp.Room("Kitchen");
+            iApp.WaitFor(() => kitchen.Standby == standby);
+            iApp.Settle();
         }
 
         internal string[] RowTitles() => iApp.Views().Where(v => v.Id == bravarex.Resource.Id.DatumItemTitle).Select(v => iApp.OnMain(() => ((TextView)v).Text)).ToArray();
@@ -217,5 +229,50 @@ namespace Tests.App005
             iApp.Gone("Night Trains");
             iApp.SignOutOfTheAccount("listener@mail.example");
         }
+
+        [Fact]
+        public void ATuneInFavouritesPasswordFormIsKeptThroughARoomChange()
+        {
+            iApp.Select("Lounge");
+            BrowseRoot();
+            Go("TuneIn");
+            Go("Login");
+            iApp.Settle();
+            iApp.SignInToService("listener", "radio-pass");
+            iApp.Settle();
+            Go("Music");
+            Go("Stations");
+            Go("#list_item_actions:0");
+            Go("Favourite");
+            iApp.Type("#actions_login_password", "wrong");
+            Go("#actions_login_button");
+            iApp.Shown("Invalid password");
+            ToggleKitchenStandby();
+            Assert.NotNull(iApp.Find("Invalid password"));
+            iApp.Type("#actions_login_password", "radio-pass");
+            Go("#actions_login_button");
+            iApp.Gone("#actions_login_button");
+            Go("#list_item_actions:0");
+            Go("Unfavourite");
+            iApp.Gone("#actions_section_title");
+            ToggleKitchenStandby();
+            iApp.SignOutOf("TuneIn", "listener");
+        }
+
+        [Fact]
+        public void AClosedActionsPageNoLongerReloadsAtARoomChange()
+        {
+            BlueTrainsFirstTrackActions();
+            iApp.Shown("Track information");
+            var page = iApp.OnMain(() => new BrowseTests(iApp).Page<ActionsViewModel>());
+            var states = 0;
+            page.PropertyChanged += (_, e) => states += e.PropertyName == nameof(page.ViewModelState) ? 1 : 0;
+            Go();
+            iApp.Gone("#actions_section_title");
+            ToggleKitchenStandby();
+            ToggleKitchenStandby();
+            Assert.Equal(0, iApp.OnMain(() => states));
+        }
+
     }
 }

@@ -19,7 +19,7 @@ namespace Tests.App005
         public BrowseTests(AppFixture aApp) { iApp = aApp; }
 
         // The page the app last presented for a view model type, as its fragment finds it in the app's view model registry.
-        private T Page<T>() where T : class
+        internal T Page<T>() where T : class
         {
             var registry = typeof(IMvxIoCProvider).GetMethods().First(m => m.Name == "Resolve" && m.IsGenericMethod && m.GetParameters().Length == 0)
                 .MakeGenericMethod(Type.GetType("bravarex.ViewUtil.IViewModelRegistry, bravarex", true)).Invoke(iApp.IoC, null);

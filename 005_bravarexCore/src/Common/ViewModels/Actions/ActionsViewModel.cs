@@ -180,6 +180,12 @@ public class ActionsViewModel : BravarexViewModelBase<IActionsViewModelParams>, 
     /// </summary>
     private void GetNewActions(bool hasRoom)
     {
+        // The password form stays, with its login under way (whose continuations use the token), until the page closes.
+        if (ViewModelState == EActionsViewModelState.LoginForm || ViewModelState == EActionsViewModelState.LoggingIn)
+        {
+            return;
+        }
+
         if (cancellationTokenSource != null)
         {
             cancellationTokenSource.Cancel();
@@ -426,5 +432,22 @@ public class ActionsViewModel : BravarexViewModelBase<IActionsViewModelParams>, 
                 .Write("Unable to handle or failed to resolve endpoint for: {0}", MediaEndpointId);
             ViewModelState = EActionsViewModelState.Error;
         }
+    }
+
+    /// <summary>
+    /// The page is gone: no more reloads, and a load or login still under way changes nothing.
+    /// </summary>
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing)
+        {
+            disposeHandler.WhenNotDisposed(() => disposeHandler.Dispose());
+            roomSubscription.Dispose();
+            favouritesWatcher.Dispose();
+            pinStateSubscription.Dispose();
+            cancellationTokenSource?.Cancel();
+        }
+
+        base.Dispose(disposing);
     }
 }
