@@ -1,6 +1,7 @@
 // Favourites of a catalogue service: an item's favourite action URL (Browse.Favourites) toggles it, and
-// Audio.Favourited says whether it is one.
+// Audio.Favourited says whether it was one when its page was read; a toggle since then says what it is now.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reactive.Subjects;
 using System.Threading;
@@ -14,6 +15,8 @@ namespace Airable.MediaEndpoint
         private readonly IAirableClient client;
         private readonly ITagManager tagManager;
         private readonly Subject<IEnumerable<ITag>> favouritesChanged = new Subject<IEnumerable<ITag>>();
+        // The state each toggle left an item in, by its favourite action URL (an item read before the toggle still holds the old flag).
+        private readonly ConcurrentDictionary<string, bool> toggled = new ConcurrentDictionary<string, bool>();
 
         public AirableFavouritesManager(IAirableClient client, ITagManager tagManager)
         {
@@ -30,6 +33,11 @@ namespace Airable.MediaEndpoint
 
         public bool IsFavourited(IMediaDatum datum)
         {
+            var url = datum?[tagManager.Browse.Favourites]?.Value;
+            if (url != null && toggled.TryGetValue(url, out var state))
+            {
+                return state;
+            }
             return bool.TryParse(datum?[tagManager.Audio.Favourited]?.Value, out var favourited) && favourited;
         }
 
@@ -43,7 +51,9 @@ namespace Airable.MediaEndpoint
                 return;
             }
 
-            await client.MakeFavouriteRequest(datum[tagManager.Browse.Favourites].Value, CancellationToken.None);
+            var url = datum[tagManager.Browse.Favourites].Value;
+            await client.MakeFavouriteRequest(url, CancellationToken.None);
+            toggled[url] = shouldFavourite;
             favouritesChanged.OnNext(datum.Type);
         }
 

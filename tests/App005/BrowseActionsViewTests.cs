@@ -274,5 +274,29 @@ namespace Tests.App005
             Assert.Equal(0, iApp.OnMain(() => states));
         }
 
+        [Fact]
+        public void ADeezerAlbumsActionsFollowItsFavouriteAtOnceAndTheServiceHoldsEachToggle()
+        {
+            iApp.Select("Lounge");
+            BrowseRoot();
+            Go("Deezer");
+            Go("Login");
+            // Slow Current, the fourth item on the page (under New Releases): each toggle's actions offer the next at once.
+            iApp.Shown("Slow Current", 20);
+            iApp.Settle();
+            Act("#action_button:3", "Favourite");
+            Act("#action_button:3", "Unfavourite");
+            Act("#action_button:3", "Favourite");
+            Go("#action_button:3");
+            iApp.Shown("Unfavourite");
+            Go();
+            iApp.Gone("#actions_section_title");
+            // Opened afresh: the service held the three toggles, My Albums lists the album.
+            Go();
+            Go("Deezer");
+            iApp.Eventually(() => iApp.Texts().Count(t => t == "Slow Current") == 2);
+            Act("#action_button:1", "Unfavourite");
+            iApp.SignOutOf("Deezer", "listener (Family)");
+        }
     }
 }
