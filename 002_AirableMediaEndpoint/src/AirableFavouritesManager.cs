@@ -1,4 +1,4 @@
-// Favourites of a catalogue service: an item's favourite action URL (Browse.Favourites) toggles it, and
+// Favourites of a catalogue service: an item of its own browse tree has a favourite action URL (Browse.Favourites) that toggles it, and
 // Audio.Favourited says whether it was one when its page was read; a toggle since then says what it is now.
 using System;
 using System.Collections.Concurrent;
@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
+using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
 
 namespace Airable.MediaEndpoint
@@ -14,21 +15,23 @@ namespace Airable.MediaEndpoint
     {
         private readonly IAirableClient client;
         private readonly ITagManager tagManager;
+        private readonly IBrowseTreeSupport browseTreeSupport;
         private readonly Subject<IEnumerable<ITag>> favouritesChanged = new Subject<IEnumerable<ITag>>();
         // The state each toggle left an item in, by its favourite action URL (an item read before the toggle still holds the old flag).
         private readonly ConcurrentDictionary<string, bool> toggled = new ConcurrentDictionary<string, bool>();
 
-        public AirableFavouritesManager(IAirableClient client, ITagManager tagManager)
+        public AirableFavouritesManager(IAirableClient client, ITagManager tagManager, IBrowseTreeSupport browseTreeSupport)
         {
             this.client = client;
             this.tagManager = tagManager;
+            this.browseTreeSupport = browseTreeSupport;
         }
 
         public IObservable<IEnumerable<ITag>> WhenFavouritesChange => favouritesChanged;
 
         public bool CanFavourite(IMediaDatum datum)
         {
-            return !string.IsNullOrEmpty(datum?[tagManager.Browse.Favourites]?.Value);
+            return datum != null && browseTreeSupport.Supports(datum) && !string.IsNullOrEmpty(datum[tagManager.Browse.Favourites]?.Value);
         }
 
         public bool IsFavourited(IMediaDatum datum)

@@ -32,7 +32,7 @@ namespace Airable.MediaEndpoint
             this.tagManager = new TagManager();
             this.datumFactory = datumFactoryFactory(tagManager, airableClient.DeviceId, new BrowseTreeSupport(serviceId, tagManager), options.HasFlag(EAirableEndpointOptions.DisableContainerPins));
             this.playlistManager = playlistManagerFactory(airableClient, tagManager);
-            this.favouritesManager = new AirableFavouritesManager(airableClient, tagManager);
+            this.favouritesManager = new AirableFavouritesManager(airableClient, tagManager, new BrowseTreeSupport(serviceId, tagManager));
             this.favouritesSubscription = favouritesManager.WhenFavouritesChange.Subscribe(_ => EventFavouritesChanged?.Invoke(this, EventArgs.Empty));
         }
 

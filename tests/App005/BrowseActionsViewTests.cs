@@ -281,13 +281,17 @@ namespace Tests.App005
             BrowseRoot();
             Go("Deezer");
             Go("Login");
-            // Slow Current, the fourth item on the page (under New Releases): each toggle's actions offer the next at once.
+            // Slow Current, the fourth item on the page (under New Releases): each toggle's actions offer the next at once,
+            // and the open page's My Albums follows it (the album listed there first, the one under New Releases is the fifth).
             iApp.Shown("Slow Current", 20);
             iApp.Settle();
             Act("#action_button:3", "Favourite");
-            Act("#action_button:3", "Unfavourite");
+            iApp.Eventually(() => iApp.Texts().Count(t => t == "Slow Current") == 2);
+            Act("#action_button:4", "Unfavourite");
+            iApp.Eventually(() => iApp.Texts().Count(t => t == "Slow Current") == 1);
             Act("#action_button:3", "Favourite");
-            Go("#action_button:3");
+            iApp.Eventually(() => iApp.Texts().Count(t => t == "Slow Current") == 2);
+            Go("#action_button:4");
             iApp.Shown("Unfavourite");
             Go();
             iApp.Gone("#actions_section_title");
