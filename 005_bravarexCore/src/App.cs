@@ -307,6 +307,13 @@ namespace bravarex.Core
                 store.Dispatch(new AppUpdated());
             }
             
+            var trackingService = new SentryTrackingService();
+            // Analytics start enabled or disabled according to the SendAnalytics value in the
+            // store's current state at startup. It is registered before the BrowseManager,
+            // whose endpoints log a TrackEvent as soon as the stored account's sign-in answers.
+            var trackingManager = new TrackingManager(new List<ITrackingService>{trackingService}, logger.AppLog, store.GetState().Settings.SendAnalytics);
+            Mvx.IoCProvider.RegisterSingleton<ITrackingManager>(trackingManager);
+
             // A local factory, so BrowseManager can wrap each proxy endpoint with the app log
             // without holding a logger itself.
             MediaEndpoint MakeMediaEndpoint(IProxyMediaEndpoint proxyMediaEndpoint) => new MediaEndpoint(proxyMediaEndpoint, logger.AppLog);
@@ -343,12 +350,6 @@ namespace bravarex.Core
                 
                 dataControllerFactory = new DataControllerFactory(logger.AppLog, store, thread, textProvider, endpointAvailabilityManager);
                 Mvx.IoCProvider.RegisterSingleton<IDataControllerFactory>(dataControllerFactory);
-
-            var trackingService = new SentryTrackingService();
-            // Analytics start enabled or disabled according to the SendAnalytics value in the
-            // store's current state at startup.
-            var trackingManager = new TrackingManager(new List<ITrackingService>{trackingService}, logger.AppLog, store.GetState().Settings.SendAnalytics);
-            Mvx.IoCProvider.RegisterSingleton<ITrackingManager>(trackingManager);
 
             // autoUpdate and appUpdateManager stay null when this toggle is off. Start() checks
             // the same toggle before calling autoUpdate.Start().

@@ -1,6 +1,7 @@
 // The app started once per test run the way the start program does (stubs/Start), for the tests that use it as the user does.
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -31,14 +32,23 @@ namespace Tests.App005
     {
         private INowPlayingViewModel iNowPlaying;
 
-        public AppFixture()
+        public AppFixture() : this("bravarex-tests", null) { }
+
+        /// <summary>The app started on an install: a fresh one, or with aKept the data an earlier start left (moved in before the app starts).</summary>
+        internal AppFixture(string aInstall, string aKept)
         {
             var launched = new TaskCompletionSource();
             new Thread(() =>
             {
                 try
                 {
-                    Start.Program.Launch("bravarex-tests");
+                    Start.Program.Launch(aInstall);
+                    if (aKept != null)
+                    {
+                        var data = Path.Combine(Path.GetTempPath(), aInstall);
+                        if (Directory.Exists(data)) Directory.Delete(data, true);
+                        Directory.Move(aKept, data);
+                    }
                     ((Android.App.Application)Android.App.Application.Context).RegisterActivityLifecycleCallbacks(new Resumed());
                     launched.SetResult();
                 }

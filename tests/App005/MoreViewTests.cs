@@ -1,7 +1,8 @@
 // The More tab of the started app, through its views: the account (signed in, kept, signed out, deleted), the news,
 // product registration, the auto lock preference, app and system updates, the recovery of a device in fallback (its page
-// titled), and a refused access token renewed at the start.
+// titled), a refused access token renewed at the start, and a second start, in a process of its own, still signed in.
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -350,6 +351,46 @@ namespace Tests.App005
             iApp.Eventually(() => iApp.OnMain(() => State.Account.LinnAccount.RefreshToken) != stored.RefreshToken && iApp.SignedIn("listener@mail.example"));
             Assert.Contains("InvalidTokenException", iApp.IoC.Resolve<linnCrashReport.Interfaces.ICrashReport>().TryGetLastCrashReportData().Result);
             iApp.SignOutOfTheAccount("listener@mail.example");
+        }
+
+        // A second start on an install signed in to the account, in a process of its own as the app is on the phone (its
+        // stand-in servers started afresh): the service accepts the stored access token, and the start, as App.cs wires it,
+        // stays up and signed in.
+        [Fact]
+        public void ASecondStartKeepsTheSignedInAccount()
+        {
+            SignInPage("listener@mail.example", "listen-2-music");
+            iApp.Eventually(() => iApp.SignedIn("listener@mail.example"));
+            ((evtaFen.Settings)iApp.IoC.Resolve<evtaFen.ISettings>()).Flush();
+            var install = Path.Combine(Path.GetTempPath(), "bravarex-tests");
+            var kept = Path.Combine(Path.GetTempPath(), "bravarex-second-start.kept");
+            if (Directory.Exists(kept)) Directory.Delete(kept, true);
+            foreach (var file in Directory.GetFiles(install, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(kept, Path.GetRelativePath(install, file))));
+                File.Copy(file, Path.Combine(kept, Path.GetRelativePath(install, file)));
+            }
+            using var start = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.Environment.ProcessPath, $"\"{typeof(MoreViewTests).Assembly.Location}\" \"{kept}\" listener@mail.example"));
+            Assert.True(start.WaitForExit(120000));
+            Assert.Equal(0, start.ExitCode);
+            iApp.SignOutOfTheAccount("listener@mail.example");
+        }
+
+        // The second start's process (dotnet Tests.dll KEPT EMAIL): the app started on the data an earlier start left; it ends
+        // with 0 once Browse offers the account's playlists and More shows the account still signed in.
+        public static void Main(string[] aArgs)
+        {
+            try
+            {
+                var app = new AppFixture("bravarex-second-start", aArgs[0]);
+                app.SourceRow("My Playlists");
+                app.Home("More");
+                app.Eventually(() => app.SignedIn(aArgs[1]));
+                // The app's threads don't end of themselves.
+                System.Environment.Exit(0);
+            }
+            catch (Exception e) { Console.Error.WriteLine(e); }
+            System.Environment.Exit(1);
         }
     }
 }
