@@ -61,7 +61,8 @@ namespace Tests.App005
                 }
             }) { IsBackground = true, Name = "main" }.Start();
             Assert.True(launched.Task.Wait(TimeSpan.FromSeconds(30)), "launch timed out");
-            WaitFor(() => IoC.TryResolve<IMainViewModel>(out _) && House.RoomList.Count == 2, 30);
+            // The main view model is registered before its tabs are made.
+            WaitFor(() => IoC.TryResolve<IMainViewModel>(out _) && House?.RoomList.Count == 2, 30);
         }
 
         public IMvxIoCProvider IoC => Mvx.IoCProvider;
