@@ -367,8 +367,9 @@ namespace Tests.App005
             if (Directory.Exists(kept)) Directory.Delete(kept, true);
             foreach (var file in Directory.GetFiles(install, "*", SearchOption.AllDirectories))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(kept, Path.GetRelativePath(install, file))));
-                File.Copy(file, Path.Combine(kept, Path.GetRelativePath(install, file)));
+                var copy = Path.Combine(kept, Path.GetRelativePath(install, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
             }
             using var start = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.Environment.ProcessPath, $"\"{typeof(MoreViewTests).Assembly.Location}\" \"{kept}\" listener@mail.example"));
             Assert.True(start.WaitForExit(120000));
