@@ -160,10 +160,10 @@ namespace Airable
 
         public Task<bool> MakeFavouriteRequest(string favouriteUrl, CancellationToken cancellationToken)
         {
-            // The reply object is discarded and only completion is reported. A cancelled request
+            // The reply object is discarded and only whether the request succeeded is reported. A cancelled request
             // cancels the returned task instead of yielding a value.
             return this.airableClient.Get(favouriteUrl, cancellationToken)
-                .ContinueWith(t => t.IsCompleted, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
+                .ContinueWith(t => t.Exception == null, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<IAirableObject> MakePlaylistRequest(string playlistUrl, CancellationToken cancellationToken)
