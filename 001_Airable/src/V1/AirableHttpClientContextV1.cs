@@ -176,9 +176,9 @@ namespace Airable.V1
             var task = FetchAccessToken()
                 .ContinueWith(t =>
                 {
-                    if (t.IsFaulted)
+                    if (t.IsFaulted || t.IsCanceled || !t.Result)
                     {
-                        var ex = t.Exception.GetBaseException();
+                        var ex = t.IsFaulted ? t.Exception.GetBaseException() : new HttpRequestException("Failed to fetch new access token.");
                         log.With(nameof(AirableHttpClientContextV1), nameof(FetchAccessTokenAndUpdateInflight)).Write("Failed to fetch new access token.", ex);
 
                         lock (lockObj)
@@ -191,8 +191,7 @@ namespace Airable.V1
                         throw ex;
                     }
 
-                    // A non-faulted fetch that returned false leaves the token marked expired, but
-                    // this still hands out currentAccessToken.
+                    // A fetch that returned true has stored a new token, so it is handed out.
                     lock (lockObj)
                     {
                         accessTokenFetchInFlight = false;
