@@ -115,8 +115,8 @@ namespace Airable.V2.Deezer.Objects
             }
 
             var title = json.Value<string>(Fields.Title);
-            // Requires a "user" object whenever the account object is present.
-            var username = json[Fields.User].Value<string>(Fields.Username);
+            // The username is null when the account object has no "user" object.
+            var username = (json[Fields.User] as JObject)?.Value<string>(Fields.Username);
 
             return new Account(title, username);
         }
