@@ -38,7 +38,7 @@ namespace Airable.V2.Objects
             string message = string.Empty;
             // An object message is reduced to its Description. Any other token is read as a
             // string.
-            if (json[Fields.Message].Type == JTokenType.Object)
+            if (json[Fields.Message]?.Type == JTokenType.Object)
             {
                 message = Objects.Message.FromJson(json[Fields.Message]).Description;
             }
