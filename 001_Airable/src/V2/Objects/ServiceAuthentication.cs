@@ -32,7 +32,11 @@ namespace Airable.V2.Objects
             }
 
             JToken authenticationJson = json[Fields.Authentication];
-            // Throws a null reference if "actions" exists but lacks "authentication".
+            // Yields no authentication if "actions" exists but lacks "authentication".
+            if (authenticationJson == null)
+            {
+                return null;
+            }
             string status = authenticationJson.Value<string>(Fields.Status);
 
             Dictionary<string, Action> actions = new Dictionary<string, Action>();
