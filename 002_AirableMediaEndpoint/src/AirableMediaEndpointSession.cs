@@ -106,11 +106,11 @@ namespace Airable.MediaEndpoint
             {
                 snapshotTaskFactory = ct =>
                 {
-                    // NotOnFaulted and NotOnCanceled mean t.Result is only read after a successful
-                    // fetch. Otherwise this continuation is cancelled rather than run.
+                    // NotOnCanceled means a cancelled fetch cancels this continuation. A failed
+                    // fetch rethrows from t.Result, so this continuation faults and the error is reported.
                     return this.client.GetRootBrowseTree(ct).ContinueWith(t => CreateSnapshotFromList(t.Result, this.datumFactory),
                         ct,
-                        TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted,
+                        TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled,
                         TaskScheduler.Default);
                 };
             }
@@ -129,7 +129,7 @@ namespace Airable.MediaEndpoint
                     {
                         return this.client.GetObject(itemLink, ct).ContinueWith(t => CreateSnapshotFromResult(t.Result, this.tagManager, this.client, this.datumFactory, fromTrackCollector),
                             ct,
-                            TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted,
+                            TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled,
                             TaskScheduler.Default);
                     };
                 }
@@ -153,7 +153,7 @@ namespace Airable.MediaEndpoint
             {
                 return fetchTask.Invoke(value, ct).ContinueWith(t => CreateSnapshotFromResult(t.Result, this.tagManager, this.client, this.datumFactory, false),
                     ct,
-                    TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted,
+                    TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled,
                     TaskScheduler.Default);
             });
 
