@@ -197,14 +197,14 @@ namespace Airable.MediaEndpoint
       Action modifiedCallback)
     {
       var collectionsToGet = new HashSet<uint>();
-      var paginationIndex = index;
+      var paginationIndex = index - index % this.collection.AirablePageSize;
       var endIndex = index + count;
 
       // Page numbers are 1-based: with page size 50, index 120 falls on page 3.
       while (paginationIndex < endIndex)
       {
-        // Steps one page size at a time from index, so every page the range touches is listed
-        // once.
+        // Steps one page size at a time from the start of index's page, so every page the range
+        // touches is listed once.
         collectionsToGet.Add(paginationIndex / this.collection.AirablePageSize + 1);
         paginationIndex += this.collection.AirablePageSize;
       }
@@ -227,14 +227,15 @@ namespace Airable.MediaEndpoint
 
         var allContents = new List<IAirableObject>();
 
-        // Results are concatenated in HashSet enumeration order, then trimmed to count.
+        // Results are concatenated in HashSet enumeration order, then offset into the first page
+        // and trimmed to count.
         for (var i = 0; i < fetchTasks.Length; ++i)
         {
           allContents.AddRange(fetchTasks[i].Result);
         }
 
         callback(new Fragment<IMediaDatum>(index,
-          allContents.Take((int) count).Select((x, i) =>
+          allContents.Skip((int) (index % this.collection.AirablePageSize)).Take((int) count).Select((x, i) =>
           {
             var computedIndex = i + (int) index;
 
