@@ -354,7 +354,7 @@ namespace bravarex.Browse
             if (ViewModel!.HasIndexList)
             {
                 Do.Assert(alphamapPosition < ViewModel.IndexList.Count);
-                var jumpPosition = (int)this.ViewModel.IndexList[alphamapPosition];
+                var jumpPosition = (int)this.ViewModel.IndexList[alphamapPosition] + m_HeaderAdapter.ItemCount;
                 m_LayoutManager.ScrollToPositionWithOffset(jumpPosition, 0);
             }
         }
