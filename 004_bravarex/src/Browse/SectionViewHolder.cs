@@ -89,7 +89,10 @@ namespace bravarex.Browse
 		private void UpdatePinButton()
 		{
 			var pinButton = ItemView.FindViewById(Resource.Id.PinButton);
-			pinButton.Enabled = ViewModel.CommandPin.CanExecute();
+			if (pinButton != null)
+			{
+				pinButton.Enabled = ViewModel.CommandPin.CanExecute();
+			}
 		}
 
 		private void UpdateActionsCommand()
