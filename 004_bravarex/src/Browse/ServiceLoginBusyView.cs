@@ -21,8 +21,8 @@ namespace bravarex.Browse
         {
             var rootView = inflater.Inflate(Resource.Layout.view_service_login_busy, container, false);
             var progressBar = rootView.FindViewById(Resource.Id.busyProgressBar);
-            // The progress bar starts hidden, and nothing in this fragment shows it.
-            progressBar.Visibility = ViewStates.Gone;
+            // The progress bar is shown while this busy view is displayed.
+            progressBar.Visibility = ViewStates.Visible;
             return rootView;
         }
 
