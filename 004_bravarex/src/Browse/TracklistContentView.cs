@@ -458,7 +458,7 @@ namespace bravarex.Browse
             {
                 editMode = false;
 
-                toolbarHeaderButton.SetEditButtonText(editMode);
+                toolbarHeaderButton?.SetEditButtonText(editMode);
                 UpdateItemTouchHelper();
             }
         }
