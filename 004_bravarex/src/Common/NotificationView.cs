@@ -280,6 +280,19 @@ namespace bravarex.Common
                 // current banner.
                 currentNotification = null;
             }
+            // Hiding is done on the main thread, since Dismiss may be called from any thread.
+            if (Looper.MyLooper() == Looper.MainLooper)
+            {
+                HideView();
+            }
+            else
+            {
+                new Handler(Looper.MainLooper!).Post(HideView);
+            }
+        }
+
+        private void HideView()
+        {
             // no point updating the UI if there's no view
             if (View != null)
             {
