@@ -392,6 +392,9 @@ namespace bravarex.Controls
         public bool OnSingleTapUp(MotionEvent e)
         {
             // only toggle state if the user lifted their finger within the inner part of the control
+            var dial = FindViewById(Resource.Id.id_dial);
+            iInnerRadius = Math.Min(dial.Width, dial.Height) / 2;
+
             if ((iTracker.IsWithinRadius(e.GetX(), e.GetY(), iInnerRadius))
                 &&
                 null != iListener)
