@@ -95,6 +95,11 @@ namespace bravarex.Extensions
             }
             else
             {
+                if(!applyBlur && (int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.S)
+                {
+                    imageView.SetRenderEffect(null);
+                }
+
                 // "res:" URIs go to local drawables instead of Glide, with the error image as
                 // fallback.
                 if(imageUri.StartsWith(kFFImageLoadingResourcePrefix))
@@ -113,8 +118,8 @@ namespace bravarex.Extensions
                     {
                         // Android 12+ BlurEffect API (bypass Glide on this path)
                         var effect = RenderEffect.CreateBlurEffect(25, 25, Shader.TileMode.Mirror);
-                        // This path sets a render effect on the view itself, so it stays on the
-                        // view for later images.
+                        // This path sets a render effect on the view itself; it is cleared when a
+                        // later image is loaded without blur.
                         imageView.SetRenderEffect(effect);
                     }
                     else
