@@ -24,6 +24,11 @@ namespace bravarex.Extensions
             {
                 xPosInTargetControl -= result.Left;
                 yPosInTargetControl -= result.Top;
+                if (result != view)
+                {
+                    xPosInTargetControl += result.ScrollX;
+                    yPosInTargetControl += result.ScrollY;
+                }
             }
             return new PointF(xPosInTargetControl, yPosInTargetControl);
         }

@@ -195,6 +195,8 @@ namespace Android.Views
         public int Height { get; internal set; }
         public int Left { get; internal set; }
         public int Top { get; internal set; }
+        public int ScrollX { get; internal set; }
+        public int ScrollY { get; internal set; }
         public float Rotation { get; set; }
         public bool Activated { get; set; }
         public virtual bool Pressed { get; set; }
