@@ -28,11 +28,13 @@ namespace bravarex.Settings.ProductRegistration {
         /// there are exactly three.
         /// </summary>
         public void Bind(IRegistrationFormItem item) {
-            currentlyBoundItem = item;
+            currentlyBoundItem = null;
             ItemView.FindViewById(Resource.Id.RequiredIndicatorImage).Visibility = item.IsRequired ? ViewStates.Visible : ViewStates.Gone;
             ItemView.FindViewById<TextView>(Resource.Id.OptionsLabel).Text = item.Title;
             ItemView.FindViewById<RadioButton>(Resource.Id.FirstOption).Text = item.Options[0];
             ItemView.FindViewById<RadioButton>(Resource.Id.SecondOption).Text = item.Options[1];
+            ItemView.FindViewById<RadioButton>(Resource.Id.FirstOption).Checked = Equals(item.Value, item.Options[0]);
+            ItemView.FindViewById<RadioButton>(Resource.Id.SecondOption).Checked = Equals(item.Value, item.Options[1]);
 
             var tertiaryOption = ItemView.FindViewById<RadioButton>(Resource.Id.ThirdOption);
 
@@ -42,6 +44,9 @@ namespace bravarex.Settings.ProductRegistration {
             } else {
                 tertiaryOption.Visibility = ViewStates.Gone;
             }
+            tertiaryOption.Checked = item.Options.Count == 3 && Equals(item.Value, item.Options[2]);
+
+            currentlyBoundItem = item;
         }
 
         public void OnCheckedChanged(CompoundButton buttonView, bool isChecked) {
