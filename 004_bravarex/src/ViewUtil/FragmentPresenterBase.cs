@@ -187,6 +187,7 @@ namespace bravarex.ViewUtil
                 if (isFinalFragment)
                 {
                     Fragment newFragment = GetOrCreateFragment(fragmentTag, transaction);
+                    currentFragment = newFragment;
 
                     if (IsActivated)
                     {
@@ -290,6 +291,13 @@ namespace bravarex.ViewUtil
         private Fragment? GetOrCreateFragment(string tag, FragmentTransaction? transaction)
         {
             Fragment? fragment = fragmentManager.FindFragmentByTag(tag);
+            // A fragment whose adding transaction has not run yet is not found by tag; the cached
+            // one is used, so no second fragment is made for the same tag.
+            if (fragment == null && currentFragment?.Tag == tag)
+            {
+                fragment = currentFragment;
+            }
+
             if (fragment == null)
             {
                 if (transaction == null)

@@ -265,13 +265,16 @@ namespace AndroidX.Fragment.App
 
         internal FragmentTransaction(FragmentManager aManager) { iManager = aManager; }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Op(() =>
+        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
         {
-            fragment.ContainerId = containerViewId;
-            // As AndroidX does, a fragment added again without a tag (a replace) keeps its tag.
+            // As AndroidX does, the tag is set at once, and a fragment added again without a tag (a replace) keeps its tag.
             if (tag != null) fragment.Tag = tag;
-            iManager.Add(fragment);
-        });
+            return Op(() =>
+            {
+                fragment.ContainerId = containerViewId;
+                iManager.Add(fragment);
+            });
+        }
 
         public FragmentTransaction Add(Fragment fragment, string tag) => Add(0, fragment, tag);
 
