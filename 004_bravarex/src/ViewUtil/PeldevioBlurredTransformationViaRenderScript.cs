@@ -59,7 +59,7 @@ namespace bravarex.ViewUtil
                 return destination;
             }
 
-            using (var canvas = new Canvas(source))
+            using (var canvas = new Canvas(destination))
             {
                 // NOTE: We are relying on RenderScript here which is only supported
                 // on API Levels >= 17. For unsupported levels the source bitmap is returned.
@@ -96,7 +96,7 @@ namespace bravarex.ViewUtil
             {
                 using (var renderScript = RenderScript.Create(context!))
                 using (var script = ScriptIntrinsicBlur.Create(renderScript, Element.U8_4(renderScript)))
-                using (var input = Allocation.CreateFromBitmap(renderScript, source!, Allocation.MipmapControl.MipmapNone, AllocationUsage.Script))
+                using (var input = Allocation.CreateFromBitmap(renderScript, destination!, Allocation.MipmapControl.MipmapNone, AllocationUsage.Script))
                 using (var output = Allocation.CreateFromBitmap(renderScript, destination!))
                 {
                     script!.SetRadius(radius);
