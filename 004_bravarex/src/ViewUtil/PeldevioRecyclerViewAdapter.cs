@@ -68,8 +68,7 @@ namespace bravarex.ViewUtil
 
             // Copies the collection again and refreshes everything, since any changes made while
             // unsubscribed were never seen.
-            ResetInternalCollection((boundCollection as IReadOnlyList<TItem>));
-            NotifyDataSetChanged();
+            HandleReset();
         }
 
         // Notify our instances of moving an item rather than just resetting
