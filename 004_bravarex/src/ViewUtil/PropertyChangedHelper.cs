@@ -36,7 +36,7 @@ namespace bravarex.ViewUtil
 
             // An empty property name means every property changed, which is the
             // INotifyPropertyChanged convention, so all registered handlers run.
-            if (e.PropertyName == kAllPropertiesChanged)
+            if (e.PropertyName == null || e.PropertyName == kAllPropertiesChanged)
             {
                 foreach (var handler in propertyChangeHandlers.Values)
                 {
