@@ -2,6 +2,7 @@ using MvvmCross;
 using bravarex.Core;
 using System;
 using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using CyreTro.Os.App;
 
@@ -58,16 +59,31 @@ namespace bravarex
                 {
                     using(var waitHandle = new ManualResetEventSlim())
                     {
-                        // If the action throws on the worker, Set is never reached and the caller
-                        // waits forever, while the worker loop rethrows and stops.
+                        // If the action throws on the worker, the exception is captured, Set is still
+                        // reached, and the exception is rethrown on the calling thread.
+                        Exception? error = null;
                         Action wrapperAction = () =>
                         {
-                            action();
-                            waitHandle.Set();
+                            try
+                            {
+                                action();
+                            }
+                            catch (Exception e)
+                            {
+                                error = e;
+                            }
+                            finally
+                            {
+                                waitHandle.Set();
+                            }
                         };
 
                         Schedule(wrapperAction);
                         waitHandle.Wait();
+                        if(error != null)
+                        {
+                            ExceptionDispatchInfo.Capture(error).Throw();
+                        }
                     }
                 }
             } catch (Exception ex)
@@ -98,8 +114,7 @@ namespace bravarex
                 {
                     Mvx.IoCProvider!.Resolve<IBravarex>().Log(ex.ToString());
                     System.Diagnostics.Debugger.Break();
-                    // Rethrowing here ends the worker thread, so no queued work runs after it.
-                    throw;
+                    // The exception is logged and the loop continues with the next queued action.
                 }
             }
         }
