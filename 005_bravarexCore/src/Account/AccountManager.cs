@@ -114,8 +114,8 @@ namespace bravarex.Core.Account
         private bool useBetaEndpoints;
 
         private string TokenEndpoint => this.useBetaEndpoints ? AccountManager.kBetaTokenEndpoint : AccountManager.kTokenEndpoint;
-        private string ClientId => this.useBetaEndpoints ? AccountManager.kClientId : AccountManager.kClientId;
-        private string ClientSecret => this.useBetaEndpoints ? kClientSecret : kClientSecret;
+        private string ClientId => this.useBetaEndpoints ? AccountManager.kBetaClientId : AccountManager.kClientId;
+        private string ClientSecret => this.useBetaEndpoints ? kBetaClientSecret : kClientSecret;
         private string LinnAccountRedirectUrl => this.useBetaEndpoints ? AccountManager.kBetaLinnAccountRedirectUrl : AccountManager.kLinnAccountRedirectUrl;
         private string UserInfoEndpoint => this.useBetaEndpoints ? AccountManager.kBetaUserInfoEndpoint : AccountManager.kUserInfoEndpoint;
         private string[] AdditionalScopes => this.useBetaEndpoints ? AccountManager.kBetaAdditionalScopes : AccountManager.kAdditionalScopes;
@@ -161,7 +161,7 @@ namespace bravarex.Core.Account
         {
             return AuthenticationEndpointHelper.CreateAuthEndpointUrl(AccountManager.kBetaAuthServer,
                                                                       csrfToken,
-                                                                      AccountManager.kClientId,
+                                                                      AccountManager.kBetaClientId,
                                                                       AccountManager.kBetaLinnAccountRedirectUrl,
                                                                       true,
                                                                       Guid.NewGuid(),
