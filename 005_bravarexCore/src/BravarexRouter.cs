@@ -228,6 +228,9 @@ internal class BravarexRouter : IBravarexRouter, IDisposable
                     }
                     else
                     {
+                        // Release the navigation lock so later states can still navigate.
+                        this.SetIsNavigatingLocked(false);
+
                         // Rethrow on the watchable thread.
                         var thread = Mvx.IoCProvider.Resolve<IWatchableThread>();
                         // The exception is raised later on the watchable thread, outside this
