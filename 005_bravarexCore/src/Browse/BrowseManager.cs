@@ -202,8 +202,8 @@ namespace bravarex.Core.Browse
 
             if (item.IsDevice())
             {
-                Dispatch(new ConfiguredMediaEndpointRemove(item.Id));
-                Dispatch(new BrowseAddBlacklistedEndpoint(item.Id));
+                Dispatch(new ConfiguredMediaEndpointRemove(id));
+                Dispatch(new BrowseAddBlacklistedEndpoint(id));
             }
 
             // Dispatched after the configured-list and blacklist actions for the same removal.
