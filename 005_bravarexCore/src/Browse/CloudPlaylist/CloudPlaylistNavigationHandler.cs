@@ -26,7 +26,7 @@ namespace bravarex.Core.Browse.CloudPlaylist
         {
             if (segmentDescription.Path == kBaseSegment)
             {
-                bundleBuilder.SetMediaEndpoint(HandlerKey);
+                bundleBuilder.SetMediaEndpoint(kBaseSegment);
 
                 // The root is scoped by the playlist container id from the tag manager.
                 CloudPlaylistRootViewModelParams viewModelParams = new CloudPlaylistRootViewModelParams(HandlerKey, fullRouteSegment, tagManager.Playlist.Playlist.Id);
@@ -50,7 +50,7 @@ namespace bravarex.Core.Browse.CloudPlaylist
             {
                 // The endpoint is set on the bundle before the type check, so it is already set
                 // even when the request falls through to the base handler.
-                bundleBuilder.SetMediaEndpoint(HandlerKey);
+                bundleBuilder.SetMediaEndpoint(navigationInfo.MediaEndpointId);
                 
                 // Only playlists are expected here. A null datum makes this call return false, so
                 // the null check below can be reached.
