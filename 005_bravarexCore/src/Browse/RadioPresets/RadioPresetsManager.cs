@@ -21,6 +21,7 @@ namespace bravarex.Core.Browse.RadioPresets
         private readonly CompositeDisposable radioWatchers;
         private readonly IStandardRoomCache standardRoomCache;
         private readonly CancellationTokenSource managerTokenSource;
+        private CancellationTokenSource roomTokenSource;
 
         private bool disposed;
 
@@ -88,7 +89,10 @@ namespace bravarex.Core.Browse.RadioPresets
             stdRoomWatcherRadio?.Dispose();
             stdRoomWatcherRadio = null; // Can't hurt to be explicit.
 
-            var token = managerTokenSource.Token;
+            roomTokenSource?.Cancel();
+            roomTokenSource?.Dispose();
+            roomTokenSource = CancellationTokenSource.CreateLinkedTokenSource(managerTokenSource.Token);
+            var token = roomTokenSource.Token;
             // The store shows WaitingForRoom until the new room reports. After a Remove, which
             // passes a null room, this is the final state.
             Dispatch(new RadioPresetsOnRoomStateChanged(ERadioPresetStatus.WaitingForRoom));
@@ -216,6 +220,7 @@ namespace bravarex.Core.Browse.RadioPresets
                 disposed = true;
                 disposeHandler.Dispose();
                 roomCacheSubscription?.Dispose();
+                roomTokenSource?.Dispose();
                 managerTokenSource.Dispose();
                 radioWatchers.Dispose();
                 radioEnabledWatcher?.Dispose();
