@@ -108,10 +108,9 @@ namespace bravarex.Core.Browse.Store
                 newState.SortingPreferences
             );
             
-            // Settings are written back only when the preset reducer returned a different
-            // instance. A change made only by an endpoint handler above does not by itself cause a
-            // write here.
-            if (radioPresetsUpdated)
+            // Settings are written back when the preset reducer returned a different instance or
+            // when a handler above returned a new state.
+            if (radioPresetsUpdated || updateSettings)
                 UpdateSettings(newState);
 
             return newState;
