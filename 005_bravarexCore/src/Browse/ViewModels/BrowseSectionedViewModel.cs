@@ -86,8 +86,8 @@ namespace bravarex.Core.Browse.ViewModels
             get => filterTerm;
             set
             {
-                // Sections are only updated when the term really changes; new sections do not
-                // receive the current term here.
+                // Sections are only updated when the term really changes; new sections receive
+                // the current term when they are built.
                 if (SetProperty(ref filterTerm, value))
                 {
                     foreach (var section in Sections)
@@ -139,6 +139,7 @@ namespace bravarex.Core.Browse.ViewModels
                 ((MvvmCross.ViewModels.MvxNotifyPropertyChanged)sectionVM).PropertyChanged += SectionViewModelPropertyChanged;
 
                 sectionVM.Prepare(sectionVMParams);
+                ((ISectionViewModel)sectionVM).FilterTerm = filterTerm;
 
                 newSections.Add(sectionVM);
             }
@@ -154,7 +155,7 @@ namespace bravarex.Core.Browse.ViewModels
             {
                 // An empty first entry means the cleared or not yet loaded state, so no rebuild is
                 // run.
-                if (snapshot[0] != null)
+                if (snapshot.Count > 0 && snapshot[0] != null)
                 {
                     UpdateSections();
                 }
@@ -176,7 +177,7 @@ namespace bravarex.Core.Browse.ViewModels
                         TriggerUpdateOfSectionsOnSnapshotChange(Snapshot);
                         break;
                     }
-                    SetNewSections(Array.Empty<ISectionViewModel>());
+                    this.InvokeOnMainThread(() => SetNewSections(Array.Empty<ISectionViewModel>()));
                     break;
                 default:
                     // VirtualSnapshot is only expected to raise Replace or Reset here.
