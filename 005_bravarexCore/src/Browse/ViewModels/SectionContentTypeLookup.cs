@@ -56,18 +56,18 @@ namespace bravarex.Core.Browse.ViewModels
 
                 if (mepType == EMediaEndpointSubType.Qobuz || mepType == EMediaEndpointSubType.Tidal)
                 {
-                    // The datum id must be an absolute URI, or the Uri constructor throws.
-                    Uri datumID = new Uri(datum.Id);
-
-                    // Substring(1) drops the leading '?'. An id with no query gives an empty
-                    // Query, and Substring(1) then throws.
-                    var datumQueryArgs = Lri.ParseQuery(datumID.Query.Substring(1));
-                    if (datumQueryArgs.TryGetValue("artistInfo", out string artistInfoVal))
+                    // The datum id must be an absolute URI with a query; any other id falls through.
+                    if (Uri.TryCreate(datum.Id, UriKind.Absolute, out Uri datumID) && datumID.Query.Length > 0)
                     {
-                        if (artistInfoVal == "top-tracks")
+                        // Substring(1) drops the leading '?'.
+                        var datumQueryArgs = Lri.ParseQuery(datumID.Query.Substring(1));
+                        if (datumQueryArgs.TryGetValue("artistInfo", out string artistInfoVal))
                         {
-                            contentType = ESectionContentType.StackedTrack;
-                            return true;
+                            if (artistInfoVal == "top-tracks")
+                            {
+                                contentType = ESectionContentType.StackedTrack;
+                                return true;
+                            }
                         }
                     }
                 }
