@@ -100,8 +100,8 @@ namespace bravarex.Core.Browse.ViewModels
             {
                 SetProperty(ref filterTerm, value);
 
-                // The term is pushed into every current section. Sections added later do not
-                // receive it.
+                // The term is pushed into every current section. Sections added later receive
+                // it when they are added.
                 foreach (var section in Sections)
                 {
                     section.FilterTerm = value;
@@ -142,8 +142,8 @@ namespace bravarex.Core.Browse.ViewModels
             //Don't need to reset if we're transitioning from connected to connected.
             if (this.endpoint == endpoint && endpoint != null) return;
 
-            // A null cache entry moves to Error, but if the endpoint is non-null, the
-            // endpointState.Type read below still runs with that null entry.
+            // A null cache entry moves to Error. A non-null endpoint is not kept in that case,
+            // so a later update for it is not skipped.
             if (endpointState == null)
             {
                 MoveToState(EEndpointViewModelState.Error);
@@ -154,6 +154,12 @@ namespace bravarex.Core.Browse.ViewModels
 
             if (this.endpoint != null)
             {
+                if (endpointState == null)
+                {
+                    this.endpoint = null;
+                    return;
+                }
+
                 //Not all endpoints we interact with are discovered via ohNet.
                 endpointType = endpointState.Type;
                 endpointSubType = endpointState.SubType;
@@ -174,7 +180,6 @@ namespace bravarex.Core.Browse.ViewModels
             // The old sections are disposed before the new ones are added, so the list never holds
             // disposed items.
             DisposeExistingSections();
-            Sections.AddRange(newSections);
 
             // Null means the fetch failed, as opposed to an empty list, which means the source has
             // no sections.
@@ -183,6 +188,13 @@ namespace bravarex.Core.Browse.ViewModels
 				MoveToState(EEndpointViewModelState.Error, errorMessage: textProvider.Text("General.Error", "Oops! Something went wrong."));
 				return;
             }
+
+            foreach (var section in newSections)
+            {
+                section.FilterTerm = filterTerm;
+            }
+
+            Sections.AddRange(newSections);
 
             if (newSections.Any())
             {
