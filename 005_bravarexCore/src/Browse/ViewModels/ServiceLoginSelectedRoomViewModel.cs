@@ -33,11 +33,12 @@ namespace bravarex.Core.Browse.ViewModels
         }
 
         /// <summary>
-        /// Each call replaces the subscription field without disposing the previous one, so only
-        /// the latest subscription is released on Dispose.
+        /// Each call disposes the previous subscription before replacing the subscription field,
+        /// so only the latest subscription stays attached until Dispose.
         /// </summary>
         protected override void CalculateIfWorkRequired()
         {
+            storeSubscription?.Dispose();
             // Emits only when this service's entry changes. A missing entry projects to null, and
             // the subscribe step skips it.
             storeSubscription = store.DistinctUntilChanged(state => state.Browse.StreamingServiceState.ContainsKey(ServiceId)
