@@ -87,7 +87,10 @@ namespace bravarex.Core.Browse.Watchers
                     var isNotEmpty = !string.IsNullOrEmpty(bearerToken);
                     // Only a non-empty token that differs from the last one builds an endpoint. An
                     // empty token, such as after sign-out, only removes the current endpoint.
-                    RefreshEndpoint(isNotEmpty && isChanged);
+                    if (isChanged || !isNotEmpty)
+                    {
+                        RefreshEndpoint(isNotEmpty && isChanged);
+                    }
                 }
                 catch (Exception ex)
                 {
