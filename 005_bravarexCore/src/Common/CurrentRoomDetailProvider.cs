@@ -34,9 +34,8 @@ namespace bravarex.Core.Common
 
             var comparer = new Comparer();
 
-            // Only the room id, the cached room's name and its grouping state reach
-            // OnRoomDetailsChanged, so unrelated store changes don't republish; a change to
-            // discovery state alone is not picked up here.
+            // Only the room id, the cached room's name, its grouping state and its discovery
+            // state reach OnRoomDetailsChanged, so unrelated store changes don't republish.
             storeWatcher = store.DistinctUntilChanged(state => new StateWeAreInterestedIn(state), comparer).Subscribe(OnRoomDetailsChanged);
         }
 
@@ -129,6 +128,7 @@ namespace bravarex.Core.Common
                 {
                     CurrentRoomName = currentRoom.Name;
                     CurrentRoomGroupingState = currentRoom.GroupingState;
+                    CurrentRoomDiscoveryState = currentRoom.DiscoveryState;
                 }
                 else
                 {
@@ -140,6 +140,7 @@ namespace bravarex.Core.Common
             public string CurrentRoomId { get; }
             public string CurrentRoomName { get; }
             public SelectedRoom.Store.RoomGroupingState CurrentRoomGroupingState { get; }
+            public ERoomDiscoveryState? CurrentRoomDiscoveryState { get; }
         }
 
         private class Comparer : IEqualityComparer<StateWeAreInterestedIn>
@@ -148,6 +149,7 @@ namespace bravarex.Core.Common
             {
                 return x.CurrentRoomId == y.CurrentRoomId &&
                        x.CurrentRoomName == y.CurrentRoomName &&
+                       x.CurrentRoomDiscoveryState == y.CurrentRoomDiscoveryState &&
                        x.CurrentRoomGroupingState == y.CurrentRoomGroupingState;
             }
 
