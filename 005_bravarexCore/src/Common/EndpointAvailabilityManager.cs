@@ -102,7 +102,7 @@ namespace bravarex.Core.Common
                 var key = watcher.EndpointId;
                 // Remove returns false if the watcher has already gone, so each watcher is
                 // disposed at most once.
-                if (this.activeWatchers.Remove(key))
+                if (this.activeWatchers.TryGetValue(key, out var current) && ReferenceEquals(current, watcher) && this.activeWatchers.Remove(key))
                 {
                     watcher.Dispose();
                 }
@@ -226,12 +226,15 @@ namespace bravarex.Core.Common
 
             public void RemoveSubscription(Subscription subscription)
             {
-                this.subscriptions.Remove(subscription);
-
-                // Dispose this watcher instance if there are no subscribers remaining.
-                if (this.subscriptions.Count == 0) 
+                lock (this.owner.lockObj)
                 {
-                    this.owner.RemoveWatcher(this);
+                    this.subscriptions.Remove(subscription);
+
+                    // Dispose this watcher instance if there are no subscribers remaining.
+                    if (this.subscriptions.Count == 0) 
+                    {
+                        this.owner.RemoveWatcher(this);
+                    }
                 }
 
             }
