@@ -125,6 +125,11 @@ namespace bravarex.Core.Common.Notifications
                     presenter.Dismiss(notificationContainer.Item1);
                 }
 
+                if (!wasCurNotification)
+                {
+                    return;
+                }
+
                 currentlyPresentedNotification = null;
 
                 TryShowNextAvailableNotificationLocked(presenter);
@@ -168,7 +173,7 @@ namespace bravarex.Core.Common.Notifications
                 int         curP    = (int?)nextUp?.Item1?.Priority ?? -1;
                 uint        candId  = candidate.Item1.Id;
                 
-                shouldUpdateNextNotification = ((int)candidate.Item1.Priority) > curP || candId < curId;
+                shouldUpdateNextNotification = ((int)candidate.Item1.Priority) > curP || (((int)candidate.Item1.Priority) == curP && candId < curId);
 
                 if (shouldUpdateNextNotification)
                 {
