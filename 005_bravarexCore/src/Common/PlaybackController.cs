@@ -351,6 +351,11 @@ namespace bravarex.Core.Common
             // always reports 1 track.
             if (targetSource == ETargetSource.Radio)
             {
+                if (initialNotification != null)
+                {
+                    notificationManager.DismissNotification(initialNotification.Id);
+                }
+
                 var builder = new NotificationBuilder(
                     this,
                     string.Format(textProvider.Text("PlaybackController.CollectedTracks.Info", "Adding {0} tracks"), 1),
@@ -362,6 +367,11 @@ namespace bravarex.Core.Common
             }
             else if (targetSource == ETargetSource.Mix && datums.Count() == 1 && datums.First().IsDeezerMix())
             {
+                if (initialNotification != null)
+                {
+                    notificationManager.DismissNotification(initialNotification.Id);
+                }
+
                 var builder = new NotificationBuilder(
                     this,
                     string.Format(textProvider.Text("PlaybackController.CollectedTracks.Info", "Adding {0} tracks"), 1),
