@@ -12,8 +12,8 @@ public class DataControllerFactory : IDataControllerFactory
 {
     /// <summary>
     /// Example ids: a list on endpoint "ep" with tag "t" gives "endpoint-session::ep~t". A match
-    /// gives "endpoint-session::Match~ep~t". A browse with a null datum gives
-    /// "endpoint-session::root".
+    /// gives "endpoint-session::Match~ep~t". A browse on endpoint "ep" with a null datum gives
+    /// "endpoint-session::Browse~ep~root".
     /// </summary>
     public const string kSessionIdFormat = "endpoint-session::{0}";
 
@@ -59,7 +59,7 @@ public class DataControllerFactory : IDataControllerFactory
 
     public IDataController GetOrCreateBrowse(string endpointId, IMediaDatum datum, IUpdateableSessionModel<IMediaDatum> snapshotWatcher, Action<Exception> errorCallback)
     {
-        var controllerId = CreateBrowseId(datum);
+        var controllerId = CreateBrowseId(datum, endpointId);
         return GetOrCreateController(controllerId, () =>
         {
             return new BrowseDataController(controllerId, endpointId, log, this, endpointAvailabilityManager, store, datum, GetLocale(), errorCallback, thread);
@@ -110,9 +110,9 @@ public class DataControllerFactory : IDataControllerFactory
     }
 
 
-    private static string CreateBrowseId(IMediaDatum datum)
+    private static string CreateBrowseId(IMediaDatum datum, string endpointId)
     {
-        return string.Format(kSessionIdFormat, datum?.Id ?? "root");
+        return string.Format(kSessionIdFormat, string.Join("~", "Browse", endpointId, datum?.Id ?? "root"));
     }
 
     private static string CreateListId(ITag tag, string endpointId)
