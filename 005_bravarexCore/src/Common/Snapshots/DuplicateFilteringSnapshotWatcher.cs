@@ -50,15 +50,14 @@ namespace bravarex.Core.Common.Snapshots
             // An empty snapshot has nothing to filter, so it is forwarded straight away.
             if (snapshot.Value.Total == 0)
             {
+                tokenSource?.Cancel();
                 base.OnNewSnapshot(snapshot, isInitial);
                 return;
             }
 
-            // After Dispose the token source is null, so a later snapshot gets a fresh one.
-            if (tokenSource == null)
-            {
-                tokenSource = new CancellationTokenSource();
-            }
+            // Any read still running for an older snapshot is cancelled, and each snapshot gets a fresh token source.
+            tokenSource?.Cancel();
+            tokenSource = new CancellationTokenSource();
 
             // The token is captured here, so a Dispose that runs after the read has started still
             // cancels the callback.
