@@ -50,9 +50,9 @@ namespace bravarex.Core.Common.Snapshots
 
         public int GetHashCode(IMediaDatum obj)
         {
-            // GetHashCode uses the object's own hash, not the id. Hashed collections will
-            // therefore keep apart distinct instances that Equals would treat as the same.
-            return obj.GetHashCode();
+            // GetHashCode uses the id, so instances that Equals treats as the same share a bucket.
+            // Datums without an id all share one bucket and are told apart by Equals.
+            return obj.Id?.GetHashCode() ?? 0;
         }
 
         private bool CheckTagEquals(IMediaDatum x, IMediaDatum y, ITag tag)
