@@ -105,6 +105,8 @@ internal class SessionFetchByIdController : IDisposable
                 else
                 {
                     Do.Assert("Session must implement IFetchByIdSupportingMediaEndpointSession");
+                    createdSesh?.Dispose();
+                    taskSource.TrySetCanceled();
                 }
             },
             new [] { textProvider.Language });
