@@ -67,9 +67,10 @@ namespace bravarex.Core.Common.ViewModels.Actions.Sections
                     continue;
                 }
 
-                // Play Now is dropped only when an item supports Play Now alone, such as a radio
-                // station or a Deezer mix. Mixing such an item with others removes Play Now.
-                if (hasPlayActions.PlayNow && !hasPlayActions.PlayNext && !hasPlayActions.PlayLater)
+                // Play Now is dropped when an item lacks it, or when any item (this one or an earlier
+                // one) supports Play Now alone, such as a radio station or a Deezer mix. Mixing such
+                // an item with others removes Play Now.
+                if (!hasPlayActions.PlayNow || (!hasPlayActions.PlayNext && !hasPlayActions.PlayLater) || (!canPlayNext && !canPlayLater))
                 {
                     canPlayNow = false;
                 }
