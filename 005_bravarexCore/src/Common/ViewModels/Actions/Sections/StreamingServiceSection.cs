@@ -263,7 +263,7 @@ namespace bravarex.Core.Common.ViewModels.Actions.Sections
                 {
                     track.AddDescriptionTag(textProvider.Text("Artist.Radio", "Artist Radio"));
                 }
-                else if (isSong)
+                else if (isSong && first[tagManager.Audio.Artist] != null)
                 {
                     track.AddArtistTag(first[tagManager.Audio.Artist].Value, true);
                 }
@@ -432,11 +432,11 @@ namespace bravarex.Core.Common.ViewModels.Actions.Sections
                 sb.Append('?');
                 sb.Append($"mepId={mediaEndpointId}");
                 sb.Append('&');
-                sb.Append($"playlistID={playlistID}");
+                sb.Append($"playlistID={Uri.EscapeDataString(playlistID ?? string.Empty)}");
                 sb.Append('&');
-                sb.Append($"currentName={playlistTitle}");
+                sb.Append($"currentName={Uri.EscapeDataString(playlistTitle ?? string.Empty)}");
                 sb.Append('&');
-                sb.Append($"currentDescription={playlistDescription}");
+                sb.Append($"currentDescription={Uri.EscapeDataString(playlistDescription ?? string.Empty)}");
                 
                 // Open Multi Nav
                 nav.NavigateInto(sourceHandler, sb.ToString());
