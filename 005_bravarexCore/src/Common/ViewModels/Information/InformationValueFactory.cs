@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using bravarex.Core.Browse;
 using bravarex.Core.Support.Extensions;
@@ -372,7 +373,7 @@ namespace bravarex.Core.Common.ViewModels.Information
 
             // A failed parse leaves value at 0, which then passes to the quality string as
             // "unknown".
-            double.TryParse(strValue, out value);
+            double.TryParse(strValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
 
             if (isKiloHertz)
             {
