@@ -196,13 +196,14 @@ namespace bravarex.Core.Common.ViewModels.PinsSelection
         
         public bool CanPinToDevice
         {
-            // Reports false while loading or in error, regardless of the stored flag.
+            // Reports false while loading, unavailable or in error, regardless of the stored flag.
             get => PinsAvailable && canPinToDevice;
             private set => this.SetProperty(ref canPinToDevice, value);
         }
 
         public bool PinsAvailable => viewModelState.CurrentState != EPinsSelectionViewModelState.Loading
-                                        && viewModelState.CurrentState != EPinsSelectionViewModelState.Error;
+                                        && viewModelState.CurrentState != EPinsSelectionViewModelState.Error
+                                        && viewModelState.CurrentState != EPinsSelectionViewModelState.Unavailable;
 
         // If can't shuffle, don't even show the slider
         public bool CanShuffle
