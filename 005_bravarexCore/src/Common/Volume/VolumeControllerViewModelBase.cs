@@ -229,13 +229,19 @@ namespace bravarex.Core.Common.Volume
 
                 if(isMaster)
                 {
-                    RoomId = state.House.CurrentRoom;
+                    if (!string.IsNullOrEmpty(state.House.CurrentRoom))
+                    {
+                        RoomId = state.House.CurrentRoom;
+                    }
                     RoomName = state.House.RoomCache[roomId].Name;
                     UpdateViewModelAsMaster(state.SelectedRoom.VolumeState);
                 } 
                 else if (isSelectedRoom)
                 {
-                    RoomId = state.House.CurrentRoom;
+                    if (!string.IsNullOrEmpty(state.House.CurrentRoom))
+                    {
+                        RoomId = state.House.CurrentRoom;
+                    }
                     RoomName = state.House.RoomCache[roomId].Name;
                     // ControllerText is set only when there is a current room.
                     if (!string.IsNullOrEmpty(RoomId))
@@ -291,7 +297,7 @@ namespace bravarex.Core.Common.Volume
             volumeLimit = 100;
             IsGroupMaster = state.GroupingState.IsGroupMaster;
             NumberOfListeners = state.GroupingState.NumberOfListeners;
-            isGroupedStream = state.GroupingState.IsGroupedStream;
+            IsGroupedStream = state.GroupingState.IsGroupedStream;
             InStandby = state.Standby == EStandby.eOn;
         }
 
