@@ -175,7 +175,7 @@ namespace bravarex.Core.Configuration.DeviceUpdates.ViewModels
 					HasDevicesToShow = newDevices.Count > 0;
 					// A device whose room name equals its key is treated as having no real room
 					// name and is not counted as legacy.
-					var legacyDevices = state.Devices.Where(d => d.Value.IsAvailable && !d.Value.SupportsUpdating && d.Value.ProductInformation.RoomName != d.Key);
+					var legacyDevices = state.Devices.Where(d => d.Value.IsAvailable && !d.Value.SupportsUpdating && d.Value.ProductInformation != null && d.Value.ProductInformation.RoomName != d.Key);
 
 					hasLegacyDevices = legacyDevices.Any();
 					// True only when every device in the state is legacy, including unavailable
@@ -185,9 +185,9 @@ namespace bravarex.Core.Configuration.DeviceUpdates.ViewModels
 					// If any device is between 4.50 (inclusive) and 4.80, we consider the devices flagged
 					hasFlaggedDavaarDevices = state.Devices.Any(d =>
 					{
-						if (!Version.TryParse(d.Value.ProductInformation.CurrentFirmwareVersion, out var deviceFirmwareVersion))
+						if (!Version.TryParse(d.Value.ProductInformation?.CurrentFirmwareVersion, out var deviceFirmwareVersion))
 						{
-							log.Write("Failed to parse firmware version for device with udn: " + d.Value.ProductInformation.Udn);
+							log.Write("Failed to parse firmware version for device with udn: " + d.Value.ProductInformation?.Udn);
 							return false;
 						}
 
@@ -216,6 +216,7 @@ namespace bravarex.Core.Configuration.DeviceUpdates.ViewModels
 					onlyShowingSuccessfulUpdates = newDevices.All(d =>
 						d.WorkerStatus == EUpdateWorkerStatus.Success
 						&& d.CheckStatus != EUpdateCheckStatus.UpdateAvailable);
+					CommandUpdateAll.RaiseCanExecuteChanged();
 				});
 			}
 			catch (Exception ex)
