@@ -15,6 +15,7 @@ namespace Core.Common.Support.Store
         private readonly object lockObj;
         private readonly Queue<IAction> actionQueue;
         private Task dispatchTask;
+        private bool workerActive;
         private CancellationTokenSource cancellationTokenSource;
 
         public AsyncDispatchWatcher(IStore store)
@@ -36,7 +37,7 @@ namespace Core.Common.Support.Store
 
             lock (this.lockObj)
             {
-                this.dispatchTask = null;
+                this.workerActive = false;
                 this.actionQueue.Clear();
             }
         }
@@ -48,10 +49,13 @@ namespace Core.Common.Support.Store
                 this.actionQueue.Enqueue(action);
 
                 // A running worker drains actions added later, so order holds. A new task starts
-                // only when none is running.
-                if (this.dispatchTask == null || this.dispatchTask.IsCompleted)
+                // only when none is draining the queue, and runs after any earlier task.
+                if (!this.workerActive || this.dispatchTask.IsCompleted)
                 {
-                    this.dispatchTask = Task.Run(ProcessActionQueue, GetCancellationToken());
+                    this.workerActive = true;
+                    this.dispatchTask = this.dispatchTask == null
+                        ? Task.Run(ProcessActionQueue, GetCancellationToken())
+                        : this.dispatchTask.ContinueWith(_ => ProcessActionQueue(), GetCancellationToken(), TaskContinuationOptions.LazyCancellation, TaskScheduler.Default);
                 }
 
                 return this.dispatchTask;
@@ -86,6 +90,10 @@ namespace Core.Common.Support.Store
                     if (this.actionQueue.Count > 0)
                     {
                         action = this.actionQueue.Dequeue();
+                    }
+                    else
+                    {
+                        this.workerActive = false;
                     }
                 }
 
