@@ -268,7 +268,7 @@ public class RoomViewModel : MvxViewModel, IGroupingInfoViewModel, INotifyProper
 
             this.ProductImageUri = this.IsUsingHighResImage
                 ? info.RoomState.ProductHiresImage
-                : info.RoomState.ProductImage;
+                : this.ProductImageUri;
 
             this.SenderRoomId = info.RoomState.GroupingState?.SenderRoomId ?? string.Empty;
             this.IsStaticZone = info.RoomState.GroupingState?.IsStaticZone ?? false;
@@ -347,7 +347,7 @@ public class RoomViewModel : MvxViewModel, IGroupingInfoViewModel, INotifyProper
         {
             // The null-conditional covers metadata with no title entry; the default artwork is
             // then kept.
-            var resourceUri = this.RoomMediaMetadata[this.tagManager.Audio.Title]?.Value;
+            var resourceUri = this.RoomMediaMetadata?[this.tagManager.Audio.Title]?.Value;
             if (!string.IsNullOrEmpty(resourceUri))
             {
                 var resource = InputTitleToImageValueConverter.ConvertUnboxed(resourceUri, false);
