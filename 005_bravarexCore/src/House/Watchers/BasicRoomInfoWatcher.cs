@@ -52,7 +52,7 @@ namespace bravarex.Core.House.Watchers
                     if (basicRoomState.Active)
                     {
                         Dispatch(new SetRoomBasicInfo(roomId, 
-                            basicRoomState.Metadata.Metadata, 
+                            basicRoomState.Metadata?.Metadata, 
                             basicRoomState.Metatext, 
                             basicRoomState.Standby,
                             basicRoomState.TransportState));
