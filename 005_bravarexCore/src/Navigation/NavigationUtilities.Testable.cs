@@ -129,7 +129,7 @@ namespace bravarex.Core.Navigation
             if (handlers.ContainsKey(handlerKey))
                 return handlers[handlerKey];
 
-            foreach (var routeSegment in intermediateRouteSegments.Reverse())
+            foreach (var routeSegment in intermediateRouteSegments)
             {
                 var desc = RouteHelpers.DescribeRoute(routeSegment);
                 if (handlers.ContainsKey(desc.Path))
