@@ -587,7 +587,7 @@ namespace bravarex.Core.NowPlaying.ViewModels
                     .NavigateRoot("Rooms")
                     .NavigateInto("FullscreenArtwork", navigationInfo)
                     .Complete();
-            }, () => !IsFromSpotify && !NavigationCoolingDown);
+            }, () => currentlyPlayingMetadata != null && !IsFromSpotify && !NavigationCoolingDown);
 
             CommandShowArtistView = new MvxCommand(() =>
             {
