@@ -62,6 +62,7 @@ namespace bravarex.Core.Pins
                 this.tokenSource.Reset();
                 this.enabledWatcher?.Dispose();
                 this.enabledWatcher = null;
+                this.propertyWatchers.Clear();
                 this.observableState.OnNext(PinsState.WaitingForRoom());
             }
         }
