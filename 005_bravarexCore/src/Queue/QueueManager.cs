@@ -125,11 +125,11 @@ namespace bravarex.Core.Queue
             stdRoomWatcherMusic?.SetShuffle(shuffle);
         }
 
-        public void Play(IMediaPreset item)
+        public async void Play(IMediaPreset item)
         {
             try
             {
-                item.Play();
+                await item.Play();
             }
             catch (Exception e)
             {
