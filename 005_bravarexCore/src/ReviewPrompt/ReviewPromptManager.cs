@@ -160,11 +160,11 @@ namespace bravarex.Core.ReviewPrompt
         }
 
         /// <summary>
-        /// Declining starts the 365-day cooldown for this version, unless ask-later is still set,
-        /// because that branch is checked first.
+        /// Declining starts the 365-day cooldown for this version and clears any ask-later request.
         /// </summary>
         public void ReviewFeedbackDeclined()
         {
+            store.Dispatch(new ReviewPromptSetUserHasRequestedAskLater(false));
             store.Dispatch(new ReviewPromptSetDateOfLastReviewPrompt(DateTime.Now));
             store.Dispatch(new ReviewPromptSetLastVersionReviewed(currentVersion));
         }
@@ -305,6 +305,7 @@ namespace bravarex.Core.ReviewPrompt
         /// </summary>
         void OpenAppStoreReview()
         {
+            store.Dispatch(new ReviewPromptSetUserHasRequestedAskLater(false));
             store.Dispatch(new ReviewPromptSetDateOfLastReviewPrompt(DateTime.Now));
             store.Dispatch(new ReviewPromptSetLastVersionReviewed(currentVersion));
 
@@ -379,6 +380,7 @@ namespace bravarex.Core.ReviewPrompt
         {
             // Choosing feedback records the same version and date as a store review, so the review
             // cooldown starts either way.
+            store.Dispatch(new ReviewPromptSetUserHasRequestedAskLater(false));
             store.Dispatch(new ReviewPromptSetDateOfLastReviewPrompt(DateTime.Now));
             store.Dispatch(new ReviewPromptSetLastVersionReviewed(currentVersion));
 
