@@ -121,8 +121,7 @@ namespace bravarex.Core.Search.ViewModels
     }
 
     /// <summary>
-    /// Equality is by tag and case-insensitive title, but the hash uses the Guid, so two equal
-    /// items can hash differently and hash-based lookups may treat them as distinct.
+    /// Equality and hash are both by tag and case-insensitive title.
     /// </summary>
     public class RecentSearchViewModelComparitor : EqualityComparer<RecentSearchViewModel>
     {
@@ -138,7 +137,11 @@ namespace bravarex.Core.Search.ViewModels
             {
                 throw new ArgumentNullException(nameof(obj));
             }
-            return obj.SearchId.GetHashCode();
+            object tagId = obj.Tag?.Id;
+            string title = obj.TitleText;
+            int tagHash = tagId?.GetHashCode() ?? 0;
+            int titleHash = title == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(title);
+            return unchecked(tagHash * 31 + titleHash);
         }
     }
 }
