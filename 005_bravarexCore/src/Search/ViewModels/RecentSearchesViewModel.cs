@@ -103,12 +103,6 @@ namespace bravarex.Core.Search.ViewModels
             // Scope is kept as tag ids, which is how entries are tested against it.
             SearchScope = new HashSet<uint>(searchScope.Select(t => t.Id));
 
-            // This fires only when the recent searches value changes, not on every other state
-            // update.
-            RecentSearchesSubscription = Mvx.IoCProvider.Resolve<IStore<AppState>>()
-                .DistinctUntilChanged(state => state.Search.RecentSearches)
-                .Subscribe(OnRecentSearchesSubscriptionChanged);
-
             RemoveSearchesCommand = new MvxCommand(PerformRemoveSearchesCommand, CanPerformRemoveSearchesCommand);
             SelectSearchCommand = new MvxCommand<IRecentSearchViewModel>(PerformSelectSearchCommand);
 
@@ -119,6 +113,14 @@ namespace bravarex.Core.Search.ViewModels
 
             this.textProvider = textProvider;
             this.parentViewModel = parentViewModel;
+
+            // This fires only when the recent searches value changes, not on every other state
+            // update. The store sends its current state at once, before the callback is set, so the
+            // parent that is still building this view model is not called back into.
+            RecentSearchesSubscription = Mvx.IoCProvider.Resolve<IStore<AppState>>()
+                .DistinctUntilChanged(state => state.Search.RecentSearches)
+                .Subscribe(OnRecentSearchesSubscriptionChanged);
+
             this.onChangedCallback = onChangedCallback;
         }
 
@@ -186,14 +188,15 @@ namespace bravarex.Core.Search.ViewModels
             // Only entries whose tag falls in the search scope count, and only the first ten of
             // those, so the list never holds more than kMaxSearchResults. Entries match on title
             // and tag id alone.
-            var detector = new CollectionChangeDetector<RecentSearchViewModel>(Searches.Cast<RecentSearchViewModel>(), AllSearches.Where(rs => SearchScope.Contains(rs.Tag.Id)).Take(kMaxSearchResults), recentSearchEqualityComparer);
+            var target = AllSearches.Where(rs => SearchScope.Contains(rs.Tag.Id)).Take(kMaxSearchResults).ToList();
+            var detector = new CollectionChangeDetector<RecentSearchViewModel>(Searches.Cast<RecentSearchViewModel>(), target, recentSearchEqualityComparer);
 
             // A pure reordering also counts as a change, so notifications fire for it.
             var changesMade = detector.ItemsInsertedOrSubtracted || detector.Reordering.Any();
 
             if (changesMade)
             {
-                // Removals run before additions, and additions are appended to the end.
+                // Removals run before additions, then the list is put into stored order.
                 foreach (var subtraction in detector.Subtractions)
                 {
                     foreach (var recentSearchVM in subtraction.Modified)
@@ -207,6 +210,18 @@ namespace bravarex.Core.Search.ViewModels
                     foreach (var recentSearchVM in insertion.Modified)
                     {
                         Searches.Add(recentSearchVM);
+                    }
+                }
+
+                for (int i = 0; i < target.Count; i++)
+                {
+                    for (int j = i + 1; j < Searches.Count; j++)
+                    {
+                        if (recentSearchEqualityComparer.Equals((RecentSearchViewModel)Searches[j], target[i]))
+                        {
+                            Searches.Move(j, i);
+                            break;
+                        }
                     }
                 }
             }
