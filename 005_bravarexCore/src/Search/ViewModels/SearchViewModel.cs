@@ -212,6 +212,7 @@ namespace bravarex.Core.Search.ViewModels
             try
             {
                 var oldEndpointsSearchableCount = searchableMediaEndpoints.Count;
+                var oldEndpointIds = searchableMediaEndpoints.Select(mep => mep.MediaEndpointId).ToList();
 
                 // NB: We _may_ still have stale MediaEndpointState objects in the cache after an endpoint list change broadcast due to the
                 // abortion of subscription processing caused by throwing in consumption handlers...anyhow, the cache may include MEP states
@@ -232,10 +233,10 @@ namespace bravarex.Core.Search.ViewModels
                 searchableMediaEndpoints = newSearchableMediaEndpoints;
                 var newEndpointsSearchableCount = searchableMediaEndpoints.Count;
 
-                // The scope, results and filters are recomputed only when the number of searchable
-                // endpoints changes. A swap of one endpoint for another with the same count leaves
-                // them as they were.
-                if (oldEndpointsSearchableCount != newEndpointsSearchableCount)
+                // The scope, results and filters are recomputed only when the set of searchable
+                // endpoints changes, including a swap of one endpoint for another with the same count.
+                if (oldEndpointsSearchableCount != newEndpointsSearchableCount
+                    || !oldEndpointIds.SequenceEqual(searchableMediaEndpoints.Select(mep => mep.MediaEndpointId)))
                 {
                     searchScope = TagMap.SharedScope(searchableMediaEndpoints);
                     recentSearches?.Dispose();
@@ -417,7 +418,7 @@ namespace bravarex.Core.Search.ViewModels
             {
                 // The handler is disposed first, so store callbacks stop before the result view
                 // models and the moderator are torn down.
-                searchHandler.Dispose();
+                searchHandler?.Dispose();
                 foreach (var vm in EndpointSearchResults) vm.Dispose();
                 typingModerator.Dispose();
                 recentSearches?.Dispose();
