@@ -289,8 +289,8 @@ namespace bravarex.Core.SelectedRoom.Store
 
                 // Metatext only fills the subtitle when the metadata gave none. This also covers
                 // the case where metadata is disabled, because infoSubtitle starts out empty.
-                // action.Metatext is dereferenced without a null check here.
-                if (string.IsNullOrEmpty(infoSubtitle) && action.Metatext.Enabled)
+                // A missing action.Metatext leaves the subtitle as it is.
+                if (string.IsNullOrEmpty(infoSubtitle) && action.Metatext?.Enabled == true)
                 {
                     infoSubtitle = InfoMetatextTitleValueConverter.Convert(action.Metatext, this.tagManager);
                 }
