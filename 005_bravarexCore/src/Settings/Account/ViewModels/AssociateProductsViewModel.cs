@@ -94,8 +94,13 @@ namespace bravarex.Core.Settings.Account.ViewModels
                                 .ThenBy(x => x.Id)
                                 .ToList()
                                 .FindIndex(i => i == vm);
-                            if (index > -1)
+                            var currentIndex = cloudAssociationCollection.IndexOf(vm);
+                            if (index > -1 && currentIndex > -1)
+                            {
+                                if (currentIndex != index)
+                                    cloudAssociationCollection.Move(currentIndex, index);
                                 cloudAssociationCollection[index] = vm;
+                            }
                         }));
 
                     // The item goes into the dictionary first so the sorted search below includes
