@@ -203,7 +203,7 @@ namespace bravarex.Core.Settings
         regInfoStrings.Add($"{productInfo.SerialNumber};{productInfo.ProductName};{productInfo.RoomName}");
       }
       // An empty list yields an empty parameter value rather than no parameter.
-      allRegInfosString = string.Join(",", regInfoStrings);
+      allRegInfosString = Uri.EscapeDataString(string.Join(",", regInfoStrings));
       
       var regRoute = $"{kProductRegistrationRoute}?{kProductRegistrationInfosParam}={allRegInfosString}";
       
@@ -460,7 +460,7 @@ namespace bravarex.Core.Settings
         // Unescaped before splitting, since the value may arrive escaped.
         var productInfos = Uri.UnescapeDataString(
             segmentDescription.Query[kProductRegistrationInfosParam])
-          .Split(',');
+          .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
         for (int i = 0; i < productInfos.Length; i++)
         {
