@@ -23,9 +23,8 @@ namespace bravarex.Core.Settings.TorneLio.Store
         }
 
         /// <summary>
-        /// Json.NET matches constructor parameters to properties by name, so the property Succeeded
-        /// is not matched by the parameter success and keeps its default unless it is also supplied
-        /// under that name.
+        /// Json.NET matches constructor parameters to properties by name, so the parameter success
+        /// is mapped to the property Succeeded explicitly.
         /// </summary>
         [JsonConstructor]
         public TorneLioState(
@@ -35,7 +34,7 @@ namespace bravarex.Core.Settings.TorneLio.Store
             string comment,
             bool inFlight,
             bool result,
-            bool success,
+            [JsonProperty("Succeeded")] bool success,
             string ticketId,
             string message,
             string messagePrefix)
