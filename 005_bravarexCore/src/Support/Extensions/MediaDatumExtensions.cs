@@ -80,17 +80,15 @@ namespace bravarex.Core.Support.Extensions
         }
 
         /// <summary>
-        /// Unlike IsArtistSection, a non-absolute Id throws from the Uri constructor, and an Id
-        /// without a query throws from Substring(1) on the empty Query; the same holds for the
-        /// three checks below.
+        /// Like IsArtistSection, an Id without a query gives false; a non-absolute Id gives false
+        /// here, but throws from the Uri constructor in the three checks below.
         /// </summary>
         public static bool IsTopTracks(this IMediaDatum datum) {
-            if (datum.Id == null) {
+            if (datum.Id == null || !Uri.TryCreate(datum.Id, UriKind.Absolute, out var uri)) {
                 return false;
             }
 
-            var uri = new Uri(datum.Id);
-            var query = Lri.ParseQuery(uri.Query.Substring(1));
+            var query = uri.Query.Length > 0 ? Lri.ParseQuery(uri.Query.Substring(1)) : new Dictionary<string, string>();
 
             return (query.TryGetValue("artistInfo", out var section) || query.TryGetValue("artistInfo", out section)) 
                 && (section == "top-tracks" || section == "top-tracks");
@@ -102,7 +100,7 @@ namespace bravarex.Core.Support.Extensions
             }
 
             var uri = new Uri(datum.Id);
-            var query = Lri.ParseQuery(uri.Query.Substring(1));
+            var query = uri.Query.Length > 0 ? Lri.ParseQuery(uri.Query.Substring(1)) : new Dictionary<string, string>();
 
             return (query.TryGetValue("artistInfo", out var section) || query.TryGetValue("artistInfo", out section))
                 && (section == "albums" || section == "albums");
@@ -114,7 +112,7 @@ namespace bravarex.Core.Support.Extensions
             }
 
             var uri = new Uri(datum.Id);
-            var query = Lri.ParseQuery(uri.Query.Substring(1));
+            var query = uri.Query.Length > 0 ? Lri.ParseQuery(uri.Query.Substring(1)) : new Dictionary<string, string>();
 
             return query.TryGetValue("artistInfo", out var section)
                 && section == "EPs-and-singles";
@@ -129,7 +127,7 @@ namespace bravarex.Core.Support.Extensions
             }
 
             var uri = new Uri(datum.Id);
-            var query = Lri.ParseQuery(uri.Query.Substring(1));
+            var query = uri.Query.Length > 0 ? Lri.ParseQuery(uri.Query.Substring(1)) : new Dictionary<string, string>();
 
             return (query.TryGetValue("artistInfo", out var section) || query.TryGetValue("artistInfo", out section)) 
                 && (section == "appears-on"  || section == "appears-on");
