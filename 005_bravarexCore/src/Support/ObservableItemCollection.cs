@@ -67,8 +67,14 @@ namespace bravarex.Core.Support
             
             var initialCount = Count;
             PerformingCompositeModification = true;
-            updateActions(this);
-            PerformingCompositeModification = false;
+            try
+            {
+                updateActions(this);
+            }
+            finally
+            {
+                PerformingCompositeModification = false;
+            }
             var finalCount = Count;
             if (shouldNotifyReset)
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
