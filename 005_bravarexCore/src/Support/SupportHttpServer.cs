@@ -111,7 +111,7 @@ namespace bravarex.Core.Support
             lock (lockObject)
             {
                 log.Write("Start SupportHttpServer on port: " + framework.Port.ToString());
-                Do.Assert(this.handler == null);
+                Do.Assert(this.handler == null || this.handler == (Func<IHttpEnvironment, Task>)this.router.HandleRequest);
                 this.handler = handler;
                 this.framework.Start();
                 this.watchdog.Start();
