@@ -244,13 +244,13 @@ namespace bravarex.Core.Support
         {
             thread.Schedule(() =>
             {
-                var subnet = aAdapter.Subnet();
-                log.Write($"Set adapter to {subnet.AsIPAddressString()}({aAdapter.Name()}) - {aAdapter.FullName()}\n");
+                var subnet = aAdapter?.Subnet() ?? kNotConnectedIP;
+                log.Write($"Set adapter to {subnet.AsIPAddressString()}({aAdapter?.Name()}) - {aAdapter?.FullName()}\n");
 
                 // The reference on the previous adapter is released before the new one is taken;
                 // the same cookie is used for both, and Dispose releases it too.
                 networkAdapter?.RemoveRef(kCookie);
-                aAdapter.AddRef(kCookie);
+                aAdapter?.AddRef(kCookie);
                 networkAdapter = aAdapter;
 
                 if (aAdapter != null)
