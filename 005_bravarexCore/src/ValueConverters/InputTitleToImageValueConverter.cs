@@ -26,7 +26,7 @@ namespace bravarex.Core.ValueConverters
 
         /// <summary>
         /// Maps an input title to a "res:" image key by case-insensitive prefix, and the first
-        /// match wins. A null or empty title returns "Input.Default" without the "res:" prefix that
+        /// match wins. A null or empty title returns "Input.Default" with the same "res:" prefix that
         /// every other path adds.
         /// </summary>
         private static string? ConvertInternal(string value, bool defaultIfNotFound = true)
@@ -34,7 +34,7 @@ namespace bravarex.Core.ValueConverters
             string key = "Input.Default";
             if (String.IsNullOrEmpty(value) && defaultIfNotFound)
             {
-                return key;
+                return "res:" + key;
             }
 
             if (value.StartsWith("toslink", StringComparison.OrdinalIgnoreCase))
