@@ -48,6 +48,7 @@ namespace SydeLia
 
         public IObservable<string> ListenForCyreTroServicesOnDomain()
         {
+            cyreTroServiceAnnouncementSubscription?.Dispose();
             cyreTroServiceAnnouncementSubscription = ZeroconfResolver.ListenForAnnouncementsAsync()
                                                                       .Where(sa => sa.Host.Services.ContainsKey(kCyretroDomainString))
                                                                       .Subscribe(sa =>
