@@ -96,9 +96,16 @@ namespace teldaBex.DeviceUpdates.Components
             {
                 try
                 {
-                    this.waitForProxy.Wait(token);
+                    using (var linked = CancellationTokenSource.CreateLinkedTokenSource(token, this.cancellationTokenSource.Token))
+                    {
+                        this.waitForProxy.Wait(linked.Token);
+                    }
                 }
                 catch (OperationCanceledException)
+                {
+                    return null;
+                }
+                catch (ObjectDisposedException)
                 {
                     return null;
                 }
