@@ -48,7 +48,7 @@ namespace teldaBex.DeviceUpdates.Components
 
         public Task<EUpdateStatus> Recover()
         {
-            return this.Start(recover: true, succeedIfOnLatest: true);
+            return this.Start(recover: true, succeedIfOnLatest: false);
         }
 
         public void UpdateProxy(IProxyUpdate proxyUpdate)
@@ -66,7 +66,8 @@ namespace teldaBex.DeviceUpdates.Components
             ManualResetEventSlim waitHandleResult = new ManualResetEventSlim(false);
             IWatchdog watchdog = this.watchdogFactory();
             UpdateProgressWatcher progressWatcher = null;
-            ProxyWatcher proxyWatcher = new ProxyWatcher(watchdog, this.proxyUpdateWatcher, this.cancellationTokenSource.Token);
+            CancellationToken cancellationToken = this.cancellationTokenSource.Token;
+            ProxyWatcher proxyWatcher = new ProxyWatcher(watchdog, this.proxyUpdateWatcher, cancellationToken);
             watchdog.Start();
 
             try
@@ -93,16 +94,16 @@ namespace teldaBex.DeviceUpdates.Components
                 try
                 {
                     // Blocks a pool thread until a result arrives or the worker is disposed.
-                    waitHandleResult.Wait(this.cancellationTokenSource.Token);
+                    waitHandleResult.Wait(cancellationToken);
                 }
                 catch (OperationCanceledException) { }
 
                 // Disposing the worker ends the task as cancelled instead of returning a result.
-                if (this.cancellationTokenSource.Token.IsCancellationRequested)
+                if (cancellationToken.IsCancellationRequested)
                 {
                     this.log.With(nameof(UpdateWorker), "Working")
                         .Write("Cancelled on dispose.");
-                    this.cancellationTokenSource.Token.ThrowIfCancellationRequested();
+                    cancellationToken.ThrowIfCancellationRequested();
                 }
 
                 return result;
@@ -211,6 +212,12 @@ namespace teldaBex.DeviceUpdates.Components
                         if (wt.IsFaulted)
                         {
                             tcs.SetException(wt.Exception.GetBaseException());
+                            return;
+                        }
+                        else if (wt.IsCanceled)
+                        {
+                            tcs.SetCanceled();
+                            return;
                         }
                        
                         // Unchecked cast from uint: 4294967295u becomes -1, which equals kNoJobId
@@ -235,6 +242,12 @@ namespace teldaBex.DeviceUpdates.Components
                         if (wt.IsFaulted)
                         {
                             tcs.SetException(wt.Exception.GetBaseException());
+                            return;
+                        }
+                        else if (wt.IsCanceled)
+                        {
+                            tcs.SetCanceled();
+                            return;
                         }
                         tcs.SetResult(new Tuple<bool, int>(true, kNoJobId));
                     });
