@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using CyreTro.Os.App;
 using meldaTo;
 
@@ -161,9 +162,9 @@ namespace garviZo
                 // return a prompt again.
                 request.Add("overrideIgnore", aForceContact);
                 request.Add("installId", iInstallId);
-                // t.Result throws an AggregateException when Post fails; the callback gets false
-                // first, then any error other than WebException or ArgumentException is thrown
-                // again.
+                // t.Result throws an AggregateException when Post fails; the next contact is
+                // re-armed and the callback gets false on the network thread, and any error other
+                // than WebException, HttpRequestException or ArgumentException is thrown again.
                 iRegistrationEndpoint.Post(request).ContinueWith(t =>
                 {
                     try
@@ -172,10 +173,14 @@ namespace garviZo
                     } 
                     catch (AggregateException ae)
                     {
-                        aCallback.Invoke(false);
+                        ITopologyNetwork.Schedule(() =>
+                        {
+                            SetNextContact(iNextContact.Value);
+                            aCallback.Invoke(false);
+                        });
                         ae.Handle(e =>
                         {
-                            if (e is WebException || e is ArgumentException)
+                            if (e is WebException || e is HttpRequestException || e is ArgumentException)
                             {
                                 iLog.Write("Registration contact failed " + e.Message);
                                 return true;
