@@ -81,7 +81,7 @@ namespace garviZo
                 }
                 return response.IsSuccessStatusCode;
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e is HttpRequestException)
             {
                 iLog.Write("Registration: exception during RemindMeLater:");
                 iLog.Write(e.ToString());
