@@ -15,12 +15,13 @@ namespace garviZo.ResponseModels
         }
 
         /// <summary>
-        /// A JSON null deserialises to a null string, which Uri.EscapeDataString rejects with
-        /// ArgumentNullException.
+        /// A JSON null deserialises to a null string, which is returned as null without
+        /// escaping.
         /// </summary>
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            return Uri.EscapeDataString(serializer.Deserialize<string>(reader));
+            var value = serializer.Deserialize<string>(reader);
+            return value == null ? null : Uri.EscapeDataString(value);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
