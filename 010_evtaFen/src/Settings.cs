@@ -113,6 +113,14 @@ namespace evtaFen
                                 return aDefault;
                             }
                         }
+                        catch (FormatException)
+                        {
+                            return aDefault;
+                        }
+                        catch (OverflowException)
+                        {
+                            return aDefault;
+                        }
                     }
                     
                 }
