@@ -55,8 +55,8 @@ namespace CyreTro.CloudPlaylist.Clients
 
             // The first continuation logs every outcome and returns the response task itself.
             // Unwrap then gives a task that ends in the same state as the request. The second
-            // continuation is NotOnFaulted, so a faulted request leaves the returned task Canceled
-            // rather than Faulted, and the exception shows up only in the log.
+            // continuation rethrows the request's own exception, so a faulted request leaves the
+            // returned task Faulted with that exception as well as logging it.
             return this.ExecuteRequest<PlaylistSummary>(request, cancellationToken)
                 .ContinueWith(responseTask =>
                 {
@@ -68,10 +68,10 @@ namespace CyreTro.CloudPlaylist.Clients
                 {
                     // Deserialize(this) runs before the model is returned, so callers only receive
                     // models that have been given this client.
-                    var playlist = responseTask.Result.Data;
+                    var playlist = responseTask.GetAwaiter().GetResult().Data;
                     playlist.Deserialize(this);
                     return (IPlaylistSummary)playlist;
-                }, cancellationToken, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         public Task<IPlaylistSummary> GetPlaylist(Guid playlistId, CancellationToken cancellationToken)
@@ -89,10 +89,14 @@ namespace CyreTro.CloudPlaylist.Clients
                 .Unwrap()
                 .ContinueWith(responseTask =>
                 {
+                    if (!responseTask.GetAwaiter().GetResult().WasSuccess)
+                    {
+                        throw new InvalidOperationException($"Failed to retrieve playlist '{playlistId}': {responseTask.Result.StatusCode}");
+                    }
                     var playlist = responseTask.Result.Data;
                     playlist.Deserialize(this);
                     return (IPlaylistSummary)playlist;
-                }, cancellationToken, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         /// <summary>
@@ -115,10 +119,10 @@ namespace CyreTro.CloudPlaylist.Clients
                 .Unwrap()
                 .ContinueWith(responseTask =>
                 {
-                    var playlist = responseTask.Result.Data;
+                    var playlist = responseTask.GetAwaiter().GetResult().Data;
                     playlist.Deserialize(this);
                     return (IPlaylistSummary)playlist;
-                }, cancellationToken, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         public Task<bool> DeletePlaylist(Guid playlistId, Guid versionId, CancellationToken cancellationToken)
@@ -135,7 +139,7 @@ namespace CyreTro.CloudPlaylist.Clients
                     return responseTask;
                 }, cancellationToken)
                 .Unwrap()
-                .ContinueWith(responseTask => true, cancellationToken, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(responseTask => responseTask.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         public Task<IPlaylistSummary> UpdatePlaylistName(Guid playlistId, string name, CancellationToken cancellationToken)
@@ -154,10 +158,10 @@ namespace CyreTro.CloudPlaylist.Clients
                 .Unwrap()
                 .ContinueWith(responseTask =>
                 {
-                    var playlist = responseTask.Result.Data;
+                    var playlist = responseTask.GetAwaiter().GetResult().Data;
                     playlist.Deserialize(this);
                     return (IPlaylistSummary)playlist;
-                }, cancellationToken, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         /// <summary>
@@ -184,10 +188,10 @@ namespace CyreTro.CloudPlaylist.Clients
                 .Unwrap()
                 .ContinueWith(responseTask =>
                 {
-                    var playlist = responseTask.Result.Data;
+                    var playlist = responseTask.GetAwaiter().GetResult().Data;
                     playlist.Deserialize(this);
                     return (IPlaylistSummary)playlist;
-                }, cancellationToken, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         public Task<IPlaylistSummary> AddPlayableItemsToPlaylist(Guid playlistId, Guid versionId, List<PlayableItem> items, int? addAfterIndex, CancellationToken cancellationToken)
@@ -214,10 +218,10 @@ namespace CyreTro.CloudPlaylist.Clients
                 .Unwrap()
                 .ContinueWith(responseTask =>
                 {
-                    var playlist = responseTask.Result.Data;
+                    var playlist = responseTask.GetAwaiter().GetResult().Data;
                     playlist.Deserialize(this);
                     return (IPlaylistSummary)playlist;
-                }, cancellationToken, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
 
@@ -299,10 +303,10 @@ namespace CyreTro.CloudPlaylist.Clients
                 .Unwrap()
                 .ContinueWith(responseTask =>
                 {
-                    var playlist = responseTask.Result.Data;
+                    var playlist = responseTask.GetAwaiter().GetResult().Data;
                     playlist.Deserialize(this);
                     return (IPlaylistSummary)playlist;
-                }, cancellationToken, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         private Task<IRestResponse<T>> ExecuteRequest<T>(IRestRequest request, CancellationToken cancellationToken)
@@ -312,14 +316,18 @@ namespace CyreTro.CloudPlaylist.Clients
             // cancels the request.
             CancellationTokenSource linkedSource = CancellationTokenSource.CreateLinkedTokenSource(this.cancellationTokenSource.Token, cancellationToken);
 
-            return this.cloudPlaylistSession.Execute<T>(request, linkedSource.Token);
+            Task<IRestResponse<T>> task = this.cloudPlaylistSession.Execute<T>(request, linkedSource.Token);
+            task.ContinueWith(_ => linkedSource.Dispose(), TaskScheduler.Default);
+            return task;
         }
 
         private Task<IRestResponse> ExecuteRequest(IRestRequest request, CancellationToken cancellationToken)
         {
             CancellationTokenSource linkedSource = CancellationTokenSource.CreateLinkedTokenSource(this.cancellationTokenSource.Token, cancellationToken);
 
-            return this.cloudPlaylistSession.Execute(request, linkedSource.Token);
+            Task<IRestResponse> task = this.cloudPlaylistSession.Execute(request, linkedSource.Token);
+            task.ContinueWith(_ => linkedSource.Dispose(), TaskScheduler.Default);
+            return task;
         }
 
         private async Task<ISnapshot<IPlaylistWindow>> GetPlaylistWindowSnapshotAsync(Func<IRestRequest> requestFunction, ISnapshot<IPlaylistWindow> existingSnapshot, CancellationToken cancellationToken)
@@ -394,21 +402,25 @@ namespace CyreTro.CloudPlaylist.Clients
                 .Unwrap()
                 .ContinueWith(task =>
                 {
+                    if (!task.GetAwaiter().GetResult().WasSuccess)
+                    {
+                        throw new InvalidOperationException($"Failed to retrieve list of {typeof(TSource).Name}: {task.Result.StatusCode}");
+                    }
                     var list = task.Result.Data;
                     foreach (var item in list)
                     { item.Deserialize(this); }
 
                     ISnapshot<TDest> snapshot = new ListSnapshot<TSource, TDest>(list, castFunction);
                     return snapshot;
-                }, cancellationToken, TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         private void ReadPlaylistWindow(Func<IRestRequest> requestFunction, uint indexToStartReadingAt, uint numItemsToReturn, CancellationToken cancellationToken, Action<IFragment<IPlaylistWindow>> callbackToReturnResults, Action<Exception> errorCallback, Action modifiedCallback)
         {
             IRestRequest request = requestFunction.Invoke();
 
-            // With OnlyOnRanToCompletion, the callbacks run only for a request that ran to
-            // completion.
+            // The continuation runs for every outcome, so a faulted or cancelled request reaches
+            // errorCallback.
             this.ExecuteRequest<PlaylistWindow>(request, cancellationToken)
                 .ContinueWith(t =>
                 {
@@ -429,9 +441,9 @@ namespace CyreTro.CloudPlaylist.Clients
                             return true;
                         });
 
-                        errorCallback(t.Exception.InnerException);
+                        errorCallback(ae.InnerException);
                     }
-                }, cancellationToken, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+                }, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
         }
 
         private void ReadPlaylistWindowItemsOnly(Func<IRestRequest> requestFunction, uint indexToStartReadingAt, uint numItemsToReturn, CancellationToken cancellationToken, Action<IFragment<IGroupedPlayableItem>> callbackToReturnResults, Action<Exception> errorCallback, Action modifiedCallback, Func<Guid, bool> versionCompareFunc)
@@ -449,6 +461,11 @@ namespace CyreTro.CloudPlaylist.Clients
                     try
                     {
                         PlaylistWindow playlistWindow = t.Result.Data;
+                        if (playlistWindow == null)
+                        {
+                            errorCallback(new InvalidOperationException($"Failed to read playlist window: {t.Result.StatusCode}"));
+                            return;
+                        }
 
                         Guid id = playlistWindow.VersionId;
 
@@ -470,9 +487,9 @@ namespace CyreTro.CloudPlaylist.Clients
                             return true;
                         });
 
-                        errorCallback(t.Exception.InnerException);
+                        errorCallback(ae.InnerException);
                     }
-                }, cancellationToken, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+                }, CancellationToken.None, TaskContinuationOptions.None, TaskScheduler.Default);
 
 
         }
