@@ -163,11 +163,13 @@ namespace CyreTro.Http
                 var properties = new Dictionary<string, object>();
                 lock (iLock)
                 {
-                    // A null address means "don't listen": the server stays null and iRestarting
-                    // is left as it is.
+                    // A null address means "don't listen": the server stays null and the restart
+                    // ends here.
                     if (iAddress == null)
                     {
                         iServer = null;
+                        iRestartAgain = false;
+                        iRestarting = false;
                         break;
                     }
                     // The host is always sent empty, so the server listens on every interface
@@ -411,16 +413,25 @@ namespace CyreTro.Http
         /// </summary>
         public void Dispose()
         {
-            // Only the current server is disposed; a restart still queued can create a new one
-            // after this.
+            // Disposal is queued behind any pending restart, so a server it creates is released
+            // too.
+            Task dispose;
             lock (iLock)
             {
-                if (iServer != null)
+                dispose = iRestartServer.ContinueWith(aTask =>
                 {
-                    iServer.Dispose();
-                    iServer = null;
-                }
+                    lock (iLock)
+                    {
+                        if (iServer != null)
+                        {
+                            iServer.Dispose();
+                            iServer = null;
+                        }
+                    }
+                });
+                iRestartServer = dispose;
             }
+            dispose.Wait();
         }
     }
 }
