@@ -56,13 +56,12 @@ namespace CyreTro.Http
                             }
                             else
                             {
-                                // A full 4096-byte buffer is read each time; if the next request
-                                // is pipelined behind this body, this can take some of its bytes
-                                // too.
+                                // Each read is capped at the body bytes left, so a pipelined next
+                                // request behind this body is left unread.
                                 iBytes -= bytes;
                             }
                             wait.Set();
-                        }, buffer, 0, 4096);
+                        }, buffer, 0, Math.Min(4096, iBytes));
                         try
                         {
                             wait.Wait(iStream.CancellationToken);
