@@ -80,6 +80,11 @@ namespace CyreTro.Http
                     return;
                 }
 
+                if (aArgs.Error == null)
+                {
+                    iFailures = 0;
+                }
+
                 iTimer.Change(iPeriod, -1);
             }
         }
