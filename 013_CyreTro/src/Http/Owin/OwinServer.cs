@@ -241,8 +241,8 @@ namespace CyreTro.Http.Owin
             }
             else
             {
-                // aCallback runs whether the task succeeds or faults; exceptions are only written
-                // to the console.
+                // aCallback runs whether the task succeeds or faults; exceptions are written to the
+                // console and a 500 status is set.
                 task.ContinueWith((t)=>
                 {
                     try
@@ -252,6 +252,7 @@ namespace CyreTro.Http.Owin
                     catch (Exception e)
                     {
                         Console.WriteLine(e.StackTrace);
+                        environment.SetStatusCode(500);
                     }
 
                     aCallback();
