@@ -278,8 +278,10 @@ namespace CyreTro.Tcp
                 session.Run(socket, SessionComplete);
             }
 
-            // Also need to check for reset states.
-            else if (aArgs.SocketError == SocketError.ConnectionReset)
+            // A reset or aborted connection still needs a new accept. A lasting error such as out
+            // of handles is not reposted: each repost would fail at once and hold another accept
+            // args, until BeginAccept blocks for good.
+            else if (aArgs.SocketError == SocketError.ConnectionReset || aArgs.SocketError == SocketError.ConnectionAborted)
             {
                 // Immediately repost a new accept operation.
                 BeginAccept();
