@@ -443,11 +443,13 @@ namespace CyreTro.Tcp
             StringBuilder result = new StringBuilder(aTotal);
 
             // Start by concatenating all but the last segment.
+            Decoder decoder = aEncoding.GetDecoder();
+
             foreach (byte[] segment in aSegments.Take(count - 1))
             {
-                // Each segment is decoded on its own, so a multi-byte character that spans two
-                // segments is not decoded as one character.
-                result.Append(aEncoding.GetString(segment));
+                // One decoder is shared by all segments, so a multi-byte character that spans two
+                // segments is decoded as one character.
+                AppendDecoded(result, decoder, aEncoding, segment, segment.Length, false);
             }
 
             // Handle the last segment separately because it might include the
@@ -470,13 +472,20 @@ namespace CyreTro.Tcp
                     return result.ToString();
                 }
 
-                result.Append(aEncoding.GetString(last, 0, last_length));
+                AppendDecoded(result, decoder, aEncoding, last, last_length, true);
                 return result.ToString();
             }
 
             // No terminating \r.
-            result.Append(aEncoding.GetString(last));
+            AppendDecoded(result, decoder, aEncoding, last, last_length, true);
             return result.ToString();
+        }
+
+        private static void AppendDecoded(StringBuilder aResult, Decoder aDecoder, Encoding aEncoding, byte[] aBytes, int aCount, bool aFlush)
+        {
+            char[] chars = new char[aEncoding.GetMaxCharCount(aCount)];
+            int written = aDecoder.GetChars(aBytes, 0, aCount, chars, 0, aFlush);
+            aResult.Append(chars, 0, written);
         }
 
         private void WriteLine(byte[] aValue, byte[] aNewline)
