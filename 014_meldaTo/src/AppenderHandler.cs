@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace meldaTo
 {
@@ -19,9 +20,9 @@ namespace meldaTo
         {
             lock (iLock)
             {
-                // The loop casts each element to LogAppender, so an ILogAppender of another type
-                // throws InvalidCastException here, outside the try, and ends the write.
-                foreach (LogAppender logAppender in iAppenderList)
+                // The loop visits only elements that are LogAppender; an ILogAppender of another type
+                // is skipped rather than cast.
+                foreach (LogAppender logAppender in iAppenderList.OfType<LogAppender>())
                 {
                     try
                     {
@@ -43,7 +44,7 @@ namespace meldaTo
         {
             lock (iLock)
             {
-                foreach (LogAppender logAppender in iAppenderList)
+                foreach (LogAppender logAppender in iAppenderList.OfType<LogAppender>())
                 {
                     try
                     {
@@ -63,7 +64,7 @@ namespace meldaTo
         {
             lock (iLock)
             {
-                foreach (LogAppender logAppender in iAppenderList)
+                foreach (LogAppender logAppender in iAppenderList.OfType<LogAppender>())
                 {
                     try
                     {
@@ -84,7 +85,7 @@ namespace meldaTo
         {
             lock (iLock)
             {
-                foreach (LogAppender logAppender in iAppenderList)
+                foreach (LogAppender logAppender in iAppenderList.OfType<LogAppender>())
                 {
                     try
                     {
