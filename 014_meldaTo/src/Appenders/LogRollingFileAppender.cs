@@ -282,11 +282,19 @@ namespace meldaTo.Appenders
 
         public override void Dispose()
         {
+            // Write out the remaining buffer; a running flush is awaited first, then the rest is written.
+            try
+            {
+                FlushTask().Wait();
+                FlushTask().Wait();
+            }
+            catch
+            {}
+
             // Signal any outstanding work to exit
             lock(lockObj)
             {
-                // Setting the flag stops new flushes. Dispose neither writes the remaining buffer
-                // nor waits for a running flush.
+                // Setting the flag stops new flushes.
                 disposed = true;
             }
         
