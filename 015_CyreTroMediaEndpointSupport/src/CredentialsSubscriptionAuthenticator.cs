@@ -87,7 +87,12 @@ namespace CyreTro.MediaEndpoint.Support
                             return;
                         }
 
-                        if (!t.IsFaulted)
+                        if (t.IsCanceled)
+                        {
+                            tokenWatcher.Dispose();
+                            tcs.SetCanceled();
+                        }
+                        else if (!t.IsFaulted)
                         {
                             result.LoginResult = t.Result;
                             tokenWatcher.Dispose();
@@ -100,7 +105,7 @@ namespace CyreTro.MediaEndpoint.Support
                             // exception.
                             tcs.SetException(t.Exception.InnerException);
                         }
-                    }, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
+                    }, aCancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
             });
 
             return tcs.Task;
@@ -131,9 +136,13 @@ namespace CyreTro.MediaEndpoint.Support
                         {
                             error = t.Exception.InnerException;
                         }
+                        else if (t.IsCanceled)
+                        {
+                            error = new TaskCanceledException();
+                        }
 
                         waitHandle.Set();
-                    }, aCancellationToken, TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
+                    }, aCancellationToken, TaskContinuationOptions.None, TaskScheduler.Default);
                 });
 
                 // Whichever comes first ends the wait; an error recorded by the continuation takes
