@@ -147,7 +147,11 @@ namespace CyreTro.MediaEndpoint.Support
             {
                 // Forces a refresh after the add or remove so the collection picks up the change.
                 // The datum is marked only when the collection reported success.
-                collections[type].Refresh(true);
+                IFavouritesCollection collection;
+                if (collections.TryGetValue(type, out collection))
+                {
+                    collection.Refresh(true);
+                }
 
                 if (t.Result)
                 {
