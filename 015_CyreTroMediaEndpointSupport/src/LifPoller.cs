@@ -57,9 +57,7 @@ namespace CyreTro.MediaEndpoint.Support
 
             // The loop only ends after Dispose has cancelled the source, so this throws
             // OperationCanceledException.
-            this.cancellationTokenSource.Token.ThrowIfCancellationRequested();
-
-            return null;
+            throw new OperationCanceledException();
         }
 
         /// <summary>
