@@ -19,6 +19,7 @@ namespace CyreTro.MediaEndpoint.Support
         private readonly FilteringLoadingPolicy filteringLoadingPolicy;
         private readonly IWatchableSnapshot<IMediaDatum> originalSnapshot;
         private IWatchableSnapshot<IMediaDatum> modifiedSnapshot;
+        private int snapshotVersion;
 
         public ModifiableSnapshotAdapter(Action onSnapshotChanged, Action<Exception> onSnapshotError,
             IWatchableSnapshot<IMediaDatum> snapshot, IWatchableThread thread, ITagManager tagManager,
@@ -83,6 +84,7 @@ namespace CyreTro.MediaEndpoint.Support
 
         private void UpdateSnapshot(CancellationToken token)
         {
+            var version = Interlocked.Increment(ref this.snapshotVersion);
             var sortOrderApplied = this.sortingLoadingPolicy.CurrentSortOrder != null;
             var isDefaultSortOrder = this.sortingLoadingPolicy.CurrentSortOrder == sortingLoadingPolicy.DefaultSortOrder;
             var isFilterOrderApplied = !string.IsNullOrEmpty(this.filteringLoadingPolicy.CurrentFilterTerm);
@@ -102,6 +104,8 @@ namespace CyreTro.MediaEndpoint.Support
                 this.filteringLoadingPolicy.LoadSnapshotContents(this.originalSnapshot, token)
                     .ContinueWith(t =>
                         {
+                            if (version != Volatile.Read(ref this.snapshotVersion))
+                                return;
                             if (t.IsFaulted)
                             {
                                 // The base exception is unwrapped from the AggregateException so
