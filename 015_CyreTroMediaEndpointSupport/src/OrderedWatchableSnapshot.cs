@@ -28,7 +28,7 @@ namespace CyreTro.MediaEndpoint.Support
                 {
                     // This assumes the whole source arrives in one fragment. A later fragment
                     // would replace, not extend, the contents.
-                    snapshot.Read(0, snapshot.Total, aFragment =>
+                    snapshot.Read(0, snapshot.Total, cancellationToken, aFragment =>
                     {
                         // After cancellation the result is ignored. The cancellation registration
                         // releases the wait instead.
