@@ -100,20 +100,25 @@ namespace CyreTro.MediaEndpoint.Support
 
         public Task<IRestResponse> Execute(IRestRequest request, CancellationToken cancellationToken, bool checkResponseStatus = true)
         {
-            // With NotOnCanceled and NotOnFaulted, a failed or cancelled request skips this
-            // continuation and the returned task ends cancelled. The response is disposed once
-            // status and reason are copied, and the body is never read.
+            // With NotOnCanceled, a cancelled request skips this continuation and the returned
+            // task ends cancelled. A failed request rethrows its exception. The response is
+            // disposed once status and reason are copied, and the body is never read.
             return this.ExecuteTaskAsync(request, cancellationToken, checkResponseStatus)
                 .ContinueWith(
                     (task) =>
                     {
+                        if (task.IsFaulted)
+                        {
+                            throw task.Exception.GetBaseException();
+                        }
+
                         using (var response = task.Result)
                         {
                             return (IRestResponse)new RestResponse(response.StatusCode, response.ReasonPhrase);
                         }
                     },
                     cancellationToken,
-                    TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted,
+                    TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled,
                     TaskScheduler.Default);
         }
 
