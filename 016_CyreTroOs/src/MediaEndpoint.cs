@@ -28,7 +28,7 @@ namespace CyreTro.Os
             iManager = aManager;
             iMediaEndpointInfo = aMediaEndpointInfo;
             iMediaEndpoint = aMediaEndpoint;
-            iStarted = DateTime.Now;
+            iStarted = DateTime.UtcNow;
             iPath = new string[] { "me", iMediaEndpoint.Id };
 
             // Registering the watcher may invoke the callback at once. iPropertyValue must be set
@@ -101,7 +101,7 @@ namespace CyreTro.Os
             json.Add("ModelArtwork", iMediaEndpointInfo.ModelArtwork);
             json.Add("Attributes", new JsonArray(iMediaEndpoint.Attributes.Select(a => new JsonString(a))));
             // The "r" format gives the RFC1123 form, for example "Mon, 01 Jan 2024 00:00:00 GMT".
-            // The value is local time labelled as GMT.
+            // The value is UTC, labelled as GMT.
             json.Add("Started", iStarted.ToString("r"));
             json.Add("Path", "/" + string.Join("/", iPath));
             json.Add("Version", 1L);
