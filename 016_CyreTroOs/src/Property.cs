@@ -412,8 +412,8 @@ namespace CyreTro.Os
                     {
                         var value = JsonParser.Parse(sr.ReadToEnd());
 
-                        // Unlike Read, this write goes to the root without taking iLock.
-                        JsonValue result = iRoot.Write(aLri.Path, value);
+                        // Like Read, this write goes to the root under iLock.
+                        JsonValue result = Write(aLri.Path, value);
 
                         if (result != null)
                         {
