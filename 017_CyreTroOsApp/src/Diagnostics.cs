@@ -59,6 +59,10 @@ namespace CyreTro.Os.App
                 // All test tasks are started under the lock. Adding or removing tests later does
                 // not change this run.
                 Task<IEnumerable<IDiagnosticsOutput>>[] tasks = iTests.Values.Select(t => t.Run(aCancellationToken)).ToArray();
+                if (tasks.Length == 0)
+                {
+                    return Task.Factory.StartNew(() => (IEnumerable<IDiagnosticsOutput>)new List<IDiagnosticsOutput>());
+                }
 
                 return Task.Factory.ContinueWhenAll(tasks, antecedants =>
                 {
