@@ -408,6 +408,7 @@ namespace CyreTro.Os.App
                     log.Write(message);
                     aRequest.SendBadRequest(message);
                 }
+                return;
             }
             catch (Exception e)
             {
