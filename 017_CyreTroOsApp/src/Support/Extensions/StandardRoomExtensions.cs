@@ -70,9 +70,9 @@ namespace CyreTro.Os.App.Support.Extensions
         public static bool IsGroupMaster(this IStandardRoom room)
         {
             // Listeners left after removing the room's own static zones mean the room is grouped
-            // with others. This throws if StaticZoneReceivers is null while listeners exist.
+            // with others. A null StaticZoneReceivers counts as having no static zones.
             return room.ZoneSender?.Value?
-                .Listeners?.Values?.Except(room.StaticZoneReceivers.Values, new StandardRoomComparer())?.Any() == true;
+                .Listeners?.Values?.Except(room.StaticZoneReceivers?.Values ?? Enumerable.Empty<IStandardRoom>(), new StandardRoomComparer())?.Any() == true;
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace CyreTro.Os.App.Support.Extensions
         {
             // Returns an empty string when there is no receiver chain. This differs from
             // SenderRoom, which returns null in that case.
-            return room.ZoneReceiver?.Value.ZoneSender?.Room?.Id ?? string.Empty;
+            return room.ZoneReceiver?.Value?.ZoneSender?.Room?.Id ?? string.Empty;
         }
 
         /// <summary>
