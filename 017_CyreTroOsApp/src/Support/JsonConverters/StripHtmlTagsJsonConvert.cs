@@ -14,7 +14,8 @@ namespace CyreTro.Os.App.Support.JsonConverters
         {
             // The lazy pattern stops at the first '>', so "<b>Hi</b>" becomes "Hi" and not an
             // empty string. A text such as "a < b > c" also loses "< b >".
-            return Regex.Replace(serializer.Deserialize<string>(reader), "<.*?>", string.Empty);
+            var value = serializer.Deserialize<string>(reader);
+            return value == null ? null : Regex.Replace(value, "<.*?>", string.Empty);
         }
 
         /// <summary>
