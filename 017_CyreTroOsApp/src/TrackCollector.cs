@@ -182,6 +182,8 @@ namespace CyreTro.Os.App
         private static Task<IEnumerable<IMediaDatum>> ExpandDatum(IWatchableThread aThread, IMediaEndpointSession aSession, IMediaDatum aDatum, CancellationToken aToken)
         {
             var tcs = new TaskCompletionSource<IEnumerable<IMediaDatum>>();
+            CancellationTokenRegistration registration = aToken.Register(() => tcs.TrySetCanceled());
+            tcs.Task.ContinueWith(_ => registration.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
             aThread.Schedule(() =>
             {
                 if (aToken.IsCancellationRequested)
