@@ -58,9 +58,9 @@ namespace CyreTro.Os.App
             iState.CanPause.Update(false);
             iState.CanSeek.Update(false);
             iState.CanNext.Update(false);
-            // Pause was already cleared above and CanPrevious is never reset here, so a controller
-            // that sets a previous flag leaves it as it was.
-            iState.CanPause.Update(false);
+            // Previous is cleared along with the other controls, so no previous flag is left as
+            // it was.
+            iState.CanPrev.Update(false);
             iState.HasPlayMode.Update(false);
             iState.HasTransportControl.Update(false);
             iState.TransportState.Update("Stopped");
