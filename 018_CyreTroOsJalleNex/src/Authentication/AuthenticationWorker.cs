@@ -21,6 +21,7 @@ namespace CyreTro.Os.JalleNex.Authentication
         private readonly ILog log;
         private readonly linnCrashReport.Interfaces.ICrashReport crashReport;
         private readonly int maxRetries;
+        private readonly int initialRetryRenewDelayMs;
         private readonly IBearerTokenValidator bearerTokenValidator;
         private string bearerToken;
         private string refreshToken;
@@ -48,6 +49,7 @@ namespace CyreTro.Os.JalleNex.Authentication
             this.log = log;
             this.crashReport = crashReport;
             this.retryRenewDelayMs = initialRetryRenewDelayMs;
+            this.initialRetryRenewDelayMs = initialRetryRenewDelayMs;
             this.maxRetries = maxRetries;
             this.bearerTokenValidator = bearerTokenValidator;
             this.watchableLoginStatus = new Watchable<IAuthenticationStatus>(thread, "AuthenticationWorker.Status", new CyreTro.Os.JalleNex.Authentication.AuthenticationStatus());
@@ -213,7 +215,35 @@ namespace CyreTro.Os.JalleNex.Authentication
                     this.VerifyScopes(renewResult.AccessToken);
 
                     this.log.With("AuthenticationWorker", "TryRenewTokenTask").Write("renew succeeded: re-login");
-                    return await this.Login(renewResult.AccessToken, renewResult.RefreshToken);
+                    lock (this.lockObj)
+                    {
+                        // Keep the renewed tokens so a later attempt uses them.
+                        this.bearerToken = renewResult.AccessToken;
+                        this.refreshToken = renewResult.RefreshToken ?? refreshToken;
+                    }
+
+                    var loginTask = this.Login(renewResult.AccessToken, renewResult.RefreshToken);
+                    CancellationToken loginCancellationToken;
+                    lock (this.lockObj)
+                    {
+                        loginCancellationToken = this.cancelLogin?.Token ?? new CancellationToken(true);
+                    }
+
+                    if (await loginTask)
+                    {
+                        this.retryRenewCount = 0;
+                        this.retryRenewDelayMs = this.initialRetryRenewDelayMs;
+                        return true;
+                    }
+
+                    if (!loginCancellationToken.IsCancellationRequested)
+                    {
+                        this.retryRenewCount++;
+                        this.log.With("AuthenticationWorker", "TryRenewTokenTask").Write($"re-login failed. Retry attempt {this.retryRenewCount}");
+                        this.ScheduleRetryRenewToken(loginCancellationToken);
+                    }
+
+                    return false;
                 }
 
                 // Past the limit nothing is rescheduled and the user is not logged out. The status
