@@ -36,9 +36,8 @@ namespace CyreTro.Os.JalleNex.Authentication
     }
 
     /// <summary>
-    /// Fetches user info and retries failed requests with growing delays. The retry counter and
-    /// delay are instance fields that are never reset, so later calls on the same instance start
-    /// from the state earlier calls left behind.
+    /// Fetches user info and retries failed requests with growing delays. Every call starts its
+    /// own retry counter and delay from the initial values held in the instance fields.
     /// </summary>
     public class UserInfoEndpoint : IUserInfoEndpoint
     {
@@ -56,7 +55,12 @@ namespace CyreTro.Os.JalleNex.Authentication
             this.httpClientFactory = httpClientFactory;
         }
 
-        public async Task<UserInfoResponse> GetUserInfo(string bearerToken, CancellationToken cancellationToken)
+        public Task<UserInfoResponse> GetUserInfo(string bearerToken, CancellationToken cancellationToken)
+        {
+            return this.GetUserInfo(bearerToken, cancellationToken, this.numberOfRetriesPerformed, this.currentDelayTimeMs);
+        }
+
+        private async Task<UserInfoResponse> GetUserInfo(string bearerToken, CancellationToken cancellationToken, uint numberOfRetriesPerformed, double currentDelayTimeMs)
         {
             var client = this.httpClientFactory.CreateClient();
             // Accept and Authorization are set on the client's default headers, so the client from
@@ -92,20 +96,20 @@ namespace CyreTro.Os.JalleNex.Authentication
                     
                     // Retry with progressively longer delays; once the retries are
                     // exhausted, give up and throw.
-                    if (this.numberOfRetriesPerformed <= 5)
+                    if (numberOfRetriesPerformed <= 5)
                     {
                         // Cancelling during the wait ends the delay with TaskCanceledException.
-                        await Task.Delay(TimeSpan.FromMilliseconds(this.currentDelayTimeMs), cancellationToken);
+                        await Task.Delay(TimeSpan.FromMilliseconds(currentDelayTimeMs), cancellationToken);
 
-                        ++this.numberOfRetriesPerformed;
-                        this.currentDelayTimeMs *= 2.5;
+                        ++numberOfRetriesPerformed;
+                        currentDelayTimeMs *= 2.5;
 
                         // Each failed attempt is reported to Sentry at Info level.
                         SentrySdk.CaptureMessage($"Failed to retrieve user info. Response code: {response.StatusCode}", SentryLevel.Info);
 
                         // Retries recurse, so every attempt keeps its stream and reader open until
                         // the innermost call returns.
-                        return await this.GetUserInfo(bearerToken, cancellationToken);
+                        return await this.GetUserInfo(bearerToken, cancellationToken, numberOfRetriesPerformed, currentDelayTimeMs);
                     }
 
                     throw new EndpointException(
