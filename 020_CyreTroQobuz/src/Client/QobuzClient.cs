@@ -40,13 +40,13 @@ namespace CyreTro.Qobuz.Client
 
 		/// <summary>
 		/// Fetches the first page and wraps it with the request and selector, so the snapshot can
-		/// fetch further pages. The continuation runs only when that fetch completed.
+		/// fetch further pages. The continuation runs unless that fetch was cancelled, so errors pass through.
 		/// </summary>
 		protected Task<ISnapshot<TM>> GetSnapshot<T, U, TM>
 			(Func<IRestRequest> requestMethod, Func<T, DeserializableFragment<U>> searchMethod, CancellationToken cancellationToken)
 			where U : TM
 		{
-			return GetResults<T, U, TM>(requestMethod, searchMethod, cancellationToken).ContinueWith(t => (ISnapshot<TM>)new QobuzSnapshot<T, U, TM>(requestMethod, t.Result, searchMethod), default(CancellationToken), TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted | TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+			return GetResults<T, U, TM>(requestMethod, searchMethod, cancellationToken).ContinueWith(t => (ISnapshot<TM>)new QobuzSnapshot<T, U, TM>(requestMethod, t.GetAwaiter().GetResult(), searchMethod), default(CancellationToken), TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
 		}
 
 		/// <summary>
