@@ -122,7 +122,7 @@ namespace CyreTro.Qobuz.Client
 									.WithUrl("playlist/delete")
 									.AddQueryString("playlist_id", playlistId);
 
-			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 		}
 
 		/// <summary>
