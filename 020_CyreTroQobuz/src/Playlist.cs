@@ -82,12 +82,12 @@ namespace CyreTro.Qobuz
         public bool IsFeatured { get; set; }
         
         /// <summary>
-        /// This property has no setter, so it stays null unless the serializer can fill it some
-        /// other way.
+        /// This property has a private setter, which the serializer uses to fill it from the
+        /// reply.
         /// </summary>
         [JsonProperty("tracks")]
         [JsonConverter(typeof(ConcreteTypeJsonConverter<Tracks>))]
-        public ITracks Tracks { get; }
+        public ITracks Tracks { get; private set; }
 
         [JsonProperty("description")]
         public string Description
