@@ -80,6 +80,8 @@ namespace CyreTro.Qobuz.MediaEndpoint
                         MaxSamplingRate = content.MaximumSamplingRate ?? default(double),
                         FavouritedAt = content.FavouritedAt != null ? (ulong?)content.FavouritedAt : null,
                         AllowStreaming = content.Streamable ?? default(bool),
+                        Previewable = content.Previewable ?? default(bool),
+                        HiRes = content.Hires ?? default(bool),
                         StreamStartDate = content.StreamableAt ?? default(long)
                     };
                     outValue = CreateTrack(container, track);
@@ -227,9 +229,9 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 var artistString = track.Performers;
                 int mainArtistIndex = artistString.IndexOf(mainArtistString);
                 string substring = artistString.Substring(0, mainArtistIndex);
-                // Text before a " - " is skipped, and three is added so the name starts after the
+                // Text up to the last " - " is skipped, and three is added so the name starts after the
                 // separator. With no separator the scan starts at index zero.
-                int indexOfRoles = substring.IndexOf(" - ");
+                int indexOfRoles = substring.LastIndexOf(" - ");
                 int startIndex = indexOfRoles != -1 ? indexOfRoles + 3 : 0;
                 string substring2 = substring.Substring(startIndex, mainArtistIndex - startIndex);
                 int indexOfComma = substring2.IndexOf(',');
@@ -558,7 +560,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                 container.AddPlaylistTypeTag(playlistType);
             }
 
-            ConfigureContainerPins(parentDatum, container, pathValue, title, type, level1);
+            ConfigureContainerPins(parentDatum, container, pathValue, title, type, level1, additionalParams);
             return container;
         }
 
@@ -606,8 +608,8 @@ namespace CyreTro.Qobuz.MediaEndpoint
             if (browseTreeSupport.Search(mediaDatum, "artist", false) != null)
             {
                 // Artist folders reach this with the extra parameters. Via CreateContainer those
-                // are null unless the caller passes them, and ConfigureArtistPins then throws on
-                // ContainsKey.
+                // are null unless the caller passes them, and ConfigureArtistPins then adds no
+                // request.
                 ConfigureArtistPins(pinQuery, pathValue, type, addtionalParams);
             }
             else
@@ -674,7 +676,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
                                          , ITag[] type
                                          , Dictionary<string, string> addtionalParams)
         {
-            if (addtionalParams.ContainsKey("artistInfo"))
+            if (addtionalParams?.ContainsKey("artistInfo") == true)
             {
                 var artistInfo = addtionalParams["artistInfo"];
                 switch (artistInfo)
