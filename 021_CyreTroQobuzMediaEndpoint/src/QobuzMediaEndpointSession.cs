@@ -490,7 +490,10 @@ namespace CyreTro.Qobuz.MediaEndpoint
                            },
                            new[] { iTagManager.Container.Title, iTagManager.Audio.Album });
                     BrowseArtistContainer(artistInfoDatum, token, aCallback);
-                });
+                }).ContinueWith(t =>
+                {
+                    if (!token.IsCancellationRequested) OnError(t.Exception);
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             else if (aDatum.Type.Contains(iTagManager.Audio.Album))
             {
