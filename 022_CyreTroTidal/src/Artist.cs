@@ -140,7 +140,8 @@ namespace CyreTro.Tidal
             public override string ReadJson(JsonReader reader, Type objectType, string existingValue, bool hasExistingValue, JsonSerializer serializer)
             {
                 // The lazy pattern stops at the first '>', so "<b>x</b>" becomes "x".
-                return System.Text.RegularExpressions.Regex.Replace(serializer.Deserialize<string>(reader), @"<.*?>", string.Empty);
+                string value = serializer.Deserialize<string>(reader);
+                return value == null ? null : System.Text.RegularExpressions.Regex.Replace(value, @"<.*?>", string.Empty);
             }
 
             public override void WriteJson(JsonWriter writer, string value, JsonSerializer serializer)
@@ -159,7 +160,8 @@ namespace CyreTro.Tidal
             {
                 // The lookahead keeps "<br>", "<br/>" and "<br />"; any other tag, such as "<p>",
                 // is removed.
-                return System.Text.RegularExpressions.Regex.Replace(serializer.Deserialize<string>(reader), @"<(?!br\s*\/?)[^>]+>", string.Empty);
+                string value = serializer.Deserialize<string>(reader);
+                return value == null ? null : System.Text.RegularExpressions.Regex.Replace(value, @"<(?!br\s*\/?)[^>]+>", string.Empty);
             }
 
             public override void WriteJson(JsonWriter writer, string value, JsonSerializer serializer)
