@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using CyreTro.MediaEndpoint.Support;
@@ -314,7 +315,7 @@ namespace CyreTro.Tidal
                 request.AddToRequestBody("description", playlistDescription);
             }
 
-            return ExecuteRequest(request, CancellationToken)
+            return ExecuteRequest(request, cancellationToken)
                 .ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
         }
 
@@ -1050,6 +1051,10 @@ namespace CyreTro.Tidal
                                 Offset = 0
                             };
                         }
+                        else
+                        {
+                            ExceptionDispatchInfo.Capture(aTask.Exception.InnerException).Throw();
+                        }
                     }
                     else
                     {
@@ -1107,7 +1112,7 @@ namespace CyreTro.Tidal
             executeRequest.ContinueWith(t =>
             {
                 // record each track's index within the whole collection
-                var dataAsTracks = (object) t.Result.Data as DeserializableFragment<Track>;
+                var dataAsTracks = t.Status == TaskStatus.RanToCompletion ? (object) t.Result.Data as DeserializableFragment<Track> : null;
                 if (dataAsTracks != null)
                 {
                     for (var i = 0; i < dataAsTracks.Items.Count; i++)
