@@ -169,7 +169,10 @@ namespace CyreTro.TuneIn.MediaEndpoint
             {
                 lri.Add(kId, body.Id);
             }
-            lri.Add(kLink, body.Link.Encode());
+            if (!string.IsNullOrEmpty(body.Link))
+            {
+                lri.Add(kLink, body.Link.Encode());
+            }
 
             if (body.IsStation())
             {
