@@ -248,6 +248,7 @@ namespace StreamingService
                         if (!isAssociated)
                         {
                             observableState.OnNext(EDeviceSupportState.NotAssociated);
+                            observableAccountId.OnNext(string.Empty);
                             return;
                         }
 
@@ -255,6 +256,7 @@ namespace StreamingService
                         {
                             // We're associated but there is no account on the device.
                             observableState.OnNext(EDeviceSupportState.NoFirmwareSupport);
+                            observableAccountId.OnNext(string.Empty);
                             return;
                         }
 
@@ -297,6 +299,11 @@ namespace StreamingService
                     try
                     {
                         (bool exists, string value) = await proxyConfigApp.TryGetValue(kFallbackConfigAppKey);
+                        if (token.IsCancellationRequested)
+                        {
+                            cancelled = true;
+                            break;
+                        }
                         // A missing key and a present but empty value mean different things. Only
                         // the missing key ends polling with NoFirmwareSupport.
                         if (exists == false)
