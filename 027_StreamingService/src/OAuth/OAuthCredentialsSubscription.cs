@@ -205,7 +205,13 @@ namespace StreamingService.OAuth
 
         public Task<string> GetAccessToken(CancellationToken cancellationToken, bool forceRefresh = false)
         {
-            return token.GetAccessToken(cancellationToken, forceRefresh);
+            var currentToken = this.token;
+            if (currentToken == null)
+            {
+                this.log.With(nameof(OAuthCredentialsSubscription), nameof(GetAccessToken)).Write("GetAccessToken() called with no token present");
+                return Task.FromException<string>(new InvalidOperationException("No token present"));
+            }
+            return currentToken.GetAccessToken(cancellationToken, forceRefresh);
         }
 
         public Task SetLongLivedToken(string tokenId, string refreshToken)
