@@ -246,6 +246,10 @@ namespace StreamingService.OAuth
                 {
                     log.With(nameof(OAuthToken), nameof(GetNewToken))
                        .Write($"{ServiceId} => Failed to fetch an access token.", t.Exception.GetBaseException());
+                    lock (lockObject)
+                    {
+                        TokenExpired = true;
+                    }
                     // No retry is scheduled here, and the expiry timer is not restarted.
                     ReportState(EOAuthTokenState.TokenExpired);
                     return;
@@ -263,7 +267,7 @@ namespace StreamingService.OAuth
                        .Write($"{ServiceId} => AccessToken correctly fetched, but unable to obtain username. Perhaps incorrect scopes have been requested?", ex);
                     ReportState(EOAuthTokenState.TokenExpired);
                 }
-            }, cancellationTokenSource.Token);
+            }, cancellationTokenSource.Token).Unwrap();
 
             return currentFetchTask;
         }
