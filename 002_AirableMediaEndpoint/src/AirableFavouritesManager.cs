@@ -55,7 +55,10 @@ namespace Airable.MediaEndpoint
             }
 
             var url = datum[tagManager.Browse.Favourites].Value;
-            await client.MakeFavouriteRequest(url, CancellationToken.None);
+            if (!await client.MakeFavouriteRequest(url, CancellationToken.None))
+            {
+                return;
+            }
             toggled[url] = shouldFavourite;
             favouritesChanged.OnNext(datum.Type);
         }
