@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Http;
 using CyreTro.Os.App;
 using meldaTo;
 
@@ -175,7 +176,7 @@ namespace garviZo
                             // inner exception is rethrown from Handle.
                             ae.Handle((x) =>
                             {
-                                if (x is WebException || x is ArgumentException)
+                                if (x is WebException || x is HttpRequestException || x is ArgumentException)
                                 {
                                     iLog.Write($"Registration contact failed {x.Message}");
 
