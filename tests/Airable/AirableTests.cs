@@ -122,6 +122,14 @@ namespace Tests.Airable
         }
 
         [Fact]
+        public void BrowsingAnEntryThatIsGoneReportsTheError()
+        {
+            var gone = Named(Browse(Named(Browse(Named(Browse(null), "Genres")), "News")), "Gone FM");
+
+            Assert.IsType<AirableRequestException>(Assert.ThrowsAny<Exception>(() => Browse(gone)).GetBaseException());
+        }
+
+        [Fact]
         public void AnExpiredAccessTokenIsRenewedAndTheRequestRepeated()
         {
             server.ExpireAccessTokens();
