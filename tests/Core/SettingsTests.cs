@@ -1,3 +1,4 @@
+using bravarex.Core.Browse.Store;
 using bravarex.Core.Settings;
 using bravarex.Core.Settings.Store;
 using Xunit;
@@ -27,6 +28,17 @@ namespace Tests.Core
                     Assert.Equal(EDefaultPlayModePreference.PlayFromHere, state.DefaultPlayModePreference);
                     Assert.Equal(EAppAppearancePreference.Dark, state.AppAppearancePreference);
                 }
+            }
+        }
+
+        [Fact]
+        public void AHiddenMusicSourceIsSavedForTheNextStart()
+        {
+            using (var files = new AppFiles())
+            using (var settings = files.OpenSettings())
+            {
+                AppFiles.Store(settings).Dispatch(new ConfiguredMediaEndpointRemove("qobuz.com"));
+                Assert.Contains("qobuz.com", settings.Browse.HiddenEndpoints);
             }
         }
     }
