@@ -41,12 +41,12 @@ namespace CyreTro.Os.App.Support.Extensions
         }
 
         /// <summary>
-        /// The rate is formatted with the current culture and a "kHz" suffix, so 44.1 gives
-        /// "44.1kHz", or "44,1kHz" under a comma-decimal culture.
+        /// The rate is formatted with the invariant culture and a "kHz" suffix, so 44.1 gives
+        /// "44.1kHz" under any culture.
         /// </summary>
         public static void AddSampleRateTag(this MediaDatum datum, double samplerate)
         {
-            datum.Add(tagManager.Audio.Samplerate, $"{samplerate}kHz");
+            datum.Add(tagManager.Audio.Samplerate, FormattableString.Invariant($"{samplerate}kHz"));
         }
 
         /// <summary>
