@@ -74,6 +74,20 @@ namespace Tests.App005
             iApp.SignOutOf("Qobuz", "listener@example.org");
         }
 
+        // A name with an ampersand reaches the details page whole when they are opened again.
+        [Fact]
+        public void AQobuzPlaylistNamedWithAnAmpersandOpensItsDetailsWithTheWholeName()
+        {
+            iBrowse.SignInToQobuz();
+            Rename("Qobuz", "Dock Walks", "Dock Walks & Piers");
+            iApp.Go("#list_item_actions:" + Array.IndexOf(iBrowse.RowTitles(), "Dock Walks & Piers"));
+            iApp.Go("Modify playlist details");
+            iApp.Eventually(() => ((Android.Widget.EditText)iApp.Shown("#metadata_name_input")).Text == "Dock Walks & Piers");
+            iApp.Go();
+            Rename("Qobuz", "Dock Walks & Piers", "Dock Walks");
+            iApp.SignOutOf("Qobuz", "listener@example.org");
+        }
+
         [Fact]
         public void ATidalPlaylistIsRenamedThroughItsDetails()
         {
