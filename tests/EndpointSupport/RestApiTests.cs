@@ -74,6 +74,14 @@ namespace Tests.EndpointSupport
         }
 
         [Fact]
+        public async Task AnUntypedRequestsErrorStatusReachesTheCaller()
+        {
+            var ex = await Record.ExceptionAsync(() => api.Execute(RestRequest.Get().WithUrl("status/404"), CancellationToken.None));
+
+            Assert.IsType<NotFoundError>(ex);
+        }
+
+        [Fact]
         public async Task UncheckedStatusIsReturned()
         {
             var response = await api.ExecuteRaw(RestRequest.Get().WithUrl("status/400"), CancellationToken.None, false);
