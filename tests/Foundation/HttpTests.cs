@@ -136,6 +136,28 @@ namespace Tests.Foundation
         }
 
         [Fact]
+        public void ARequestBehindAnUnreadBodyIsStillAnswered()
+        {
+            var router = new HttpRouter();
+            router.Add("ignore", e => Reply(e, "ignored"));
+            router.Add("fast", e => Reply(e, "fast-reply"));
+            string uri;
+            using (Serve(router.HandleRequest, out uri))
+            using (var client = new TcpClient())
+            {
+                client.Connect(new Uri(uri).Host, new Uri(uri).Port);
+                var stream = client.GetStream();
+                var requests = Encoding.ASCII.GetBytes("POST /ignore HTTP/1.1\r\nHost: a\r\nContent-Length: 5\r\n\r\nhello" +
+                    "GET /fast HTTP/1.1\r\nHost: a\r\nConnection: close\r\n\r\n");
+                stream.Write(requests, 0, requests.Length);
+                stream.ReadTimeout = 10000;
+
+                var text = new StreamReader(stream, Encoding.ASCII).ReadToEnd();
+                Assert.True(text.IndexOf("ignored") > 0 && text.IndexOf("ignored") < text.IndexOf("fast-reply"), text);
+            }
+        }
+
+        [Fact]
         public async Task WatchdogPageCountsUpAndAWatchdogThatCannotReachItFailsOnTheThirdError()
         {
             using (var served = new HttpWatchdog(p => null, () => { }, 1000, new string[0]))
