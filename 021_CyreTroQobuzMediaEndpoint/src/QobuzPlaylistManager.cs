@@ -91,8 +91,8 @@ namespace CyreTro.Qobuz.MediaEndpoint
             var token = cancellationTokenSource.Token;
 
             // Subscribers are notified with null after the delete completes, whether the client
-            // reported success or not.
-            return client.DeletePlaylist(id, token).ContinueWith(t => { observableWhenPlaylistChanged.OnNext(null); return t.Result; }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default); ;
+            // reported success or not. A failed delete passes its error on.
+            return client.DeletePlaylist(id, token).ContinueWith(t => { var result = t.GetAwaiter().GetResult(); observableWhenPlaylistChanged.OnNext(null); return result; }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default); ;
         }
 
         public Task<IReadOnlyList<IMediaDatum>> GetAvailablePlaylists(IMediaMetadata itemToAdd, CancellationToken cancellationToken)
