@@ -96,6 +96,15 @@ namespace Tests.Qobuz
         }
 
         [Fact]
+        public void TopHitsOfferATrackThatOnlyPreviews()
+        {
+            var track = Match(tags.Audio.Top, "undertow").Single(h => h[tags.Audio.Title]?.Value == "Undertow");
+
+            Assert.NotNull(track[tags.Audio.Uri]);
+            Assert.NotNull(track[tags.Audio.Preview]);
+        }
+
+        [Fact]
         public void FavouritingAnAlbumAddsItToTheFavouriteAlbums()
         {
             var album = Named(Match(tags.Audio.Album, "lanterns"), "Paper Lanterns");
