@@ -31,7 +31,7 @@ namespace bravarex.Core.House.Store
 
             switch (action)
             {
-                case global::Core.Common.Redux.PrepareForStartup act1:
+                case global::Core.Common.Redux.PrepareForStartup act:
                     nextState = new HouseState(
                         new Dictionary<string, RoomState>(),
                         Array.Empty<string>(),
@@ -42,46 +42,46 @@ namespace bravarex.Core.House.Store
                         state.Listeners);
                     // Startup empties the cache and both room lists but keeps the current room and
                     // listeners, so the saved selection survives until rooms are found again.
-                    navState = this.navigationReducer.PrepareForStartup(nextState.NavigationState, act1, null);
+                    navState = this.navigationReducer.PrepareForStartup(nextState.NavigationState, act, null);
                     break;
                 case AppUpdated _:
                     navState = bravarex.Core.Navigation.Store.ComponentNavigationState.Empty;
                     break;
-                case HouseSetCurrentRoom act2:
-                    nextState = HouseSetCurrentRoom(state, act2);
+                case HouseSetCurrentRoom act:
+                    nextState = HouseSetCurrentRoom(state, act);
                     break;
-                case RoomAddToCache act3:
-                    nextState = RoomAddToCache(state, act3);
+                case RoomAddToCache act:
+                    nextState = RoomAddToCache(state, act);
                     break;
-                case RoomRemoveFromCache act4:
-                    nextState = RoomRemoveFromCache(state, act4);
+                case RoomRemoveFromCache act:
+                    nextState = RoomRemoveFromCache(state, act);
                     break;
-                case RoomAdd act5:
-                    nextState = RoomAdd(state, act5);
+                case RoomAdd act:
+                    nextState = RoomAdd(state, act);
                     break;
-                case RoomRemove act6:
-                    nextState = RoomRemove(state, act6);
+                case RoomRemove act:
+                    nextState = RoomRemove(state, act);
                     break;
-                case SetDiscoveryState act7:
-                    nextState = SetDiscoveryState(state, act7);
+                case SetDiscoveryState act:
+                    nextState = SetDiscoveryState(state, act);
                     break;
-                case RoomDiscoveryModeratorFired act8:
-                    nextState = RoomDiscoveryModeratorFired(state, act8);
+                case RoomDiscoveryModeratorFired act:
+                    nextState = RoomDiscoveryModeratorFired(state, act);
                     break;
-                case HouseSetSearching act9:
-                    nextState = SetSearching(state, act9);
+                case HouseSetSearching act:
+                    nextState = SetSearching(state, act);
                     break;
-                case RoomListeners act10:
-                    nextState = RoomListeners(state, act10);
+                case RoomListeners act:
+                    nextState = RoomListeners(state, act);
                     break;
-                case SetRoomSenderEnabled act11:
-                    nextState = RoomSenderEnabled(state, act11);
+                case SetRoomSenderEnabled act:
+                    nextState = RoomSenderEnabled(state, act);
                     break;
-                case SetRoomGroupingStates act12:
-                    nextState = SetRoomGroupingState(state, act12);
+                case SetRoomGroupingStates act:
+                    nextState = SetRoomGroupingState(state, act);
                     break;
-                case SetRoomBasicInfo act13:
-                    nextState = SetRoomBasicInfo(state, act13);
+                case SetRoomBasicInfo act:
+                    nextState = SetRoomBasicInfo(state, act);
                     break;
             }
 
