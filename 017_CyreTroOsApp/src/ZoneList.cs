@@ -173,9 +173,9 @@ namespace CyreTro.Os.App
             uint index = 0;
             // Index of the first room whose name sorts after the new one; equal names go after
             // existing ones. For names A, C, D, adding B gives index 1.
-            foreach (var r02 in Values)
+            foreach (var existingRoom in Values)
             {
-                if (aRoom.Name.CompareTo(r02.Name) < 0)
+                if (aRoom.Name.CompareTo(existingRoom.Name) < 0)
                 {
                     break;
                 }
