@@ -167,16 +167,16 @@ public class OnboardingActivity : AppCompatActivity, Android.Views.View.IOnClick
 
             foreach (var changeSet in changes.ShowRequests)
             {
-                var (iOnboardingVm, iinnapVm) = GetViewModelsFromRequest(changeSet);
+                var (iOnboardingVm, iInnerVm) = GetViewModelsFromRequest(changeSet);
 
                 Do.Assert(iOnboardingVm is not null, "No onboarding step");
-                Do.Assert(iinnapVm is not null, "Onboarding step has no inner VM mapped");
+                Do.Assert(iInnerVm is not null, "Onboarding step has no inner VM mapped");
 
-                var newOnboardingTag = FragmentFactory.FragmentTagFor(iinnapVm);
+                var newOnboardingTag = FragmentFactory.FragmentTagFor(iInnerVm);
 
                 if (!vmRegistry.Contains(newOnboardingTag))
                 {
-                    vmRegistry.AddViewModel(newOnboardingTag, iinnapVm);
+                    vmRegistry.AddViewModel(newOnboardingTag, iInnerVm);
                 }
                 
                 var newPage = new BackStackEntry(newOnboardingTag, iOnboardingVm);
@@ -345,7 +345,7 @@ public class OnboardingActivity : AppCompatActivity, Android.Views.View.IOnClick
             .Subscribe(_ => OnButtonChanged(uiControl, buttonViewModel));
     }
 
-    private static (IOnboardingViewModel iOnboardingVm, IBravarexViewModel iinnapVm) GetViewModelsFromRequest(IShowRequest request)
+    private static (IOnboardingViewModel iOnboardingVm, IBravarexViewModel iInnerVm) GetViewModelsFromRequest(IShowRequest request)
     {
         var onboardingVm = (request.ViewModelRequest as MvvmCross.ViewModels.MvxViewModelInstanceRequest)!.ViewModelInstance as IOnboardingViewModel;
         var innerOnboardingVm = onboardingVm?.InnerViewModel;
