@@ -360,9 +360,9 @@ public class ActionsViewModel : BravarexViewModelBase<IActionsViewModelParams>, 
         var endpoint = Mvx.IoCProvider.Resolve<Browse.IBrowseManager>()
                                          .MediaEndpoint(MediaEndpointId);
 
-        var frmep = endpoint as IFavouritingRequiresAuthenticationEndpoint;
-        var endpointRequiresAuthentication = frmep != null;
-        var isAuthenticated = frmep?.IsAuthenticated;
+        var authRequiringEndpoint = endpoint as IFavouritingRequiresAuthenticationEndpoint;
+        var endpointRequiresAuthentication = authRequiringEndpoint != null;
+        var isAuthenticated = authRequiringEndpoint?.IsAuthenticated;
 
         var endpointIsAuthenticated = isAuthenticated.GetValueOrDefault(false);
 
@@ -395,18 +395,18 @@ public class ActionsViewModel : BravarexViewModelBase<IActionsViewModelParams>, 
         var endpoint = Mvx.IoCProvider.Resolve<Browse.IBrowseManager>()
                                          .MediaEndpoint(MediaEndpointId);
 
-        if (endpoint is IFavouritingRequiresAuthenticationEndpoint frmep && !frmep.IsAuthenticated)
+        if (endpoint is IFavouritingRequiresAuthenticationEndpoint authRequiringEndpoint && !authRequiringEndpoint.IsAuthenticated)
         {
             ViewModelState = EActionsViewModelState.LoggingIn;
 
-            var task = frmep.Verify(password);
+            var task = authRequiringEndpoint.Verify(password);
 
             // Verify passed
             task.ContinueWith(t =>
             {
                 if (t.Result)
                 {
-                    frmep.Password = Password;
+                    authRequiringEndpoint.Password = Password;
 
                     pendingAction?.Invoke();
                     pendingAction = null;
