@@ -169,7 +169,7 @@ namespace Airable.V2.Deezer.Objects
                 releaseDate = rd;
             }
 
-            var album = new Episode(
+            var episode = new Episode(
                 id,
                 json.Value<string>(Fields.Title),
                 json.Value<string>(Fields.Url),
@@ -177,7 +177,7 @@ namespace Airable.V2.Deezer.Objects
                 releaseDate,
                 json.Value<uint>(Fields.Duration));
 
-            return album;
+            return episode;
         }
     }
 
@@ -211,13 +211,13 @@ namespace Airable.V2.Deezer.Objects
                 return null;
             }
 
-            var album = new Mix(
+            var mix = new Mix(
                 id, 
                 json.Value<string>(Fields.Title),
                 json.Value<string>(Fields.Url),
                 json.ParseArrayOf(Fields.Images, Image.FromJson));
 
-            return album;
+            return mix;
         }
     }
 
@@ -467,7 +467,7 @@ namespace Airable.V2.Deezer.Objects
                 return null;
             }
 
-            var album = new Podcast(
+            var podcast = new Podcast(
                 id,
                 json.Value<string>(Fields.Title),
                 json.Value<string>(Fields.Description),
@@ -475,7 +475,7 @@ namespace Airable.V2.Deezer.Objects
                 json.ParseArrayOf(Fields.Images, Image.FromJson),
                 AirableObjectCollection.FromJson(json[Fields.Episodes], objectDeserializer));
 
-            return album;
+            return podcast;
         }
     }
 }
