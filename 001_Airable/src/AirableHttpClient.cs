@@ -208,7 +208,7 @@ namespace Airable
             {
                 // The reply must be a single JSON object. JObject.Load throws on an array or other
                 // value.
-                var response = (JObject)JObject.Load(jsonReader);
+                var response = JObject.Load(jsonReader);
                 return this.objectDeserializer.LoadFromJson(response);
             }
         }

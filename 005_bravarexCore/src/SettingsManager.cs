@@ -68,7 +68,7 @@ public class SettingsManager : ISettingsManager, IDisposable
             var currentSubnet = selectedSubnets.SingleOrDefault();
             // With nothing selected, SetCurrentSubnet(0, "") is dispatched first, and a selection
             // is then requested below.
-            var currentSubnetId = (uint?)currentSubnet?.AsUint ?? 0;
+            var currentSubnetId = currentSubnet?.AsUint ?? 0;
             var currentSubnetName = selectedSubnets.SingleOrDefault()?.Name ?? string.Empty;
             this.Dispatch(new SetCurrentSubnet(currentSubnetId, currentSubnetName));
 

@@ -66,7 +66,7 @@ namespace bravarex.Core.Browse
             AddHandler(airableHandler);
 
             // @NOTE - media servers are added later by the subscription...
-            this.store                      = (IStore)Mvx.IoCProvider.Resolve<IStore>();
+            this.store                      = Mvx.IoCProvider.Resolve<IStore>();
             // Handlers are only recomputed when the ConfiguredMediaEndpoints value itself changes.
             configuredEndpointsSubscription = this.store.DistinctUntilChanged(state => state.Browse.ConfiguredMediaEndpoints).Subscribe(state =>
             {

@@ -172,7 +172,7 @@ internal class ConfiguredGroupedEndpointCollection : GroupedEndpointCollectionBa
 			// the same slot.
 			while (entriesProcessed < group.EntryCount && entriesProcessed < this.ViewModels.Count)
 			{
-				var viewModelIndex = (int)(group.StartIndex + entriesProcessed);
+				var viewModelIndex = group.StartIndex + entriesProcessed;
 				var viewModel = this.ViewModels[viewModelIndex];
 				if (!configuredMediaEndpoints.Contains(viewModel.EndpointId))
 				{

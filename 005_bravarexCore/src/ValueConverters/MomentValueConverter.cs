@@ -87,7 +87,7 @@ namespace bravarex.Core.ValueConverters
                 if (s < 2700)
                 {
                     // Counts round up. For example, 150 s becomes 3 minutes and 2699 s becomes 45.
-                    return string.Format(TextProvider.Text(kMinutesAgo, "minutes ago"), Math.Ceiling((double)s / 60.0));
+                    return string.Format(TextProvider.Text(kMinutesAgo, "minutes ago"), Math.Ceiling(s / 60.0));
                 }
                 if (s < 5400)
                 {
@@ -96,7 +96,7 @@ namespace bravarex.Core.ValueConverters
                 // From 1.5 h up to 22 h; for example, 7300 s rounds up to 3 hours.
                 if (s < 79200)
                 {
-                    return string.Format(TextProvider.Text(kHoursAgo, "hours ago"), Math.Ceiling((double)s / 3600.0));
+                    return string.Format(TextProvider.Text(kHoursAgo, "hours ago"), Math.Ceiling(s / 3600.0));
                 }
                 if (s < 129600)
                 {
@@ -116,14 +116,14 @@ namespace bravarex.Core.ValueConverters
             if (days < 345)
             {
                 // Example: 50 days becomes ceil(50/30) = 2 months, and 344 days becomes 12.
-                return string.Format(TextProvider.Text(kMonthsAgo, "months ago"), Math.Ceiling((double)days / 30.0));
+                return string.Format(TextProvider.Text(kMonthsAgo, "months ago"), Math.Ceiling(days / 30.0));
             }
             if (days < 547)
             {
                 return TextProvider.Text(kYearAgo, "a year ago");
             }
             // Example: 600 days becomes ceil(600/365) = 2 years.
-            return string.Format(TextProvider.Text(kYearsAgo, "years ago"), Math.Ceiling((double)days / 365.0));
+            return string.Format(TextProvider.Text(kYearsAgo, "years ago"), Math.Ceiling(days / 365.0));
         }
     }
 }

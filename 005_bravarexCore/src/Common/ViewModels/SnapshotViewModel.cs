@@ -224,7 +224,7 @@ namespace bravarex.Core.Common.ViewModels
             uint index = 0;
             // Starts at the snapshot count, so an alphamap entry whose running total reaches the
             // count is pulled back by one and stays a valid 0-based index.
-            int previousIndex = (int)newSnapshot.Count;
+            int previousIndex = newSnapshot.Count;
             List<uint> indexList = new List<uint>();
 
             foreach (var x in alphamap)
