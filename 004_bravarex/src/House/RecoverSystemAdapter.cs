@@ -14,8 +14,7 @@ namespace bravarex.House
 		public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
 		{
 			var view = this.LayoutInflater.Inflate(Resource.Layout.item_updatedevice, parent, false);
-			var viewHolder = new RecoverSystemViewHolder(view);
-			return viewHolder;
+			return new RecoverSystemViewHolder(view);
 		}
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

@@ -65,8 +65,7 @@ namespace bravarex.ViewUtil
 			View v = inflater.Inflate(HeaderLayoutId, parent, false);
 			ConfigureView(v);
 
-			var viewHolder = new PeldevioRecyclerViewViewHolder(v);
-			return viewHolder;
+			return new PeldevioRecyclerViewViewHolder(v);
 		}
 
 		public sealed override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

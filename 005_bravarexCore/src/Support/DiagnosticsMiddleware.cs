@@ -47,9 +47,7 @@ namespace bravarex.Core.Support
                     log.Write("Action: {0} => {1}", actionCount, actionType);
                 // Counting happens before the action is passed on, so an action that throws
                 // further down is still counted.
-                var result = next(action);
-
-                return result;
+                return next(action);
             });
         }
 

@@ -49,8 +49,7 @@ namespace bravarex.Core.ValueConverters
             // label.
             var defaultLabel = tag.Substring(tag.LastIndexOf('.') + 1);
             // ReSharper disable once ConstantNullCoalescingCondition
-            var ret = manager?.Text(resourceKeyPath, defaultLabel) ?? string.Empty;
-            return ret;
+            return manager?.Text(resourceKeyPath, defaultLabel) ?? string.Empty;
         }
 
         protected override string? Convert(ITag? value, Type targetType, object? parameter, CultureInfo culture)

@@ -42,9 +42,7 @@ public class DeviceUpdateMiddleware<TState>
                         return o;
                 }
 
-                var result = next(action);
-
-                return result;
+                return next(action);
             }
         }
 
