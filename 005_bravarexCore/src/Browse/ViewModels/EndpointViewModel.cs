@@ -895,8 +895,8 @@ namespace bravarex.Core.Browse.ViewModels
                                           new DatumActionsSnapshot(Snapshot.Snapshot) :
                                           DatumActionsSnapshot.FromDatum(datum);
                 Mvx.IoCProvider.Resolve<IActionsSnapshotManager>().Register(SourceId, actionsSnapshot);
-                // The navigation datum is null when the command was given a datum. It is this
-                // view's Datum only when the call fell back to it.
+                // The navigation datum is this view's Datum, the parent of the tapped item, when the
+                // command was given a datum; it is null when the call fell back to the view's own Datum.
                 var value = datumFromCommand == null ? null : Datum;
 
                 string contentType = datum.Type.Any()
