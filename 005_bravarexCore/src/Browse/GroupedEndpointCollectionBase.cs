@@ -1,305 +1,229 @@
 using System;
-using System.Linq;
 using System.Collections.Generic;
-using Redux;
-using meldaTo;
-using bravarex.Core.Browse.Store;
+using System.Reactive.Subjects;
+using bravarex.Core.Browse.ViewModels;
 using bravarex.Core.Browse.ViewModels.MediaEndpointCells;
-using System.Collections;
-using System.Reactive.Linq;
 
-namespace bravarex.Core.Browse;
-
-/// <summary>
-/// One section of the grouped list. StartIndex is the position of its first entry in the flat view
-/// model list, and EntryCount is how many entries it holds.
-/// </summary>
-public class EndpointGroup
+namespace bravarex.Core.Browse
 {
-	public EndpointGroup(EEndpointGroupType groupType, int groupIndex)
-	{
-		this.GroupType = groupType;
-		this.GroupIndex = groupIndex;
-	}
+    /// <summary>
+    /// Keeps the items of all four groups in one flat list. Each group is a contiguous slice that
+    /// begins at its StartIndex and is sorted by title. UI positions also count one header row per
+    /// group.
+    /// </summary>
+    internal abstract class GroupedEndpointCollectionBase : IGroupedEndpointCollection, IDisposable
+    {
 
-	public EEndpointGroupType GroupType { get; }
-	public int GroupIndex { get; }
-	public int StartIndex { get; private set; }
-	public int EntryCount { get; private set; }
+        private const int kNumberOfGroups = 4;
+        private const int kInitialEntryCapacity = 16;  // No way to determine how many entries we'll have, chose 16
 
-	/// <summary>
-	/// Returns true when this was the group's first entry, meaning its header must appear as well,
-	/// for example going from 0 to 1 entries.
-	/// </summary>
-	public bool ItemAdded()
-	{
-		var wasEmpty = this.EntryCount == 0;
-		this.EntryCount++;
+        protected readonly Action<Action> changeDispatcher;
+        private readonly IReadOnlyList<EndpointGroup> groups;
+        private readonly List<IMediaEndpointCellViewModel> viewModels;
+        private readonly Subject<GroupedEndpointCollectionChangedEventArgs> observableChanged;
 
-		return wasEmpty;
-	}
+        public GroupedEndpointCollectionBase(Action<Action> changeDispatcher)
+        {
+            this.changeDispatcher = changeDispatcher;
 
-	/// <summary>
-	/// Returns true when the last entry was removed, meaning the header must go as well. It is not
-	/// guarded against going below zero.
-	/// </summary>
-	public bool ItemRemoved()
-	{
-		var isNowEmpty = this.EntryCount == 1;
-		this.EntryCount--;
+            // This list sets the display order. The groupIndex passed to AddItemToGroup and
+            // RemoveItemFromGroup is a position in it, so only 0 to 3 are valid.
+            groups = new List<EndpointGroup>(kNumberOfGroups)
+            {
+                new EndpointGroup(EEndpointGroupType.Linn, 0),
+                new EndpointGroup(EEndpointGroupType.InternetRadio, 1),
+                new EndpointGroup(EEndpointGroupType.StreamingServices, 2),
+                new EndpointGroup(EEndpointGroupType.MediaServers, 3)
+            };
 
-		return isNowEmpty;
-	}
+            viewModels = new List<IMediaEndpointCellViewModel>(kInitialEntryCapacity);
+            observableChanged = new Subject<GroupedEndpointCollectionChangedEventArgs>();
+        }
+        public IReadOnlyList<EndpointGroup> Groups => groups;
 
-	public void SetStartIndex(int startIndex)
-	{
-		this.StartIndex = startIndex;
-	}
-}
+        public IReadOnlyList<IMediaEndpointCellViewModel> ViewModels => viewModels;
 
-public class GroupedEndpointCollectionChangedEventArgs
-{
-	public enum Action
-	{
-		ItemAdded,
-		ItemRemoved,
-		GroupAdded,
-		GroupRemoved
-	}
+        public IObservable<GroupedEndpointCollectionChangedEventArgs> OnCollectionChanged => observableChanged;
 
-	/// <summary>
-	/// ViewModelIndex counts items only. UIChangeIndexIncludingHeaders also counts the header rows
-	/// of non-empty groups that come before the change.
-	/// </summary>
-	public GroupedEndpointCollectionChangedEventArgs(GroupedEndpointCollectionChangedEventArgs.Action action, int groupIndex, int viewModelIndex, int changeIndexWithinGroup, int uiChangeIndexIncludingHeaders)
-	{
-		this.Type = action;
-		this.GroupIndex = groupIndex;
-		this.ViewModelIndex = viewModelIndex;
-		this.ChangeIndexWithinGroup = changeIndexWithinGroup;
-		this.UIChangeIndexIncludingHeaders = uiChangeIndexIncludingHeaders;
-	}
+        public void AddItemToGroup(int groupIndex, IMediaEndpointCellViewModel item)
+        {
+            // Changes and their events run only inside the dispatcher, so the dispatcher decides
+            // when and on which thread the list changes. A caller can't assume the item is present
+            // on return.
+            changeDispatcher(() => DoAddItemToGroup(groupIndex, item));
+        }
 
-	public Action Type { get; }
-	public int GroupIndex { get; }
-	public int ViewModelIndex { get; }
-	public int ChangeIndexWithinGroup { get; }
-	public int UIChangeIndexIncludingHeaders { get; }
-}
+        public void RemoveItemFromGroup(int groupIndex, IMediaEndpointCellViewModel item)
+        {
+            changeDispatcher(() => DoRemoveItemFromGroup(groupIndex, item));
+        }
 
-/// <summary>
-/// Shows only the endpoints the user has configured, split into four fixed groups: 0 is the single
-/// group from kLinnGroup, 1 is radio, 2 is streaming and 3 is players sorted by name.
-/// </summary>
-internal class ConfiguredGroupedEndpointCollection : GroupedEndpointCollectionBase
-{
-	private readonly ILog log;
-	private readonly IStore<AppState> store;
-	private readonly IDisposable configuredSubscription;
-	private readonly MediaEndpointCellViewModelFactory viewModelFactory;
+        private void DoAddItemToGroup(int groupIndex, IMediaEndpointCellViewModel item)
+        {
+            var itemTitle = item.Title;
+            var group = groups[groupIndex];
+            var idx = group.StartIndex;
 
-	public ConfiguredGroupedEndpointCollection(Action<Action> changeDispatcher, IStore<AppState> store, ILog log, MediaEndpointCellViewModelFactory cellViewModelFactory)
-	: base(changeDispatcher)
-	{
-		this.log = log;
-		this.store = store;
-		this.viewModelFactory = cellViewModelFactory;
+            // Find position to insert new entry in the viewModels list by comparing alphabetically the
+            // new entry title with other titles in the same group. We start at the beginning of the
+            // group and increment our counter if our entry title is lower
+            var indexWithinGroup = 0;
+            // The scan covers only this group's slice. It stops at the first title that sorts
+            // strictly after the new one, so an equal title goes after the existing ones.
+            // string.CompareTo is culture-sensitive, and a null title on the new item throws.
+            while (idx < group.StartIndex + group.EntryCount)
+            {
+                var entryTitle = ViewModels[idx].Title;
+                if (itemTitle.CompareTo(entryTitle) < 0)
+                {
+                    break;
+                }
 
-		// Subscribe to store for configured endpoints changes. Each change is handled inside the
-		// dispatcher, where the list changes, so it reads the entries that earlier changes added.
-		this.configuredSubscription = this.store.Select(state => state.Browse.ConfiguredMediaEndpoints)
-			.DistinctUntilChanged()
-			.Subscribe(endpoints => this.changeDispatcher(() => this.OnConfiguredEndpointsChanged(endpoints)));
-	}
+                idx++;
+                indexWithinGroup++;
+            }
+            var viewModelIndex = group.StartIndex + indexWithinGroup;
+            viewModels.Insert(viewModelIndex, item);
 
-	private void OnConfiguredEndpointsChanged(IEnumerable<string> configuredMediaEndpoints)
-	{
-		try
-		{
-			// Removals run first so that StartIndex and EntryCount are current before insertions
-			// compare counts.
-			this.ProcessRemovals(configuredMediaEndpoints);
-			this.ProcessGroupInsertions(0, ConfiguredGroupedEndpointCollection.kLinnGroup, configuredMediaEndpoints);
-			this.ProcessGroupInsertions(1, Constants.InternetRadioServices, configuredMediaEndpoints);
-			this.ProcessGroupInsertions(2, Constants.MusicStreamingServices, configuredMediaEndpoints);
+            // Work out where entry should go in UI taking into consideration header entries for
+            // each group. We do this by adding 1 for the group we're going to add the entry to and
+            // we add 1 plus the entry count for any group preceding the group this entry is going
+            // to be added to.
+            var uiIndex = indexWithinGroup + 1;
+            // Example: group 0 holds 3 entries and the item goes first into group 1. That gives 0
+            // + 1 + (1 + 3) = 5, after header 0, its three rows and header 1.
+            for (var i = 0; i < groupIndex; i++)
+            {
+                // Add one for the header UI entry for the group
+                uiIndex++;
+                uiIndex += groups[i].EntryCount;
+            }
 
-			// Players are read from the endpoint cache when configured endpoints change. Cache
-			// changes on their own do not trigger this handler.
-			var playerEndpoints = this.store.GetState().Browse.MediaEndpointCache.Values.Where(state => state.Type == EMediaEndpointType.Music)
-				.OrderBy(state => state.Name, StringComparer.InvariantCultureIgnoreCase)
-				.Select(state => state.MediaEndpointId).ToArray();
-			this.ProcessGroupInsertions(3, playerEndpoints, configuredMediaEndpoints);
-		}
-		catch (Exception ex)
-		{
-			this.log.With(nameof(ConfiguredGroupedEndpointCollection), nameof(this.OnConfiguredEndpointsChanged)).Write("Failed to process the store subscription.", ex);
-		}
-	}
+            // Then adjust start indices for all groups that follow the group we have added the entry to
+            var groupVisibilityChanged = group.ItemAdded();
+            // Every later group starts one further on, so the slices stay contiguous after the
+            // insert.
+            for (var i = groupIndex + 1; i < groups.Count; i++)
+            {
+                var newGroup = groups[i];
+                groups[i].SetStartIndex(newGroup.StartIndex + 1);
+            }
 
-	private void ProcessGroupInsertions(int groupIndex, IEnumerable<string> expectedEndpoints, IEnumerable<string> configuredMediaEndpoints)
-	{
-		var group = this.Groups[groupIndex];
-		var currentEntries = group.EntryCount;
-		var expectedDisplayedCount = configuredMediaEndpoints.Intersect(expectedEndpoints).Count();
-		// Only adds items, and only when the group has fewer than expected, for example 2 shown
-		// and 3 configured. Ids already present are skipped, so calling it again with the same
-		// list adds nothing.
-		if (currentEntries < expectedDisplayedCount)
-		{
-			var expectedDisplayedSoFar = 0;
-			foreach (var endpointId in expectedEndpoints)
-			{
-				if (configuredMediaEndpoints.Contains(endpointId))
-				{
-					if (!this.ViewModels.Any(x => x.EndpointId == endpointId))
-					{
-						var viewModel = this.viewModelFactory.CreateViewModelFor(endpointId);
-						this.AddItemToGroup(group.GroupIndex, viewModel);
-					}
-					expectedDisplayedSoFar++;
-				}
-			}
-		}
-	}
+            NotifyItemAdded(groupIndex, viewModelIndex, indexWithinGroup, uiIndex, groupVisibilityChanged);
+        }
 
-	private void ProcessRemovals(IEnumerable<string> configuredMediaEndpoints)
-	{
-		// Check for removals
-		foreach (var group in this.Groups)
-		{
-			var entriesProcessed = 0;
-			// The index only advances when an item is kept. A removal shifts the next item into
-			// the same slot.
-			while (entriesProcessed < group.EntryCount && entriesProcessed < this.ViewModels.Count)
-			{
-				var viewModelIndex = (int)(group.StartIndex + entriesProcessed);
-				var viewModel = this.ViewModels[viewModelIndex];
-				if (!configuredMediaEndpoints.Contains(viewModel.EndpointId))
-				{
-					this.RemoveItemFromGroup(group.GroupIndex, viewModel);
-					((IDisposable)viewModel).Dispose();
-				}
-				else
-				{
-					entriesProcessed++;
-				}
-			}
-		}
-	}
+        private void DoRemoveItemFromGroup(int groupIndex, IMediaEndpointCellViewModel item)
+        {
+            var group = groups[groupIndex];
 
-	protected override void Dispose(bool disposing)
-	{
-		if (disposing)
-		{
-			this.configuredSubscription.Dispose();
-		}
-	}
+            // Remove item from viewModels
+            var viewModelIndex = viewModels.IndexOf(item);
+            // An item that isn't in the list is ignored, with no events and no index changes.
+            if (viewModelIndex == -1)
+            {
+                return;
+            }
 
-	private static readonly string[] kLinnGroup = [global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId];
-}
+            viewModels.RemoveAt(viewModelIndex);
 
-/// <summary>
-/// Collection that emits the defined groups to display on the browse page based on
-/// the media endpoints currently configured in the media endpoint cache.
-/// </summary>
-internal class AdjustConfiguredEndpointCollection : GroupedEndpointCollectionBase
-{
-	private readonly ILog log;
-	private readonly IStore<AppState> store;
-	private readonly IDisposable endpointSubscription;
-	private readonly MediaEndpointCellViewModelFactory viewModelFactory;
+            // Index within group is the difference between the view model index and the group start index
+            var indexWithinGroup = viewModelIndex - group.StartIndex;
 
-	public AdjustConfiguredEndpointCollection(Action<Action> changeDispatcher, IStore<AppState> store, ILog log, MediaEndpointCellViewModelFactory cellViewModelFactory)
-	: base(changeDispatcher)
-	{
-		this.log = log;
-		this.store = store;
-		this.viewModelFactory = cellViewModelFactory;
+            // Work out where entry was in UI. This should be indexWithinGroup plus one (for the header
+            // entry) plus the entry count for any group that preceded it in the Groups list
+            var uiIndex = indexWithinGroup + 1;
+            for (var i = 0; i < groupIndex; i++)
+            {
+                uiIndex++;
+                uiIndex += groups[i].EntryCount;
+            }
 
-		// Groups are filled in index order so that each group's StartIndex lands after the
-		// previous group's entries.
-		this.AddItemToGroup(0, cellViewModelFactory.CreateViewModelFor(global::bravarex.Core.Browse.CloudPlaylist.MediaEndpointCloudPlaylist.kCloudPlaylistsId));
+            // Then adjust start indices for all groups that follow the group we have removed the entry from
+            var groupVisibilityChanged = group.ItemRemoved();
+            // Later groups start one earlier to close the gap left by the removed item.
+            for (var i = groupIndex + 1; i < groups.Count; i++)
+            {
+                var newGroup = groups[i];
+                groups[i].SetStartIndex(newGroup.StartIndex - 1);
+            }
 
-		var radioViewModels = cellViewModelFactory.CreateViewModelForList(Constants.InternetRadioServices);
-		for (var idx = 0; idx < radioViewModels.Count; idx++)
-		{
-			this.AddItemToGroup(1, radioViewModels[idx]);
-		}
+            NotifyItemRemoved(groupIndex, viewModelIndex, indexWithinGroup, uiIndex, groupVisibilityChanged);
+        }
 
-		var streamingServiceViewModels = cellViewModelFactory.CreateViewModelForList(Constants.MusicStreamingServices);
-		for (var idx = 0; idx < streamingServiceViewModels.Count; idx++)
-		{
-			this.AddItemToGroup(2, streamingServiceViewModels[idx]);
-		}
+        private void NotifyItemAdded(int groupIndex, int viewModelIndex, int indexWithinGroup, int uiIndex, bool groupVisibilityChanged)
+        {
+            var effectiveUiIndex = uiIndex;
 
-		// Subscribe to the store for a change in the media endpoint cache
-		this.endpointSubscription = this.store.Select(state => state.Browse.MediaEndpointCache)
-			.DistinctUntilChanged()
-			.Subscribe(endpointCache => this.changeDispatcher(() => this.OnEndpointCacheChanged(endpointCache)));
-	}
+            // Send notifications
+            if (groupVisibilityChanged)
+            {
+                // When ItemAdded reports a visibility change, GroupAdded goes out first at
+                // uiIndex. The item's index then moves one further so it sits after that event's
+                // position.
+                var notifyGrouopChanged = new GroupedEndpointCollectionChangedEventArgs(GroupedEndpointCollectionChangedEventArgs.Action.GroupAdded,
+                                                                                        groupIndex,
+                                                                                        -1, -1,
+                                                                                        uiIndex);
+                observableChanged.OnNext(notifyGrouopChanged);
 
-	private void OnEndpointCacheChanged(IDictionary<string, MediaEndpointState> endpointCache)
-	{
-		try
-		{
-			var playerGroup = this.Groups[3];
+                // Account for the header entry
+                effectiveUiIndex++;
+            }
+            var notifyEndpointAdded = new GroupedEndpointCollectionChangedEventArgs(GroupedEndpointCollectionChangedEventArgs.Action.ItemAdded,
+                                                                                    groupIndex,
+                                                                                    viewModelIndex,
+                                                                                    indexWithinGroup,
+                                                                                    effectiveUiIndex);
+            observableChanged.OnNext(notifyEndpointAdded);
+        }
 
-			var playerIds = endpointCache.Values.Where( x => x.Type == EMediaEndpointType.Music).Select(x => x.MediaEndpointId).ToArray();
-			var existingPlayerIds = new string[playerGroup.EntryCount];
+        private void NotifyItemRemoved(int groupIndex, int viewModelIndex, int indexWithinGroup, int uiIndex, bool groupVisibilityChanged)
+        {
+            var effectiveUiIndex = uiIndex;
 
-			var idx = 0;
-			for (var entry = playerGroup.StartIndex; entry < playerGroup.StartIndex + playerGroup.EntryCount; entry++)
-			{
-				existingPlayerIds[idx++] = this.ViewModels[entry].EndpointId;
-			}
+            // Send notifications
+            var notifyEndpointAdded = new GroupedEndpointCollectionChangedEventArgs(GroupedEndpointCollectionChangedEventArgs.Action.ItemRemoved,
+                                                                                    groupIndex,
+                                                                                    viewModelIndex,
+                                                                                    indexWithinGroup,
+                                                                                    uiIndex);
+            // This is the reverse of adding: the item event goes first, then GroupRemoved at one
+            // position lower.
+            observableChanged.OnNext(notifyEndpointAdded);
 
-			// Only the player count is compared. If the set of players changes but the count stays
-			// the same, nothing is updated.
-			if (playerIds.Length == existingPlayerIds.Length)
-			{
-				return;
-			}
+            if (groupVisibilityChanged)
+            {
+                effectiveUiIndex--;
+                var notifyGrouopChanged = new GroupedEndpointCollectionChangedEventArgs(GroupedEndpointCollectionChangedEventArgs.Action.GroupRemoved,
+                                                                                        groupIndex,
+                                                                                        -1, -1,
+                                                                                        effectiveUiIndex);
+                observableChanged.OnNext(notifyGrouopChanged);
+            }
+        }
 
-			// Check for removals
-			var entriesProcessed = playerGroup.StartIndex;
-			// The upper bound is re-read on every pass because each removal shrinks EntryCount.
-			while (entriesProcessed < playerGroup.StartIndex + playerGroup.EntryCount)
-			{
-				var viewModel = this.ViewModels[entriesProcessed];
-				if (!playerIds.Contains(viewModel.EndpointId))
-				{
-					this.RemoveItemFromGroup(3, viewModel);
-					((IDisposable)viewModel)?.Dispose();
-				}
-				else
-				{
-					entriesProcessed++;
-				}
-			}
+        // IDispoable pattern
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
 
-			foreach (var playerId in playerIds)
-			{
-				// Uses the ids captured before the removals, so a player that was kept is not
-				// added a second time.
-				if (!existingPlayerIds.Contains(playerId))
-				{
-					var viewModel = this.viewModelFactory.CreateViewModelFor(playerId);
-					this.AddItemToGroup(3, viewModel);
-				}
-			}
-		}
-		catch (Exception ex)
-		{
-			this.log.With(nameof(AdjustConfiguredEndpointCollection), nameof(this.OnEndpointCacheChanged)).Write("Failed to process store subscription", ex);
-		}
-	}
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                // After the subject is disposed, OnNext throws ObjectDisposedException. A change
+                // that the dispatcher runs after Dispose therefore fails.
+                observableChanged.Dispose();
 
-	protected override void Dispose(bool disposing)
-	{
-		if (disposing)
-		{
-			this.endpointSubscription.Dispose();
-		}
-		base.Dispose(disposing);
-	}
+                // Dispose all VMs if they are disposable
+                foreach (var viewModel in viewModels)
+                {
+                    (viewModel as IDisposable)?.Dispose();
+                }
+                viewModels.Clear();
+            }
+        }
+    }
 }

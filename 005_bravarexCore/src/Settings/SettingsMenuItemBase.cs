@@ -1,36 +1,62 @@
 using System;
 using MvvmCross.Commands;
-using System.Reactive.Linq;
-using System.Reactive.Subjects;
-using bravarex.Core.Settings.About.Store;
-using bravarex.Core.Settings.Newsfeed.Store;
-using bravarex.Core.Navigation;
-using bravarex.Core.Navigation.Store;
-using MvvmCross;
 using MvvmCross.ViewModels;
-using CyreTro.Os.App;
-using bravarex.Core.Common.ViewModels;
-using Redux;
 
-namespace bravarex.Core.Settings
+
+namespace bravarex.Core.Settings;
+
+public abstract class SettingsMenuItemBase : MvxViewModel, ISettingsMenuItem
 {
-  using bravarex.Core.Account.Store;
-  using bravarex.Core.Common.ViewModels.Actions;
-  using System.Reactive;
-
-	/// <summary>
-	/// Plain menu row with no state of its own beyond title, type and command.
-	/// </summary>
-	class BasicSettingsMenuItem : SettingsMenuItemBase
-  {
-    public BasicSettingsMenuItem(string title, IMvxCommand command)
-    : base(title, command)
+    /// <summary>
+    /// Items built without a type default to navigating items.
+    /// </summary>
+    public SettingsMenuItemBase(string title, IMvxCommand command)
+    : this(title, ESettingsMenuItemType.Navigates, command)
     {
     }
 
-    public BasicSettingsMenuItem(string title, ESettingsMenuItemType itemType, IMvxCommand command)
-    : base(title, itemType, command)
+    public SettingsMenuItemBase(        
+        string title, 
+        ESettingsMenuItemType itemType, 
+        IMvxCommand command)
+    {
+        Title = title;
+        ItemType = itemType;
+        Command = command;
+    }
+
+    
+    public string Title { get; }
+    public ESettingsMenuItemType ItemType { get; }
+
+    public IMvxCommand Command { get; }
+
+    private uint badgeCount;
+    public uint BadgeCount
+    {
+        get => badgeCount;
+        // SetProperty notifies the screen only when the count actually changes; only subclasses
+        // can set it.
+        protected set => SetProperty(ref badgeCount, value);
+    }
+
+    private bool showWarningImage;
+    public bool ShowWarningImage
+    {
+        get => showWarningImage;
+        protected set => SetProperty(ref showWarningImage, value);
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+
+    /// <summary>
+    /// Subclasses override this to release their resources; the base holds none.
+    /// </summary>
+    protected virtual void Dispose(bool disposing)
     {
     }
-  }
 }
