@@ -222,14 +222,10 @@ namespace Airable.MediaEndpoint.V2
 
             AddImageUrls(datum, tagManager.Container.Artwork, program.Images, kMinArtworkSizeCutoff);
 
-            if (!String.IsNullOrEmpty(program.Url))
-            {
-                datum.Add(tagManager.Audio.Uri, CreateMixUrlV2(program.ServiceId, program.Url, deviceId));
-            }
-
             // Programs are pinned as radio regardless of the container pin setting.
             if (!String.IsNullOrEmpty(program.Url))
             {
+                datum.Add(tagManager.Audio.Uri, CreateMixUrlV2(program.ServiceId, program.Url, deviceId));
                 datum.AddPinInformation(tagManager, EPinType.Radio, pinServiceId, program.Url, deviceId);
             }
 
