@@ -211,7 +211,6 @@ namespace bravarex.Core.Search.ViewModels
         {
             try
             {
-                var oldEndpointsSearchableCount = searchableMediaEndpoints.Count;
                 var oldEndpointIds = searchableMediaEndpoints.Select(mep => mep.MediaEndpointId).ToList();
 
                 // NB: We _may_ still have stale MediaEndpointState objects in the cache after an endpoint list change broadcast due to the
@@ -231,12 +230,10 @@ namespace bravarex.Core.Search.ViewModels
                 }
 
                 searchableMediaEndpoints = newSearchableMediaEndpoints;
-                var newEndpointsSearchableCount = searchableMediaEndpoints.Count;
 
                 // The scope, results and filters are recomputed only when the set of searchable
                 // endpoints changes, including a swap of one endpoint for another with the same count.
-                if (oldEndpointsSearchableCount != newEndpointsSearchableCount
-                    || !oldEndpointIds.SequenceEqual(searchableMediaEndpoints.Select(mep => mep.MediaEndpointId)))
+                if (!oldEndpointIds.SequenceEqual(searchableMediaEndpoints.Select(mep => mep.MediaEndpointId)))
                 {
                     searchScope = TagMap.SharedScope(searchableMediaEndpoints);
                     recentSearches?.Dispose();
