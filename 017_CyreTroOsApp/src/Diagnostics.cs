@@ -61,7 +61,7 @@ namespace CyreTro.Os.App
                 Task<IEnumerable<IDiagnosticsOutput>>[] tasks = iTests.Values.Select(t => t.Run(aCancellationToken)).ToArray();
                 if (tasks.Length == 0)
                 {
-                    return Task.Factory.StartNew(() => (IEnumerable<IDiagnosticsOutput>)new List<IDiagnosticsOutput>());
+                    return Task.FromResult<IEnumerable<IDiagnosticsOutput>>(new List<IDiagnosticsOutput>());
                 }
 
                 return Task.Factory.ContinueWhenAll(tasks, antecedants =>
