@@ -1,8 +1,10 @@
 // The Browse tab's item pages as the user works them: the actions behind an item, its information page, a list
 // page's sort button, search and its recent searches, and the cloud playlists reached from an item's actions.
 using System.Linq;
+using System.Reflection;
 using Android.Views;
 using Android.Widget;
+using AndroidX.SwipeRefreshLayout.Widget;
 using bravarex.Core.Common.ViewModels.Actions;
 using CyreTro.Os.App;
 using Xunit;
@@ -193,6 +195,11 @@ namespace Tests.App005
         {
             SignInToTheAccount();
             AddBlueTrainToAPlaylist();
+            // Pulled to refresh, as the layout does it (its spinner shown, then its listener told): the spinner stops once the list is back.
+            var refresh = (SwipeRefreshLayout)iApp.Shown("#refresh_layout");
+            iApp.Shown("Sunday Morning");
+            iApp.OnMain(() => { refresh.Refreshing = true; ((SwipeRefreshLayout.IOnRefreshListener)typeof(SwipeRefreshLayout).GetField("iListener", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(refresh)).OnRefresh(); });
+            iApp.WaitFor(() => !refresh.Refreshing);
             Go("Sunday Morning");
             iApp.Gone("#service_1_name");
             OpenCloudPlaylist("Sunday Morning");

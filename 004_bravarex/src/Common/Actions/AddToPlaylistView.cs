@@ -406,9 +406,10 @@ namespace bravarex.Common.Actions
             // Start animations
             switch (currentService.ViewModelState)
             {
-                // Only these two states set the spinner; in the others it keeps its current value.
+                // Only these three states set the spinner; in the others it keeps its current value.
                 case EServiceViewModelState.Loading: refreshLayout.Refreshing = true; break;
                 case EServiceViewModelState.NeedsLogin: refreshLayout.Refreshing = false; break;
+                case EServiceViewModelState.PlaylistsAvailable: refreshLayout.Refreshing = false; break;
             }
         }
 
