@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Views;
+using Android.Widget;
 using CyreTro.Os.App;
 using Xunit;
 
@@ -290,6 +291,7 @@ namespace Tests.App005
                 Tap("Login");
                 SignIn(user, password);
                 iApp.Shown("Login Error", 20);
+                Assert.StartsWith("Login error", ((TextView)iApp.Shown("#errorMessageLabel")).Text);
                 iApp.Home("Browse");
                 Assert.StartsWith("Login error", iApp.Subtitle(service));
             }

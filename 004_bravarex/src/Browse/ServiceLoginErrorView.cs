@@ -17,20 +17,24 @@ namespace bravarex.Browse
     /// </summary>
     class ServiceLoginErrorView : BaseFragment<IServiceLoginViewModel>, View.IOnClickListener
     {
+        private TextView? messageLabel;
+
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var view = inflater.Inflate(Resource.Layout.view_service_login_error, container, false);
             view.FindViewById<Button>(Resource.Id.errorRetryButton).SetOnClickListener(this);
             view.FindViewById<Button>(Resource.Id.errorLogoutButton).SetOnClickListener(this);
 
-            var messageLabel = view.FindViewById<TextView>(Resource.Id.errorMessageLabel);
-            // Uses the same key and fallback as the disabled message.
-            messageLabel.Text = TextProvider.Text("Settings.ServiceLogin.DisabledMessage", "You must enable this service on your system to use it.\nYou can enable it via Konfig or the Peldevio website");
+            messageLabel = view.FindViewById<TextView>(Resource.Id.errorMessageLabel);
 
             return view;
         }
 
-        protected override void RegisterPropertyChangeHandlers(IDictionary<string, Action> propertyChangeHandlers) {}
+        protected override void RegisterPropertyChangeHandlers(IDictionary<string, Action> propertyChangeHandlers)
+        {
+            // The label shows the error the view model reports.
+            propertyChangeHandlers.Add("ErrorMessage", () => messageLabel.Text = ViewModel.ErrorMessage);
+        }
 
         public void OnClick(View v)
         {
