@@ -143,6 +143,8 @@ namespace Tests.App005
             iApp.Tap("Register Your Products");
             iApp.Shown("KDSM-0001");
             iApp.Shown("MDSM-0002");
+            var email = (TextView)iApp.Shown("* Email");
+            Assert.Equal(Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationEmailAddress, iApp.OnMain(() => email.InputType));
             iApp.Type("* Name", "Ann Listener");
             iApp.Type("* Email", "ann@mail.example");
             iApp.Type("* Postcode", "G1 1AA");

@@ -30,9 +30,9 @@ namespace bravarex.Settings.ProductRegistration {
 
             // Content types with no case fall back to plain text input.
             editText.InputType = item.ContentType switch {
-                ERegistrationFormItemContentType.Name => InputTypes.TextVariationPersonName,
-                ERegistrationFormItemContentType.Email => InputTypes.TextVariationEmailAddress,
-                ERegistrationFormItemContentType.Postcode => InputTypes.TextVariationPostalAddress,
+                ERegistrationFormItemContentType.Name => InputTypes.ClassText | InputTypes.TextVariationPersonName,
+                ERegistrationFormItemContentType.Email => InputTypes.ClassText | InputTypes.TextVariationEmailAddress,
+                ERegistrationFormItemContentType.Postcode => InputTypes.ClassText | InputTypes.TextVariationPostalAddress,
                 _ => InputTypes.ClassText,
             };
         }
