@@ -25,8 +25,7 @@ namespace bravarex.Settings.ProductRegistration {
             editText.Hint = string.Format(item.IsRequired ? "* {0}" : "{0}", item.Title);
             // SetText fires OnTextChanged, which writes the same text back to the item bound just
             // above.
-            if(!string.IsNullOrEmpty(item.Value))
-                editText.SetText(item.Value, TextView.BufferType.Normal);
+            editText.SetText(item.Value, TextView.BufferType.Normal);
 
             // Content types with no case fall back to plain text input.
             editText.InputType = item.ContentType switch {
