@@ -1,6 +1,10 @@
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.OS;
 using bravarex.Core.Browse.RadioPresets;
 using bravarex.Core.Browse.RadioPresets.Store;
+using bravarex.Core.Browse.RadioPresets.ViewModels;
 using bravarex.Core.Common;
 using bravarex.Core.House.Store;
 using CyreTro.Os.App;
@@ -9,7 +13,8 @@ using Xunit;
 
 namespace Tests.Core
 {
-    /// <summary>RadioPresetsManager, wired as App wires it, lists the current room's presets from the simulated device; one of them is played.</summary>
+    /// <summary>RadioPresetsManager, wired as App wires it, lists the current room's presets from the simulated device, the Radio page shows
+    /// the list the store holds last; one of them is played.</summary>
     [Collection("App")]
     public class RadioPresetsTests : ILocalisedTextProvider
     {
@@ -43,6 +48,19 @@ namespace Tests.Core
                 var list = store.GetState().Browse.RadioPresetsState.PresetList.ToList();
                 var title = new TagManager().Audio.Title;
                 Assert.Equal(new[] { "Jazz FM", "Classic Radio" }, list.Select(p => p[title].Value));
+
+                // The Radio page lists them; while the main thread is busy, a third preset comes and goes again.
+                var page = AppFiles.WithStore(store, () => new RadioPresetsViewModel());
+                var main = new Handler(Looper.MainLooper);
+                var busy = new ManualResetEventSlim();
+                main.Post(() => busy.Wait());
+                store.Dispatch(new RadioPresetsSetPresetList(ERadioPresetStatus.Available, list.Append(list[0]).ToList()));
+                store.Dispatch(new RadioPresetsSetPresetList(ERadioPresetStatus.Available, list.AsEnumerable().Reverse().ToList()));
+                busy.Set();
+                var shown = new TaskCompletionSource<string[]>();
+                main.Post(() => shown.SetResult(page.RadioPresets.Select(p => p.MediaPreset[title].Value).ToArray()));
+                Assert.Equal(new[] { "Classic Radio", "Jazz FM" }, shown.Task.Result);
+                page.Dispose();
 
                 house.On(() => list[1].Play()).Wait();
                 using (var info = house.On(() => lounge.CreateInfoController()))

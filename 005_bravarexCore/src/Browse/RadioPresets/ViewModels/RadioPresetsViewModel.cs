@@ -117,24 +117,25 @@ namespace bravarex.Core.Browse.RadioPresets.ViewModels
             // The page is titled as the Browse cell that opens it.
             PageTitle = string.IsNullOrEmpty(SourceName) ? RadioPresetsCellViewModel.kDefaultName : SourceName;
 
-            // Snapshot taken now so the diff compares against the collection as it stood when this
-            // state arrived.
-            var oldPresets = new List<IRadioPreset>(RadioPresets);
-
             IReadOnlyList<IRadioPreset> newPresets = WrapRadioPresets(presetState.PresetList);
             // Throws KeyNotFoundException for any status without an entry in kStateMap.
             ERadioPresetViewModelState newViewModelState = kStateMap[presetState.CurrentStatus];
-
-            // An index-by-index update is only possible when both lists have the same length; for
-            // example, going from 5 to 6 presets always clears and refills the collection.
-            var countsChanged = oldPresets.Count != newPresets.Count;
-            var collectionUpdateAction = countsChanged ? ResetPresetList(newPresets) : UpdatePresetList(oldPresets, newPresets);
 
             // The collection is bound to the UI, so it is changed on the main thread, and the
             // change is skipped if the view model was disposed before that thread ran it.
             InvokeOnMainThreadAsync(() =>
                 disposeHandler.WhenNotDisposed(() =>
                 {
+                    // Snapshot taken when the change runs, so the diff compares against the
+                    // collection as the updates queued before this one left it.
+                    var oldPresets = new List<IRadioPreset>(RadioPresets);
+
+                    // An index-by-index update is only possible when both lists have the same
+                    // length; for example, going from 5 to 6 presets always clears and refills the
+                    // collection.
+                    var countsChanged = oldPresets.Count != newPresets.Count;
+                    var collectionUpdateAction = countsChanged ? ResetPresetList(newPresets) : UpdatePresetList(oldPresets, newPresets);
+
                     collectionUpdateAction();
                     viewModelState.MoveToState(newViewModelState);
                 }));
