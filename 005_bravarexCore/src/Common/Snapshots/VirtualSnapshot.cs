@@ -57,6 +57,11 @@ internal class VirtualSnapshot<T> : IUpdateableVirtualSnapshot<T>
     private readonly Action<Exception> onErrorCallback;
     private readonly IMvxMainThreadAsyncDispatcher asyncDispatcher;
     private readonly CancellationTokenSource cancellationTokenSource;
+    /// <summary>
+    /// Cancelled by the next UpdateSnapshot, so a change-detection read of an older snapshot
+    /// cannot write into the items of a newer one.
+    /// </summary>
+    private CancellationTokenSource changeDetectionTokenSource;
 
     /// <summary>
     /// Starts at reader.Total and can shrink in ReaderCallback when a short chunk arrives. The
@@ -132,6 +137,9 @@ internal class VirtualSnapshot<T> : IUpdateableVirtualSnapshot<T>
         reader?.Dispose();
         reader = null;
         count = 0;
+        changeDetectionTokenSource?.Cancel();
+        changeDetectionTokenSource?.Dispose();
+        changeDetectionTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationTokenSource.Token);
 
         // Handle when the source it hosting no datapoints, or all has been exhausted.
         if (previousSnapshot is null && newSnapshot is null)
@@ -213,11 +221,11 @@ internal class VirtualSnapshot<T> : IUpdateableVirtualSnapshot<T>
         
         // ReadChunked completes asynchronously. The catch only sees exceptions thrown while
         // starting the read. The continuation runs only after a successful read and not once
-        // Dispose has cancelled the token. A failed read raises no event.
+        // Dispose or a later update has cancelled the token. A failed read raises no event.
         try
         {
             // Read the currently read portion of the newSnapshot and compare it with the current to identify changes.
-            newSnapshot.ReadChunked(thread, (uint) currentlyRead, cancellationTokenSource.Token)
+            newSnapshot.ReadChunked(thread, (uint) currentlyRead, changeDetectionTokenSource.Token)
             
                 // If we read them successfully, then try to compare them - if something changes, then flush it to the user.
                 .ContinueWith(t =>
@@ -265,7 +273,7 @@ internal class VirtualSnapshot<T> : IUpdateableVirtualSnapshot<T>
                         }
                     }
                     
-                }, cancellationTokenSource.Token, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
+                }, changeDetectionTokenSource.Token, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.Default);
         }
         catch (Exception exception)
         {
