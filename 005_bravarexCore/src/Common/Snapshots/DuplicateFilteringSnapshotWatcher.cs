@@ -97,10 +97,20 @@ namespace bravarex.Core.Common.Snapshots
                                     .Distinct(comparer)
                                     .ToList();
 
-                                // The alpha map taken from the original snapshot is reused. Once
-                                // duplicates are removed, the count drops, so its positions may no
-                                // longer line up with the filtered list.
-                                var filteredSnapshot = new WrappedSnapshot(filteredItems, snapshotAlphamap);
+                                // Each group of the original alpha map keeps the count of its items
+                                // that Distinct keeps, so its positions line up with the filtered
+                                // list.
+                                var firstOccurrences = new HashSet<IMediaDatum>(comparer);
+                                var kept = items.Select(firstOccurrences.Add).ToList();
+                                var groupStart = 0;
+                                var filteredAlphamap = snapshotAlphamap?.Select(groupCount =>
+                                {
+                                    var keptCount = (uint)kept.Skip(groupStart).Take((int)groupCount).Count(isKept => isKept);
+                                    groupStart += (int)groupCount;
+                                    return keptCount;
+                                }).ToList();
+
+                                var filteredSnapshot = new WrappedSnapshot(filteredItems, filteredAlphamap);
                                 callbackAction = () => base.OnNewSnapshot(new NeverNull<IWatchableSnapshot<IMediaDatum>>(filteredSnapshot), isInitial);
                             }
                         }
