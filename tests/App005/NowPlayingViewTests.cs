@@ -1,6 +1,8 @@
-// Now Playing of the started app as the user opens it: a tap on the mini player while the current room plays a track.
+// Now Playing of the started app as the user opens it: a tap on the mini player while the current room plays a track, and the
+// information page its discover button opens.
 using Android.Graphics.Drawables;
 using Android.Widget;
+using bravarex.Core.Common.ViewModels;
 using CyreTro.Os.App;
 using Xunit;
 
@@ -60,6 +62,19 @@ namespace Tests.App005
             iApp.WaitFor(() => shuffle.ImageTintList.DefaultColor != before);
             iApp.Tap("#button_shuffle");
             iApp.WaitFor(() => shuffle.ImageTintList.DefaultColor == before);
+        }
+
+        [Fact]
+        public void TheInformationOfALibraryTrackIsNotLeftLoading()
+        {
+            Open(iApp.Track("Blue Train"), iApp.Track("Moment's Notice"));
+            iApp.Tap("#button_discover");
+            iApp.Shown("#InformationItemText");
+            // The library's track names no service, so there are no further details to load.
+            var page = iApp.OnMain(() => new BrowseTests(iApp).Page<InformationViewModel>());
+            Assert.False(iApp.OnMain(() => page.FetchingFurtherInformation));
+            iApp.Back();
+            iApp.Gone("#InformationItemText");
         }
     }
 }

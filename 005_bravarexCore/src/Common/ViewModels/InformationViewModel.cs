@@ -47,8 +47,8 @@ namespace bravarex.Core.Common.ViewModels
             ICurrentRoomDetailProvider roomDetailProvider = null) : base(log, store, textProvider, navService, roomDetailProvider)
         {
             hasFetched = false;
-            // Starts as true and is cleared once the endpoint shows it has no extra info, the info
-            // was already fetched, or the fetch completes.
+            // Starts as true and is cleared once there is no endpoint, the endpoint shows it has no
+            // extra info, the info was already fetched, or the fetch completes.
             fetchingFurtherInfo = true;
             this.browseManager = browseManager ?? MvvmCross.Mvx.IoCProvider.Resolve<IBrowseManager>();
             this.endpointAvailabilityManager = endpointAvailabilityManager ?? MvvmCross.Mvx.IoCProvider.Resolve<IEndpointAvailabilityManager>();
@@ -101,6 +101,10 @@ namespace bravarex.Core.Common.ViewModels
                         log.With(nameof(Information), "OnEndpointChanged").Write("Subscription failed.", e);
                     }
                 });
+            }
+            else
+            {
+                FetchingFurtherInformation = false;
             }
         }
 
