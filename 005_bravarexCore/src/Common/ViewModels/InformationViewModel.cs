@@ -213,8 +213,6 @@ namespace bravarex.Core.Common.ViewModels
                 return;
             }
 
-            hasFetched = true;
-
             // Copy so we don't hold on to this while closing
             var token = futherInfoCancellationTokenSource.Token;
 
@@ -226,6 +224,9 @@ namespace bravarex.Core.Common.ViewModels
             {
                 endpoint.GetFurtherInfo(Metadata, token).ContinueWith(t =>
                 {
+                    // Set only once a fetch has run to its end, so one cancelled by a later
+                    // endpoint update does not stop that update from fetching again.
+                    hasFetched = true;
                     FetchingFurtherInformation = false;
 
                     if (t.IsFaulted)
