@@ -47,8 +47,8 @@ namespace bravarex.Core.Common.ViewModels
             ICurrentRoomDetailProvider roomDetailProvider = null) : base(log, store, textProvider, navService, roomDetailProvider)
         {
             hasFetched = false;
-            // Starts as true and is cleared once the endpoint shows it has no extra info, the info
-            // was already fetched, or the fetch completes.
+            // Starts as true and is cleared once there is no endpoint, the endpoint shows it has no
+            // extra info, the info was already fetched, or the fetch completes.
             fetchingFurtherInfo = true;
             this.browseManager = browseManager ?? MvvmCross.Mvx.IoCProvider.Resolve<IBrowseManager>();
             this.endpointAvailabilityManager = endpointAvailabilityManager ?? MvvmCross.Mvx.IoCProvider.Resolve<IEndpointAvailabilityManager>();
@@ -101,6 +101,10 @@ namespace bravarex.Core.Common.ViewModels
                         log.With(nameof(Information), "OnEndpointChanged").Write("Subscription failed.", e);
                     }
                 });
+            }
+            else
+            {
+                FetchingFurtherInformation = false;
             }
         }
 
@@ -209,8 +213,6 @@ namespace bravarex.Core.Common.ViewModels
                 return;
             }
 
-            hasFetched = true;
-
             // Copy so we don't hold on to this while closing
             var token = futherInfoCancellationTokenSource.Token;
 
@@ -222,6 +224,9 @@ namespace bravarex.Core.Common.ViewModels
             {
                 endpoint.GetFurtherInfo(Metadata, token).ContinueWith(t =>
                 {
+                    // Set only once a fetch has run to its end, so one cancelled by a later
+                    // endpoint update does not stop that update from fetching again.
+                    hasFetched = true;
                     FetchingFurtherInformation = false;
 
                     if (t.IsFaulted)
