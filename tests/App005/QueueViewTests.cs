@@ -1,5 +1,5 @@
 // The Queue tab of the started app, as the user edits it: select and delete, drag a track, favourite a service's track;
-// a row's actions, the selection shown, each row's artwork, Play on an empty queue.
+// a row's actions, the selection shown, each row's artwork, Play on an empty queue; two touching moves kept as one target.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -7,9 +7,11 @@ using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using bravarex.Core.Queue;
+using bravarex.Core.Queue.ViewModels.Helpers;
 using CyreTro.Os.App;
 using StreamingService;
 using Xunit;
+using Range = Core.Common.Support.Range;
 
 namespace Tests.App005
 {
@@ -88,6 +90,14 @@ namespace Tests.App005
             iApp.Drag("So What:1", 2);
             iApp.Eventually(() => iApp.Titles("Lounge").SequenceEqual(new[] { "Freddie Freeloader", "Blue in Green", "So What", "All Blues" }));
             Done();
+        }
+
+        [Fact]
+        public void TwoTouchingMovesShareOneTargetCoveringBoth()
+        {
+            var map = new ReorderMap(new Range(0, 3), new Range(3, 3));
+            map.Add(new Range(6, 3), new Range(0, 3));
+            Assert.Equal(new[] { new Range(0, 6) }, map.Targets);
         }
 
         [Fact]

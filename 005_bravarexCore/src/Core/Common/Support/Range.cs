@@ -155,7 +155,7 @@ namespace Core.Common.Support
         public Range UnionWith(Range other)
         {
             int start = Math.Min(Minimum, other.Minimum);
-            uint length = (uint)(Math.Max(Maximum, other.Maximum) - start);
+            uint length = (uint)(Math.Max(Next, other.Next) - start);
 
             return new Range(start, length);
         }
