@@ -12,6 +12,9 @@ using Android.Widget;
 using bravarex.Core;
 using bravarex.Core.Settings;
 using bravarex.Core.Settings.Application;
+using bravarex.Core.Settings.SoftwareUpdates.ViewModels;
+using bravarex.Core.Navigation;
+using bravarex.Core.Presentation;
 using CyreTro.Os.App;
 using CyreTro.Xen;
 using CyreTro.Os.JalleNex.DeviceAssociation;
@@ -177,6 +180,18 @@ namespace Tests.App005
             iApp.Home("More");
             iApp.Tap("App Updates");
             iApp.Shown(iApp.Activity.GetString(bravarex.Resource.String.app_update_up_to_date));
+            iApp.Back();
+        }
+
+        [Fact]
+        public void TheSoftwareUpdateMenusDeviceEntryOpensSystemUpdates()
+        {
+            iApp.Home("More");
+            const string route = SettingsNavigationHandler.kSoftwareUpdateMenuRoute;
+            var menu = iApp.OnMain(() => (ISoftwareUpdateMenuViewModel)new SettingsNavigationHandler()
+                .GetViewModelForRouteNavigation(route, RouteHelpers.DescribeRoute(route), new PresentationBundleBuilder(true, "More", route)));
+            iApp.OnMain(() => menu.CommandShowDeviceUpdates.Execute());
+            iApp.Shown("#update_update_all_button");
             iApp.Back();
         }
 

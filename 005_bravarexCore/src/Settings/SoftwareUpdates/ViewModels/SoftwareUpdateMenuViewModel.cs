@@ -40,8 +40,8 @@ namespace bravarex.Core.Settings.SoftwareUpdates.ViewModels
 				.DistinctUntilChanged()
 				.Subscribe(UpdateHasDeviceUpdates);
 
-			// Only the app command is assigned here. CommandShowDeviceUpdates stays null.
 			CommandShowAppUpdates = new MvxCommand(() => NavigationService.NavigateInto(this.SourceHandler, kAppUpdateAddress));
+			CommandShowDeviceUpdates = new MvxCommand(() => NavigationService.NavigateInto(this.SourceHandler, kDeviceUpdatesAddress));
 		}
 
 		public override void OnInitialized()
@@ -85,5 +85,6 @@ namespace bravarex.Core.Settings.SoftwareUpdates.ViewModels
 		}
 
 		const string kAppUpdateAddress = "appupdate";
+		const string kDeviceUpdatesAddress = "device-updates";
 	}
 }
