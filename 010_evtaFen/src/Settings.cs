@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using System.Threading.Tasks;
 using CyreTro.Os.App;
 using CyreTro.Xen;
@@ -188,6 +190,7 @@ namespace evtaFen
                                                 new JsonSerializerSettings
                                                 {
                                                     TypeNameHandling = TypeNameHandling.Objects,
+                                                    SerializationBinder = new SettingsTypesBinder(),
                                                     Converters = GetConverters()
                                                 };
 
@@ -299,6 +302,35 @@ namespace evtaFen
         {
             Flush();
             ((IDisposable)iModerator).Dispose();
+        }
+
+        /// <summary>
+        /// The file names the type of each value it holds, and only the types settings are made of are created from it:
+        /// the app's own types and the framework's generic collections of them. Any other type of the framework is
+        /// refused, and the file then fails to load as a damaged one does.
+        /// </summary>
+        private class SettingsTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+                if (!IsSettingsType(type))
+                {
+                    throw new JsonSerializationException("Settings hold no value of type " + type);
+                }
+                return type;
+            }
+
+            private static bool IsSettingsType(Type aType)
+            {
+                var ns = aType.Namespace ?? string.Empty;
+                if (aType.IsPrimitive || aType.IsEnum || aType == typeof(string) || aType == typeof(object)
+                    || !(ns == "System" || ns.StartsWith("System.") || ns == "Microsoft" || ns.StartsWith("Microsoft.")))
+                {
+                    return true;
+                }
+                return aType.IsGenericType && typeof(System.Collections.IEnumerable).IsAssignableFrom(aType) && aType.GetGenericArguments().All(IsSettingsType);
+            }
         }
     }
 }

@@ -43,6 +43,19 @@ namespace Tests.Clients
             }
         }
 
+        /// <summary>A file altered to name a type of the framework, which settings never hold, loads nothing.</summary>
+        [Fact]
+        public void AFileNamingATypeSettingsDoNotHoldLoadsNothing()
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "settings.json"), "{ \"note\": { \"$type\": \"System.Text.StringBuilder, System.Private.CoreLib\", \"Capacity\": 64 } }");
+
+            using (var settings = Open())
+            {
+                Assert.Null(settings.GetValueOrDefault<object>("note", null));
+            }
+        }
+
         private class KeyPair : IKeyPair
         {
             public byte[] PublicKey { get; set; }
