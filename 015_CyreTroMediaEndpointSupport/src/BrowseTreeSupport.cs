@@ -202,9 +202,9 @@ namespace CyreTro.MediaEndpoint.Support
 				builder.Path = string.Join("/", path.ToArray());
 				builder.SetQueryParameters(additionalParams);
 			}
-			// "type" is added after any path-time parameters. Add throws if the caller already
-			// supplied a "type" key. It also mutates a caller-owned dictionary.
-			additionalParams.Add("type", datumType.ToString());
+			// "type" is added after any path-time parameters, to a copy, so the caller's dictionary
+			// is left as it was and a "type" of the caller's gives way to the datum's.
+			additionalParams = new Dictionary<string, string>(additionalParams) { ["type"] = datumType.ToString() };
 			builder.SetQueryParameters(additionalParams);
 
 			return new MediaDatum(builder.Uri.ToString(), type);

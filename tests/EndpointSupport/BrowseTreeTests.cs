@@ -31,8 +31,10 @@ namespace Tests.EndpointSupport
             var support = new BrowseTreeSupport("tidal.com", tags);
             var artist = support.CreateArtist(null, "3346");
 
-            var search = support.CreateFloatingContainer(artist, "search", "all", new Dictionary<string, string> { { "q", "rock&roll" } }, tags.Container.Title);
+            var query = new Dictionary<string, string> { { "q", "rock&roll" } };
+            var search = support.CreateFloatingContainer(artist, "search", "all", query, tags.Container.Title);
 
+            Assert.Equal(search.Id, support.CreateFloatingContainer(artist, "search", "all", query, tags.Container.Title).Id);
             Assert.Equal(EDatumType.Container, support.GetDatumType(search));
             Assert.Equal("rock&roll", support.Search(search, "q", true));
             Assert.Null(support.Search(search, support.IdKeyName(EDatumType.Artist)));
