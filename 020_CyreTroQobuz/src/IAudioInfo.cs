@@ -8,7 +8,7 @@ namespace CyreTro.Qobuz
 	public interface IAudioInfo
 	{
 		[JsonProperty("replaygain_track_peak")]
-		long ReplaygainTrackPeak { get; set; }
+		double ReplaygainTrackPeak { get; set; }
 
 		[JsonProperty("replaygain_track_gain")]
 		double ReplaygainTrackGain { get; set; }

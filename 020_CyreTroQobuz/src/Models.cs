@@ -135,7 +135,7 @@ namespace CyreTro.Qobuz
 
     public class AudioInfo : IAudioInfo
     {
-        [JsonProperty("replaygain_track_peak")] public long ReplaygainTrackPeak { get; set; }
+        [JsonProperty("replaygain_track_peak")] public double ReplaygainTrackPeak { get; set; }
         [JsonProperty("replaygain_track_gain")] public double ReplaygainTrackGain { get; set; }
     }
 
