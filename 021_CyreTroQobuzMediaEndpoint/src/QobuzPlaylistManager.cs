@@ -42,10 +42,9 @@ namespace CyreTro.Qobuz.MediaEndpoint
             var trackIds = itemsToAdd.Select(item => item[tagManager.Browse.Id]?.Value).Where(item => !string.IsNullOrEmpty(item)).ToList();
             var token = cancellationTokenSource.Token;
 
-            // Because the continuation skips cancelled and faulted tasks, a failed or cancelled
-            // add leaves the returned task cancelled rather than carrying the error; adding never
-            // signals a playlist change.
-            return client.AddTracksToPlaylist(playlistId, trackIds, token).ContinueWith(t => (IPlaylistAddResponse)new PlaylistGenericResponse(t.Result), token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default); ;
+            // A cancelled add leaves the returned task cancelled, and a failed one passes its error
+            // on; adding never signals a playlist change.
+            return client.AddTracksToPlaylist(playlistId, trackIds, token).ContinueWith(t => (IPlaylistAddResponse)new PlaylistGenericResponse(t.GetAwaiter().GetResult()), token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default); ;
         }
 
         public Task<IPlaylistAddResponse> AddItemsToPlaylist(IMediaDatum playlist, IReadOnlyList<IMediaMetadata> itemsToAdd, int afterIndex)
@@ -77,7 +76,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
 
             // Success means only that the client returned a non-null result; creating does not
             // raise the playlist change signal.
-            return client.CreatePlaylist(playlistName, token, description, tracks).ContinueWith(t => (IPlaylistCreateResponse)new PlaylistGenericResponse(t.Result != null), token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default); ;
+            return client.CreatePlaylist(playlistName, token, description, tracks).ContinueWith(t => (IPlaylistCreateResponse)new PlaylistGenericResponse(t.GetAwaiter().GetResult() != null), token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default); ;
         }
 
         public Task<bool> DeletePlaylist(IMediaDatum playlist)
@@ -99,7 +98,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
         {
             // Playlists are read in chunks of 100, and the unwrapped task then feeds the combined
             // list into the conversion.
-            return client.GetUserPlaylists(cancellationToken).ContinueWith(t => t.Result.ReadChunked(100, cancellationToken), cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default).Unwrap().ContinueWith(t => GenerateAvailablePlaylistList(t.Result), cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+            return client.GetUserPlaylists(cancellationToken).ContinueWith(t => t.GetAwaiter().GetResult().ReadChunked(100, cancellationToken), cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default).Unwrap().ContinueWith(t => GenerateAvailablePlaylistList(t.GetAwaiter().GetResult()), cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<IPlaylistModifyResponse> ModifyPlaylistMetadata(IMediaDatum playlist, IMediaMetadata modificationInformation)
@@ -120,7 +119,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
 
             var token = cancellationTokenSource.Token;
 
-            return client.UpdatePlaylistMetadata(playlistId, token, name, description).ContinueWith(t => { observableWhenPlaylistChanged.OnNext(null); return (IPlaylistModifyResponse)new PlaylistGenericResponse(t.Result); }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default); ;
+            return client.UpdatePlaylistMetadata(playlistId, token, name, description).ContinueWith(t => { var result = t.GetAwaiter().GetResult(); observableWhenPlaylistChanged.OnNext(null); return (IPlaylistModifyResponse)new PlaylistGenericResponse(result); }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default); ;
         }
 
         public Task<IPlaylistMoveResponse> MovePlaylistItems(IMediaDatum playlist, IReadOnlyList<IMediaMetadata> itemsToMove, int afterIndex)
@@ -137,7 +136,7 @@ namespace CyreTro.Qobuz.MediaEndpoint
 
             // A negative index cast to uint wraps to a very large value, e.g. -1 becomes
             // 4294967295.
-            return client.MoveTracksWithinPlaylist(playlistId, trackIds, (uint)(afterIndex), token).ContinueWith(t => { observableWhenPlaylistChanged.OnNext(null); return (IPlaylistMoveResponse)new PlaylistGenericResponse(t.Result); }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default); ;
+            return client.MoveTracksWithinPlaylist(playlistId, trackIds, (uint)(afterIndex), token).ContinueWith(t => { var result = t.GetAwaiter().GetResult(); observableWhenPlaylistChanged.OnNext(null); return (IPlaylistMoveResponse)new PlaylistGenericResponse(result); }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default); ;
         }
 
         public Task<IPlaylistRemoveResponse> RemoveItemsFromPlaylist(IMediaDatum playlist, IReadOnlyList<IMediaMetadata> itemsToRemove)
@@ -153,13 +152,13 @@ namespace CyreTro.Qobuz.MediaEndpoint
             return client.RemoveTracksFromPlaylist(playlistId, trackIds, token).ContinueWith(t =>
             {
                 // The playlist's page shows the count of the playlist's datum, which loses the tracks removed.
-                if (t.Result && int.TryParse(playlist[tagManager.Audio.Tracks]?.Value, out var count))
+                if (t.GetAwaiter().GetResult() && int.TryParse(playlist[tagManager.Audio.Tracks]?.Value, out var count))
                 {
                     (playlist as MediaDatum)?.Replace(tagManager.Audio.Tracks, (count - trackIds.Count).ToString());
                 }
                 observableWhenPlaylistChanged.OnNext(null);
                 return (IPlaylistRemoveResponse)new PlaylistGenericResponse(t.Result);
-            }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default); ;
+            }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default); ;
         }
 
         private IReadOnlyList<IMediaDatum> GenerateAvailablePlaylistList(IEnumerable<IPlaylist> playlists)

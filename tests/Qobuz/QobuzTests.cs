@@ -130,6 +130,20 @@ namespace Tests.Qobuz
             Assert.Equal(new[] { "Coda", "Kite Season" }, Browse(mine).Select(t => t[tags.Audio.Title].Value));
         }
 
+        /// <summary>Adding to a playlist deleted meanwhile (from another phone) fails with the service's error.</summary>
+        [Fact]
+        public void AddingToAPlaylistDeletedMeanwhileFailsWithTheServicesError()
+        {
+            var track = Named(Match(tags.Audio.Track, "kite"), "Kite Season");
+            var playlist = Named(Wait(endpoint.PlaylistManager.GetAvailablePlaylists(track, CancellationToken.None)), "My Mix Tape");
+            Assert.True(Wait(endpoint.PlaylistManager.DeletePlaylist(playlist)));
+
+            var add = endpoint.PlaylistManager.AddItemsToPlaylist(playlist, new[] { track });
+
+            Assert.ThrowsAny<Exception>(() => add.Wait(kTimeout));
+            Assert.True(add.IsFaulted);
+        }
+
         /// <summary>A refused token makes the session log in again through the device and repeat the request.</summary>
         [Fact]
         public void AnExpiredTokenIsRenewedAndTheRequestRepeated()

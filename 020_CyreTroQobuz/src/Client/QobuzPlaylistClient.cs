@@ -96,9 +96,9 @@ namespace CyreTro.Qobuz.Client
 			// Ids are joined with commas, for example ["12","34"] becomes "12,34".
 			request.AddQueryString("track_ids", String.Join(",", trackIDs));
 			
-			// The continuation runs only when the request completed. A faulted or cancelled
-			// request passes its state through without unwrapping Result.
-			return ExecuteRequest<Playlist>(request, cancellationToken).ContinueWith<IPlaylist>(t => t.Result.Data, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);;
+			// A cancelled request leaves the returned task cancelled; a failed one passes its error
+			// on.
+			return ExecuteRequest<Playlist>(request, cancellationToken).ContinueWith<IPlaylist>(t => t.GetAwaiter().GetResult().Data, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);;
 		}
 
 		/// <summary>
@@ -141,7 +141,7 @@ namespace CyreTro.Qobuz.Client
 									 .AddQueryString("playlist_id", playlistId)
 									 .AddQueryString("track_ids", trackIdsString);
 					
-			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 		}
 
 		/// <summary>
@@ -160,7 +160,7 @@ namespace CyreTro.Qobuz.Client
 									 .AddQueryString("playlist_id", playlistId)
 									 .AddQueryString("playlist_track_ids", trackIdsString);
 
-			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 		}
 
 		/// <summary>
@@ -180,7 +180,7 @@ namespace CyreTro.Qobuz.Client
 				.AddQueryString("playlist_track_ids", trackIdsString)
 				.AddQueryString("insert_before", placeAfter);
 
-			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 		}
 
 		/// <summary>
@@ -201,7 +201,7 @@ namespace CyreTro.Qobuz.Client
 			if (!string.IsNullOrEmpty(description))
 				request.AddQueryString("description", description);
 	
-			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+			return ExecuteRequest(request, cancellationToken).ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
 		}
 	}
 }
