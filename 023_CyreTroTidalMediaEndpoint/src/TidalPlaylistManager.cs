@@ -64,14 +64,14 @@ namespace CyreTro.Tidal.MediaEndpoint
             var trackIds = itemsToAdd.Select(itm => itm[tagManager.Browse.Id]?.Value).ToList();
 
             // The ETag must come from a fresh GetPlaylist, so the add is chained after it rather
-            // than issued directly. NotOnFaulted and NotOnCanceled make a failed fetch leave the
-            // returned task canceled instead of faulted. Unlike the other writes, this path does
+            // than issued directly. A canceled fetch leaves the returned task canceled, and a
+            // failed fetch or add passes its error on. Unlike the other writes, this path does
             // not raise WhenPlaylistsChange.
             return client.GetPlaylist(playlistUuid, cancellationToken)
-                .ContinueWith(t => client.AddPlaylistTracks(playlistUuid, t.Result.ETag, trackIds, afterIndex, cancellationToken),
-                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default).Unwrap()
-                .ContinueWith<IPlaylistAddResponse>(t => new PlaylistGenericResponse(t.Result),
-                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => client.AddPlaylistTracks(playlistUuid, t.GetAwaiter().GetResult().ETag, trackIds, afterIndex, cancellationToken),
+                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default).Unwrap()
+                .ContinueWith<IPlaylistAddResponse>(t => new PlaylistGenericResponse(t.GetAwaiter().GetResult()),
+                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<IPlaylistClearResponse> ClearPlaylist(IMediaDatum playlist)
@@ -103,10 +103,10 @@ namespace CyreTro.Tidal.MediaEndpoint
             var trackIds = itemsToAdd.Select(itm => itm[tagManager.Browse.Id]?.Value).ToList();
 
             return client.CreateUserPlaylist(title, description, cancellationToken)
-                .ContinueWith(t => client.AddPlaylistTracks(t.Result.Uuid, t.Result.ETag, trackIds, -1, cancellationToken),
-                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default).Unwrap()
-                .ContinueWith<IPlaylistCreateResponse>(t => new PlaylistGenericResponse(t.Result),
-                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => client.AddPlaylistTracks(t.GetAwaiter().GetResult().Uuid, t.Result.ETag, trackIds, -1, cancellationToken),
+                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default).Unwrap()
+                .ContinueWith<IPlaylistCreateResponse>(t => new PlaylistGenericResponse(t.GetAwaiter().GetResult()),
+                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<bool> DeletePlaylist(IMediaDatum playlist)
@@ -119,13 +119,14 @@ namespace CyreTro.Tidal.MediaEndpoint
 
             var token = cancellationTokenSource.Token;
             // The change signal fires only after a successful delete. The bool result is passed
-            // through unchanged.
+            // through unchanged, and a failed delete passes its error on.
             return client.DeleteUserPlaylist(playlistUuid, token)
                 .ContinueWith(t => {
+                    var result = t.GetAwaiter().GetResult();
                     observablePlaylistsChanged.OnNext(null);
-                    return t.Result;
+                    return result;
                 }, token, 
-                    TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                    TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         /// <summary>
@@ -135,9 +136,9 @@ namespace CyreTro.Tidal.MediaEndpoint
         public Task<IReadOnlyList<IMediaDatum>> GetAvailablePlaylists(IMediaMetadata itemToAdd, CancellationToken cancellationToken)
         {
             return client.GetUserPlaylists(cancellationToken)
-                .ContinueWith(t => t.Result.ReadChunked(100, cancellationToken), cancellationToken, 
-                    TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default).Unwrap()
-                .ContinueWith(t => GenerateAvailablePlaylistList(t.Result), cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => t.GetAwaiter().GetResult().ReadChunked(100, cancellationToken), cancellationToken, 
+                    TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default).Unwrap()
+                .ContinueWith(t => GenerateAvailablePlaylistList(t.GetAwaiter().GetResult()), cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<IPlaylistModifyResponse> ModifyPlaylistMetadata(IMediaDatum playlist, IMediaMetadata modificationInformation)
@@ -161,10 +162,10 @@ namespace CyreTro.Tidal.MediaEndpoint
             var cancellationToken = cancellationTokenSource.Token;
 
             return client.GetPlaylist(playlistUuid, cancellationToken)
-                .ContinueWith(t => client.UpdateUserPlaylist(t.Result.Uuid, t.Result.ETag, playlistTitle, playlistDescription, cancellationToken),
-                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default).Unwrap()
-                .ContinueWith<IPlaylistModifyResponse>(t => { observablePlaylistsChanged.OnNext(null); return new PlaylistGenericResponse(t.Result); },
-                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => client.UpdateUserPlaylist(t.GetAwaiter().GetResult().Uuid, t.Result.ETag, playlistTitle, playlistDescription, cancellationToken),
+                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default).Unwrap()
+                .ContinueWith<IPlaylistModifyResponse>(t => { var result = t.GetAwaiter().GetResult(); observablePlaylistsChanged.OnNext(null); return new PlaylistGenericResponse(result); },
+                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<IPlaylistMoveResponse> MovePlaylistItems(IMediaDatum playlist, IReadOnlyList<IMediaMetadata> itemsToMove, int afterIndex)
@@ -196,10 +197,10 @@ namespace CyreTro.Tidal.MediaEndpoint
             var cancellationToken = cancellationTokenSource.Token;
 
             return client.GetPlaylist(playlistUuid, cancellationToken)
-                .ContinueWith(t => client.MovePlaylistItems(t.Result.Uuid, t.Result.ETag, trackIndex, (uint)afterIndex, cancellationToken),
-                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default).Unwrap()
-                .ContinueWith<IPlaylistMoveResponse>(t => { observablePlaylistsChanged.OnNext(null); return new PlaylistGenericResponse(t.Result); },
-                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => client.MovePlaylistItems(t.GetAwaiter().GetResult().Uuid, t.Result.ETag, trackIndex, (uint)afterIndex, cancellationToken),
+                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default).Unwrap()
+                .ContinueWith<IPlaylistMoveResponse>(t => { var result = t.GetAwaiter().GetResult(); observablePlaylistsChanged.OnNext(null); return new PlaylistGenericResponse(result); },
+                    cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<IPlaylistRemoveResponse> RemoveItemsFromPlaylist(IMediaDatum playlist, IReadOnlyList<IMediaMetadata> itemsToRemove)
@@ -233,17 +234,17 @@ namespace CyreTro.Tidal.MediaEndpoint
             if(indexesToRemove.Count == 1)
             {
                 return client.GetPlaylist(playlistUuid, cancellationToken)
-                    .ContinueWith(t => client.RemovePlaylistTracks(t.Result.Uuid, t.Result.ETag, (uint)indexesToRemove[0], 1, cancellationToken),
-                        cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default).Unwrap()
+                    .ContinueWith(t => client.RemovePlaylistTracks(t.GetAwaiter().GetResult().Uuid, t.Result.ETag, (uint)indexesToRemove[0], 1, cancellationToken),
+                        cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default).Unwrap()
                     .ContinueWith<IPlaylistRemoveResponse>(t => {
                         // The playlist's page shows the count of the playlist's datum, which loses the track removed.
-                        if (t.Result && int.TryParse(playlist[tagManager.Audio.Tracks]?.Value, out var count))
+                        if (t.GetAwaiter().GetResult() && int.TryParse(playlist[tagManager.Audio.Tracks]?.Value, out var count))
                         {
                             (playlist as MediaDatum)?.Replace(tagManager.Audio.Tracks, (count - 1).ToString());
                         }
                         observablePlaylistsChanged.OnNext(null);
                         return new PlaylistGenericResponse(t.Result); 
-                    }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                    }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
             }
             else
             {

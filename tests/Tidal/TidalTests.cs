@@ -136,6 +136,18 @@ namespace Tests.Tidal
             Assert.Equal(new[] { "Harbour Lights", "Starboard" }, Browse(mine).Select(t => t[tags.Audio.Title].Value));
         }
 
+        /// <summary>The user's playlists, with the service out of reach, fail with the error rather than as if cancelled.</summary>
+        [Fact]
+        public void TheUsersPlaylistsFailWithTheErrorWhenTheServiceIsOutOfReach()
+        {
+            server.Dispose();
+
+            var playlists = endpoint.PlaylistManager.GetAvailablePlaylists(null, CancellationToken.None);
+
+            Assert.ThrowsAny<Exception>(() => playlists.Wait(kTimeout));
+            Assert.True(playlists.IsFaulted);
+        }
+
         [Fact]
         public void AnExpiredTokenIsRefreshedAndTheRequestRepeated()
         {
