@@ -105,7 +105,7 @@ namespace CyreTro.Tidal.MediaEndpoint
             return client.CreateUserPlaylist(title, description, cancellationToken)
                 .ContinueWith(t => client.AddPlaylistTracks(t.GetAwaiter().GetResult().Uuid, t.Result.ETag, trackIds, -1, cancellationToken),
                     cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default).Unwrap()
-                .ContinueWith<IPlaylistCreateResponse>(t => new PlaylistGenericResponse(t.GetAwaiter().GetResult()),
+                .ContinueWith<IPlaylistCreateResponse>(t => { var result = t.GetAwaiter().GetResult(); observablePlaylistsChanged.OnNext(null); return new PlaylistGenericResponse(result); },
                     cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
 
 namespace Tests.EndpointSupport
@@ -19,6 +20,18 @@ namespace Tests.EndpointSupport
                 request(() => session.Snapshot.Read(0, session.Snapshot.Total, CancellationToken.None, f => result.TrySetResult(f.Data.ToList())));
             });
             return result.Task;
+        }
+
+        /// <summary>
+        /// Shows the playlists, makes a playlist "Road Trip" of the track once they are given, and reads the playlists the
+        /// session shows next.
+        /// </summary>
+        public static Task<List<IMediaDatum>> AfterMakingAPlaylist(IWatchableThread thread, IMediaEndpointSession session, IMediaEndpointPlaylists manager, ITagManager tags, IMediaDatum playlists, IMediaDatum track)
+        {
+            var title = new MediaMetadata();
+            title.Add(tags.Playlist.Title, "Road Trip");
+            var given = 0;
+            return Read(thread, session, read => session.Browse(playlists, () => { if (given++ == 0) manager.CreatePlaylist(title, new[] { track }); else read(); }));
         }
     }
 }

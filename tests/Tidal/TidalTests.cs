@@ -164,6 +164,15 @@ namespace Tests.Tidal
             Assert.Throws<AggregateException>(() => Match(tags.Audio.Track, ""));
         }
 
+        /// <summary>A playlist made from a track is listed at once on the user's playlists, which the session shows.</summary>
+        [Fact]
+        public void APlaylistMadeFromATrackIsListedAtOnceOnTheUsersPlaylists()
+        {
+            var track = Named(Match(tags.Audio.Track, "starboard"), "Starboard");
+            var shown = SessionReads.AfterMakingAPlaylist(thread, session, endpoint.PlaylistManager, tags, Named(List(tags.Browse.UserContent), "UserPlaylists"), track);
+            Named(Wait(shown), "Road Trip", tags.Playlist.Title);
+        }
+
         private List<IMediaDatum> List(ITag tag) => Read(read => session.List(tag, read));
 
         private List<IMediaDatum> Browse(IMediaDatum datum) => Read(read => session.Browse(datum, read));
