@@ -74,9 +74,9 @@ namespace CyreTro.Qobuz.MediaEndpoint
             var tracks = itemsToAdd.Select(track => track[tagManager.Browse.Id]?.Value).Where(item => !string.IsNullOrEmpty(item)).ToArray();
             var token = cancellationTokenSource.Token;
 
-            // Success means only that the client returned a non-null result; creating does not
-            // raise the playlist change signal.
-            return client.CreatePlaylist(playlistName, token, description, tracks).ContinueWith(t => (IPlaylistCreateResponse)new PlaylistGenericResponse(t.GetAwaiter().GetResult() != null), token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default); ;
+            // Success means only that the client returned a non-null result; a completed create
+            // raises the playlist change signal, so the lists shown take in the new playlist.
+            return client.CreatePlaylist(playlistName, token, description, tracks).ContinueWith(t => { var result = t.GetAwaiter().GetResult(); observableWhenPlaylistChanged.OnNext(null); return (IPlaylistCreateResponse)new PlaylistGenericResponse(result != null); }, token, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default); ;
         }
 
         public Task<bool> DeletePlaylist(IMediaDatum playlist)

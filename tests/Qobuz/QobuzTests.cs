@@ -144,6 +144,15 @@ namespace Tests.Qobuz
             Assert.True(add.IsFaulted);
         }
 
+        /// <summary>A playlist made from a track is listed at once on the user's playlists, which the session shows.</summary>
+        [Fact]
+        public void APlaylistMadeFromATrackIsListedAtOnceOnTheUsersPlaylists()
+        {
+            var track = Named(Match(tags.Audio.Track, "kite"), "Kite Season");
+            var shown = SessionReads.AfterMakingAPlaylist(thread, session, endpoint.PlaylistManager, tags, Named(List(tags.Browse.UserContent), "UserPlaylists"), track);
+            Named(Wait(shown), "Road Trip", tags.Playlist.Title);
+        }
+
         /// <summary>A refused token makes the session log in again through the device and repeat the request.</summary>
         [Fact]
         public void AnExpiredTokenIsRenewedAndTheRequestRepeated()
