@@ -130,6 +130,29 @@ namespace Tests.Qobuz
             Assert.Equal(new[] { "Coda", "Kite Season" }, Browse(mine).Select(t => t[tags.Audio.Title].Value));
         }
 
+        /// <summary>Adding to a playlist deleted meanwhile (from another phone) fails with the service's error.</summary>
+        [Fact]
+        public void AddingToAPlaylistDeletedMeanwhileFailsWithTheServicesError()
+        {
+            var track = Named(Match(tags.Audio.Track, "kite"), "Kite Season");
+            var playlist = Named(Wait(endpoint.PlaylistManager.GetAvailablePlaylists(track, CancellationToken.None)), "My Mix Tape");
+            Assert.True(Wait(endpoint.PlaylistManager.DeletePlaylist(playlist)));
+
+            var add = endpoint.PlaylistManager.AddItemsToPlaylist(playlist, new[] { track });
+
+            Assert.ThrowsAny<Exception>(() => add.Wait(kTimeout));
+            Assert.True(add.IsFaulted);
+        }
+
+        /// <summary>A playlist made from a track is listed at once on the user's playlists, which the session shows.</summary>
+        [Fact]
+        public void APlaylistMadeFromATrackIsListedAtOnceOnTheUsersPlaylists()
+        {
+            var track = Named(Match(tags.Audio.Track, "kite"), "Kite Season");
+            var shown = SessionReads.AfterMakingAPlaylist(thread, session, endpoint.PlaylistManager, tags, Named(List(tags.Browse.UserContent), "UserPlaylists"), track);
+            Named(Wait(shown), "Road Trip", tags.Playlist.Title);
+        }
+
         /// <summary>A refused token makes the session log in again through the device and repeat the request.</summary>
         [Fact]
         public void AnExpiredTokenIsRenewedAndTheRequestRepeated()

@@ -136,6 +136,18 @@ namespace Tests.Tidal
             Assert.Equal(new[] { "Harbour Lights", "Starboard" }, Browse(mine).Select(t => t[tags.Audio.Title].Value));
         }
 
+        /// <summary>The user's playlists, with the service out of reach, fail with the error rather than as if cancelled.</summary>
+        [Fact]
+        public void TheUsersPlaylistsFailWithTheErrorWhenTheServiceIsOutOfReach()
+        {
+            server.Dispose();
+
+            var playlists = endpoint.PlaylistManager.GetAvailablePlaylists(null, CancellationToken.None);
+
+            Assert.ThrowsAny<Exception>(() => playlists.Wait(kTimeout));
+            Assert.True(playlists.IsFaulted);
+        }
+
         [Fact]
         public void AnExpiredTokenIsRefreshedAndTheRequestRepeated()
         {
@@ -150,6 +162,15 @@ namespace Tests.Tidal
         public void AnEmptySearchTermIsReportedAsAnError()
         {
             Assert.Throws<AggregateException>(() => Match(tags.Audio.Track, ""));
+        }
+
+        /// <summary>A playlist made from a track is listed at once on the user's playlists, which the session shows.</summary>
+        [Fact]
+        public void APlaylistMadeFromATrackIsListedAtOnceOnTheUsersPlaylists()
+        {
+            var track = Named(Match(tags.Audio.Track, "starboard"), "Starboard");
+            var shown = SessionReads.AfterMakingAPlaylist(thread, session, endpoint.PlaylistManager, tags, Named(List(tags.Browse.UserContent), "UserPlaylists"), track);
+            Named(Wait(shown), "Road Trip", tags.Playlist.Title);
         }
 
         private List<IMediaDatum> List(ITag tag) => Read(read => session.List(tag, read));
