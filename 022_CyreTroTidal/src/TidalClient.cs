@@ -263,13 +263,13 @@ namespace CyreTro.Tidal
                 .ContinueWith<IPlaylist>(t => {
                     // Only a non-empty response ETag replaces the one on the deserialised
                     // playlist. Without the header, the playlist keeps whatever its body carried.
-                    if (!string.IsNullOrEmpty(t.Result.ETag))
+                    if (!string.IsNullOrEmpty(t.GetAwaiter().GetResult().ETag))
                     {
                         t.Result.Data.ETag = t.Result.ETag;
                     }
 
                     return t.Result.Data;
-                }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<bool> DeleteUserPlaylist(IPlaylist playlist, CancellationToken cancellationToken)
@@ -290,12 +290,11 @@ namespace CyreTro.Tidal
                 .WithUrl("playlists/{id}")
                 .AddUrlSegment("id", uuid);
 
-            // With NotOnFaulted, a failed request leaves the returned task cancelled instead of
-            // faulted, so the error itself does not reach the caller. A completed request reports
+            // A failed request passes its error on to the caller. A completed request reports
             // its outcome only through WasSuccess. The other playlist edits below follow the same
             // rule.
             return ExecuteRequest(request, cancellationToken)
-                .ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<bool> UpdateUserPlaylist(string uuid, string playlistETag, string playlistTitle, string playlistDescription, CancellationToken cancellationToken)
@@ -316,7 +315,7 @@ namespace CyreTro.Tidal
             }
 
             return ExecuteRequest(request, cancellationToken)
-                .ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<bool> AddPlaylistTracks(string playlistId, string playlistETag, IReadOnlyList<string> trackIds, int afterIndex, CancellationToken cancellationToken)
@@ -348,7 +347,7 @@ namespace CyreTro.Tidal
             }
 
             return ExecuteRequest(request, cancellationToken)
-                .ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<bool> RemovePlaylistTracks(string playlistId, string playlistEtag, uint startingIndex, uint count, CancellationToken cancellationToken)
@@ -370,7 +369,7 @@ namespace CyreTro.Tidal
                 .AddUrlSegment("count", count);
 
             return ExecuteRequest(request, cancellationToken)
-                .ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<bool> MovePlaylistItems(string playlistId, string playlistEtag, uint fromIndex, uint toIndex, CancellationToken cancellationToken)
@@ -388,20 +387,20 @@ namespace CyreTro.Tidal
                 .AddToRequestBody("toIndex", toIndex);
 
             return ExecuteRequest(request, cancellationToken)
-                .ContinueWith(t => t.Result.WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                .ContinueWith(t => t.GetAwaiter().GetResult().WasSuccess, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<IPlaylist> GetPlaylist(String uuId, CancellationToken cancellationToken)
         {
             return ExecuteRequest<Playlist>(requestFactory.GetPlaylist(uuId), cancellationToken)
                 .ContinueWith<IPlaylist>(t => {
-                    if (!String.IsNullOrEmpty(t.Result.ETag))
+                    if (!String.IsNullOrEmpty(t.GetAwaiter().GetResult().ETag))
                     {
                         t.Result.Data.ETag = t.Result.ETag;
                     }
 
                     return t.Result.Data;
-                }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled | TaskContinuationOptions.NotOnFaulted, TaskScheduler.Default);
+                }, cancellationToken, TaskContinuationOptions.ExecuteSynchronously | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
         }
 
         public Task<IArtist> GetArtist(uint id, CancellationToken cancellationToken)

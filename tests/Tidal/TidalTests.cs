@@ -136,16 +136,21 @@ namespace Tests.Tidal
             Assert.Equal(new[] { "Harbour Lights", "Starboard" }, Browse(mine).Select(t => t[tags.Audio.Title].Value));
         }
 
-        /// <summary>The user's playlists, with the service out of reach, fail with the error rather than as if cancelled.</summary>
+        /// <summary>The user's playlists, and an add to one, with the service out of reach, fail with the error rather than as if cancelled.</summary>
         [Fact]
         public void TheUsersPlaylistsFailWithTheErrorWhenTheServiceIsOutOfReach()
         {
+            var track = Named(Match(tags.Audio.Track, "starboard"), "Starboard");
+            var playlist = Named(Wait(endpoint.PlaylistManager.GetAvailablePlaylists(track, CancellationToken.None)), "My Mix Tape", tags.Container.Title);
             server.Dispose();
 
             var playlists = endpoint.PlaylistManager.GetAvailablePlaylists(null, CancellationToken.None);
+            var add = endpoint.PlaylistManager.AddItemsToPlaylist(playlist, new[] { track });
 
             Assert.ThrowsAny<Exception>(() => playlists.Wait(kTimeout));
             Assert.True(playlists.IsFaulted);
+            Assert.ThrowsAny<Exception>(() => add.Wait(kTimeout));
+            Assert.True(add.IsFaulted);
         }
 
         [Fact]
