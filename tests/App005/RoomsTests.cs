@@ -1,6 +1,11 @@
 // The Rooms tab of the started app: the house's rooms, the current room and the room's actions, down to the simulated devices.
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using bravarex.Core;
+using bravarex.Core.Common;
 using bravarex.Core.Common.Volume;
+using bravarex.Core.House.ViewModels;
 using CyreTro.Os.App;
 using Xunit;
 
@@ -21,6 +26,20 @@ namespace Tests.App005
             iApp.Select("Lounge");
             Assert.False(iApp.Room("Kitchen").IsSelected);
             Assert.Equal("Lounge Pins", iApp.OnMain(() => iApp.House.PinsHeaderText));
+        }
+
+        [Fact]
+        public void ARoomsPageMadeBeforeTheAppThreadHasSetTheRoomListListsTheRooms()
+        {
+            // As at a cold start: the room cache's list is set by work still queued on the app thread when the page is made.
+            var thread = iApp.IoC.Resolve<IWatchableThread>();
+            var house = (IStandardHouse)typeof(bravarex.Core.App).GetField("house", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(iApp.IoC.Resolve<IBravarex>());
+            var cache = new StandardRoomCache(thread);
+            thread.Schedule(() => { Thread.Sleep(300); cache.SubscribeToHouse(house); });
+            var page = iApp.OnMain(() => new HouseViewModel(stdRoomCache: cache));
+            iApp.WaitFor(() => page.RoomList.Count == 2);
+            iApp.OnMain(page.Dispose);
+            thread.Execute(cache.Dispose);
         }
 
         [Fact]

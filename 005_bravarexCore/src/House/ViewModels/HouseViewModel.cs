@@ -97,8 +97,11 @@ namespace bravarex.Core.House.ViewModels
             // The room list marshals its collection changes to the main thread through
             // InvokeOnMainThread and builds each entry through RoomViewModelFactory. It fills in after
             // the house state that listed the rooms, so each of its changes works out SingleRoomHouse
-            // again.
-            roomList = new RoomListCollection((stdRoomCache ?? Mvx.IoCProvider.Resolve<IStandardRoomCache>()).RoomsList, a => InvokeOnMainThread(() =>
+            // again. The app thread sets the cache's list in work queued while the app was built, so
+            // the list is read there, after that work.
+            IWatchableOrdered<IStandardRoom> rooms = null;
+            this.thread.Execute(() => rooms = (stdRoomCache ?? Mvx.IoCProvider.Resolve<IStandardRoomCache>()).RoomsList);
+            roomList = new RoomListCollection(rooms, a => InvokeOnMainThread(() =>
             {
                 a();
                 SingleRoomHouse = roomList.Count <= 1;
