@@ -70,6 +70,23 @@ namespace Tests.Foundation
         }
 
         [Fact]
+        public async Task FrameworkListensOnlyOnItsGivenAddress()
+        {
+            var router = new HttpRouter(e => Reply(e, "up"));
+            using (var framework = new HttpFramework(router.HandleRequest, 2, 0, "127.0.0.1"))
+            using (var client = new HttpClient())
+            {
+                framework.Start();
+                await GetWhenListening(client, framework.GetUri(new string[0]));
+
+                using (var other = new TcpClient())
+                {
+                    await Assert.ThrowsAsync<SocketException>(() => other.ConnectAsync("127.0.0.2", (int)framework.Port));
+                }
+            }
+        }
+
+        [Fact]
         public async Task SuspendedFrameworkAnswersAgainAfterResume()
         {
             var router = new HttpRouter(e => Reply(e, "up"));

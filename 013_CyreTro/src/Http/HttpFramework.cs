@@ -172,9 +172,9 @@ namespace CyreTro.Http
                         iRestarting = false;
                         break;
                     }
-                    // The host is always sent empty, so the server listens on every interface
-                    // whatever iAddress holds; iAddress affects only GetUri and whether to listen.
-                    properties.Add("host", "");
+                    // An empty host makes the server listen on every interface; any other
+                    // address is sent as the host so only that interface is bound.
+                    properties.Add("host", iAddress.Equals(IPAddress.Any) ? "" : iAddress.ToString());
                     properties.Add("scheme", "http");
                     // Sent as text; a "0" lets the server pick a port and write the chosen one
                     // back into this same dictionary.
