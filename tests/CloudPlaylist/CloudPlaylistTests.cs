@@ -5,7 +5,9 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
+using CyreTro.CloudPlaylist.Clients;
 using CyreTro.CloudPlaylist.MediaEndpoint;
+using CyreTro.CloudPlaylist.Models;
 using CyreTro.CloudPlaylist.Sessions;
 using CyreTro.MediaEndpoint.Support;
 using CyreTro.Os.App;
@@ -25,13 +27,14 @@ namespace Tests.CloudPlaylist
         private readonly TagManager tags = new TagManager();
         private readonly CloudPlaylistMediaEndpoint endpoint;
         private readonly IMediaEndpointSession session;
+        private readonly RestApi restApi;
 
         public CloudPlaylistTests()
         {
             var options = new CloudPlaylistSessionOptions { BaseUri = server.BaseUri.ToString() };
             var httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", "token-1");
-            var restApi = new RestApi(options.BaseUri, new Log(), "CloudPlaylists", httpClient);
+            restApi = new RestApi(options.BaseUri, new Log(), "CloudPlaylists", httpClient);
             var created = new TaskCompletionSource<ICloudPlaylistMediaEndpoint>();
             new CloudPlaylistMediaEndpointFactory(new CloudPlaylistAccessToken(() => { }, "token-1"), tags, thread, locale => new Localisation("Playlists"), new Log(), restApi, options)
                 .Create(CancellationToken.None, created.SetResult, created.SetException);
@@ -85,6 +88,27 @@ namespace Tests.CloudPlaylist
 
             Assert.False(removed.Success);
             Assert.Equal(new[] { "Slow Tide", "Lanterns" }, Titles(Browse(stale)));
+        }
+
+        // A page read after the playlist changed is of another version than the snapshot's: it is reported as a
+        // modification, not delivered.
+        [Fact]
+        public void APageReadAfterThePlaylistChangedIsReportedModified()
+        {
+            var playlist = Assert.Single(List());
+            var version = new Guid(playlist[tags.Playlist.Version].Value);
+            var client = new CloudPlaylistClient(new CloudPlaylistSession(restApi, new CloudPlaylistAccessToken(() => { }, "token-1")), new Log());
+            var snapshot = Wait(client.GetPlaylistWindowItemsOnly(new Guid(playlist[tags.Playlist.Playlist].Value), EGroupedPlayableItemFormat.ItemsOnly, CancellationToken.None, v => v == version));
+            Func<string> read = () =>
+            {
+                var result = new TaskCompletionSource<string>();
+                snapshot.Read(0, snapshot.Total, CancellationToken.None, f => result.TrySetResult("page"), e => result.TrySetException(e), () => result.TrySetResult("modified"));
+                return Wait(result.Task);
+            };
+
+            Assert.Equal("page", read());
+            Assert.True(Wait(endpoint.AddItemsToPlaylist(playlist, new[] { Track("New") })).Success);
+            Assert.Equal("modified", read());
         }
 
         [Fact]

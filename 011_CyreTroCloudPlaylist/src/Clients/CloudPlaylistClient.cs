@@ -470,8 +470,13 @@ namespace CyreTro.CloudPlaylist.Clients
                         Guid id = playlistWindow.VersionId;
 
                         // The caller's version check sees each page's VersionId before that page's
-                        // fragment is delivered.
-                        versionCompareFunc(id);
+                        // fragment is delivered. A page of another version is not delivered: the
+                        // snapshot is reported modified instead.
+                        if (!versionCompareFunc(id))
+                        {
+                            modifiedCallback();
+                            return;
+                        }
 
                         // The fragment starts at the requested index. For example, a read starting
                         // at 20 gives fragment index 20 even if the server returns fewer items
