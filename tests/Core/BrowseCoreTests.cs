@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using bravarex.Core.Browse;
 using bravarex.Core.Browse.Spotify;
 using bravarex.Core.Pins;
+using bravarex.Core.Support.Extensions;
 using CyreTro.Os.App;
 using Xunit;
 using MediaEndpoint = bravarex.Core.Browse.MediaEndpoint;
@@ -70,6 +71,14 @@ namespace Tests.Core
             Assert.True(before.Equals(new Pin { Index = 2 }));
             Assert.False(before.Equals(new Pin { Index = 2, Title = "Other album" }));
             Assert.False(before.Equals(null));
+        }
+
+        [Fact]
+        public void OnlyAContainerOrFolderOfPlaylistsIsAPlaylistContainer()
+        {
+            var tags = new TagManager();
+            Assert.True(new MediaDatum("playlists", tags.Container.Title, tags.Audio.Playlist).IsPlaylistContainerOrFolder());
+            Assert.False(new MediaDatum("album", tags.Audio.Album, tags.Audio.Playlist).IsPlaylistContainerOrFolder());
         }
 
         [Fact]

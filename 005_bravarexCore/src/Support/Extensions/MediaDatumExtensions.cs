@@ -161,10 +161,9 @@ namespace bravarex.Core.Support.Extensions
             }
 
             var tagId = datum?.Type?.ElementAt(1)?.Id;
-            // Because of precedence, the container or folder test only applies to the
-            // Playlist.Playlist id; a second tag of PlaylistTitle or Audio.Playlist matches on its
-            // own.
-            return (IsContainer(datum) || IsFolder(datum)) && tagId == tagManager.Playlist.Playlist.Id || tagId == tagManager.Playlist.PlaylistTitle.Id || tagId == tagManager.Audio.Playlist.Id;
+            // The item must be a container or folder whose second tag is any of the three
+            // playlist ids.
+            return (IsContainer(datum) || IsFolder(datum)) && (tagId == tagManager.Playlist.Playlist.Id || tagId == tagManager.Playlist.PlaylistTitle.Id || tagId == tagManager.Audio.Playlist.Id);
         }
 
         public static bool IsUserPlaylistContainerOrFolder(this IMediaDatum datum) {
