@@ -137,12 +137,13 @@ namespace bravarex.Core.Common.ViewModels
             PageTitle = ValueConverters.MediaMetadata.MediaMetadataTitleValueConverter.Convert(Metadata, tagManager);
             HeaderArtworkUri = Metadata != null ? Metadata.GetHighResArtworkUri() : "res:Artwork.Default";
 
-            // Details are built off the main thread. Dispose cancels this token, but that only
+            // Details are built off the main thread and applied on it, where the view reads them;
+            // the task ends once they are applied. Dispose cancels this token, but that only
             // helps if it fires before the task starts.
             initialTask = Task.Run(() =>
             {
                 var newValues = informationValueFactory.GetInformationValues(Metadata);
-                SetNewDetails(newValues);
+                return InvokeOnMainThreadAsync(() => SetNewDetails(newValues));
             }, cancellationTokenSource.Token);
 
             // The initial task is replaced with a completed one once it finishes, so later
@@ -236,7 +237,7 @@ namespace bravarex.Core.Common.ViewModels
                     }
 
                     var newValues = informationValueFactory.GetInformationValues(t.Result);
-                    SetNewDetails(newValues);
+                    InvokeOnMainThread(() => SetNewDetails(newValues));
                 }, token,
                 // Don't bother continuing if we get cancelled
                 TaskContinuationOptions.NotOnCanceled |
