@@ -173,9 +173,9 @@ namespace CyreTro.MediaEndpoint.Support
 			{
 				foreach (var item in additionalParams)
 				{
-					// Keys and values are joined without escaping. An '&' or '=' inside them would
-					// split or merge parameters when the query is parsed back.
-					query.Add(item.Key + "=" + item.Value);
+					// Keys and values are escaped, so an '&', '=', '#' or '%' inside them survives
+					// the query being parsed back.
+					query.Add(Uri.EscapeDataString(item.Key) + "=" + Uri.EscapeDataString(item.Value ?? string.Empty));
 				}
 			}
 			builder.Query = string.Join("&", query);

@@ -26,6 +26,17 @@ namespace Tests.EndpointSupport
         }
 
         [Fact]
+        public void AdditionalParamsAreReadBackAsGiven()
+        {
+            var support = new BrowseTreeSupport("qobuz.com", tags);
+
+            var playlist = support.CreatePlaylist(null, "7", new Dictionary<string, string> { { "q", "rock&roll=100%#1" } });
+
+            Assert.Equal("rock&roll=100%#1", support.Search(playlist, "q", true));
+            Assert.Equal(EDatumType.Playlist, support.GetDatumType(playlist));
+        }
+
+        [Fact]
         public void FloatingContainerKeepsOnlyItsOwnPathAndEscapedQuery()
         {
             var support = new BrowseTreeSupport("tidal.com", tags);
