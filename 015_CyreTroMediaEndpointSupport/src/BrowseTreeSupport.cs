@@ -183,8 +183,8 @@ namespace CyreTro.MediaEndpoint.Support
 		}
 
 		/// <summary>
-		/// A floating datum does not inherit the parent's path. With no parent it has an empty path
-		/// and only a query.
+		/// A floating datum does not inherit the parent's path: with or without a parent, its path is
+		/// only its own key and value.
 		/// </summary>
 		private MediaDatum CreateFloatingDatum(IMediaDatum parentDatum, EDatumType datumType, string pathKey, string pathValue, Dictionary<string, string>additionalParams, params ITag[] type)
 		{
@@ -195,13 +195,10 @@ namespace CyreTro.MediaEndpoint.Support
 			}
 			var builder = new UriBuilder("endpoint", this.rootId);
 			IList<string> path = new List<string>();
-			if (parentDatum != null)
-			{
-				path.Add(pathKey);
-				path.Add(pathValue);
-				builder.Path = string.Join("/", path.ToArray());
-				builder.SetQueryParameters(additionalParams);
-			}
+			path.Add(pathKey);
+			path.Add(pathValue);
+			builder.Path = string.Join("/", path.ToArray());
+			builder.SetQueryParameters(additionalParams);
 			// "type" is added after any path-time parameters, to a copy, so the caller's dictionary
 			// is left as it was and a "type" of the caller's gives way to the datum's.
 			additionalParams = new Dictionary<string, string>(additionalParams) { ["type"] = datumType.ToString() };

@@ -49,6 +49,10 @@ namespace Tests.EndpointSupport
             Assert.Equal(EDatumType.Container, support.GetDatumType(search));
             Assert.Equal("rock&roll", support.Search(search, "q", true));
             Assert.Null(support.Search(search, support.IdKeyName(EDatumType.Artist)));
+
+            var orphan = support.CreateFloatingContainer(null, "search", "all", query, tags.Container.Title);
+            Assert.Equal("all", support.Search(orphan, "search"));
+            Assert.Equal("rock&roll", support.Search(orphan, "q", true));
         }
     }
 }
