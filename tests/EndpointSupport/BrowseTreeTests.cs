@@ -26,6 +26,17 @@ namespace Tests.EndpointSupport
         }
 
         [Fact]
+        public void AdditionalParamsAreReadBackAsGiven()
+        {
+            var support = new BrowseTreeSupport("qobuz.com", tags);
+
+            var playlist = support.CreatePlaylist(null, "7", new Dictionary<string, string> { { "q", "rock&roll=100%#1" } });
+
+            Assert.Equal("rock&roll=100%#1", support.Search(playlist, "q", true));
+            Assert.Equal(EDatumType.Playlist, support.GetDatumType(playlist));
+        }
+
+        [Fact]
         public void FloatingContainerKeepsOnlyItsOwnPathAndEscapedQuery()
         {
             var support = new BrowseTreeSupport("tidal.com", tags);
@@ -38,6 +49,10 @@ namespace Tests.EndpointSupport
             Assert.Equal(EDatumType.Container, support.GetDatumType(search));
             Assert.Equal("rock&roll", support.Search(search, "q", true));
             Assert.Null(support.Search(search, support.IdKeyName(EDatumType.Artist)));
+
+            var orphan = support.CreateFloatingContainer(null, "search", "all", query, tags.Container.Title);
+            Assert.Equal("all", support.Search(orphan, "search"));
+            Assert.Equal("rock&roll", support.Search(orphan, "q", true));
         }
     }
 }
